@@ -1,0 +1,22 @@
+using System.IO;
+
+namespace Caldevan.Data.SqlClient.Connector
+{
+	internal class LargeMessage : ExtendedMessage
+	{
+		public const int MaxBlockSize = 1024;
+
+		public LargeMessage(byte[] data)
+		{
+		}
+
+		public LargeMessage()
+		{
+		}
+
+		public void ReadFrom4(System.IO.Stream stream)
+		{
+			this.GetBodyLength();
+		}
+	}
+}

@@ -1,0 +1,48 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Resources;
+using System.Data.Common;
+
+namespace MiviTra.Common
+{
+    /// <summary>
+    /// Reason codes for the shared driver exceptions; changing member names or order affects
+    /// anything that looks them up by name or value.
+    /// </summary>
+    internal enum CEMR
+    {
+      BAD_CONNECTION
+    , OBJECT_DISPOSED
+    , COLUMN_INDEX_OUT_OF_RANGE
+    , TXN_NOT_ACTIVE
+    , CONNECTION_ALREADY_OPEN
+    , CANNOT_GENERATE_DELETE
+    , CANNOT_GENERATE_UPDATE
+    , CANNOT_UPDATE_JOIN
+    , CANNOT_GENERATE_COMMAND
+    , NEED_ADAPTER
+    , READER_OPEN
+    , INVALID_PARAMETER_DIRECTION
+    , INVALID_PARAMETER_SOURCE
+    , INVALID_PARAMETER_SIZE
+    , INVALID_PARAMETER_DBTYPE
+    , REQUIRED_ARGUMENT_WAS_NULL
+    , CONNECTION_REQUIRED_TO_DERIVE_PARAMS
+    , INVALID_COLUMN_INDEX
+    , READER_NOT_ON_ROW
+    , CONNECTION_REQUIRED
+    , TRANSACTION_REQUIRED
+    , TRANSACTION_CONNECTION_MISMATCH
+    , TRANSACTION_ZOMBIED
+    , CMDTXT_NOT_INITIALIZED
+    , CANNOT_GENERATE_UPDATE2
+    , NO_DTC_LICENSE
+    , NO_DTC_INSTALLATION
+    , NO_DTC_TRANSACTION
+    , ENLIST_FAILED
+    , NO_DTC_SUPPORT_PLATFORM
+    , ODBC_CALL_ESCAPE_NOT_SUPPORTED
+    , CANNOT_USE_ARRAY_BINDING
+    , CONNECTION_POOL_TIMEOUT
+    , CONSTR_NOT_INITIALIZED
+    };
+}
