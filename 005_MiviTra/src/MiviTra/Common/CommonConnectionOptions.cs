@@ -354,15 +354,15 @@ namespace MiviTra.Common {
           m_secureConnectionString = "";
         }
         else {
-          CommonConnectionOptionsParser currentParser = new CommonConnectionOptionsParser(m_connectionString);
+          DataAccess.Common.ConnectionStringParser currentParser = new DataAccess.Common.ConnectionStringParser(m_connectionString);
           StringBuilder builder = new StringBuilder(m_connectionString.Length);
           // Each step consumes one pair plus its separators, so the appended segments rebuild the
           // original text minus the skipped pairs.
           for (int startPos = 0; startPos < m_connectionString.Length;) {
             bool append = false;
-            int length = currentParser.ParseNextKeyValuePair(startPos);
+            int length = currentParser.Parse(startPos);
 
-            string key = currentParser.CurrentKey;
+            string key = currentParser.KeyName;
             // An empty key is allowed only for trailing text at the end of the string.
             Debug.Assert(0 < key.Length || m_connectionString.Length <= startPos + length, "empty key");
             if (0 != key.Length) {
@@ -381,7 +381,7 @@ namespace MiviTra.Common {
                 append = true;
               }
 
-              string keyvalue = currentParser.CurrentValue;
+              string keyvalue = currentParser.KeyValue;
               Debug.Assert(0 < keyvalue.Length || m_connectionString.Length <= startPos + length, "empty value");
 
               // An empty value is treated as if the key were absent, so the default applies later.

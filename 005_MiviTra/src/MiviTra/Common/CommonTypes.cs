@@ -15,6 +15,7 @@ namespace MiviTra.Common {
         MostRecentlyUsed = 3,
         MostFrequentlyUsed = 4,
         LeastFrequentlyUsed = 5,
+        Default = 6,
     }
 
     internal enum CommonCsvDbType {

@@ -10,7 +10,7 @@ namespace Caldevan.Data.Common
     /// a slice of the reader's buffer, a private copy, or an external large-object file named by
     /// the field.
     /// </summary>
-    internal sealed class CsvColumn
+    internal sealed partial class CsvColumn
     {
         /// <summary>
         /// Direct means the value is a slice of a caller-owned buffer. Copied means it lives in

@@ -119,7 +119,7 @@ namespace Caldevan.Data.Common
                 }
                 catch (Exception e)
                 {
-                    throw DataCommonExceptions.CreateBulkCopyAbortedWithInner(e);
+                    throw DCEM.InvalidCharacterSetName(e);
                 }
             }
         }
@@ -157,12 +157,12 @@ namespace Caldevan.Data.Common
             if (bcpCsvFile.Exists)
             {
                 // An existing CSV file is never overwritten.
-                throw DataCommonExceptions.CreateCannotSpecifyOptionAgainException(bcpCsvFile.Name);
+                throw DCEM.BulkCsvFileAlreadyExists(bcpCsvFile.Name);
             }
 
             // Extract column metadata
             dataReader = reader;
-            databaseProviderType = DatabaseProviderTypeFinder.FindDatabaseProviderType(dataReader);
+            databaseProviderType = (CommonValueType)CommonUtility.GetDataReaderType(dataReader);
 
             // The column schema must be built before the control file and before any row, because
             // both are driven by columnSchema.
@@ -599,7 +599,7 @@ namespace Caldevan.Data.Common
             // Check if xml file already exists
             if (File.Exists(xmlControlFile))
             {
-                throw DataCommonExceptions.CreateNamedParameterMarkerMismatchException(Path.GetFileName(xmlControlFile));
+                throw DCEM.BulkCsvConfigFileAlreadyExists(Path.GetFileName(xmlControlFile));
             }
 
             XmlDocument xmlDocument = new XmlDocument();

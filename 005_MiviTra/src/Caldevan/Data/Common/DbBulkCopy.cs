@@ -96,13 +96,13 @@ namespace Caldevan.Data.Common {
             string bulkCopyName = m_prefix + "." + m_suffix + "BulkCopy";
             m_bulkCopyType = m_asm.GetType(bulkCopyName);
             if (m_bulkCopyType == null) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateUndefinedCollectionException(bulkCopyName));
+                throw (Caldevan.Data.Common.DCEM.UnableToLocateBulkCopyClass(bulkCopyName));
             }
 
             string bulkCopyOptionsName = m_prefix + "." + m_suffix + "BulkCopyOptions";
             Type bulkCopyOptionsType = m_asm.GetType(bulkCopyOptionsName);
             if (bulkCopyOptionsType == null) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateBulkCopyOptionsError(bulkCopyOptionsName));
+                throw (Caldevan.Data.Common.DCEM.UnableToLocateBulkCopyOptionsEnum(bulkCopyOptionsName));
             }
 
             // Options are matched by name, ignoring case, so every name in DbBulkCopyOptions that
@@ -121,7 +121,7 @@ namespace Caldevan.Data.Common {
                 Type transactionType = m_asm.GetType(transactionTypeName);
 
                 if (transactionType == null) {
-                    throw (Caldevan.Data.Common.DataCommonExceptions.CreateRequiredRestrictionNotSpecifiedException(transactionTypeName));
+                    throw (Caldevan.Data.Common.DCEM.UnableToLocateTransactionClass(transactionTypeName));
                 }
 
                 ConstructorInfo constructorInfoC3OptT 
@@ -179,12 +179,12 @@ namespace Caldevan.Data.Common {
             // Checking the length first keeps the loop below from indexing past the end of the
             // provider's token.
             if (thisToken.Length > 0 && (bulkcopyToken == null || bulkcopyToken.Length < thisToken.Length)) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateBulkCopyRowLimitExceededException());
+                throw (Caldevan.Data.Common.DCEM.NonJalroNiaProvidersNotSupported());
             }
 
             for (int i = 0; i < thisToken.Length; i++) {
                 if (thisToken[i] != bulkcopyToken[i]) {
-                    throw (Caldevan.Data.Common.DataCommonExceptions.CreateBulkCopyRowLimitExceededException());
+                    throw (Caldevan.Data.Common.DCEM.NonJalroNiaProvidersNotSupported());
                 }
             }
         }
@@ -414,7 +414,7 @@ namespace Caldevan.Data.Common {
                 eventArgsType = m_asm.GetType(eventArgNameOQ);
             }
             if (eventArgsType == null) {
-                throw(Caldevan.Data.Common.DataCommonExceptions.CreateMutuallyExclusiveOptionsException(eventArgNameIQ, eventArgNameOQ));
+                throw(Caldevan.Data.Common.DCEM.UnableToLocateEventArgsClass(eventArgNameIQ, eventArgNameOQ));
             }
 
             string delegateNameIQ = m_prefix + "." + m_suffix + eventHandler + "EventHandler";
@@ -426,7 +426,7 @@ namespace Caldevan.Data.Common {
                 delegateType = m_asm.GetType(delegateNameOQ);
             }
             if (delegateType == null) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateEventHandlerError(eventHandler, delegateNameIQ, delegateNameOQ));
+                throw (Caldevan.Data.Common.DCEM.UnableToLocateEventHandlerDelegate(eventHandler, delegateNameIQ, delegateNameOQ));
             }
 
             // Each call defines a new dynamic assembly and type, so every add or remove of a
@@ -610,7 +610,7 @@ namespace Caldevan.Data.Common {
                 mi = m_bulkCopyType.GetMethod(name);
             }
             if (mi == null) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateUnableToLoadMethodException(m_bulkCopyType.ToString(), name));
+                throw (Caldevan.Data.Common.DCEM.MethodNotSupported(m_bulkCopyType.ToString(), name));
             }
             return mi;
         }
@@ -733,7 +733,7 @@ namespace Caldevan.Data.Common {
                 mi = m_type.GetMethod(name);
             }
             if (mi == null) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateUnableToLoadMethodException(m_type.ToString(), name));
+                throw (Caldevan.Data.Common.DCEM.MethodNotSupported(m_type.ToString(), name));
             }
             return mi;
         }

@@ -256,7 +256,7 @@ namespace Caldevan.Data.Common {
                 mi = m_type.GetMethod(name);
             }
             if (mi == null) {
-                throw (Caldevan.Data.Common.DataCommonExceptions.CreateUnableToLoadMethodException(m_type.ToString(), name));
+                throw (Caldevan.Data.Common.DCEM.MethodNotSupported(m_type.ToString(), name));
             }
             return mi;
         }

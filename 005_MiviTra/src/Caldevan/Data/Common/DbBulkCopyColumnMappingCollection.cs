@@ -277,7 +277,7 @@ namespace Caldevan.Data.Common
         methodInfo = this.type.GetMethod(name);
         
       if (methodInfo == null)
-        throw DataCommonExceptions.CreateUnableToLoadMethodException(this.type.ToString(), name);
+        throw DCEM.MethodNotSupported(this.type.ToString(), name);
         
       return methodInfo;
     }
