@@ -1,4 +1,4 @@
-namespace DataAccess.Common
+namespace Core.Common
 {
     using System;
     using System.Data;
@@ -7,7 +7,7 @@ namespace DataAccess.Common
     using System.IO;
     using System.Reflection;
 
-    internal partial class MetaDataSchemaLoader
+    internal partial class ResultBase
     {
         /// <summary>
         /// Loads catalogue definitions from an embedded XML resource and answers lookups against
@@ -24,7 +24,7 @@ namespace DataAccess.Common
         private DataColumn restrictionNameColumn;
         protected int MaxBufferSize = 0x1000;
 
-        internal MetaDataSchemaLoader(string resourceName)
+        internal ResultBase(string resourceName)
         {
             metaData = new DataSet();
             metaData.Locale = CultureInfo.InvariantCulture;
@@ -59,8 +59,8 @@ namespace DataAccess.Common
                     if (IsVersionSupported(collectionsTable, row, connection)) { return row; }
                 }
             }
-            if (found) { ErrorFactory.h(collectionName); }
-            throw ErrorFactory.i(collectionName);
+            if (found) { CommonHelper.UnsupportedVersion(collectionName); }
+            throw CommonHelper.UndefinedCollection(collectionName);
         }
 
         internal void ValidateRequiredRestrictions(string collectionName, string[] restrictions)
@@ -88,7 +88,7 @@ namespace DataAccess.Common
                         if (restrictions == null || !(position < restrictions.Length) || restrictions[position] == null)
                         {
                             string restrictionName = row[restrictionNameColumn, DataRowVersion.Current] as string;
-                            throw ErrorFactory.g(restrictionName);
+                            throw CommonHelper.RequiredRestrictionNotSpecified(restrictionName);
                         }
                     }
                     position++;
@@ -107,12 +107,12 @@ namespace DataAccess.Common
                 || collectionName == DbMetaDataCollectionNames.MetaDataCollections
                 || collectionName == DbMetaDataCollectionNames.ReservedWords
                 || collectionName == DbMetaDataCollectionNames.Restrictions
-                || collectionName == CollectionNames.a)
+                || collectionName == CommonMetaDataCollectionNames.Catalogs)
             { return -1; }
             return 0;
         }
 
-        protected virtual DataTable BuildCollection(string collectionName, string[] restrictions, DbConnection connection, PooledConnection context) { throw ErrorFactory.@as(); }
+        protected virtual DataTable BuildCollection(string collectionName, string[] restrictions, DbConnection connection, PooledConnection context) { throw CommonHelper.NewNotSupportedException(); }
 
         protected virtual Object GetColumnValue(System.Data.DataColumn column, System.Data.DataRow row, System.Data.DataTable table, PooledConnection connection) { return row[column, DataRowVersion.Current]; }
 
@@ -171,7 +171,7 @@ namespace DataAccess.Common
                 // stops the search, and no match throws s.
                 if ((string)row[nameColumn] == collectionName && (int)row[numberColumn] == restrictionNumber && IsVersionSupported(restrictions, row, connection)) { result = (string)row[defaultColumn]; break; }
             }
-            if (result == null) { throw ErrorFactory.s(); }
+            if (result == null) { throw CommonHelper.MissingRestrictionDefault(); }
             return result;
         }
 
@@ -204,7 +204,7 @@ namespace DataAccess.Common
         /// </summary>
         private string[] ApplyDefaultRestriction(string collectionName, string[] restrictions, PooledConnection connection, string defaultValue)
         {
-            if (collectionName == CollectionNames.p) { return restrictions; }
+            if (collectionName == CommonMetaDataCollectionNames.Schemata) { return restrictions; }
             int position = GetRestrictionPosition(collectionName);
             if (position == -1) { return restrictions; }
             if (restrictions == null) { restrictions = new string[0]; }

@@ -1,9 +1,9 @@
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// Records a node of SearchKind; FindNode returns null when none is recorded.
 	/// </summary>
-	internal class NodeFinder2 : NodeVisitor
+	internal partial class NodeFinder2 : NodeVisitor
 	{
 		internal const string NodeFinderRevision = "$Revision$";
 		internal ParseNode FoundNode;

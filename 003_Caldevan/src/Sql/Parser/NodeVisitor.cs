@@ -1,4 +1,4 @@
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// Visit gets each node with its depth; returning false asks the walk to stop.

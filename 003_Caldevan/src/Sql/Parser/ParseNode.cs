@@ -1,6 +1,6 @@
 using System;
 
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// This class describes a node in a list organized as a parse tree.
@@ -279,7 +279,7 @@ namespace Sql.Parser
 			}
 			else
 			{
-				NodeFinder finder = new NodeFinder();
+				NodeLocator finder = new NodeLocator();
 				return finder.ContainsNode(node, target);
 			}
 		}

@@ -1,7 +1,7 @@
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
     using System.Collections;
-    using DataAccess.Common;
+    using Core.Common;
 
     /// <summary>
     /// SQL 文を構文解析し、トークンツリーを生成するパーサー。
@@ -35,9 +35,9 @@ namespace Sql.Parser
 
         private bool allowOmittedInto;
 
-        private ConnectionContext context;
+        private QueryBuilder context;
 
-        private TokenType tokenType;
+        private TokenKind tokenType;
 
         #endregion
 
@@ -50,7 +50,7 @@ namespace Sql.Parser
         /// <param name="flag">SQLパーサの構文チェックフラグ</param>
         /// <param name="flag1">INSERT 文で INTO を省略できるかどうか</param>
         /// <param name="m">字句解析器に渡すトークン情報</param>
-        internal QueryParser(ConnectionContext val, int flag, bool flag1, TokenType m)
+        internal QueryParser(QueryBuilder val, int flag, bool flag1, TokenKind m)
         {
             context = val;
             parseFlags = flag;
@@ -443,14 +443,14 @@ namespace Sql.Parser
                         {
                             if (Builder != null)
                             {
-                                Builder.SetConditionNode(currentNode);
+                                Builder.SetHeaderTree(currentNode);
                             }
                             node.AddChild(currentNode);
                             if (ParseColumnList())
                             {
                                 if (Builder != null)
                                 {
-                                    Builder.SetValuesNode(currentNode);
+                                    Builder.SetValuesTree(currentNode);
                                 }
                                 node.AddChild(currentNode);
                                 // Three forms are accepted: VALUES (...), a parenthesized select,
@@ -462,7 +462,7 @@ namespace Sql.Parser
                                     {
                                         if (Builder != null)
                                         {
-                                            Builder.SetColumnsNode(currentNode);
+                                            Builder.SetColumnsTree(currentNode);
                                         }
                                         node.AddChild(currentNode);
                                         currentNode = node;
@@ -519,7 +519,7 @@ namespace Sql.Parser
                     {
                         if (Builder != null)
                         {
-                            Builder.SetConditionNode(currentNode);
+                            Builder.SetHeaderTree(currentNode);
                         }
                         node.AddChild(currentNode);
                         if (MatchSet())
@@ -529,7 +529,7 @@ namespace Sql.Parser
                             {
                                 if (Builder != null)
                                 {
-                                    Builder.SetAssignmentsNode(currentNode);
+                                    Builder.SetUpdateTree(currentNode);
                                 }
                                 node.AddChild(currentNode);
                                 if (ParseWhereClause())
@@ -1342,14 +1342,14 @@ namespace Sql.Parser
                         {
                             node.AddChild(currentNode);
                             currentNode = node;
-                            Builder.SetFinalized(true);
+                            Builder.SetTrimmed(true);
                             flag = true;
                         }
                     }
                     else
                     {
                         currentNode = node;
-                        Builder.SetFinalized(true);
+                        Builder.SetTrimmed(true);
                         flag = true;
                     }
                 }
@@ -2744,7 +2744,7 @@ namespace Sql.Parser
                 return 0;
             }
             else
-                return context.h(val);
+                return context.GetDefaultMode(val);
         }
 
         #endregion

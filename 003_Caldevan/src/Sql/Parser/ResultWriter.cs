@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// Receives generated text together with the encoding it should be written in.

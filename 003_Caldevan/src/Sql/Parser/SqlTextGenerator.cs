@@ -2,12 +2,12 @@ using System;
 using System.Text;
 using System.Collections;
 
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// This class parses a tree and constructs a new sql string as a result.
 	/// </summary>
-	internal class SqlTextGenerator : NodeVisitor
+	internal partial class SqlTextGenerator : NodeVisitor
 	{
 		internal const string SqlTextGeneratorRevision = "$Revision$";
 		private int lastDepth = -1;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// Class for a String Tokenizer

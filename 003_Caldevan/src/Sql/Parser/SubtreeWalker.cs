@@ -1,4 +1,4 @@
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	internal class SubtreeWalker : TraversalBase
 	{

@@ -1,25 +1,25 @@
 using System.Collections;
 
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	/// Picks one of three statement kinds from the token type; anything matching neither test falls
 	/// back to 1018.
 	/// </summary>
-	internal class TokenClassifier : NodeVisitor
+	internal partial class TokenClassifier : NodeVisitor
 	{
 		internal const string TokenClassifierRevision = "$Revision$";
 
 		private int kind;
 		private ArrayList items = new ArrayList();
 
-		internal TokenClassifier(TokenType tokenType)
+		internal TokenClassifier(TokenKind tokenType)
 		{
-			if (SqlStatement.MapsToKind1049(tokenType))
+			if (SqlStatement.UsesAtParameters(tokenType))
 			{
 				kind = 1049;
 			}
-			else if (SqlStatement.MapsToKind1050(tokenType))
+			else if (SqlStatement.UsesColonParameters(tokenType))
 			{
 				kind = 1050;
 			}

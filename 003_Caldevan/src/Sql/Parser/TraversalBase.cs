@@ -1,6 +1,6 @@
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
-	internal class TraversalBase
+	internal partial class TraversalBase
 	{
 		internal const string TraversalBaseRevision = "$Revision$";
 		private NodeVisitor visitor;

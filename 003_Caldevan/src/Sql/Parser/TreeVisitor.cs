@@ -1,9 +1,9 @@
-namespace Sql.Parser
+namespace MiviTra.Parser
 {
 	/// <summary>
 	///  Traverse a parse tree.
 	/// </summary>
-	internal class TreeVisitor : TraversalBase
+	internal partial class TreeVisitor : TraversalBase
 	{
 		internal const string TreeVisitorRevision = "$Revision$";
 		private bool stopped;

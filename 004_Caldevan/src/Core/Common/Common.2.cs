@@ -594,7 +594,8 @@ internal enum TokenKind
     Number,
     Text,
     Symbol,
-    EndOfInput
+    EndOfInput,
+    None = Unknown
 } }
 
 namespace MiviTra.License
@@ -637,8 +638,8 @@ namespace Caldevan.Data.SqlClient.Connector
 		bool IsOpen();
 		bool IsNullAt(int index);
 		bool HasValueAt(int index);
-		bool MoveNext();
-		bool SetFlagAt(int index, bool flag);
+		bool HasRows();
+		bool Fetch(int index, bool flag);
 		void Reset();
 		void Begin();
 		void Commit();
@@ -646,7 +647,8 @@ namespace Caldevan.Data.SqlClient.Connector
 		void Prepare();
 		void Cancel();
 		void Release();
-		object GetValue(int index);
+		object GetColumnValue(int index);
+		object a7(int index);
 		object GetValueOrDefault(int index, bool flag);
 		void SetValue(int index, object value);
 	}
@@ -793,6 +795,7 @@ internal enum PsqlPVTranslate
 namespace Caldevan.Data.SqlClient {
     public enum PsqlDbType
     {
+            Invalid = 0,
             BFloat4 = 1,
             BFloat8,
             BigInt,
@@ -830,7 +833,8 @@ namespace Caldevan.Data.SqlClient {
             NLongVarChar,
             BigIdentity,
             Timestamp2,
-            AutoTimestamp
+            AutoTimestamp,
+            NumericSTSTrailing
     }
 }
 

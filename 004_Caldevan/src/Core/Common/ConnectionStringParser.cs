@@ -125,8 +125,8 @@ namespace Core.Common {
 
 		private sealed class UnquotedValueState : ParserState {
 			internal override void ProcessChar(char ch, ConnectionStringParser parser) {
-				// An '=' in an unquoted value switches to KeyStartState and discards the '='
-				// itself.
+				// An '=' in an unquoted value switches to KeyStartState, which puts the '=' back
+				// into the value ("==" stands for one '=').
 				if (ch == '=') {
 					parser._parseState = KeyStartState.Instance;
 				}

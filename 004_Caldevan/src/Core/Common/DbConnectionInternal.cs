@@ -350,8 +350,8 @@ namespace Core.Common
 			{
 				// The counters are updated outside the lock and only when the connection was
 				// actually pooled.
-				counters.PooledConnectionCounter.Increment();
-				counters.PeakConnectionCounter.Increment(counters.PooledConnectionCounter);
+				counters.PooledConnectionCounter.IncrementCounter();
+				counters.PeakConnectionCounter.MergeMaxRawValue(counters.PooledConnectionCounter);
 			}
 			return result;
 		}
@@ -365,8 +365,8 @@ namespace Core.Common
 
 			if (result)
 			{
-				counters.PooledConnectionCounter.Increment();
-				counters.PeakConnectionCounter.Increment(counters.PooledConnectionCounter);
+				counters.PooledConnectionCounter.IncrementCounter();
+				counters.PeakConnectionCounter.MergeMaxRawValue(counters.PooledConnectionCounter);
 			}
 		}
 

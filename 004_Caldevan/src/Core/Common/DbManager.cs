@@ -104,7 +104,7 @@ namespace Core.Common
 				}
 				ConnectionContainer connectionPool2 = CreateContainer(providerForPool, outerConnection, userCredential);
 				_containers.Add(connectionPool2);
-				_counters.PoolCountCounter.Increment();
+				_counters.PoolCountCounter.IncrementCounter();
 				connectionPool2.Start();
 				return connectionPool2;
 			} finally {

@@ -6,20 +6,20 @@ namespace Core.Common {
 	internal class GuardedParser : ParserBase {
 		internal const string RevisionTag = "$Revision$";
 
-		internal MiviTra.Parser.ParseContext OwnContext;
+		internal MiviTra.Parser.ParseNode OwnContext;
 
 		internal virtual void Initialize() {}
 
-		internal GuardedParser(MiviTra.Parser.ParseContext ba) : base(ba) {
+		internal GuardedParser(MiviTra.Parser.ParseNode ba) : base(ba) {
 			// A virtual call from the constructor: an override runs before the derived class's
 			// constructor body has run.
 			this.Initialize();
 		}
 
-		private string TryTokenize(MiviTra.Parser.ParseContext ba) {
+		private string TryTokenize(MiviTra.Parser.ParseNode ba) {
 			// Every exception is caught, so callers must treat null as "no token".
 			try {
-				return this.Tokenizer.a(ba, false);
+				return this.Tokenizer.GenerateTextMode(ba, false);
 			} catch (System.Exception) {
 				return null;
 			}

@@ -1,12 +1,12 @@
 namespace Core.Common {
 	/// <summary>
 	/// Common base for the parsers. Each instance gets its own new tokenizer and keeps the
-	/// ParseContext it was given.
+	/// ParseNode it was given.
 	/// </summary>
 	internal class ParserBase {
-		internal MiviTra.Parser.SqlTokenizer Tokenizer;
+		internal MiviTra.Parser.SqlTextGenerator Tokenizer;
 
-		internal MiviTra.Parser.ParseContext Context;
+		internal MiviTra.Parser.ParseNode Context;
 
 		internal const string RevisionTag = "$Revision$";
 
@@ -28,9 +28,16 @@ namespace Core.Common {
 
 		internal const int ParseState9 = 8214;
 
-		internal ParserBase(MiviTra.Parser.ParseContext ba) {
+		/// <summary>
+		/// Kind of the escape node being read: one of the ParseState constants.
+		/// </summary>
+		internal int State {
+			get { return this.Context.Kind; }
+		}
+
+		internal ParserBase(MiviTra.Parser.ParseNode ba) {
 			this.Context = ba;
-			this.Tokenizer = new MiviTra.Parser.SqlTokenizer();
+			this.Tokenizer = new MiviTra.Parser.SqlTextGenerator();
 		}
 	}
 }

@@ -7,35 +7,35 @@ namespace Core.Common {
 	class ParserStringReader : GuardedParser {
 		internal const string RevisionTag2 = "$Revision$";
 
-		ParseContext mark;
+		ParseNode mark;
 
-		internal ParserStringReader(ParseContext context) : base(context) {}
+		internal ParserStringReader(ParseNode context) : base(context) {}
 
 		/// <summary> The text at the marked position. </summary>
 		internal string Text {
 			get {
-				return Tokenizer.a(mark, false);
+				return Tokenizer.GenerateTextMode(mark, false);
 			}
 		}
 
 		/// <summary> The text at a position relative to the current context, or null if it can't be read. </summary>
 		internal StringBuilder TextBuilder {
 			get {
-				ParseContext context = Context.g();
+				ParseNode context = Context.GetFirstChild();
 				// Which state the parser is in sets how far the context is moved before its text
 				// is read.
 				if (State == ParserBase.ParseState6) {
-					context = context.h();
-					context = context.h();
+					context = context.GetNextSibling();
+					context = context.GetNextSibling();
 				} else {
-					context = context.h();
-					context = context.h();
-					context = context.h();
-					context = context.h();
+					context = context.GetNextSibling();
+					context = context.GetNextSibling();
+					context = context.GetNextSibling();
+					context = context.GetNextSibling();
 				}
 				// Any failure to read the text yields null rather than an exception.
 				try {
-					return new StringBuilder(Tokenizer.a(context, false));
+					return new StringBuilder(Tokenizer.GenerateTextMode(context, false));
 				}
 				catch (Exception) {
 					return null;
@@ -45,15 +45,15 @@ namespace Core.Common {
 
 		internal override void Initialize() {
 			// In ParseState7 the position passed first is kept as the mark that Text reads from.
-			OwnContext = Context.g();
+			OwnContext = Context.GetFirstChild();
 			if (State == ParserBase.ParseState7) {
-				mark = OwnContext = OwnContext.h();
-				OwnContext = OwnContext.h();
+				mark = OwnContext = OwnContext.GetNextSibling();
+				OwnContext = OwnContext.GetNextSibling();
 			}
-			OwnContext = OwnContext.h();
-			OwnContext = OwnContext.h();
-			OwnContext = OwnContext.h();
-			OwnContext = OwnContext.g();
+			OwnContext = OwnContext.GetNextSibling();
+			OwnContext = OwnContext.GetNextSibling();
+			OwnContext = OwnContext.GetNextSibling();
+			OwnContext = OwnContext.GetFirstChild();
 		}
 	}
 }

@@ -5,7 +5,7 @@ namespace Core.Common {
 	internal class RowSetParser : ParserBase {
 		internal const string RevisionTag = "$Revision$";
 
-		internal RowSetParser(MiviTra.Parser.ParseContext ba) : base(ba) {
+		internal RowSetParser(MiviTra.Parser.ParseNode ba) : base(ba) {
 		}
 
 		internal static bool IsRowSetSizeKeyword(string ba) {

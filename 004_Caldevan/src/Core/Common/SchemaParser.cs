@@ -5,7 +5,7 @@ namespace Core.Common {
 	internal class SchemaParser : ParserBase {
 		internal const string RevisionTag = "$Revision$";
 
-		internal SchemaParser(MiviTra.Parser.ParseContext ba) : base(ba) {
+		internal SchemaParser(MiviTra.Parser.ParseNode ba) : base(ba) {
 		}
 
 	}

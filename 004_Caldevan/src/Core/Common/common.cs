@@ -1018,6 +1018,18 @@ namespace Core.Common
 			return entry;
 		}
 
+		/// <summary>
+		/// Entry line of a method called on source: the object is written as the first argument,
+		/// followed by the method's own arguments.
+		/// </summary>
+		internal static int LogEnter(string method, object source, params object[] args)
+		{
+			object[] all = new object[args.Length + 1];
+			all[0] = source;
+			args.CopyTo(all, 1);
+			return LogEnter(method, all);
+		}
+
 		internal static int LogExit(string method, int returnValue, int entry, params object[] outputs)
 		{
 			if (TraceLevel == 0)
@@ -1044,6 +1056,148 @@ namespace Core.Common
 			}
 
 			return 0;
+		}
+
+		/// <summary>
+		/// Exit line of a method traced with LogEnter(method, source, ...): the return value may be
+		/// any object, and the object the method ran on is named beside the method.
+		/// </summary>
+		internal static int LogExit(string method, object source, object returnValue, int entry, params object[] outputs)
+		{
+			if (TraceLevel <= 0)
+			{
+				return 0;
+			}
+
+			lock (SyncRoot)
+			{
+				TraceWriter.Write(entry.ToString("00000000 "));
+				TraceWriter.Write(DateTime.Now.ToString("HH:mm:ss.fff "));
+				TraceWriter.Write(Thread.CurrentThread.Name + " ");
+				TraceWriter.Write(method + " ");
+				TraceWriter.WriteLine("EXIT");
+				TraceWriter.WriteLine("    Object: {0}", FormatValue(source));
+
+				for (int i = 0; i < outputs.Length; i++)
+				{
+					TraceWriter.WriteLine("    Out #{0}: {1}", i + 1, FormatValue(outputs[i]));
+				}
+
+				TraceWriter.WriteLine("    Return: " + FormatValue(returnValue));
+				TraceWriter.WriteLine();
+				TraceWriter.Flush();
+			}
+
+			return 0;
+		}
+
+		/// <summary>
+		/// Writes the text, type, timeout and parameters of a command about to run.
+		/// </summary>
+		internal static void TraceCommand(DbCommand command)
+		{
+			if (TraceLevel <= 0 || command == null)
+			{
+				return;
+			}
+
+			lock (SyncRoot)
+			{
+				TraceWriter.WriteLine("    CommandText: {0}", FormatValue(command.CommandText));
+				TraceWriter.WriteLine("    CommandType: {0}, CommandTimeout: {1}", command.CommandType, command.CommandTimeout);
+				WriteParameters(command.Parameters);
+				TraceWriter.WriteLine();
+				TraceWriter.Flush();
+			}
+		}
+
+		/// <summary>
+		/// The data adapter's name for TraceCommand: the command added to a batch.
+		/// </summary>
+		internal static void LogCommand(DbCommand command)
+		{
+			TraceCommand(command);
+		}
+
+		/// <summary>
+		/// Writes the shape of a reader just returned by a command.
+		/// </summary>
+		internal static void TraceReader(DbDataReader reader)
+		{
+			if (TraceLevel <= 0 || reader == null)
+			{
+				return;
+			}
+
+			lock (SyncRoot)
+			{
+				TraceWriter.WriteLine("    FieldCount: {0}, RecordsAffected: {1}", reader.FieldCount, reader.RecordsAffected);
+				TraceWriter.WriteLine();
+				TraceWriter.Flush();
+			}
+		}
+
+		/// <summary>
+		/// Writes a reader's schema table, one line per column.
+		/// </summary>
+		internal static void LogTable(DataTable table)
+		{
+			WriteTable(table);
+		}
+
+		/// <summary>
+		/// Writes a table returned by GetSchema, one line per row.
+		/// </summary>
+		internal static void LogSchemaTable(DataTable table)
+		{
+			WriteTable(table);
+		}
+
+		private static void WriteTable(DataTable table)
+		{
+			if (TraceLevel <= 0 || table == null)
+			{
+				return;
+			}
+
+			lock (SyncRoot)
+			{
+				TraceWriter.WriteLine("    Table: {0}, Rows: {1}", table.TableName, table.Rows.Count);
+				var builder = new StringBuilder();
+
+				for (int i = 0; i < table.Columns.Count; i++)
+				{
+					if (i > 0)
+					{
+						builder.Append(", ");
+					}
+
+					builder.Append(table.Columns[i].ColumnName);
+				}
+
+				TraceWriter.WriteLine("    Columns: {0}", builder);
+
+				for (int row = 0; row < table.Rows.Count; row++)
+				{
+					builder.Length = 0;
+					object[] values = table.Rows[row].ItemArray;
+
+					for (int i = 0; i < values.Length; i++)
+					{
+						if (i > 0)
+						{
+							builder.Append(", ");
+						}
+
+						builder.Append(FormatValue(values[i]));
+					}
+
+					TraceWriter.WriteLine("    Row #{0}: {1}", row + 1, builder);
+				}
+
+				TraceWriter.WriteLine();
+				TraceWriter.Flush();
+			}
 		}
 
 		internal static void LogError(Exception exception)

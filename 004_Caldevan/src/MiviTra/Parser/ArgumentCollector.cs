@@ -1,6 +1,6 @@
 namespace MiviTra.Parser 
 {
-	internal class ArgumentCollector : v 
+	internal partial class ArgumentCollector : NodeVisitor
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
@@ -17,12 +17,12 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// Resets the index so the same collector can walk another tree.
 		/// </summary>
-		internal void Collect( r tree ) 
+		internal void Collect( ParseNode tree ) 
 		{
-			u walker = new u();
+			TreeVisitor walker = new TreeVisitor();
 			this.index = 0;
-			walker.a( this );
-			walker.a( tree );
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 		}
 
 		/// <summary>

@@ -2,7 +2,7 @@ using System.Collections;
 
 namespace MiviTra.Parser 
 {
-	internal class NodeCollector : v 
+	internal partial class NodeCollector : NodeVisitor
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
@@ -31,7 +31,7 @@ namespace MiviTra.Parser
 
 			result = new System.Collections.ArrayList();
 			{
-				r node;
+				ParseNode node;
 				int position = 0;
 				for( ; position < count; position++ ) 
 				{
@@ -39,7 +39,7 @@ namespace MiviTra.Parser
 					// Steps past the kind to its node; the loop increment then moves to the next
 					// pair.
 					position++;
-					node = (r) pairs[ position ];
+					node = (ParseNode) pairs[ position ];
 					
 					if( kind == wanted ) 
 					{
@@ -55,7 +55,7 @@ namespace MiviTra.Parser
 			
 			return result;
 		}
-		internal override bool Visit( r node, int level ) 
+		internal override bool Visit( ParseNode node, int level ) 
 		{
 			return true;
 		}

@@ -1,6 +1,6 @@
 namespace MiviTra.Parser 
 {
-	internal class NodeCounter : NodeCollector 
+	internal partial class NodeCounter : NodeCollector 
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
@@ -16,14 +16,14 @@ namespace MiviTra.Parser
 			
 		}
 
-		internal int Count( r tree ) 
+		internal int Count( ParseNode tree ) 
 		{
-			u walker = new u();
+			TreeVisitor walker = new TreeVisitor();
 			this.lastKind = -1;
 			this.count = 0;
 			
-			walker.a( this );
-			walker.a( tree );
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 			
 			// A count of 1 with no recorded pairs is treated as nothing found.
 			if( this.count == 1 && pairs.Count == 0 ) 

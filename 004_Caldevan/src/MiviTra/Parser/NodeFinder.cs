@@ -1,6 +1,6 @@
 namespace MiviTra.Parser 
 {
-	internal class NodeFinder : NodeCollector 
+	internal partial class NodeFinder : NodeCollector 
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
@@ -22,28 +22,28 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// Resets the walk state so one finder can walk several trees.
 		/// </summary>
-		internal void FindText( r tree, string value ) 
+		internal void FindText( ParseNode tree, string value ) 
 		{
 			this.text = value;
-			u walker = new u();
+			TreeVisitor walker = new TreeVisitor();
 			this.current = -1;
 			this.count = 0;
 			this.last = -1;
-			walker.a( this );
-			walker.a( tree );
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 		}
 
 		/// <summary>
 		/// Resets count before walking, so reusing a finder gives a fresh total.
 		/// </summary>
-		internal int CountNodes( r tree ) 
+		internal int CountNodes( ParseNode tree ) 
 		{
-			u walker = new u();
+			TreeVisitor walker = new TreeVisitor();
 			this.current = -1;
 			this.count = 0;
 			this.last = -1;
-			walker.a( this );
-			walker.a( tree );
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 			return this.count;
 		}
 	}

@@ -3,24 +3,24 @@ namespace MiviTra.Parser
 	/// <summary>
 	/// Search class
 	/// </summary>
-	internal class NodeLocator : v 
+	internal class NodeLocator : NodeVisitor
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
 		/// </summary>
 		internal const string NodeLocatorRevision = "$Revision$";
 		
-		private r target;
+		private ParseNode target;
 
 		private bool found;
 
-		internal bool ContainsNode( r tree, r node ) 
+		internal bool ContainsNode( ParseNode tree, ParseNode node ) 
 		{
-			u walker = new u();
+			TreeVisitor walker = new TreeVisitor();
 			this.target = node;
 			this.found = false;
-			walker.a( this );
-			walker.a( tree );
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 			
 			return this.found;
 		}
@@ -28,7 +28,7 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// The match is by reference, and the walk stops at the first hit.
 		/// </summary>
-		internal override bool Visit( r node, int level ) 
+		internal override bool Visit( ParseNode node, int level ) 
 		{
 			bool goOn = true;
 			if( (object) node == (object) this.target ) 

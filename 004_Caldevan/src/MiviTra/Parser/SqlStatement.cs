@@ -75,7 +75,7 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// Final destination for the stream of lexeme.
 		/// </summary>
-		private r parseTree;
+		private ParseNode parseTree;
 
 		private System.Collections.ArrayList tableColumns;
 
@@ -106,13 +106,13 @@ namespace MiviTra.Parser
 
 		#region SELECT
 
-		private r headerTree;
+		private ParseNode headerTree;
 
-		private r valuesTree;
+		private ParseNode valuesTree;
 
-		private r columnsTree;
+		private ParseNode columnsTree;
 
-		private r updateTree;
+		private ParseNode updateTree;
 
 		private System.Collections.ArrayList valueNodes;
 
@@ -210,8 +210,8 @@ namespace MiviTra.Parser
 
 		internal void Traverse()
 		{
-			u walker = new u();
-			walker.a(parseTree);
+			TreeVisitor walker = new TreeVisitor();
+			walker.WalkSubtree(parseTree);
 		}
 		
 		/// <summary>
@@ -307,8 +307,8 @@ namespace MiviTra.Parser
 		internal string GetRawText()	
 		{
 			try {
-				SqlTokenizer tokenizer = new SqlTokenizer();
-				return tokenizer.a( parseTree, true );
+				SqlTextGenerator tokenizer = new SqlTextGenerator();
+				return tokenizer.GenerateTextMode( parseTree, true );
 			} catch( System.Exception ) {}
 			
 			return "";
@@ -327,18 +327,18 @@ namespace MiviTra.Parser
 		{
 			try 
 			{
-				SqlTokenizer tokenizer = new SqlTokenizer();
-				return tokenizer.a( parseTree, false );
+				SqlTextGenerator tokenizer = new SqlTextGenerator();
+				return tokenizer.GenerateTextMode( parseTree, false );
 			} 
 			catch( System.Exception ) {}
 			
 			return "";
 		}
 
-		internal void WriteTo( o output, System.Text.Encoding encoding )
+		internal void WriteTo( ResultWriter output, System.Text.Encoding encoding )
 		{
-			SqlTokenizer tokenizer = new SqlTokenizer();
-			tokenizer.a( parseTree, output, encoding );
+			SqlTextGenerator tokenizer = new SqlTextGenerator();
+			tokenizer.WriteTo( parseTree, output, encoding );
 		}
 		
 		internal string GetSelectText()
@@ -346,8 +346,8 @@ namespace MiviTra.Parser
 			// 1 is KindSelect.
 			if( this.CharClassifier() == 1 )//being select
 			{
-				SqlTokenizer tokenizer = new SqlTokenizer();
-		 		return tokenizer.a( parseTree );
+				SqlTextGenerator tokenizer = new SqlTextGenerator();
+		 		return tokenizer.GenerateText( parseTree );
 			}
 			
 			return null;
@@ -369,22 +369,22 @@ namespace MiviTra.Parser
 			selectFinder = null;
 		}
 
-		internal void SetHeaderTree( r tree )
+		internal void SetHeaderTree( ParseNode tree )
 		{
 			headerTree  = tree;
 		}
 		
-		internal void SetColumnsTree( r tree )
+		internal void SetColumnsTree( ParseNode tree )
 		{
 			columnsTree = tree;
 		}
 
-		internal void SetValuesTree( r tree )
+		internal void SetValuesTree( ParseNode tree )
 		{
 			valuesTree   = tree;
 		}
 
-		internal void SetUpdateTree( r tree )
+		internal void SetUpdateTree( ParseNode tree )
 		{
 			updateTree  = tree;
 		}
@@ -397,8 +397,8 @@ namespace MiviTra.Parser
 			{
 				if( headerTree != null ) 
 				{
-					SqlTokenizer tokenizer = new SqlTokenizer();
-					text = tokenizer.a( headerTree, false );
+					SqlTextGenerator tokenizer = new SqlTextGenerator();
+					text = tokenizer.GenerateTextMode( headerTree, false );
 				}
 			} 
 			catch( System.Exception ) {}
@@ -436,7 +436,7 @@ namespace MiviTra.Parser
 							nodes = updateFinder.GetNodesByKind( position );
 							
 							// 1018 is the node kind that is counted as a parameter marker.
-							if( this.c( nodes, 1018 ) )
+							if( this.HasTokenOfKind( nodes, 1018 ) )
 							{
 								found++;
 							}
@@ -450,7 +450,7 @@ namespace MiviTra.Parser
 						
 						if( nodes != null ) 
 						{
-							return this.apx( nodes, "=" );
+							return this.JoinGroup( nodes, "=" );
 						}
 					}
 				}
@@ -482,7 +482,7 @@ namespace MiviTra.Parser
 							{
 								return null;
 							}
-							if( this.c( items, 1018 ) )
+							if( this.HasTokenOfKind( items, 1018 ) )
 							{
 								found++;
 							}
@@ -498,7 +498,7 @@ namespace MiviTra.Parser
 							return position.ToString();
 						}
 						items = this.GetNodesOfKind( valueNodes, position-1 );
-						return this.apx( items, (string) null );
+						return this.JoinGroup( items, (string) null );
 					}
 				}
 			} 
@@ -519,7 +519,7 @@ namespace MiviTra.Parser
 		/// </summary>
 		private void Scan()
 		{
-			k scanner = null;
+			QueryParser scanner = null;
 			int flags = 0;
 			hasParameters = ContainsParameterMarker( sqlText, dialect );
 			hasBraces = this.HasBraces();
@@ -552,13 +552,13 @@ namespace MiviTra.Parser
 				}
 			}
 			
-			scanner = new k( context, flags, expandWildcards, dialect );
-			scanner.a( this );
+			scanner = new QueryParser( context, flags, expandWildcards, dialect );
+			scanner.SetBuilder( this );
 			
 			// The double quote is passed as the quoting character to the scanner.
-			parseTree = scanner.a( sqlText, '"' );
+			parseTree = scanner.Parse( sqlText, '"' );
 			
-			scanResults = scanner.aqp;
+			scanResults = scanner.ScratchList;
 		}
 
 		internal int CountPlaceholders()
@@ -592,7 +592,7 @@ namespace MiviTra.Parser
 			string text = this.GetRawText();
 			keyword = text.ToLower();
 			
-			if (this.c()) 
+			if (this.IsProcedureCall()) 
 			{
 				isQuery = true;
 				statementKind = 3;
@@ -690,7 +690,7 @@ namespace MiviTra.Parser
 		/// Adds the counter to target as its first element. Later GetNodesAt, GetNodesOfKind and
 		/// SetNodeText calls read element 0.
 		/// </summary>
-		internal int CollectNodes( r tree, System.Collections.ArrayList target )
+		internal int CollectNodes( ParseNode tree, System.Collections.ArrayList target )
 		{
 			NodeCounter counter = new NodeCounter( dialect );
 			target.Add( counter );
@@ -705,7 +705,7 @@ namespace MiviTra.Parser
 
 		internal System.Collections.ArrayList GetNodesAt( System.Collections.ArrayList collectors, int index )
 		{
-			return ((NodeCollector) collectors[0]).a( index );
+			return ((NodeCollector) collectors[0]).GetGroup( index );
 		}
 
 		internal System.Collections.ArrayList GetNodesOfKind( System.Collections.ArrayList collectors, int index )
@@ -718,7 +718,7 @@ namespace MiviTra.Parser
 		/// </summary>
 		internal void SetNodeText( System.Collections.ArrayList collectors, int index, string text ) 
 		{
-			((NodeCollector) collectors[0]).a( index, text + " " );
+			((NodeCollector) collectors[0]).SetGroup( index, text + " " );
 		}
 
 		/// <summary>
@@ -785,7 +785,7 @@ namespace MiviTra.Parser
 				return null;
 			}
 			
-			return selectFinder.a( index );
+			return selectFinder.GetGroup( index );
 		}
 
 		internal void SetSelectColumn( int index, string text ) 
@@ -795,7 +795,7 @@ namespace MiviTra.Parser
 				return;
 			}
 			
-			selectFinder.a( index, text + " " );
+			selectFinder.SetGroup( index, text + " " );
 		}
 
 		internal bool ContainsKeyword( System.Collections.ArrayList tokens, string word ) 
@@ -868,11 +868,11 @@ namespace MiviTra.Parser
 			
 			if( this.CharClassifier() == 1 ) 
 			{
-				s finder = new s();
+				NodeFinder2 finder = new NodeFinder2();
 				
 				try 
 				{
-					if( finder.a( parseTree, code ) != null ) 
+					if( finder.FindNode( parseTree, code ) != null ) 
 					{
 						found = true;
 					}
@@ -1041,7 +1041,7 @@ namespace MiviTra.Parser
 
 		internal System.Collections.ArrayList ExtractNames() 
 		{
-			return new l( dialect ).b( parseTree );
+			return new TokenClassifier( dialect ).CollectNames( parseTree );
 		}
 
 		internal TokenGroup[] GetSelectColumnsInfo() 

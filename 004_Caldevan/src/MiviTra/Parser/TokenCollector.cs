@@ -2,7 +2,7 @@ using System.Collections;
 
 namespace MiviTra.Parser 
 {
-	internal sealed class TokenCollector : v 
+	internal sealed partial class TokenCollector : NodeVisitor
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
@@ -33,11 +33,11 @@ namespace MiviTra.Parser
 			}
 		}
 
-		internal System.Collections.ArrayList Collect( r tree ) 
+		internal System.Collections.ArrayList Collect( ParseNode tree ) 
 		{
-			u walker = new u();
-			walker.a( this );
-			walker.a( tree );
+			TreeVisitor walker = new TreeVisitor();
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 			return this.tokens;
 		}
 	}

@@ -39,17 +39,17 @@ namespace MiviTra.Parser
 		}
 
 		/// <summary>
-		/// Every token must start with a non-empty character. The first token must pass m.a, and
-		/// any '(' or '*' token makes the result false. Tokens for which m.c holds are skipped.
+		/// Every token must start with a non-empty character. The first token must pass CharClassifier.a, and
+		/// any '(' or '*' token makes the result false. Tokens for which CharClassifier.c holds are skipped.
 		/// </summary>
 		internal bool IsIdentifier() 
 		{
 			for( int index = 0; index < tokens.Count; index++ ) 
 			{
 				string token = (string) tokens[ index ];
- 				if( !m.c( token[ 0 ] ) ) 
+ 				if( !CharClassifier.c( token[ 0 ] ) ) 
 				{
-					if( (index == 0) && !m.a( dialect, token[ 0 ] ) ) 
+					if( (index == 0) && !CharClassifier.a( dialect, token[ 0 ] ) ) 
 					{
 						return false;
 					}
@@ -70,7 +70,7 @@ namespace MiviTra.Parser
 		}
 
 		/// <summary>
-		/// True only when there is a '*' and every other token passes m.c, with no parentheses.
+		/// True only when there is a '*' and every other token passes CharClassifier.c, with no parentheses.
 		/// </summary>
 		internal bool IsWildcardOnly() 
 		{
@@ -89,7 +89,7 @@ namespace MiviTra.Parser
 					{
 						return false;
 					}
-					else if ( !( m.c( token[ 0 ] ) ) ) 
+					else if ( !( CharClassifier.c( token[ 0 ] ) ) ) 
 					{
 						return false;
 					}
@@ -100,7 +100,7 @@ namespace MiviTra.Parser
 		}
 		
 		/// <summary>
-		/// True when a '*' and at least one other token failing m.c are both present, as in t.*.
+		/// True when a '*' and at least one other token failing CharClassifier.c are both present, as in t.*.
 		/// Any '(' gives false.
 		/// </summary>
 		internal bool HasWildcardAndName() 
@@ -119,7 +119,7 @@ namespace MiviTra.Parser
 				{
 					return false;
 				}
-				else if( !(m.c( token[ 0 ] ) ) ) 
+				else if( !(CharClassifier.c( token[ 0 ] ) ) ) 
 				{
 					name = true;
 				}

@@ -3,7 +3,7 @@ using Core.Common;
 
 namespace MiviTra.Parser 
 {
-	internal class ValueReplacer : v 
+	internal partial class ValueReplacer : NodeVisitor
 	{
 		/// <summary>
 		/// Versioning revision control for the local repository. 
@@ -12,9 +12,9 @@ namespace MiviTra.Parser
 		#region member_Variables
 
 		private QueryBuilder builder;
-		private r targetNode;
+		private ParseNode targetNode;
 		private TokenKind dialect;
-		private r pairedNode;
+		private ParseNode pairedNode;
 		#endregion member_Variables
 
 		internal ValueReplacer( TokenKind kind ) 
@@ -22,12 +22,12 @@ namespace MiviTra.Parser
 			dialect = kind;
 		}
 
-		internal void Replace( r tree, QueryBuilder queryBuilder ) 
+		internal void Replace( ParseNode tree, QueryBuilder queryBuilder ) 
 		{
-			t walker = new MiviTra.Parser.t();
+			SubtreeWalker walker = new MiviTra.Parser.SubtreeWalker();
 			builder = queryBuilder;
-			walker.a( this );
-			walker.a( tree );
+			walker.SetVisitor( this );
+			walker.WalkSubtree( tree );
 		}
 		 
 		/// <summary>
@@ -39,8 +39,8 @@ namespace MiviTra.Parser
 		{ 
 			if( text != null )
 			{
-				r node = null;
-				k scanner = null;
+				ParseNode node = null;
+				QueryParser scanner = null;
 				bool textHasMarker = true;
 				bool pairedHasMarker = true;
 				bool textHasParenthesis = true;
@@ -64,8 +64,8 @@ namespace MiviTra.Parser
 				// scanner calls are reached only under the same conditions.
 				if( textHasMarker | textHasParenthesis | pairedHasMarker ) 
 				{
-					scanner = new k( builder, 1, false, dialect );
-					scanner.a( null );
+					scanner = new QueryParser( builder, 1, false, dialect );
+					scanner.SetBuilder( null );
 				}
 
 				bool isEmpty;
@@ -83,34 +83,34 @@ namespace MiviTra.Parser
 
 				if( textHasMarker | textHasParenthesis ) 
 				{
-					node = scanner.a( text, '"' );
+					node = scanner.Parse( text, '"' );
 				}
 				else if( isEmpty ) 
 				{
-					node = new r( 1020, text );
+					node = new ParseNode( 1020, text );
 				}
 				else 
 				{
-					node = new r( 1016, text );
+					node = new ParseNode( 1016, text );
 				}
 				
 				// The target's old children are replaced by the new node.
-				this.targetNode.j();
-				this.targetNode.e( node );
+				this.targetNode.ClearChildren();
+				this.targetNode.AddChild( node );
 				
 				if( (this.pairedNode != null) && (pairedText != null) ) 
 				{
 					pairedText = " " + pairedText + " ";
 					if( pairedHasMarker ) 
 					{
-						node = scanner.a( pairedText, '"' );
+						node = scanner.Parse( pairedText, '"' );
 					} 
 					else 
 					{
-						node = new r( 1016, pairedText );
+						node = new ParseNode( 1016, pairedText );
 					}
-					this.pairedNode.j();
-					this.pairedNode.e( node );
+					this.pairedNode.ClearChildren();
+					this.pairedNode.AddChild( node );
 				}
 			}
 		}

@@ -12,10 +12,10 @@ namespace Caldevan.Data.SqlClient
 
         private List<PsqlParameter> items;
         private ArrayList auxiliaryList = new ArrayList();
-        internal Caldevan.Data.SqlClient.Protocol.BoundParameterList lnaState
-			= new Caldevan.Data.SqlClient.Protocol.BoundParameterList();
-        internal Caldevan.Data.SqlClient.Protocol.ColumnDescriptorList lnaContext
-			= new Caldevan.Data.SqlClient.Protocol.ColumnDescriptorList();
+        internal Caldevan.Data.SqlClient.Connector.ParameterValueList ParameterValues
+			= new Caldevan.Data.SqlClient.Connector.ParameterValueList();
+        internal Caldevan.Data.SqlClient.Connector.ParameterInfoList ParameterInfos
+			= new Caldevan.Data.SqlClient.Connector.ParameterInfoList();
 
         private bool changed;
         private int arrayBindCount;
@@ -100,7 +100,7 @@ namespace Caldevan.Data.SqlClient
             this.MarkChanged();
             if (values == null)
             {
-                throw DataAccess.Common.ErrorFactory.s("values");
+                throw Core.Common.CommonHelper.NewArgumentNullException("values");
             }
 
             // Every element is type-checked before any is added, so a bad element leaves the
@@ -290,7 +290,7 @@ namespace Caldevan.Data.SqlClient
             }
             else if ((object)this != ((PsqlParameter)value).CompareExchangeValue(null, this))
             {
-                throw DataAccess.Common.ErrorFactory.a(this.ItemType, (ICollection)this);
+                throw Core.Common.CommonHelper.CollectionRemoveInvalidObject(this.ItemType, (ICollection)this);
             }
         }
 
@@ -312,7 +312,7 @@ namespace Caldevan.Data.SqlClient
             int index = this.IndexOf(parameterName);
             if (index < 0)
             {
-                throw DataAccess.Common.ErrorFactory.a(parameterName, this, this.ItemType);
+                throw Core.Common.CommonHelper.CollectionIndexString(parameterName, this, this.ItemType);
             }
             this.RemoveIndexInternal(index);
         }
@@ -348,8 +348,8 @@ namespace Caldevan.Data.SqlClient
         }
 
         /// <summary>
-        /// Two passes: a match by ErrorFactory.g is taken first, and ErrorFactory.f is tried over
-        /// the whole list only if g matched nothing.
+        /// Two passes: a match by CompareReferences is taken first, and CompareStringsInvariant is tried over
+        /// the whole list only if CompareReferences matched nothing.
         /// </summary>
         internal static int FindParameterIndex(IEnumerable value, string parameterName)
         {
@@ -358,7 +358,7 @@ namespace Caldevan.Data.SqlClient
 				int index = 0;
                 foreach (DbParameter parameter in value)
                 {
-                    if (0 == DataAccess.Common.ErrorFactory.g(parameterName, parameter.ParameterName))
+                    if (0 == Core.Common.CommonHelper.CompareReferences(parameterName, parameter.ParameterName))
                     {
                         return index;
                     }
@@ -368,7 +368,7 @@ namespace Caldevan.Data.SqlClient
 				index = 0;
                 foreach (DbParameter parameter in value)
                 {
-                    if (0 == DataAccess.Common.ErrorFactory.f(parameterName, parameter.ParameterName))
+                    if (0 == Core.Common.CommonHelper.CompareStringsInvariant(parameterName, parameter.ParameterName))
                     {
 						return index;
                     }
@@ -436,9 +436,9 @@ namespace Caldevan.Data.SqlClient
             int iDelOffset = 0;
             // A delete offset of 1 is used only when the state list still held entries before it
             // is reset.
-            if (this.lnaState.Count > 0)
+            if (this.ParameterValues.Count > 0)
                 iDelOffset = 1;
-            this.lnaState.c();
+            this.ParameterValues.Clear();
 
             if (executeType == 0 && !bIsInitialSet)
             {
@@ -643,7 +643,7 @@ namespace Caldevan.Data.SqlClient
             int index = this.IndexOf(parameterName);
             if (index < 0)
             {
-                throw DataAccess.Common.ErrorFactory.a(parameterName, this, this.ItemType);
+                throw Core.Common.CommonHelper.CollectionIndexString(parameterName, this, this.ItemType);
             }
             this.ReplaceInternal(index, value);
         }
@@ -674,7 +674,7 @@ namespace Caldevan.Data.SqlClient
         {
             if (null == value)
             {
-                throw DataAccess.Common.ErrorFactory.b("value", this, this.ItemType);
+                throw Core.Common.CommonHelper.CollectionNullValue("value", this, this.ItemType);
             }
 
             // Records this collection as the owner only if the parameter has none; the previous
@@ -684,11 +684,11 @@ namespace Caldevan.Data.SqlClient
             {
                 if (this != collection)
                 {
-                    throw DataAccess.Common.ErrorFactory.a(this.ItemType, (IDataParameterCollection)this);
+                    throw Core.Common.CommonHelper.CollectionIsParent(this.ItemType, (IDataParameterCollection)this);
                 }
                 if (index != this.IndexOf(value))
                 {
-                    throw DataAccess.Common.ErrorFactory.b(this.ItemType, this);
+                    throw Core.Common.CommonHelper.CollectionIsNotParent(this.ItemType, this);
                 }
             }
 
@@ -713,11 +713,11 @@ namespace Caldevan.Data.SqlClient
         {
             if (null == value)
             {
-                throw DataAccess.Common.ErrorFactory.b("value", this, this.ItemType);
+                throw Core.Common.CommonHelper.CollectionNullValue("value", this, this.ItemType);
             }
             if (!this.ItemType.IsInstanceOfType(value))
             {
-                throw DataAccess.Common.ErrorFactory.a(this, this.ItemType, value);
+                throw Core.Common.CommonHelper.CollectionInvalidType(this, this.ItemType, value);
             }
         }
 
@@ -735,7 +735,7 @@ namespace Caldevan.Data.SqlClient
         {
             if (index < 0 || this.Count <= index)
             {
-                throw DataAccess.Common.ErrorFactory.a(index, this);
+                throw Core.Common.CommonHelper.CollectionIndexInt32(index, this);
             }
         }
 

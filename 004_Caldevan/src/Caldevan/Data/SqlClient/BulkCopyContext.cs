@@ -11,7 +11,7 @@ namespace Caldevan.Data.SqlClient
     /// Holds per-copy state taken from a command: its timeout and connection, plus fresh parameter,
     /// snapshot and cache containers.
     /// </summary>
-    sealed class BulkCopyContext : IDisposable
+    sealed partial class BulkCopyContext : IDisposable
     {
         PsqlParameterCollection parameters;
         System.Int32 commandTimeout;

@@ -409,14 +409,14 @@ namespace Caldevan.Data.SqlClient
         }
 
         /// <summary>
-        /// Keys here mix upper and mixed case prefixes; each string must stay identical to its
-        /// resource entry, so they cannot be normalised on their own.
+        /// The property names mix upper and mixed case prefixes; the resource keys are the
+        /// upper-case PsqlExceptionReason names, which PsqlException looks up too.
         /// </summary>
         internal static string Caldevan_BAD_DATA_TYPE
         {
             get
             {
-                return ResourceManager.GetString("Caldevan_BAD_DATA_TYPE", resourceCulture);
+                return ResourceManager.GetString("CALDEVAN_BAD_DATA_TYPE", resourceCulture);
             }
         }
 
@@ -432,7 +432,7 @@ namespace Caldevan.Data.SqlClient
         {
             get
             {
-                return ResourceManager.GetString("Caldevan_BAD_ISOLATION_LEVEL", resourceCulture);
+                return ResourceManager.GetString("CALDEVAN_BAD_ISOLATION_LEVEL", resourceCulture);
             }
         }
 
@@ -448,7 +448,7 @@ namespace Caldevan.Data.SqlClient
         {
             get
             {
-                return ResourceManager.GetString("Caldevan_LITERAL_FOR_INPUT_ONLY", resourceCulture);
+                return ResourceManager.GetString("CALDEVAN_LITERAL_FOR_INPUT_ONLY", resourceCulture);
             }
         }
 
@@ -456,7 +456,7 @@ namespace Caldevan.Data.SqlClient
         {
             get
             {
-                return ResourceManager.GetString("Caldevan_NOT_CONNECTED", resourceCulture);
+                return ResourceManager.GetString("CALDEVAN_NOT_CONNECTED", resourceCulture);
             }
         }
 
@@ -472,7 +472,7 @@ namespace Caldevan.Data.SqlClient
         {
             get
             {
-                return ResourceManager.GetString("Caldevan_SP_PARAMETER_COUNT_MISMATCH", resourceCulture);
+                return ResourceManager.GetString("CALDEVAN_SP_PARAMETER_COUNT_MISMATCH", resourceCulture);
             }
         }
 

@@ -17,7 +17,7 @@ namespace Caldevan.Data.SqlClient
             Instance = new ConnectionFactory();
         }
 
-        internal ConnectionFactory() : base( q.a ) {
+        internal ConnectionFactory() : base( PsqlPerformanceCounters.Instance ) {
 
         }
 

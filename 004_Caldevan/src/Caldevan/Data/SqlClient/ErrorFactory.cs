@@ -126,7 +126,7 @@ namespace Caldevan.Data.SqlClient
 		{
 			string msg = CaldevanStrings.COMMUNICATION_LINK_FAILURE;
 			int errcode = GenericErrorCode;
-			SocketException se = e.InnerException as SocketException;
+			SocketException se = (e == null) ? null : e.InnerException as SocketException;
 
 			if (se != null &&
 				se.NativeErrorCode == SocketTimeoutErrorCode)

@@ -4,7 +4,7 @@ using System.Data.Common;
 using Core.Common;
 
 namespace Caldevan.Data.SqlClient {
-    sealed class FieldValueReader {
+    sealed partial class FieldValueReader {
         internal const System.String RevisionTag = "$Revision$";
         private ServerConnection session;
         private PsqlCommand command;

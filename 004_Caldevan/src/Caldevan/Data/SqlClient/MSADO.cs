@@ -368,7 +368,7 @@ namespace Caldevan.Data.SqlClient
     //----------------------------------------------------------------------
     // PsqlDataAdapter
     //
-    public sealed class PsqlDataAdapter : 
+    public sealed partial class PsqlDataAdapter : 
         System.Data.Common.DbDataAdapter,
         System.Data.IDbDataAdapter, 
         System.Data.IDataAdapter

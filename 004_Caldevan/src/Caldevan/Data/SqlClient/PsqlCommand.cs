@@ -957,7 +957,7 @@ namespace Caldevan.Data.SqlClient
 				case(PsqlDbType.LongVarBinary):
 					// Quotes are removed and "0x" is added before the parse, while the length
 					// passed is that of the original text.
-					newParameter.Value = HexConverter.Parse(sParm[3].Replace("'", "").Insert(0, "0x").ToCharArray(), 0, sParm[3].Length);
+					newParameter.Value = DataAccess.Common.PrimitiveParser.ParseHexBytes(sParm[3].Replace("'", "").Insert(0, "0x").ToCharArray(), 0, sParm[3].Length);
 					break;
 			}
 			Parameters.Add(newParameter);

@@ -97,7 +97,10 @@ namespace Caldevan.Data.SqlClient
                 handler(this, obj);
         }
 
-        internal PsqlTransaction Transaction { get; }
+        internal PsqlTransaction Transaction
+        {
+            get { return (serverConnection == null) ? null : serverConnection.CurrentTransaction; }
+        }
 
         /// <summary>
         /// With no session this returns 0 instead of throwing, so it can be read on a closed
@@ -208,6 +211,19 @@ namespace Caldevan.Data.SqlClient
         public PsqlCredential Credential
         {
             get { return credential; }
+            set
+            {
+                // Like the connection string, the credential changes only while closed; options
+                // already parsed are parsed again with the new credential.
+                if (this.State != ConnectionState.Closed)
+                    throw CommonHelper.OpenConnectionPropertySet("Credential", ConnectionState.Open);
+                credential = value;
+                if (this.connectionOptions != null)
+                {
+                    this.connectionOptions = (PsqlConnectionOptions)this.connectionFactory.CreateConnectionOptions(this.ConnectionString, value);
+                    this.optionsVerified = false;
+                }
+            }
         }
 
         private PsqlCredential credential;
@@ -215,6 +231,7 @@ namespace Caldevan.Data.SqlClient
 
         public override string ConnectionString
         {
+            get { return (this.connectionOptions == null) ? string.Empty : this.connectionOptions.GetConnectionString(false); }
             set
             {
                 // Changing the connection string is refused unless State is Closed, and State
@@ -507,7 +524,7 @@ namespace Caldevan.Data.SqlClient
         }
     }
 
-    internal sealed class PsqlConnectionOptions : ConnectionOptionsBase
+    internal sealed partial class PsqlConnectionOptions : ConnectionOptionsBase
     {
         internal const string RevisionTag = "$Revision$";
 

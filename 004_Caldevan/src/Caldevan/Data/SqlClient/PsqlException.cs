@@ -34,7 +34,7 @@ namespace Caldevan.Data.SqlClient
 			PsqlError error = new PsqlError();
 			error.SetMessage(message);
 			error.SetNumber(code);
-			error.SetSQLState(state);
+			error.SetSqlState(state);
 			error.SetRow(row);
 			m_errors.Add(error);
 
@@ -267,7 +267,7 @@ namespace Caldevan.Data.SqlClient
 		internal void ApplyRowStatuses(PsqlRowStatus[] rowStatus)
 		{
 			// Row statuses are attached to the first error only.
-			m_errors[0].SetRowStatus(rowStatus);
+			m_errors[0].MarkFailedRow(rowStatus);
 		}
 
 		private static Exception BuildException(PsqlExceptionReason r, string msg)

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
-using PscCEM = MiviTra.Common.CEM;
+using PscCEM = Core.Common.CommonHelper;
 
 namespace Caldevan.Data.SqlClient
 {
@@ -79,7 +79,7 @@ namespace Caldevan.Data.SqlClient
             if ((PsqlDbTypeIndex < 1) ||
                 (PsqlDbTypeIndex >= m_PsqlDbTypeMetaType.Length))
             {
-                throw PEM.ERR_LNA_INVALID_DATA_TYPE();
+                throw PsqlException.CreateReasonException(PsqlExceptionReason.ERR_LNA_INVALID_DATA_TYPE);
             }
 
             return m_PsqlDbTypeMetaType[PsqlDbTypeIndex];
@@ -273,7 +273,7 @@ namespace Caldevan.Data.SqlClient
 
             }
 
-            throw PscCEM.Argument();
+            throw PscCEM.NewArgumentException();
         }
 
         #endregion

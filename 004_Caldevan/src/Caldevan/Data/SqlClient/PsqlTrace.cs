@@ -69,6 +69,18 @@ namespace Caldevan.Data.SqlClient
             }
         }
 
+        /// <summary>Writes an exception the provider is about to throw to the trace log.</summary>
+        internal static void Exception(System.Exception exception)
+        {
+            TraceLog.LogError(exception);
+        }
+
+        /// <summary>Writes the message of an exception the provider is about to throw.</summary>
+        internal static void Exception(string message)
+        {
+            TraceLog.WriteMessage("Exception: {0}", message);
+        }
+
         /// <summary> Dumps the footprints for the trace file.</summary>
         /// <remarks>
         /// <para>Each source file in the product has a footprint that will be written

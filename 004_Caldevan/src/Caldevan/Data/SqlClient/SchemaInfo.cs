@@ -375,7 +375,7 @@ namespace Caldevan.Data.SqlClient
 	/// <summary>
 	/// This class provides RPC_TablesSP1 calls to the server to retrieve tables.
 	/// </summary>
-	sealed class TablesMetaDataCommand : MetaDataCommandBase
+	sealed partial class TablesMetaDataCommand : MetaDataCommandBase
 	{
 		private const string procName = "internalLNAsp#RPC_TablesSP1#{0}#{1}#{2}#{3}";
 
@@ -385,7 +385,7 @@ namespace Caldevan.Data.SqlClient
 	/// This class provides the RPC_ColumnsSP1 call to the server to retrieve
 	/// column information
 	/// </summary>
-	sealed class ColumnsMetaDataCommand : MetaDataCommandBase
+	sealed partial class ColumnsMetaDataCommand : MetaDataCommandBase
 	{
 		private const string procName = "RPC_ColumnsSP1";
 	}
@@ -394,7 +394,7 @@ namespace Caldevan.Data.SqlClient
 	/// This class provides the RPC_ForeignKeysSP1 call to the server to retrieve
 	/// foreign key information
 	/// </summary>
-	sealed class ForeignKeysMetaDataCommand : MetaDataCommandBase
+	sealed partial class ForeignKeysMetaDataCommand : MetaDataCommandBase
 	{
 		private const string procName = "RPC_ForeignKeysSP1";
         
@@ -456,7 +456,7 @@ namespace Caldevan.Data.SqlClient
 	/// This class provides the RPC_StatisticsSP1 call to the server to retrieve
 	/// information on indexes and bitmaps.
 	/// </summary>
-	sealed class StatisticsMetaDataCommand : MetaDataCommandBase
+	sealed partial class StatisticsMetaDataCommand : MetaDataCommandBase
 	{
 		private const string procName = "RPC_StatisticsSP1";
 
@@ -570,7 +570,7 @@ namespace Caldevan.Data.SqlClient
     /// This class provides the RPC_PrimaryKeysSP1 call to the server to retrieve
     /// information on primary keys.
     /// </summary>
-    sealed class PrimaryKeysMetaDataCommand : MetaDataCommandBase
+    sealed partial class PrimaryKeysMetaDataCommand : MetaDataCommandBase
     {
         private const string procName = "RPC_PrimaryKeysSP1";
 
@@ -604,7 +604,7 @@ namespace Caldevan.Data.SqlClient
     /// This class provides the RPC_ProcedureColumnsSP1 call to the server to retrieve
     /// information on procedure columns.
     /// </summary>
-    sealed class ProcedureColumnsMetaDataCommand : MetaDataCommandBase
+    sealed partial class ProcedureColumnsMetaDataCommand : MetaDataCommandBase
     {
         private const string procName = "RPC_ProcedureColumnsSP1";
     }
@@ -614,7 +614,7 @@ namespace Caldevan.Data.SqlClient
     /// server to retrieve a list of the stored procedure or user defined functions in
     /// a particular database.
     /// </summary>
-    sealed class ProcedureNames : MetaDataCommandBase
+    sealed partial class ProcedureNames : MetaDataCommandBase
     {
         private const string procName = "psp_stored_procedures";
         private const string udfProcName = "psp_udfs";

@@ -136,6 +136,8 @@ namespace Caldevan.Data.SqlClient
             IntPtr lpBuffer2 = IntPtr.Zero;
             UInt32 bytes;
             bool bCitrix = false;
+            // Terminal services exist only on Windows; elsewhere there is no session id to send.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) { terminalSessionId = 0; return; }
             // Version 5.1 skips detection entirely; 6 and later take the non-Citrix path, and
             // older versions are treated as possibly Citrix.
             if(Environment.OSVersion.Version.Major >= 6 ){
@@ -389,14 +391,14 @@ namespace Caldevan.Data.SqlClient
         }
 
         /// <summary>
-        /// A single wrapper is reused per connection; later calls reset it through a() instead of
+        /// A single wrapper is reused per connection; later calls reset it through Reset() instead of
         /// allocating a new one.
         /// </summary>
         internal ProviderWrapper GetOrCreateReader() {
             if( wrapper == null ) {
                 wrapper = new ProviderWrapper( this );
             }else {
-                wrapper.a();
+                wrapper.Reset();
             }
             return wrapper;
         }

@@ -6,7 +6,7 @@ using Core.Common;
 
 namespace Caldevan.Data.SqlClient
 {
-	internal sealed class TablePrivilegesMetaData : MetaDataCommandBase
+	internal sealed partial class TablePrivilegesMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "psp_table_rights";
 
@@ -31,7 +31,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class TablesMetaData : MetaDataCommandBase
+	internal sealed partial class TablesMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "RPC_TablesSP1";
 
@@ -60,12 +60,12 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class ViewsMetaData : MetaDataCommandBase
+	internal sealed partial class ViewsMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "RPC_TablesSP1";
 	}
 
-	internal sealed class ColumnDetailsMetaData : MetaDataCommandBase
+	internal sealed partial class ColumnDetailsMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "RPC_ColumnsSP1";
 
@@ -87,7 +87,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class StatisticsMetaData : MetaDataCommandBase
+	internal sealed partial class StatisticsMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "RPC_StatisticsSP1";
 
@@ -136,7 +136,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class IndexColumnsMetaData : MetaDataCommandBase
+	internal sealed partial class IndexColumnsMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "psp_indexes";
 
@@ -181,7 +181,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class PrimaryIndexMetaData : MetaDataCommandBase
+	internal sealed partial class PrimaryIndexMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "psp_indexes";
 
@@ -223,7 +223,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class ForeignKeyTablesMetaData : MetaDataCommandBase  
+	internal sealed partial class ForeignKeyTablesMetaData : MetaDataCommandBase  
 	{
 		private const string SpNameValueLoc = "RPC_ForeignKeysSP1";
 
@@ -250,7 +250,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class ForeignKeyColumnsMetaData : MetaDataCommandBase 
+	internal sealed partial class ForeignKeyColumnsMetaData : MetaDataCommandBase 
 	{
 		private const string SpNameValueLoc = "RPC_ForeignKeysSP1";
 
@@ -289,7 +289,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class ViewTypesMetaData : MetaDataCommandBase 
+	internal sealed partial class ViewTypesMetaData : MetaDataCommandBase 
 	{
 		private const string SpNameValue = "RPC_TablesSP1";
 
@@ -328,7 +328,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal sealed class StoredProcedureTypesMetaData : MetaDataCommandBase
+	internal sealed partial class StoredProcedureTypesMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "psp_stored_procedures";
 
@@ -378,12 +378,12 @@ namespace Caldevan.Data.SqlClient
 		protected string ProcedureName;
 	}	
 
-	internal sealed class ProcedureColumnsMetaData : ProcedureColumnsBase 
+	internal sealed partial class ProcedureColumnsMetaData : ProcedureColumnsBase 
 	{
 		private const string SpNameValue = "RPC_ProcedureColumnsSP1";
 	}	
 
-	internal sealed class TableTypesMetaData : MetaDataCommandBase 
+	internal sealed partial class TableTypesMetaData : MetaDataCommandBase 
 	{
 		private const string SpNameValue = "RPC_TablesSP1";
 
@@ -420,7 +420,7 @@ namespace Caldevan.Data.SqlClient
 		}
 	}
 
-	internal class TriggersMetaData : MetaDataCommandBase
+	internal partial class TriggersMetaData : MetaDataCommandBase
 	{
 		private const string SpNameValue = "psp_triggers";
 
@@ -488,7 +488,7 @@ namespace Caldevan.Data.SqlClient
 		internal static readonly string VsViews				    = "VS.Views";
 	}
 
-	internal class PsqlMetaDataProvider : ResultBase 
+	internal partial class PsqlMetaDataProvider : ResultBase 
 	{
 		internal const string RevisionTag = "$Revision$";
 

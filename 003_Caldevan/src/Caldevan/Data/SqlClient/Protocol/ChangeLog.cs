@@ -1,17 +1,17 @@
 using System.Collections.Generic;
 
-namespace Caldevan.Data.SqlClient.Protocol
+namespace Caldevan.Data.SqlClient.Connector
 {
     /// <summary>
-    /// Holds a list of row records that is exposed only for reading. It is never assigned in the
-    /// shown code, so Rows stays null after construction.
+    /// Holds a list of row records that is exposed only for reading. Rows stays null until Read
+    /// fills it.
     /// </summary>
-    internal class ChangeLog
+    internal partial class DeletionSet
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         private System.Collections.Generic.List<RowRecord> rows;
         internal System.Collections.Generic.List<RowRecord> Rows { get => rows; private set => rows = value; }
-        public ChangeLog()
+        public DeletionSet()
         {
         }
     }

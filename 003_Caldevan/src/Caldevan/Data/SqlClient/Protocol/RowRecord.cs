@@ -1,12 +1,12 @@
 using System.Diagnostics;
 
-namespace Caldevan.Data.SqlClient.Protocol
+namespace Caldevan.Data.SqlClient.Connector
 {
 	/// <summary>
-	/// Holds one wire-protocol entry; only RecordType and RecordName are reachable from other
-	/// types, and the other six fields are read or written by no code in this class.
+	/// Holds one wire-protocol entry; RecordType and RecordName are reachable from other types,
+	/// and Read fills the other six fields.
 	/// </summary>
-	internal class RowRecord : ColumnDescriptor
+	internal partial class RowRecord : ParameterInfo
 	{
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private int recordType;

@@ -6,7 +6,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal int HeaderSize;
 
-		internal SessionMessage Message;
+		internal Core.Common.ConnectionStatistics Message;
 
 		internal BufferSizes()
 		{

@@ -5,7 +5,7 @@ namespace Caldevan.Data.SqlClient.Connector
 	/// <summary>
 	/// Scrambles a packet in place; ReverseMix undoes Mix when both see the same length.
 	/// </summary>
-	internal class ByteMixer : ChainedResource
+	internal partial class ByteMixer : ChainedResource
 	{
 		internal ByteMixer(ILnaConnection owner) : base(owner)
 		{

@@ -1,6 +1,6 @@
 namespace Caldevan.Data.SqlClient.Connector
 {
-	internal class CursorState
+	internal partial class CursorState
 	{
 		private Cursor cursor;
 

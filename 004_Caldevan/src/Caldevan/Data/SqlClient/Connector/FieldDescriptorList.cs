@@ -2,7 +2,7 @@ using System.Collections;
 
 namespace Caldevan.Data.SqlClient.Connector
 {
-	internal class FieldDescriptorList
+	internal partial class FieldDescriptorList
 	{
 		private FieldDescriptor[] entries;
 

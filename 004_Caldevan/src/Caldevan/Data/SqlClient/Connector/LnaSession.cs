@@ -4,7 +4,7 @@ using System.Net.Sockets;
 
 namespace Caldevan.Data.SqlClient.Connector
 {
-	internal class LnaSession : ILnaConnection
+	internal partial class LnaSession : ILnaConnection
 	{
 		private const string ClientGreeting = "Client string for PARC version 1 Wire Encryption version 1";
 
@@ -34,7 +34,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal PsqlTimestampType TimestampType;
 
-		internal Caldevan.Data.SqlClient.ConnectionOptions ConnectionOptions;
+		internal PsqlConnectionOptions ConnectionOptions;
 
 		internal bool SupportsEncryption;
 
@@ -42,7 +42,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal int SendTimeout;
 
-		internal SessionMessage Handshake2;
+		internal Core.Common.ConnectionStatistics Handshake2;
 
 		internal ServerConnection Codec;
 
@@ -52,7 +52,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		private static readonly byte[] protocolSignature = new byte[] { 67, 69, 83, 80 };
 
-		internal LnaSession(SessionSettings settings, PsqlEncrypt encrypt, PsqlEncryption encryption, PsqlTimestampType timestampType, Caldevan.Data.SqlClient.ConnectionOptions options, bool supportsEncryption, int receiveTimeout, int sendTimeout)
+		internal LnaSession(SessionSettings settings, PsqlEncrypt encrypt, PsqlEncryption encryption, PsqlTimestampType timestampType, PsqlConnectionOptions options, bool supportsEncryption, int receiveTimeout, int sendTimeout)
 		{
 			Settings = settings;
 			EncryptMode = encrypt;

@@ -7,7 +7,7 @@ namespace Caldevan.Data.SqlClient.Connector
 	/// Per-node settings; every field here is exposed read-only, so the values set at declaration
 	/// are the ones seen.
 	/// </summary>
-	internal class Node
+	internal partial class Node
 	{
 		internal const string RevisionTag = "$Revision$";
 

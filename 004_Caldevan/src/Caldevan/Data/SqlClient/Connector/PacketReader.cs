@@ -4,7 +4,7 @@ using System.Threading;
 using Caldevan.Data.SqlClient;
 namespace Caldevan.Data.SqlClient.Connector
 {
-	internal class PacketReader : BufferSizes
+	internal partial class PacketReader : BufferSizes
 	{
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Explicit)]
 		internal struct Int16Bytes

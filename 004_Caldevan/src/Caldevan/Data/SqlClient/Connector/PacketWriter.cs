@@ -33,7 +33,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		private MemoryStream encryptedStream;
 
-		internal SessionMessage Trailer;
+		internal Core.Common.ConnectionStatistics Trailer;
 
 		internal virtual int HeaderId
 		{

@@ -1,6 +1,6 @@
 namespace Caldevan.Data.SqlClient.Connector
 {
-	internal class ParameterInfo
+	internal partial class ParameterInfo
 	{
 		private short dataType;
 

@@ -207,6 +207,10 @@ namespace Caldevan.Data.SqlClient.Connector
 		internal static short Sentinel2 = -2;
 		internal static short Sentinel3 = -3;
 		internal static short Sentinel4 = -3;
+		/// <summary>
+		/// Length of a value sent null-terminated (SQL_NTS).
+		/// </summary>
+		internal const int UnknownLength = -3;
 		internal const short Size300 = 300;
 		internal const short Size512 = 512;
 		internal const short Size10 = 10;

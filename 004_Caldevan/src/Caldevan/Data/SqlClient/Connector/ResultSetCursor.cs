@@ -27,7 +27,7 @@ namespace Caldevan.Data.SqlClient.Connector
         protected internal bool IsClosed;
 
         /// <summary>
-        /// SetFlagAt compares this against RowCount. A batch that filled it means more rows may
+        /// Fetch compares this against RowCount. A batch that filled it means more rows may
         /// remain on the server.
         /// </summary>
         protected internal int Limit;
@@ -151,7 +151,7 @@ namespace Caldevan.Data.SqlClient.Connector
         public virtual void Open()
         {
             ResultSetCursor ina = this;
-            // Open, Close and SetFlagAt lock on the cursor itself, so they serialize against each
+            // Open, Close and Fetch lock on the cursor itself, so they serialize against each
             // other.
             lock (ina)
             {
@@ -161,7 +161,7 @@ namespace Caldevan.Data.SqlClient.Connector
                     IsClosed = false;
                     FetchRows();
                     HasPending = false;
-                    // With no rows, State becomes 0, and SetFlagAt then returns false at once.
+                    // With no rows, State becomes 0, and Fetch then returns false at once.
                     State = (RowCount > 0) ? StatusCodes.MinInt : 0;
                 }
             }
@@ -203,7 +203,7 @@ namespace Caldevan.Data.SqlClient.Connector
             throw PsqlException.CreateReasonException(PsqlExceptionReason.ERR_SQL_INCORRECT_CURSOR_TYPE);
         }
 
-        public virtual bool MoveNext()
+        public virtual bool HasRows()
         {
             // This only reports whether buffered rows exist. It does not move the cursor.
             return RowCount > 0;
@@ -215,7 +215,7 @@ namespace Caldevan.Data.SqlClient.Connector
         /// <param name="functionCode"></param>
         /// <param name="moveToFirstRow"></param>
         /// <returns>boolean, <c>true</c> if succeeded, otherwise <c>false</c>.</returns>
-        public virtual bool SetFlagAt(int functionCode, bool moveToFirstRow)
+        public virtual bool Fetch(int functionCode, bool moveToFirstRow)
         {
             ResultSetCursor ina = this;
             lock (ina)
@@ -327,7 +327,7 @@ namespace Caldevan.Data.SqlClient.Connector
         /// </summary>
         /// <param name="ColumnIndex">index of the column.</param>
         /// <returns>System.Object, value retrieved, or null if no row is current.</returns>
-        public virtual object GetValue(int ColumnIndex)
+        public virtual object GetColumnValue(int ColumnIndex)
         {
             object o;
             // Past the end, before the first row, or when closed, null is returned without

@@ -1,6 +1,6 @@
 namespace Caldevan.Data.SqlClient.Connector
 {
-	internal class SessionSettings
+	internal partial class SessionSettings
 	{
 		private string serverName;
 
