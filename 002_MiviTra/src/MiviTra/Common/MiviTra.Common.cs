@@ -553,6 +553,9 @@ namespace MiviTra.Common
             s_properties.Add(new ConfigurationProperty("schemaList",
                 typeof(string),
                 SettingDefaults.SchemaListDefault));
+            s_properties.Add(new ConfigurationProperty(LegacySettingKeys.StoreEdmMappingsKey,
+                typeof(StoreEdmMappingCollection),
+                SettingDefaults.defaultStoreEdmMappings));
 
             // Add new configuration properties.
             s_properties.Add(new ConfigurationProperty("EnableLoggingApplicationBlock",
@@ -835,8 +838,7 @@ namespace MiviTra.Common
                 // If there isn't an extension, read the old config
                 if (null == config)
                 {
-                    // No property named storeEdmMappings is registered in s_properties, so this
-                    // indexer lookup depends on how the section was declared.
+                    // storeEdmMappings is registered in s_properties with an empty default.
                     config = (StoreEdmMappingCollection)this[LegacySettingKeys.StoreEdmMappingsKey];
                 }
 

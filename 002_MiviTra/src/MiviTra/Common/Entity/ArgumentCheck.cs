@@ -2,7 +2,7 @@ using System;
 
 namespace MiviTra.Common.Entity {
     
-    internal static class ArgumentCheck {
+    internal static partial class ArgumentCheck {
         
         /// <summary>
         /// Returns the argument, so the check can sit inside an assignment.

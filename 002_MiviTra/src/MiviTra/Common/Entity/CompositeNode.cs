@@ -2,7 +2,7 @@ namespace MiviTra.Common.Entity
 {
    using System.Collections.Generic;
 
-   internal sealed class CompositeNode : EntityOptions
+   internal sealed partial class CompositeNode : EntityOptions
    {
       private List<object> frags;
 
@@ -10,14 +10,14 @@ namespace MiviTra.Common.Entity
       /// Writes fragments in insertion order; strings are written directly and nested nodes render
       /// themselves with the same writer and context.
       /// </summary>
-      internal override void c(ScriptWriter writer, RenderContext context)
+      internal override void Accept(ScriptWriter writer, RenderContext context)
       {
          if (null != frags) foreach (object frag in frags) {
             var s = frag as string;
             if (null != s) writer.Write(s);
             else {
                var ibs = frag as EntityOptions;
-               if (null != ibs) ibs.c(writer, context);
+               if (null != ibs) ibs.Accept(writer, context);
                else throw Errors.al();
             }
          }

@@ -7,7 +7,7 @@ namespace MiviTra.Common.Entity {
     /// from construction; WherePart, GroupByPart and OrderByPart are created on first read, so none
     /// of the five getters returns null.
     /// </summary>
-    internal abstract class EntityBase : EntityOptions {
+    internal abstract partial class EntityBase : EntityOptions {
         
         private bool isDistinct;
         

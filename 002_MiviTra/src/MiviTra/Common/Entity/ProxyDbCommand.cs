@@ -443,14 +443,14 @@ namespace MiviTra.Common.Entity
 			}
 		}
 
-		/// <summary>Executes the command and returns -1.</summary>
-		/// <returns>Always -1.</returns>
+		/// <summary>Executes the command and returns the number of rows affected.</summary>
+		/// <returns>The rows affected, or -1.</returns>
 		private int ExecuteNonQueryCore()
 		{
-			// The reader returned here is not disposed by this method, and the result is always -1
-			// whatever rows were affected.
-			ExecuteInnerReader();
-			return -1;
+			// The reader is disposed here, so the connection is free for the next command; the
+			// result is the reader's count of affected rows.
+			using(DbDataReader reader = ExecuteInnerReader())
+				return reader == null ? -1 : reader.RecordsAffected;
 		}
 
 		/// <summary>Executes the command and returns the first column of the first row.</summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MiviTra.Common.Entity
 {
-    internal sealed class SchemaContainerNode : SchemaNode
+    internal sealed partial class SchemaContainerNode : SchemaNode
     {
         private List<SchemaNode> items;
         private List<SchemaNode> secondaryItems;

@@ -4,7 +4,7 @@ using System.Data.Metadata.Edm;
 
 namespace MiviTra.Common.Entity
 {
-    internal class SchemaNode : EntityOptions
+    internal partial class SchemaNode : EntityOptions
     {
         private Dictionary<string, SchemaNode> children;
         private bool isResolved;

@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace MiviTra.Common.Entity
 {
-	internal abstract class WrappedDataReader : System.Data.Common.DbDataReader
+	internal abstract partial class WrappedDataReader : System.Data.Common.DbDataReader
 	{
 		protected DbDataReader InnerReader;
 		protected ProxyDbCommand Command;

@@ -14,7 +14,7 @@ namespace MiviTra.Common.Entity
     /// Wraps a provider parameter collection. Entry i of the wrapper list wraps parameter i of the
     /// wrapped collection, so every change must be applied to both lists.
     /// </summary>
-    internal abstract class EntityParameterCollectionBase : DbParameterCollection
+    internal abstract partial class EntityParameterCollectionBase : DbParameterCollection
     {
         /// <summary>
         /// Wrapped parameter collection
@@ -157,7 +157,7 @@ namespace MiviTra.Common.Entity
     /// <summary>
     /// Wraps a <see cref="DbParameter"/>.
     /// </summary>
-    internal abstract class EntityParameterBase : DbParameter
+    internal abstract partial class EntityParameterBase : DbParameter
     {
         /// <summary>
         /// Every property below delegates to this parameter, so it must be set before any member is
@@ -433,7 +433,7 @@ namespace MiviTra.Common.Entity
             return XmlReader.Create(memoryStream);
         }
 
-        internal virtual EntityColumn GetStoreType(TypeUsage typeUsage)
+        internal virtual EntityColumn b(TypeUsage typeUsage)
         {
             EntityColumn storeType;
             // Types in the "Edm" namespace are conceptual primitives and are mapped by kind. Any

@@ -49,7 +49,7 @@ namespace Caldevan.Data.SqlClient.Entity
 		Level1200 = 1200
 	}
 
-	internal class PsqlCommandEntity : ProxyDbCommand
+	internal partial class PsqlCommandEntity : ProxyDbCommand
 	{
 		#region Constructors
 
@@ -328,7 +328,7 @@ namespace Caldevan.Data.SqlClient.Entity
 		{
 		}
 
-		protected override EntityParameterBase CreateParameterWrapper(System.Data.Common.DbParameter parameter)
+		protected override EntityParameterBase WrapParameter(System.Data.Common.DbParameter parameter)
 		{
 			// The cast requires the collection to hold only PsqlParameter objects, which holds for
 			// collections built from PsqlParameterCollection.

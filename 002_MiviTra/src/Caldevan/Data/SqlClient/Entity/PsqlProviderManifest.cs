@@ -17,7 +17,7 @@ namespace Caldevan.Data.SqlClient.Entity {
     /// Provider manifest whose server version, fixed by the constructor's token, decides whether
     /// store types and functions are exposed and is passed on when parameters are created.
     /// </summary>
-    internal class PsqlProviderManifest : MiviTra.Common.Entity.ProviderManifest {
+    internal partial class PsqlProviderManifest : MiviTra.Common.Entity.ProviderManifest {
         
         internal const string Psql9Version = "Psql9";
         

@@ -35,7 +35,7 @@ namespace Caldevan.Data.SqlClient.Entity
       /// </summary>
       private PsqlProviderServices()
       {
-         PsqlEntitySettings.Load();
+         PsqlEntitySettings.LoadSettings2();
       }
 
       protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest manifest,
@@ -43,7 +43,7 @@ namespace Caldevan.Data.SqlClient.Entity
       {
          if (CommonSettings.EnableLoggingApplicationBlock)
          {
-            CommandTreeLogger.Log(commandTree);
+            CommandTreeTracer.LogCommandTree(commandTree);
          }
 
          // The command builder needs Psql-specific manifest data, so any other manifest type is
@@ -150,7 +150,7 @@ namespace Caldevan.Data.SqlClient.Entity
                return GetBinaryDbType(typeUsage);
 
             case PrimitiveTypeKind.Boolean:
-               return PsqlDbType.Boolean;
+               return PsqlDbType.Bit;
 
             case PrimitiveTypeKind.Byte:
                return PsqlDbType.UTinyInt;

@@ -3,7 +3,7 @@ using System.Data.Metadata.Edm;
 
 namespace Caldevan.Data.SqlClient.Entity {
 
-    internal class PsqlStoreType : MiviTra.Common.Entity.EntityColumn {
+    internal partial class PsqlStoreType : MiviTra.Common.Entity.EntityColumn {
         
         internal PsqlStoreType(PsqlProviderManifest manifest, String name, PrimitiveTypeKind kind) 
                 : 

@@ -11,14 +11,14 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen
 	/// <summary>
 	/// Sealed entity with only a parameterless constructor, so all state comes from EntityBase.
 	/// </summary>
-	internal sealed class GeneratedEntity : EntityBase
+	internal sealed partial class GeneratedEntity : EntityBase
 	{
 		public GeneratedEntity()
 		{
 		}
 	}
 
-	internal class FlaggedEntity : EntityWithFlagBase
+	internal partial class FlaggedEntity : EntityWithFlagBase
 	{
 		/// <summary>
 		/// Passes both arguments unchanged to EntityWithFlagBase; the second one marks whether the

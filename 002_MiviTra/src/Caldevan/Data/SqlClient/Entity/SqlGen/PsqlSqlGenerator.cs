@@ -112,7 +112,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen
                 // other keys use the normal schema type.
                 if ((typeUsage.EdmType.Name == "nvarchar") || (typeUsage.EdmType.Name == "varchar") || (typeUsage.EdmType.Name == "nchar") || (typeUsage.EdmType.Name == "char"))
                 {
-                    AppendText(sb, ((PsqlFitType)dbskeytype).FitSchemaProperty(typeUsage, true));
+                    AppendText(sb, ((PsqlStoreType)dbskeytype).FormatUsage(typeUsage, true));
                 }
                 else
                 {

@@ -1,0 +1,19 @@
+using System;
+
+namespace MiviTra.Common.Entity {
+
+    internal static partial class ArgumentCheck {
+
+        internal static T NotNull<T>(T value, String name) where T : class {
+            return RequireNotNull(value, name);
+        }
+
+        internal static void a(object value, String name) {
+            RequireNotNull(value, name);
+        }
+
+        internal static String NotEmpty(String value, String name) {
+            return RequireNotWhiteSpace(value, name);
+        }
+    }
+}
