@@ -1,6 +1,7 @@
 // Stand-in for the database server that the provider talks to (a test tool; not part of the product).
 // Catalog answers (catalog RPCs and the psp_* procedures), read from SQLite's own catalog:
-// sqlite_master and the pragma functions table_info, index_list, index_info, foreign_key_list.
+// sqlite_master and the pragma functions table_info, index_list, index_info, foreign_key_list; the catalog
+// (database) list from the data folder's files.
 namespace PsqlServer;
 
 static class Catalog
@@ -64,6 +65,19 @@ static class Catalog
         Make("TABLE_QUALIFIER:s,TABLE_OWNER:s,TABLE_NAME:s,TABLE_TYPE:s,REMARKS:s",
             TableList(db, pattern, wanted).Select(t => new object[] { db.Name, null, t.name, t.kind, null }));
 
+    /// <summary>ODBC's catalog list (TablesSP1 with qualifier "%", no owner and no table): one row a database, the files in the data folder.</summary>
+    public static Result Catalogs() =>
+        Make("TABLE_QUALIFIER:s,TABLE_OWNER:s,TABLE_NAME:s,TABLE_TYPE:s,REMARKS:s",
+            Directory.GetFiles(Db.DataDir, "*.db").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n, StringComparer.Ordinal)
+                .Select(n => new object[] { n, null, null, null, null }));
+
+    /// <summary>A qualifier (catalog) naming another database than the session's gives no rows: the stand-in reads one database's catalog.</summary>
+    public static Result Within(Db db, string qualifier, Result res)
+    {
+        if (!string.IsNullOrEmpty(qualifier) && qualifier != "%" && !qualifier.Equals(db.Name, StringComparison.OrdinalIgnoreCase)) res.Rows.Clear();
+        return res;
+    }
+
     public static Func<string, bool> TypeList(string types)
     {
         if (string.IsNullOrWhiteSpace(types) || types.Trim() == "%") return null;
@@ -78,13 +92,15 @@ static class Catalog
     {
         var rows = new List<object[]>();
         foreach (var (t, _) in TableList(db, table))
-            foreach (var r in db.Query("SELECT cid, name, type, \"notnull\", dflt_value FROM pragma_table_info(?) WHERE name LIKE ? ORDER BY cid", t, Like(column)))
+            foreach (var r in db.Query("SELECT cid, name, type, \"notnull\", dflt_value, pk FROM pragma_table_info(?) WHERE name LIKE ? ORDER BY cid", t, Like(column)))
             {
                 var c = Types.FromDecl((string)r[1], (string)r[2], t);
+                // A rowid alias (the one INTEGER PRIMARY KEY column) takes no NULL, though its notnull flag is 0.
+                bool notNull = (long)r[3] != 0 || (long)r[5] > 0 && "INTEGER".Equals(r[2] as string, StringComparison.OrdinalIgnoreCase) && PrimaryKey(db, t).Count == 1;
                 bool numeric = c.IsNumeric;
                 rows.Add(new object[] { db.Name, null, t, c.Name, c.Type, TypeNames[c.Type], c.Precision, c.Length, numeric ? c.Scale : null,
-                    numeric ? 10 : null, (long)r[3] != 0 ? 0 : 1, null, r[4], c.Type, null,
-                    c.Type is 1 or 12 or -1 or -2 or -3 or -4 ? c.Length : null, (long)r[0] + 1, (long)r[3] != 0 ? "NO" : "YES" });
+                    numeric ? 10 : null, notNull ? 0 : 1, null, r[4], c.Type, null,
+                    c.Type is 1 or 12 or -1 or -2 or -3 or -4 ? c.Length : null, (long)r[0] + 1, notNull ? "NO" : "YES" });
             }
         return Make("TABLE_QUALIFIER:s,TABLE_OWNER:s,TABLE_NAME:s,COLUMN_NAME:s,DATA_TYPE:h,TYPE_NAME:s,PRECISION:i,LENGTH:i,SCALE:h,RADIX:h," +
                     "NULLABLE:h,REMARKS:s,COLUMN_DEF:s,SQL_DATA_TYPE:h,SQL_DATETIME_SUB:h,CHAR_OCTET_LENGTH:i,ORDINAL_POSITION:i,IS_NULLABLE:s", rows);
@@ -138,10 +154,11 @@ static class Catalog
                 if (!string.IsNullOrEmpty(pkTable) && !string.Equals(pt, pkTable, StringComparison.OrdinalIgnoreCase)) continue;
                 string pc = r[4] as string ?? PrimaryKey(db, pt).ElementAtOrDefault((int)(long)r[1]).column;
                 rows.Add(new object[] { db.Name, null, pt, pc, db.Name, null, t, r[3], (long)r[1] + 1,
-                    Rule((string)r[5]), Rule((string)r[6]), $"FK_{t}_{r[0]}", "PK_" + pt });
+                    Rule((string)r[5]), Rule((string)r[6]), $"FK_{t}_{r[0]}", "PK_" + pt, 7 });
             }
+        // DEFERRABILITY 7 = SQL_NOT_DEFERRABLE (SQLite's foreign_key_list does not report deferrability).
         return Make("PKTABLE_QUALIFIER:s,PKTABLE_OWNER:s,PKTABLE_NAME:s,PKCOLUMN_NAME:s,FKTABLE_QUALIFIER:s,FKTABLE_OWNER:s,FKTABLE_NAME:s," +
-                    "FKCOLUMN_NAME:s,KEY_SEQ:h,UPDATE_RULE:h,DELETE_RULE:h,FK_NAME:s,PK_NAME:s", rows);
+                    "FKCOLUMN_NAME:s,KEY_SEQ:h,UPDATE_RULE:h,DELETE_RULE:h,FK_NAME:s,PK_NAME:s,DEFERRABILITY:h", rows);
     }
 
     static short Rule(string r) => r?.ToUpperInvariant() switch { "CASCADE" => 0, "RESTRICT" => 1, "SET NULL" => 2, "SET DEFAULT" => 4, _ => 3 };

@@ -568,11 +568,12 @@ sealed class Session(Stream stream, string peer, bool verbose)
         Result res = null;
         Func<Result> q = p.Function switch
         {
-            64 => () => { S(); S(); string t = S(); return Catalog.Tables(db, t, Catalog.TypeBits(p.I32())); },
-            56 => () => { S(); S(); string t = S(); return Catalog.Columns(db, t, S()); },
-            57 => () => { S(); S(); string pk = S(); S(); S(); return Catalog.ForeignKeys(db, pk, S()); },
-            62 => () => { S(); S(); string t = S(); return Catalog.Statistics(db, t, p.I16() == 0); },
-            58 => () => { S(); S(); return Catalog.PrimaryKeys(db, S()); },
+            64 => () => { string c = S(), o = S(), t = S(); var bits = Catalog.TypeBits(p.I32());
+                          return c == "%" && o == null && t == null ? Catalog.Catalogs() : Catalog.Within(db, c, Catalog.Tables(db, t, bits)); },
+            56 => () => { string c = S(); S(); string t = S(); return Catalog.Within(db, c, Catalog.Columns(db, t, S())); },
+            57 => () => { string c = S(); S(); string pk = S(), fc = S(); S(); return Catalog.Within(db, c, Catalog.Within(db, fc, Catalog.ForeignKeys(db, pk, S()))); },
+            62 => () => { string c = S(); S(); string t = S(); return Catalog.Within(db, c, Catalog.Statistics(db, t, p.I16() == 0)); },
+            58 => () => { string c = S(); S(); return Catalog.Within(db, c, Catalog.PrimaryKeys(db, S())); },
             60 => () => Catalog.Procedures(),
             _ => () => Catalog.ProcedureColumns()
         };

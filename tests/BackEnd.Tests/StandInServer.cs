@@ -21,9 +21,12 @@ namespace BackEnd.Tests
         public int Port { get; }
         public string DataDir { get; }
 
-        public StandInServer()
+        public StandInServer() : this(0) { }
+
+        /// <summary>On the given port (0: a free one); throws SocketException when the port is taken.</summary>
+        internal StandInServer(int port)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
+            var probe = new TcpListener(IPAddress.Loopback, port);
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();

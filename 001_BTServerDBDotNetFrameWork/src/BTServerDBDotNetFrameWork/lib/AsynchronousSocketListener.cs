@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -64,7 +65,14 @@ namespace BTServerDB.lib
                     return; // stopped
                 }
 
-                await Task.Run(() => Serve(client));
+                try
+                {
+                    await Task.Run(() => Serve(client));
+                }
+                catch (IOException)
+                {
+                    // the client went away; serve the next one
+                }
             }
         }
 
@@ -77,12 +85,14 @@ namespace BTServerDB.lib
                 NetworkStream stream = client.GetStream();
                 StringBuilder request = new StringBuilder();
                 byte[] buffer = new byte[8192];
+                Decoder decoder = Encoding.UTF8.GetDecoder();
+                char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
                 int read;
 
                 while (request.ToString().IndexOf(Terminator, StringComparison.Ordinal) < 0
                     && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    request.Append(Encoding.UTF8.GetString(buffer, 0, read));
+                    request.Append(chars, 0, decoder.GetChars(buffer, 0, read, chars, 0));
                 }
 
                 string content = request.ToString();

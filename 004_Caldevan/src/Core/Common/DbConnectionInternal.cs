@@ -268,6 +268,9 @@ namespace Core.Common
 		internal static object GetStaticInstance(string assemblyName, string assemblyKeyPublicToken, string gType) {
 			Assembly retAssembly = null;
 			string versionString = ServerEndpoint.None.GetType().Assembly.GetName().Version.ToString();
+			// The helper is built and signed with this assembly, so it carries this assembly's key token ("null" when unsigned).
+			byte[] ownToken = ServerEndpoint.None.GetType().Assembly.GetName().GetPublicKeyToken();
+			assemblyKeyPublicToken = ownToken == null || ownToken.Length == 0 ? "null" : BitConverter.ToString(ownToken).Replace("-", "").ToLowerInvariant();
 			string managedAssemblyName =
 				String.Format(CultureInfo.InvariantCulture, "{0}, Version={1}, Culture=neutral, PublicKeyToken={2}", assemblyName, versionString, assemblyKeyPublicToken);
 			try {

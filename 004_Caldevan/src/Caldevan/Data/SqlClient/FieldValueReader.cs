@@ -195,7 +195,7 @@ namespace Caldevan.Data.SqlClient {
         }
         internal System.Single GetFloat(System.Int32 columnIndex) {
             // 잘못된 Type으로 호출하였다. 해당 하는 Type에 대한 getter을 호출해라.
-            if(this.sqlType != 3 && sqlType != 6) {
+            if(this.sqlType != 3 && sqlType != 7) {
                 throw CommonHelper.NewInvalidCastException();
             }
             return (System.Single)this.ReadValue(columnIndex);

@@ -119,7 +119,7 @@ namespace Caldevan.Data.SqlClient
                 connection = null;
             }
         }
-        void IDisposable.Dispose() {
+        public void Dispose() {
             Dispose(true);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Caldevan.Data.SqlClient.Connector;
 using Core.Common;
+using MiviTra.Parser;
 
 namespace Caldevan.Data.SqlClient
 {
@@ -37,9 +38,22 @@ namespace Caldevan.Data.SqlClient
 				mStmt = new CommandState(session, this);
 
 			PsqlParameterCollection parameters = Parameters;
+			// A stored procedure's name goes out as "call name(?,...,?)", one marker a parameter,
+			// as the other stack's command writes it.
+			if (mCommandType == CommandType.StoredProcedure && !text.StartsWith("call") && !text.StartsWith("{call"))
+				text = "call " + text + "(" + string.Join(",", System.Linq.Enumerable.Repeat("?", parameters.Count)) + ")";
 			// The statements before this one use up the parameters of their own markers.
 			int first = 0;
-			if (statementIndex < 0)
+			List<PsqlParameter> byName = null;
+			if (statementIndex < 0 && BindByName)
+			{
+				// Named markers (@name) take the parameter of that name, in marker order.
+				SqlStatement statement = new SqlStatement(text, SqlStatement.FlagParameters, '?', false, null, ParserDialect);
+				byName = new List<PsqlParameter>();
+				ValidateBindings(false, parameters, false, statement, statement.CountPlaceholders(), ParameterMode, byName);
+				parameters.BindInOrder(session, byName);
+			}
+			else if (statementIndex < 0)
 			{
 				parameters.BindBatch(session, parameters.Count, 0, 0, true, 1, 0, parameters.Count);
 			}
@@ -60,7 +74,7 @@ namespace Caldevan.Data.SqlClient
 			ParameterValueList values = parameters.ParameterValues;
 			for (int i = 0; i < values.Count && first + i < parameters.Count; i++)
 			{
-				PsqlParameter parameter = parameters[first + i];
+				PsqlParameter parameter = (byName != null) ? byName[i] : parameters[first + i];
 				if (parameter.Direction != ParameterDirection.Input)
 				{
 					object value = values.GetValue(i).Value;

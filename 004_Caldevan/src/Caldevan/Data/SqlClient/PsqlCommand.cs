@@ -963,7 +963,7 @@ namespace Caldevan.Data.SqlClient
 			Parameters.Add(newParameter);
 		}
 
-		internal void ValidateBindings(bool HaveReturn, PsqlParameterCollection parms, bool isAlt, SqlStatement plr, int howMany, CommonParameterMode ParameterMode)
+		internal void ValidateBindings(bool HaveReturn, PsqlParameterCollection parms, bool isAlt, SqlStatement plr, int howMany, CommonParameterMode ParameterMode, List<PsqlParameter> bound = null)
 		{//mParameters are zero based.
 			if (howMany > 0)
 			{
@@ -987,6 +987,8 @@ namespace Caldevan.Data.SqlClient
 					else
 						k = j;//ANSI MODE Only used to check type.
 					PsqlParameter pp = (PsqlParameter)parms[k];
+					if (bound != null)
+						bound.Add(pp);
 				}
 			}
 		}//end: ValidateBindings

@@ -119,6 +119,13 @@ namespace Caldevan.Data.SqlClient
         public bool StatisticsEnabled
         {
             get { return statisticsEnabled; }
+            // Counting starts when the connection next opens (Activate hands the statistics to the session).
+            set
+            {
+                if (value && statistics == null)
+                    statistics = new LoginContext();
+                statisticsEnabled = value;
+            }
         }
 
         public void ResetStatistics()

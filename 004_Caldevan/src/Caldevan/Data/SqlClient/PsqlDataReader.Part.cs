@@ -260,8 +260,8 @@ namespace Caldevan.Data.SqlClient
         {
             CheckState();
             CheckCursor();
-            object value = command.nativeStatement.GetColumnValue(i);
-            return value == null || value == DBNull.Value;
+            // Through ReadColumn: a long column's value is a LongDataReader until it is read.
+            return ReadColumn(i) == DBNull.Value;
         }
 
         /// <summary>

@@ -56,6 +56,16 @@ namespace Caldevan.Data.SqlClient
         }
 
         /// <summary>
+        /// Binds the given parameters as arguments 1..n in list order (named binding: one per marker).
+        /// </summary>
+        internal void BindInOrder(ServerConnection connection, System.Collections.Generic.List<PsqlParameter> order)
+        {
+            this.ParameterValues.Clear();
+            for (int i = 0; i < order.Count; i++)
+                this.BindParamToArgument(0, connection, order.Count, false, 0, 0, i, order[i]);
+        }
+
+        /// <summary>
         /// The SQL type code sent for a provider type, the reverse of the codes PsqlParameter
         /// takes from a server description; a type not listed goes as VARCHAR (12).
         /// </summary>

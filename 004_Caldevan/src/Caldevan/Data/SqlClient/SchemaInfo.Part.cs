@@ -111,8 +111,8 @@ namespace Caldevan.Data.SqlClient
 				temp[resultTable.Columns.IndexOf(SchemaColumns.ColumnDefault)] = dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)];
 			}
 
-			// A default counts when the value is not null and not the text "NULL".
-			if (dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)] != null && dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)].ToString() != "NULL")
+			// A default counts when the value is not null (DBNull from the reader) and not the text "NULL".
+			if (!Convert.IsDBNull(dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)]) && dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)].ToString() != "NULL")
 			{
 				temp[resultTable.Columns.IndexOf(SchemaColumns.ColumnHasDefault)] = "TRUE";
 			}

@@ -216,8 +216,8 @@ namespace Caldevan.Data.Common
             // OpenLobFile must be called before the column is closed since the filename
             // is stored in buffers which might be recycled before the file is closed
             
-            string baseDirectory = Path.GetFullPath(m_bulkFilesDirectoryName + "\\");
-            string lobPath = Path.GetFullPath(m_bulkFilesDirectoryName + "\\" + m_lobFilename);
+            string baseDirectory = Path.GetFullPath(m_bulkFilesDirectoryName + Path.DirectorySeparatorChar);
+            string lobPath = Path.GetFullPath(m_bulkFilesDirectoryName + Path.DirectorySeparatorChar + m_lobFilename);
             // Rejects any name that resolves outside the bulk files directory, for example through
             // "..\" or a rooted path. It also rejects a name that resolves to the directory
             // itself, which is the equal-length check. Paths are compared without regard to case.

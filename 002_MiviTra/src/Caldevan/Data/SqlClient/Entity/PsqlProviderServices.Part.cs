@@ -13,7 +13,7 @@ namespace Caldevan.Data.SqlClient.Entity
    internal partial class PsqlProviderServices
    {
       /// <summary>
-      /// The generators write a parameter as !!name!!; the provider binds :name by name.
+      /// The generators write a parameter as !!name!!; the provider binds @name by name.
       /// </summary>
       private static readonly Regex ParameterMarker = new Regex("!!(\\w+)!!", RegexOptions.CultureInvariant);
 
@@ -69,7 +69,7 @@ namespace Caldevan.Data.SqlClient.Entity
             }
          }
 
-         command.CommandText = ParameterMarker.Replace(command.CommandText, ":$1");
+         command.CommandText = ParameterMarker.Replace(command.CommandText, "@$1");
          return command;
       }
 

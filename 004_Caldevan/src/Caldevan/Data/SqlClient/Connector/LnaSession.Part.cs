@@ -16,7 +16,15 @@ namespace Caldevan.Data.SqlClient.Connector
 				// A second call on an open session keeps the socket and the request counter.
 				if (!IsOpen)
 				{
-					Client = new TcpClient(Settings.ServerName, Settings.Port);
+					try
+					{
+						Client = new TcpClient(Settings.ServerName, Settings.Port);
+					}
+					catch (SocketException ex)
+					{
+						// Nothing listening, or no such host: a link failure like a broken read.
+						throw ErrorFactory.BulkCopyAborted(ex);
+					}
 					// Zero or negative values keep the socket defaults.
 					if (ReceiveTimeout > 0)
 					{

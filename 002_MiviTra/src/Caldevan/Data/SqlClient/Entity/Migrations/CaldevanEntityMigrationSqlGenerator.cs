@@ -126,7 +126,7 @@ namespace Caldevan.Data.SqlClient.Entity.Migrations
                     {
                         int? maxLength = columnModel.MaxLength;
                         bool isFixedLength;
-                        SqlTypeHelper.TryGetIsFixedLength(columnModel.TypeUsage, out isFixedLength);
+                        SqlTypeHelper.TryGetIsFixedLength(EdmTypeUsage(columnModel), out isFixedLength);
 
                         if (isFixedLength && maxLength > 126)
                         {

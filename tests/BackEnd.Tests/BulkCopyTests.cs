@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using Caldevan.Data.Common;
+using Caldevan.Data.SqlClient;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Job 20: PsqlBulkCopy from a DataTable and from a reader, mappings, rows-copied event.
+    /// Job 22: CsvDataWriter writes a reader's rows to a bulk CSV file; DbBulkCopy loads it through the provider.
+    /// </summary>
+    [Collection("server")]
+    public class BulkCopyTests
+    {
+        private readonly StandInServer _server;
+
+        public BulkCopyTests(StandInServer server) { _server = server; }
+
+        private PsqlConnection Open()
+        {
+            var connection = new PsqlConnection(_server.ConnectionString("BULKDB"));
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>Creates an empty table (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40)) under a fresh name.</summary>
+        private static string NewTable(PsqlConnection connection)
+        {
+            string name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var command = new PsqlCommand("CREATE TABLE " + name + " (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40))", connection))
+                command.ExecuteNonQuery();
+            return name;
+        }
+
+        private static List<string> Rows(PsqlConnection connection, string table)
+        {
+            var rows = new List<string>();
+            using (var command = new PsqlCommand("SELECT Id, Name, Note FROM " + table + " ORDER BY Id", connection))
+            using (var reader = command.ExecuteReader())
+                while (reader.Read())
+                    rows.Add(reader.GetValue(0) + "|" + reader.GetValue(1) + "|" + reader.GetValue(2));
+            return rows;
+        }
+
+        /// <summary>Five rows: Label "name1".."name5", Number 1..5.</summary>
+        private static DataTable Source()
+        {
+            var source = new DataTable();
+            source.Columns.Add("Label", typeof(string));
+            source.Columns.Add("Number", typeof(int));
+            for (int i = 1; i <= 5; i++)
+                source.Rows.Add("name" + i, i);
+            return source;
+        }
+
+        [Fact]
+        public void CopiesDataTableThroughNameMappingsAndRaisesRowsCopied()
+        {
+            using (var connection = Open())
+            {
+                string table = NewTable(connection);
+                var bulkCopy = new PsqlBulkCopy(connection) { DestinationTableName = table, NotifyAfter = 2 };
+                bulkCopy.ColumnMappings.Add("Number", "Id");
+                bulkCopy.ColumnMappings.Add("Label", "Name");
+                var notified = new List<long>();
+                bulkCopy.PsqlRowsCopied += (s, e) => notified.Add(e.RowsCopied);
+                bulkCopy.WriteToServer(Source());
+
+                Assert.Equal(new long[] { 2, 4 }, notified);
+                Assert.Equal(new[] { "1|name1|", "2|name2|", "3|name3|", "4|name4|", "5|name5|" }, Rows(connection, table));
+            }
+        }
+
+        [Fact]
+        public void CopiesFromAnotherTablesReaderThroughOrdinalMappings()
+        {
+            using (var connection = Open())
+            using (var target = Open())
+            {
+                string from = NewTable(connection);
+                using (var command = new PsqlCommand("INSERT INTO " + from + " VALUES (1, 'a', 'x'), (2, 'b', NULL)", connection))
+                    command.ExecuteNonQuery();
+                string to = NewTable(connection);
+
+                var bulkCopy = new PsqlBulkCopy(target) { DestinationTableName = to };
+                bulkCopy.ColumnMappings.Add(0, 0);
+                bulkCopy.ColumnMappings.Add(2, 1);
+                using (var command = new PsqlCommand("SELECT Id, Name, Note FROM " + from, connection))
+                using (var reader = command.ExecuteReader())
+                    bulkCopy.WriteToServer(reader);
+
+                Assert.Equal(new[] { "1|x|", "2||" }, Rows(connection, to));
+            }
+        }
+
+        /// <summary>64 KB (the default): text values stand in the CSV file; 0: each goes to a side .lob file.</summary>
+        [Theory]
+        [InlineData(64)]
+        [InlineData(0)]
+        public void WritesCsvBulkFileAndLoadsItThroughDbBulkCopy(int characterThreshold)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "bulkcsv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (var connection = Open())
+                {
+                    string from = NewTable(connection);
+                    using (var command = new PsqlCommand("INSERT INTO " + from + " VALUES (1, 'a, \"quoted\"', NULL), (2, '', 'y')", connection))
+                        command.ExecuteNonQuery();
+                    string to = NewTable(connection);
+                    string bulkFile = Path.Combine(folder, "rows");
+
+                    using (var command = new PsqlCommand("SELECT Id, Name, Note FROM " + from, connection))
+                    using (var reader = command.ExecuteReader())
+                        new CsvDataWriter { CharacterThreshold = characterThreshold }.WriteToFile(bulkFile, reader);
+
+                    var copied = new List<long>();
+                    using (var bulkCopy = new DbBulkCopy(connection))
+                    using (var csv = new CsvDataReader(bulkFile))
+                    {
+                        bulkCopy.DestinationTableName = to;
+                        bulkCopy.NotifyAfter = 1;
+                        bulkCopy.ColumnMappings.Add("Id", "Id");
+                        bulkCopy.ColumnMappings.Add("Name", "Note");
+                        bulkCopy.ColumnMappings.Add("Note", "Name");
+                        bulkCopy.RowsCopied += (s, e) => copied.Add(e.RowsCopied);
+                        bulkCopy.WriteToServer(csv);
+                    }
+
+                    Assert.Equal(new long[] { 1, 2 }, copied);
+                    Assert.Equal(new[] { "1||a, \"quoted\"", "2|y|" }, Rows(connection, to));
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // Error paths
+
+        [Theory]
+        [InlineData("Number", "NoSuchColumn")]
+        [InlineData("NoSuchColumn", "Id")]
+        [InlineData(1, 9)]
+        public void MappingToAMissingColumnFailsAndCopiesNothing(object source, object destination)
+        {
+            using (var connection = Open())
+            {
+                string table = NewTable(connection);
+                var mapping = new PsqlBulkCopyColumnMapping();
+                if (source is int) mapping.SourceOrdinal = (int)source; else mapping.SourceColumn = (string)source;
+                if (destination is int) mapping.DestinationOrdinal = (int)destination; else mapping.DestinationColumn = (string)destination;
+                var bulkCopy = new PsqlBulkCopy(connection) { DestinationTableName = table };
+                bulkCopy.ColumnMappings.Add(mapping);
+
+                Assert.Throws<InvalidOperationException>(() => bulkCopy.WriteToServer(Source()));
+                Assert.Empty(Rows(connection, table));
+            }
+        }
+
+        [Fact]
+        public void MissingDestinationTableIsNamedInTheError()
+        {
+            using (var connection = Open())
+            {
+                var bulkCopy = new PsqlBulkCopy(connection) { DestinationTableName = "NoSuchTable" };
+
+                var e = Assert.Throws<InvalidOperationException>(() => bulkCopy.WriteToServer(Source()));
+                Assert.Contains("'NoSuchTable'", e.Message);
+            }
+        }
+
+        [Fact]
+        public void MappingsMustAllBeOfOneKind()
+        {
+            var bulkCopy = new PsqlBulkCopy("Host=localhost");
+            bulkCopy.ColumnMappings.Add("Number", "Id");
+
+            Assert.Throws<InvalidOperationException>(() => bulkCopy.ColumnMappings.Add(1, 0));
+        }
+
+        [Fact]
+        public void AbortFromTheRowsCopiedHandlerStopsTheCopy()
+        {
+            using (var connection = Open())
+            {
+                string table = NewTable(connection);
+                var bulkCopy = new PsqlBulkCopy(connection) { DestinationTableName = table, NotifyAfter = 2 };
+                bulkCopy.ColumnMappings.Add("Number", "Id");
+                bulkCopy.PsqlRowsCopied += (s, e) => e.Abort = true;
+
+                Assert.Throws<OperationCanceledException>(() => bulkCopy.WriteToServer(Source()));
+                Assert.Equal(new[] { "1||", "2||" }, Rows(connection, table));
+            }
+        }
+
+        [Theory]
+        [InlineData(null, false, "'rows.csv' does not exist")]
+        [InlineData("1,\"a\"\r\n", false, "'rows.xml' does not exist")]
+        [InlineData("1,\"a\"\r\n2\r\n", true, "Row 2 of the bulk data file has 1 columns; 2 were expected.")]
+        public void CsvBulkFileErrors(string csv, bool controlFile, string message)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "bulkcsv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string bulkFile = Path.Combine(folder, "rows");
+                if (csv != null)
+                    File.WriteAllText(bulkFile + ".csv", csv, System.Text.Encoding.Unicode);
+                if (controlFile)
+                    File.WriteAllText(bulkFile + ".xml", "<table codepage=\"UTF-16LE\"><row>"
+                        + "<column datatype=\"INTEGER\">Id</column><column datatype=\"VARCHAR\" length=\"40\" externalfilecodepage=\"UTF-16LE\">Name</column>"
+                        + "</row></table>");
+
+                var e = Record.Exception(() =>
+                {
+                    using (var reader = new CsvDataReader(bulkFile))
+                        while (reader.Read())
+                            reader.GetValue(1);
+                });
+
+                Assert.NotNull(e);
+                Assert.Contains(message, e.Message);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
