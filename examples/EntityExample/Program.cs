@@ -120,9 +120,16 @@ static class Program
                 new DropColumnOperation("dbo.Students", "Fee"),
                 new DropTableOperation("dbo.Students"),
             };
-            Console.WriteLine("Migrations:");
-            foreach (var statement in new CaldevanEntityMigrationSqlGenerator().Generate(operations, "Psql12"))
-                Console.WriteLine("  " + statement.Sql.Replace(Environment.NewLine, " "));
+            Console.WriteLine("Migrations (each statement run on the server):");
+            using (var connection = new PsqlConnection($"Host={host};Port={port};Database=DEMODATA;"))
+            {
+                connection.Open();
+                foreach (var statement in new CaldevanEntityMigrationSqlGenerator().Generate(operations, "Psql12"))
+                {
+                    Console.WriteLine("  " + statement.Sql.Replace(Environment.NewLine, " "));
+                    new PsqlCommand(statement.Sql, connection).ExecuteNonQuery();
+                }
+            }
             return 0;
         }
         catch (Exception e)

@@ -6,12 +6,16 @@
 // PSQLEx with ExecuteAssembly, and releases the mutex when the user cancels (a line on standard input).
 using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace TileLauncher
 {
     static class Program
     {
+        [DllImport("libc")]
+        static extern void _exit(int status);
+
         static int Main(string[] args)
         {
             int i = 0;
@@ -38,14 +42,14 @@ namespace TileLauncher
 
             var held = new ManualResetEvent(false);
             var release = new ManualResetEvent(false);
+            // Released on cancel but kept open, so that PSQLEx can still open it after an early cancel.
+            Mutex mutex = null;
             var owner = new Thread(() =>
             {
-                using (var mutex = new Mutex(true, mutexName))
-                {
-                    held.Set();
-                    release.WaitOne();
-                    mutex.ReleaseMutex();
-                }
+                mutex = new Mutex(true, mutexName);
+                held.Set();
+                release.WaitOne();
+                mutex.ReleaseMutex();
             }) { IsBackground = true };
 
             if (mutexName != null)
@@ -55,11 +59,25 @@ namespace TileLauncher
             }
 
             // Cancel: any line typed on standard input (end of input is no cancel).
+            bool cancelled = false;
             new Thread(() =>
             {
                 if (Console.In.ReadLine() != null)
+                {
+                    cancelled = true;
                     release.Set();
+                }
             }) { IsBackground = true }.Start();
+
+            // On cancel PSQLEx ends the process with Environment.Exit while its query still holds the
+            // provider's socket lock. Mono then runs the finalizers of all live objects, and the
+            // provider's session finalizer waits for that lock until the server answers (Mono gives up
+            // after 40 seconds). A cancelled run ends here at once, with PSQLEx's exit code.
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                if (cancelled)
+                    _exit(Environment.ExitCode);
+            };
 
             int code = AppDomain.CurrentDomain.ExecuteAssembly(program, programArgs);
 
