@@ -67,8 +67,12 @@ class Program
                     Console.Write($"Transaction: deleted {delete.ExecuteNonQuery()} rows, rolled back; ");
                 transaction.Rollback();
                 transaction = connection.BeginTransaction();
-                using (var update = new PsqlCommand("UPDATE ExampleNotes SET Note = 'committed' WHERE Id = 1", connection, transaction))
+                using (var update = new PsqlCommand("UPDATE ExampleNotes SET Note = ? WHERE Id = ?", connection, transaction))
+                {
+                    update.Parameters.AddWithValue("note", "committed");
+                    update.Parameters.AddWithValue("id", 1);
                     update.ExecuteNonQuery();
+                }
                 transaction.Commit();
                 using (var count = new PsqlCommand("SELECT COUNT(*) FROM ExampleNotes", connection))
                     Console.WriteLine($"{count.ExecuteScalar()} rows remain, row 1 committed");

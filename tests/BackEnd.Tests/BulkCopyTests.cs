@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using Caldevan.Data.Common;
 using Caldevan.Data.SqlClient;
 using Xunit;
@@ -33,6 +34,17 @@ namespace BackEnd.Tests
             using (var command = new PsqlCommand("CREATE TABLE " + name + " (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40))", connection))
                 command.ExecuteNonQuery();
             return name;
+        }
+
+        /// <summary>Inserts rows of (Id, Name, Note), the values as parameters.</summary>
+        private static void Insert(PsqlConnection connection, string table, params object[] values)
+        {
+            using (var command = new PsqlCommand("INSERT INTO " + table + " VALUES (?, ?, ?)" + string.Concat(Enumerable.Repeat(", (?, ?, ?)", values.Length / 3 - 1)), connection))
+            {
+                foreach (object value in values)
+                    command.Parameters.AddWithValue("p" + command.Parameters.Count, value);
+                command.ExecuteNonQuery();
+            }
         }
 
         private static List<string> Rows(PsqlConnection connection, string table)
@@ -81,8 +93,7 @@ namespace BackEnd.Tests
             using (var target = Open())
             {
                 string from = NewTable(connection);
-                using (var command = new PsqlCommand("INSERT INTO " + from + " VALUES (1, 'a', 'x'), (2, 'b', NULL)", connection))
-                    command.ExecuteNonQuery();
+                Insert(connection, from, 1, "a", "x", 2, "b", DBNull.Value);
                 string to = NewTable(connection);
 
                 var bulkCopy = new PsqlBulkCopy(target) { DestinationTableName = to };
@@ -109,8 +120,7 @@ namespace BackEnd.Tests
                 using (var connection = Open())
                 {
                     string from = NewTable(connection);
-                    using (var command = new PsqlCommand("INSERT INTO " + from + " VALUES (1, 'a, \"quoted\"', NULL), (2, '', 'y')", connection))
-                        command.ExecuteNonQuery();
+                    Insert(connection, from, 1, "a, \"quoted\"", DBNull.Value, 2, "", "y");
                     string to = NewTable(connection);
                     string bulkFile = Path.Combine(folder, "rows");
 

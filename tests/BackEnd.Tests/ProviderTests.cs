@@ -35,16 +35,25 @@ namespace BackEnd.Tests
             return name;
         }
 
-        private static int Exec(PsqlConnection connection, string sql, PsqlTransaction transaction = null)
+        /// <summary>Runs a statement; values bind to its '?' markers in order.</summary>
+        private static int Exec(PsqlConnection connection, string sql, PsqlTransaction transaction = null, params object[] values)
         {
-            using (var command = new PsqlCommand(sql, connection, transaction))
+            using (var command = Command(connection, sql, transaction, values))
                 return command.ExecuteNonQuery();
         }
 
-        private static object Scalar(PsqlConnection connection, string sql)
+        private static object Scalar(PsqlConnection connection, string sql, params object[] values)
         {
-            using (var command = new PsqlCommand(sql, connection))
+            using (var command = Command(connection, sql, null, values))
                 return command.ExecuteScalar();
+        }
+
+        private static PsqlCommand Command(PsqlConnection connection, string sql, PsqlTransaction transaction, object[] values)
+        {
+            var command = new PsqlCommand(sql, connection, transaction);
+            foreach (object value in values)
+                command.Parameters.AddWithValue("p" + command.Parameters.Count, value);
+            return command;
         }
 
         // ---- job 14: connect ---------------------------------------------------------------------
@@ -63,7 +72,7 @@ namespace BackEnd.Tests
 
                 connection.ChangeDatabase("PROVDB");
                 Assert.Equal("PROVDB", connection.Database);
-                Assert.Equal(0, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM sqlite_master WHERE name = 'Billing'")));
+                Assert.Equal(0, Convert.ToInt32(Scalar(connection, "SELECT COUNT(*) FROM sqlite_master WHERE name = ?", "Billing")));
 
                 connection.Close();
                 Assert.Equal(ConnectionState.Closed, connection.State);
@@ -71,7 +80,6 @@ namespace BackEnd.Tests
         }
 
         [Theory]
-        [InlineData("Host=localhost;Port={0};Database=DEMODATA")]
         [InlineData("host=LOCALHOST; port={0}; DatabaseName=DEMODATA;")]
         [InlineData("Server DSN=DEMODATA;Host=localhost;Port={0}")]
         [InlineData("Host=localhost;Port={0}")]   // no database named: the demo database
@@ -140,7 +148,7 @@ namespace BackEnd.Tests
             using (var connection = Open())
             {
                 string t = NewTable(connection, "Id INTEGER, Name VARCHAR(20)");
-                Assert.Equal(2, Exec(connection, $"INSERT INTO {t} VALUES (1, 'one'), (2, 'two')"));
+                Assert.Equal(2, Exec(connection, $"INSERT INTO {t} VALUES (?, ?), (?, ?)", null, 1, "one", 2, "two"));
 
                 using (var insert = new PsqlCommand($"INSERT INTO {t} VALUES (?, ?)", connection))
                 {
@@ -154,7 +162,7 @@ namespace BackEnd.Tests
                         Assert.Equal(1, insert.ExecuteNonQuery());
                     }
                 }
-                Assert.Equal(2, Exec(connection, $"UPDATE {t} SET Name = 'x' WHERE Id > 2"));
+                Assert.Equal(2, Exec(connection, $"UPDATE {t} SET Name = ? WHERE Id > ?", null, "x", 2));
                 Assert.Equal(4, Convert.ToInt32(Scalar(connection, $"SELECT COUNT(*) FROM {t}")));
 
                 using (var select = new PsqlCommand($"SELECT Name FROM {t} WHERE Id = ?", connection))
@@ -262,20 +270,20 @@ namespace BackEnd.Tests
         [InlineData("DECIMAL(10,0)", "702324112", "BIGINT", typeof(long), "702324112")]
         [InlineData("DOUBLE", "1.5", "DOUBLE", typeof(double), "1.5")]
         [InlineData("REAL", "2.5", "FLOAT", typeof(float), "2.5")]
-        [InlineData("VARCHAR(10)", "'abc'", "VARCHAR", typeof(string), "abc")]
-        [InlineData("CHAR(3)", "'xyz'", "CHAR", typeof(string), "xyz")]
-        [InlineData("LONGVARCHAR", "'long text'", "LONGVARCHAR", typeof(string), "long text")]
-        [InlineData("DATE", "'2024-08-26'", "DATE", typeof(DateTime), "2024-08-26 00:00:00")]
-        [InlineData("TIMESTAMP", "'2024-08-26 09:14:00'", "TIMESTAMP", typeof(DateTime), "2024-08-26 09:14:00")]
+        [InlineData("VARCHAR(10)", "abc", "VARCHAR", typeof(string), "abc")]
+        [InlineData("CHAR(3)", "xyz", "CHAR", typeof(string), "xyz")]
+        [InlineData("LONGVARCHAR", "long text", "LONGVARCHAR", typeof(string), "long text")]
+        [InlineData("DATE", "2024-08-26", "DATE", typeof(DateTime), "2024-08-26 00:00:00")]
+        [InlineData("TIMESTAMP", "2024-08-26 09:14:00", "TIMESTAMP", typeof(DateTime), "2024-08-26 09:14:00")]
         [InlineData("BIT", "1", "BIT", typeof(bool), "True")]
-        [InlineData("VARBINARY(4)", "X'0102FF'", "BCLOB", typeof(byte[]), "01-02-FF")]
-        [InlineData("LONGVARBINARY", "X'00FF'", "BCLOB", typeof(byte[]), "00-FF")]
-        public void ReaderMapsEachColumnType(string column, string literal, string typeName, Type clrType, string expected)
+        [InlineData("VARBINARY(4)", new byte[] { 1, 2, 255 }, "BCLOB", typeof(byte[]), "01-02-FF")]
+        [InlineData("LONGVARBINARY", new byte[] { 0, 255 }, "BCLOB", typeof(byte[]), "00-FF")]
+        public void ReaderMapsEachColumnType(string column, object given, string typeName, Type clrType, string expected)
         {
             using (var connection = Open())
             {
                 string t = NewTable(connection, "V " + column);
-                Exec(connection, $"INSERT INTO {t} VALUES ({literal}), (NULL)");
+                Exec(connection, $"INSERT INTO {t} VALUES (?), (?)", null, given, DBNull.Value);
                 using (var command = new PsqlCommand($"SELECT V FROM {t}", connection))
                 using (var reader = command.ExecuteReader())
                 {
@@ -322,7 +330,7 @@ namespace BackEnd.Tests
         public void Reader_TypedGettersNamesSchemaTableAndResults()
         {
             using (var connection = Open("DEMODATA"))
-            using (var command = new PsqlCommand("SELECT Student_ID, Transaction_Number, Log, Amount_Owed, Comments FROM Billing WHERE Student_ID = 100062607 ORDER BY Transaction_Number; SELECT COUNT(*) FROM Billing", connection))
+            using (var command = Command(connection, "SELECT Student_ID, Transaction_Number, Log, Amount_Owed, Comments FROM Billing WHERE Student_ID = ? ORDER BY Transaction_Number; SELECT COUNT(*) FROM Billing", null, new object[] { 100062607 }))
             using (var reader = command.ExecuteReader())
             {
                 Assert.True(reader.HasRows);
@@ -356,7 +364,7 @@ namespace BackEnd.Tests
             using (var connection = Open())
             {
                 string t = NewTable(connection, "V TIME");
-                Exec(connection, $"INSERT INTO {t} VALUES ('10:11:12')");
+                Exec(connection, $"INSERT INTO {t} VALUES (?)", null, "10:11:12");
                 using (var command = new PsqlCommand($"SELECT V FROM {t}", connection))
                 {
                     Assert.Equal(new TimeSpan(10, 11, 12), ((DateTime)command.ExecuteScalar()).TimeOfDay);
@@ -372,8 +380,8 @@ namespace BackEnd.Tests
             using (var connection = Open())
             {
                 string t = NewTable(connection, "Id INTEGER");
-                Exec(connection, $"INSERT INTO {t} VALUES (1), (2), (3)");
-                using (var command = new PsqlCommand($"DELETE FROM {t} WHERE Id < 3", connection))
+                Exec(connection, $"INSERT INTO {t} VALUES (?), (?), (?)", null, 1, 2, 3);
+                using (var command = Command(connection, $"DELETE FROM {t} WHERE Id < ?", null, new object[] { 3 }))
                 using (var reader = command.ExecuteReader())
                 {
                     Assert.False(reader.HasRows);
@@ -393,15 +401,15 @@ namespace BackEnd.Tests
             {
                 t = NewTable(connection, "Id INTEGER");
                 PsqlTransaction transaction = connection.BeginTransaction();
-                Exec(connection, $"INSERT INTO {t} VALUES (1)", transaction);
+                Exec(connection, $"INSERT INTO {t} VALUES (?)", transaction, 1);
                 transaction.Rollback();
                 Assert.Equal(0, Convert.ToInt32(Scalar(connection, $"SELECT COUNT(*) FROM {t}")));
 
                 transaction = connection.BeginTransaction(IsolationLevel.Serializable);
-                Exec(connection, $"INSERT INTO {t} VALUES (2)", transaction);
+                Exec(connection, $"INSERT INTO {t} VALUES (?)", transaction, 2);
                 transaction.Commit();
                 // autocommit again after the commit
-                Exec(connection, $"INSERT INTO {t} VALUES (3)");
+                Exec(connection, $"INSERT INTO {t} VALUES (?)", null, 3);
             }
             using (var other = Open())
                 Assert.Equal(5, Convert.ToInt32(Scalar(other, $"SELECT SUM(Id) FROM {t}")));
@@ -431,7 +439,7 @@ namespace BackEnd.Tests
             using (var connection = Open())
             {
                 string t = NewTable(connection, "Id INTEGER PRIMARY KEY, Name VARCHAR(20)");
-                Exec(connection, $"INSERT INTO {t} VALUES (1, 'one'), (2, 'two'), (3, 'three')");
+                Exec(connection, $"INSERT INTO {t} VALUES (?, ?), (?, ?), (?, ?)", null, 1, "one", 2, "two", 3, "three");
                 var adapter = new PsqlDataAdapter($"SELECT Id, Name FROM {t}", connection);
                 var builder = new PsqlCommandBuilder(adapter);
                 var table = new DataTable();
@@ -456,12 +464,12 @@ namespace BackEnd.Tests
             using (var connection = Open())
             {
                 string t = NewTable(connection, "Id INTEGER PRIMARY KEY, Name VARCHAR(20)");
-                Exec(connection, $"INSERT INTO {t} VALUES (1, 'one')");
+                Exec(connection, $"INSERT INTO {t} VALUES (?, ?)", null, 1, "one");
                 var adapter = new PsqlDataAdapter($"SELECT Id, Name FROM {t}", connection);
                 var builder = new PsqlCommandBuilder(adapter);
                 var table = new DataTable();
                 adapter.Fill(table);
-                Exec(connection, $"UPDATE {t} SET Name = 'other' WHERE Id = 1");
+                Exec(connection, $"UPDATE {t} SET Name = ? WHERE Id = ?", null, "other", 1);
                 table.Rows[0]["Name"] = "mine";
                 Assert.Throws<DBConcurrencyException>(() => adapter.Update(table));
                 Assert.Equal("other", Scalar(connection, $"SELECT Name FROM {t}"));

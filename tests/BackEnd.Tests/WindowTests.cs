@@ -74,7 +74,9 @@ namespace BackEnd.Tests
                 using (var connection = new PsqlConnection(demo.ConnectionString("DEMODATA")))
                 {
                     connection.Open();
-                    var command = new PsqlCommand("SELECT COUNT(*) FROM Billing WHERE Student_ID = 100062607 AND Comments = 'test5'", connection);
+                    var command = new PsqlCommand("SELECT COUNT(*) FROM Billing WHERE Student_ID = ? AND Comments = ?", connection);
+                    command.Parameters.AddWithValue("id", 100062607);
+                    command.Parameters.AddWithValue("comments", "test5");
                     Assert.Equal(2L, Convert.ToInt64(command.ExecuteScalar()));
                 }
             }

@@ -62,16 +62,7 @@ namespace Core.Common {
 		/// </summary>
 		private sealed partial class SingleQuoteClosedState {
 			internal override void ProcessChar(char ch, ConnectionStringParser parser) {
-				if (ch == '\'') {
-					parser.SaveChar(ch);
-					parser._parseState = SingleQuotedValueState.Instance;
-				}
-				else if (ch == ';') {
-					parser._parseState = DoneState.Instance;
-				}
-				else if (!Char.IsWhiteSpace(ch)) {
-					parser._parseState = EndOfInputState.Instance;
-				}
+				AfterClosingQuote(ch, '\'', SingleQuotedValueState.Instance, parser);
 			}
 		}
 
@@ -80,16 +71,20 @@ namespace Core.Common {
 		/// </summary>
 		private sealed partial class DoubleQuoteClosedState {
 			internal override void ProcessChar(char ch, ConnectionStringParser parser) {
-				if (ch == '"') {
-					parser.SaveChar(ch);
-					parser._parseState = DoubleQuotedValueState.Instance;
-				}
-				else if (ch == ';') {
-					parser._parseState = DoneState.Instance;
-				}
-				else if (!Char.IsWhiteSpace(ch)) {
-					parser._parseState = EndOfInputState.Instance;
-				}
+				AfterClosingQuote(ch, '"', DoubleQuotedValueState.Instance, parser);
+			}
+		}
+
+		private static void AfterClosingQuote(char ch, char quote, ParserState quotedValue, ConnectionStringParser parser) {
+			if (ch == quote) {
+				parser.SaveChar(ch);
+				parser._parseState = quotedValue;
+			}
+			else if (ch == ';') {
+				parser._parseState = DoneState.Instance;
+			}
+			else if (!Char.IsWhiteSpace(ch)) {
+				parser._parseState = EndOfInputState.Instance;
 			}
 		}
 

@@ -17,11 +17,6 @@ namespace Core.Common
 			_name = name;
 		}
 
-		internal string Name
-		{
-			get { return _name; }
-		}
-
 		public override bool Equals(object obj) {
 			ServerEndpoint other = obj as ServerEndpoint;
 			return (other != null) && (string.CompareOrdinal(_name, other._name) == 0);

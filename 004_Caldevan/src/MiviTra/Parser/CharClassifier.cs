@@ -15,8 +15,6 @@ namespace MiviTra.Parser
 	/// </summary>
 	internal sealed class CharClassifier
 	{
-		internal const string CharClassifierRevision = "$Revision$";
-
 		/// <summary>
 		/// Index of the next token to be read.
 		/// </summary>

@@ -35,8 +35,6 @@ namespace MiviTra.Common.Entity
             this.manifest = manifest;
         }
 
-        internal ProviderManifest Manifest { get { return manifest; } }
-
         internal Dictionary<string, int> AllExtentNames { get { return allExtentNames; } }
 
         internal Dictionary<string, int> AllColumnNames { get { return allColumnNames; } }

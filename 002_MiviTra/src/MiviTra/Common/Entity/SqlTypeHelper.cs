@@ -119,7 +119,7 @@ namespace MiviTra.Common.Entity
 
         internal static bool TryGetKeySize(TypeUsage type, out int size)
         {
-            return TryGetFacet(type, MaxLengthFacet, out size);
+            return TryGetMaxLength(type, out size);
         }
 
         internal static bool TryGetPrecision(TypeUsage type, out byte precision)

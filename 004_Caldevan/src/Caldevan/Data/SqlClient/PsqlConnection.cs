@@ -218,19 +218,7 @@ namespace Caldevan.Data.SqlClient
         public PsqlCredential Credential
         {
             get { return credential; }
-            set
-            {
-                // Like the connection string, the credential changes only while closed; options
-                // already parsed are parsed again with the new credential.
-                if (this.State != ConnectionState.Closed)
-                    throw CommonHelper.OpenConnectionPropertySet("Credential", ConnectionState.Open);
-                credential = value;
-                if (this.connectionOptions != null)
-                {
-                    this.connectionOptions = (PsqlConnectionOptions)this.connectionFactory.CreateConnectionOptions(this.ConnectionString, value);
-                    this.optionsVerified = false;
-                }
-            }
+            set { credential = value; }
         }
 
         private PsqlCredential credential;

@@ -37,6 +37,21 @@ namespace Caldevan.Data.SqlClient
 			command.CommandText = name;
 			return command;
 		}
+
+		/// <summary>
+		/// Sets the native, provider, framework and generic type columns of a row from the
+		/// catalog's type name; returns the framework type.
+		/// </summary>
+		protected Type FillTypeColumns(object[] temp, string nativeType)
+		{
+			temp[resultTable.Columns.IndexOf(SchemaColumns.NativeDataType)] = nativeType;
+			PsqlDbType providerType = ToPsqlDbType(nativeType);
+			temp[resultTable.Columns.IndexOf(SchemaColumns.ProviderDefinedType)] = providerType;
+			Type frameworkType = ToClrType(providerType);
+			temp[resultTable.Columns.IndexOf(SchemaColumns.DataType)] = frameworkType;
+			temp[resultTable.Columns.IndexOf(SchemaColumns.ProviderGenericType)] = PsqlMetaType.GetMetaTypeForType(providerType).DbType;
+			return frameworkType;
+		}
 	}
 
 	sealed partial class TablesMetaDataCommand
@@ -126,13 +141,7 @@ namespace Caldevan.Data.SqlClient
 			temp[resultTable.Columns.IndexOf(SchemaColumns.NumericPrecisionRadix)] = dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.Radix)];
 			temp[resultTable.Columns.IndexOf(SchemaColumns.NumericScale)] = dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.Scale)];
 
-			string nativeType = dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.TypeName)].ToString();
-			temp[resultTable.Columns.IndexOf(SchemaColumns.NativeDataType)] = nativeType;
-			PsqlDbType providerType = ToPsqlDbType(nativeType);
-			temp[resultTable.Columns.IndexOf(SchemaColumns.ProviderDefinedType)] = providerType;
-			Type frameworkType = ToClrType(providerType);
-			temp[resultTable.Columns.IndexOf(SchemaColumns.DataType)] = frameworkType;
-			temp[resultTable.Columns.IndexOf(SchemaColumns.ProviderGenericType)] = PsqlMetaType.GetMetaTypeForType(providerType).DbType;
+			Type frameworkType = FillTypeColumns(temp, dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.TypeName)].ToString());
 
 			// Lengths are given for string and byte array types only.
 			if (frameworkType == typeof(string) || frameworkType == typeof(Byte[]))
@@ -273,12 +282,7 @@ namespace Caldevan.Data.SqlClient
 			temp[resultTable.Columns.IndexOf(SchemaColumns.OrdinalPosition)] = dataRow[resultRow.GetOrdinal(SchemaColumns.OrdinalPosition)];
 			temp[resultTable.Columns.IndexOf(PsqlMetaDataColumnNames.Nullable)] = dataRow[resultRow.GetOrdinal(SchemaColumns.IsNullable)];
 
-			string dataType = dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.TypeName)].ToString();
-			temp[resultTable.Columns.IndexOf(SchemaColumns.NativeDataType)] = dataType;
-			PsqlDbType dbType = ToPsqlDbType(dataType);
-			temp[resultTable.Columns.IndexOf(SchemaColumns.ProviderDefinedType)] = dbType;
-			temp[resultTable.Columns.IndexOf(SchemaColumns.DataType)] = ToClrType(dbType);
-			temp[resultTable.Columns.IndexOf(SchemaColumns.ProviderGenericType)] = PsqlMetaType.GetMetaTypeForType(dbType).DbType;
+			FillTypeColumns(temp, dataRow[resultRow.GetOrdinal(PsqlMetaDataColumnNames.TypeName)].ToString());
 		}
 	}
 

@@ -16,10 +16,7 @@ namespace Caldevan.Data.SqlClient
 		protected override void InitializeCommand()
 		{
 			// Restrictions: 0 catalog, 1 table, 2 grantee.
-			PsqlCommand command = (PsqlCommand)CreateSingleQuery().Command;
-			command.IsLNASP = false;
-			command.CommandText = SpNameValue;
-			command.CommandType = CommandType.StoredProcedure;
+			PsqlCommand command = CreateProcedureCall(SpNameValue);
 			command.Parameters.Add("tableQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, SchemaColumnNames.TableCatalog);
 			command.Parameters.Add("tableName", PsqlDbType.VarChar).Value = LookupBaseName(1, SchemaColumnNames.TableName);
 			command.Parameters.Add("username", PsqlDbType.VarChar).Value = LookupBaseName(2, SchemaColumnNames.Grantee);
@@ -162,14 +159,23 @@ namespace Caldevan.Data.SqlClient
 	abstract partial class MetaDataCommandBase
 	{
 		/// <summary>
-		/// Sets Commands to one call of the SQL procedure psp_indexes for restrictions 0 and 1.
+		/// Sets Commands to a single call of the stored procedure (psp_*) of the given name.
 		/// </summary>
-		protected void CreateIndexCall(string name)
+		protected PsqlCommand CreateProcedureCall(string name)
 		{
 			PsqlCommand command = (PsqlCommand)CreateSingleQuery().Command;
 			command.IsLNASP = false;
 			command.CommandText = name;
 			command.CommandType = CommandType.StoredProcedure;
+			return command;
+		}
+
+		/// <summary>
+		/// Sets Commands to one call of the SQL procedure psp_indexes for restrictions 0 and 1.
+		/// </summary>
+		protected void CreateIndexCall(string name)
+		{
+			PsqlCommand command = CreateProcedureCall(name);
 			command.Parameters.Add("tableQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, SchemaColumnNames.TableCatalog);
 			command.Parameters.Add("tableName", PsqlDbType.VarChar).Value = LookupBaseName(1, SchemaColumnNames.TableName);
 		}
@@ -240,10 +246,7 @@ namespace Caldevan.Data.SqlClient
 		protected override void InitializeCommand()
 		{
 			// Restrictions: 0 catalog, 2 procedure name.
-			PsqlCommand command = (PsqlCommand)CreateSingleQuery().Command;
-			command.IsLNASP = false;
-			command.CommandText = SpNameValue;
-			command.CommandType = CommandType.StoredProcedure;
+			PsqlCommand command = CreateProcedureCall(SpNameValue);
 			command.Parameters.Add("procQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, MetaDataColumnNames.ProcedureQualifier);
 			command.Parameters.Add("procName", PsqlDbType.VarChar).Value = LookupBaseName(2, SchemaColumns.ProcedureName);
 			command.Parameters.Add("procType", PsqlDbType.VarChar).Value = null;
@@ -255,10 +258,7 @@ namespace Caldevan.Data.SqlClient
 		protected override void InitializeCommand()
 		{
 			// Restrictions: 0 catalog, 1 trigger name.
-			PsqlCommand command = (PsqlCommand)CreateSingleQuery().Command;
-			command.IsLNASP = false;
-			command.CommandText = SpNameValue;
-			command.CommandType = CommandType.StoredProcedure;
+			PsqlCommand command = CreateProcedureCall(SpNameValue);
 			command.Parameters.Add("TriggerQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, MetaDataColumnNames.TriggerQualifier);
 			command.Parameters.Add("TriggerName", PsqlDbType.VarChar).Value = LookupBaseName(1, MetaDataColumnNames.TriggerName);
 		}

@@ -80,24 +80,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			PacketReader reply = Send();
 			short status = reply.ReturnCode;
 			columns.Read(reply);
-			rowsAffected = -1;
-			if (status == -15)
-			{
-				rowsAffected = SendParameters(parameters.ParameterValues);
-			}
-			else if (status == 1)
-			{
-				// A warning counts as an error here.
-				ProtocolException error = GetError();
-				if (error != null)
-				{
-					throw ToPsqlException(error);
-				}
-			}
-			else
-			{
-				CheckError(reply);
-			}
+			rowsAffected = FinishExecute(reply, status, parameters.ParameterValues, -1);
 			return new ResultSetCursor(this, columns);
 		}
 

@@ -147,6 +147,16 @@ namespace Caldevan.Data.SqlClient.Connector
 			parameters.ReadEntries(reply);
 			values.ReadValues(reply);
 			int rows = reply.ReadInt32();
+			return FinishExecute(reply, status, values, rows);
+		}
+
+		/// <summary>
+		/// The end of a reply to 13 or to a catalog call: -15 asks for the data-at-execution
+		/// parameters (their count of rows is returned); 1 is an error only when GetErrors
+		/// returns one.
+		/// </summary>
+		private int FinishExecute(PacketReader reply, short status, ParameterValueList values, int rows)
+		{
 			if (status == -15)
 			{
 				rows = SendParameters(values);

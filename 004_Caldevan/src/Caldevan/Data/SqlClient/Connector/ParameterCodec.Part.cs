@@ -140,14 +140,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			case 4:
 				if (value is long)
 				{
-					text = Convert.ToString(value);
-					size = writer.TextEncoding.GetBytes(text).Length;
-					writer.WriteInt32(size);
-					if (size > 0)
-					{
-						writer.WriteChars(text);
-					}
-					return;
+					goto case -18;
 				}
 				writer.WriteInt32(4);
 				writer.WriteInt32((value is bool) ? ((bool)value ? 1 : 0) : Convert.ToInt32(value));

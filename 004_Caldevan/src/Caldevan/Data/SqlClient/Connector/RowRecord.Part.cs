@@ -36,22 +36,6 @@ namespace Caldevan.Data.SqlClient.Connector
 			}
 		}
 
-		internal virtual string OwnerName
-		{
-			get
-			{
-				return thirdText;
-			}
-		}
-
-		internal virtual string QualifierName
-		{
-			get
-			{
-				return fourthText;
-			}
-		}
-
 		/// <summary>
 		/// Display size, octet length, attributes, SQL type, precision, scale, nullable, then
 		/// label, name, table, owner and qualifier in the connection encoding.
