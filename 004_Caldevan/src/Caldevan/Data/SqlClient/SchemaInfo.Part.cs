@@ -255,12 +255,7 @@ namespace Caldevan.Data.SqlClient
 
 		protected override void InitializeCommand()
 		{
-			// Restrictions: 0 catalog, 1 procedure; owner and column are null.
-			PsqlCommand command = CreateCatalogCall(procName);
-			command.Parameters.Add("procQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, SchemaColumns.ProcedureCatalog);
-			command.Parameters.Add("procOwner", PsqlDbType.VarChar).Value = null;
-			command.Parameters.Add("procName", PsqlDbType.VarChar).Value = LookupBaseName(1, SchemaColumns.ProcedureName);
-			command.Parameters.Add("colName", PsqlDbType.VarChar).Value = null;
+			CreateProcedureColumnsCall(procName);
 		}
 
 		protected override void FillRow(object[] dataRow, object[] temp, SchemaTableOptions options)

@@ -206,6 +206,19 @@ namespace Caldevan.Data.SqlClient
 			command.Parameters.Add("tableName", PsqlDbType.VarChar).Value = LookupBaseName(1, SchemaColumnNames.TableName);
 			command.Parameters.Add("tableType", PsqlDbType.VarChar).Value = tableType;
 		}
+
+		/// <summary>
+		/// Sets Commands to one RPC_ProcedureColumnsSP1 call: restriction 0 is the catalog and
+		/// restriction 1 the procedure; owner and column are null.
+		/// </summary>
+		protected void CreateProcedureColumnsCall(string name)
+		{
+			PsqlCommand command = CreateCatalogCall(name);
+			command.Parameters.Add("procQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, SchemaColumns.ProcedureCatalog);
+			command.Parameters.Add("procOwner", PsqlDbType.VarChar).Value = null;
+			command.Parameters.Add("procName", PsqlDbType.VarChar).Value = LookupBaseName(1, SchemaColumns.ProcedureName);
+			command.Parameters.Add("colName", PsqlDbType.VarChar).Value = null;
+		}
 	}
 
 	internal sealed partial class ForeignKeyTablesMetaData
@@ -286,12 +299,7 @@ namespace Caldevan.Data.SqlClient
 
 		protected override void InitializeCommand()
 		{
-			// Restrictions: 0 catalog, 1 procedure.
-			PsqlCommand command = CreateCatalogCall(SpNameValue);
-			command.Parameters.Add("procQualifier", PsqlDbType.VarChar).Value = LookupBaseName(0, SchemaColumns.ProcedureCatalog);
-			command.Parameters.Add("procOwner", PsqlDbType.VarChar).Value = null;
-			command.Parameters.Add("procName", PsqlDbType.VarChar).Value = LookupBaseName(1, SchemaColumns.ProcedureName);
-			command.Parameters.Add("colName", PsqlDbType.VarChar).Value = null;
+			CreateProcedureColumnsCall(SpNameValue);
 		}
 
 		protected override void FillRow(Object[] oRowDet, Object[] schemaTableDet, Restrictions myRestrictions)
