@@ -27,11 +27,11 @@ namespace BackEnd.Tests
             return connection;
         }
 
-        /// <summary>Creates an empty table (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40)) under a fresh name.</summary>
-        private static string NewTable(PsqlConnection connection)
+        /// <summary>Creates an empty table (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40), then any further columns) under a fresh name.</summary>
+        private static string NewTable(PsqlConnection connection, string moreColumns = null)
         {
             string name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            using (var command = new PsqlCommand("CREATE TABLE " + name + " (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40))", connection))
+            using (var command = new PsqlCommand("CREATE TABLE " + name + " (Id INTEGER, Name VARCHAR(40), Note VARCHAR(40)" + (moreColumns == null ? "" : ", " + moreColumns) + ")", connection))
                 command.ExecuteNonQuery();
             return name;
         }
@@ -39,7 +39,7 @@ namespace BackEnd.Tests
         /// <summary>Inserts rows of (Id, Name, Note), the values as parameters.</summary>
         private static void Insert(PsqlConnection connection, string table, params object[] values)
         {
-            using (var command = new PsqlCommand("INSERT INTO " + table + " VALUES (?, ?, ?)" + string.Concat(Enumerable.Repeat(", (?, ?, ?)", values.Length / 3 - 1)), connection))
+            using (var command = new PsqlCommand("INSERT INTO " + table + " (Id, Name, Note) VALUES (?, ?, ?)" + string.Concat(Enumerable.Repeat(", (?, ?, ?)", values.Length / 3 - 1)), connection))
             {
                 foreach (object value in values)
                     command.Parameters.AddWithValue("p" + command.Parameters.Count, value);
@@ -107,7 +107,11 @@ namespace BackEnd.Tests
             }
         }
 
-        /// <summary>64 KB (the default): text values stand in the CSV file; 0: each goes to a side .lob file.</summary>
+        /// <summary>
+        /// 64 KB (the default): text values stand in the CSV file; 0: each goes to a side .lob file.
+        /// The other columns carry values whose text forms the number and time parsers must read back
+        /// as written (Billing's 1200.00 among them).
+        /// </summary>
         [Theory]
         [InlineData(64)]
         [InlineData(0)]
@@ -115,18 +119,46 @@ namespace BackEnd.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "bulkcsv-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            const string typed = "R REAL, D DOUBLE, N NUMERIC(10,3), Amount DECIMAL(7,2), Dt DATE, Tm TIME, Ts TIMESTAMP";
+            var values = new[]
+            {
+                new object[] { 0.5f, 1E+20, -30.000m, 1200.00m, new DateTime(2024, 2, 29), new TimeSpan(13, 45, 10), new DateTime(2024, 2, 29, 13, 45, 10) },
+                new object[] { 0f, 0.0, 1450.5m, 85.50m, new DateTime(1999, 12, 31), TimeSpan.Zero, new DateTime(2000, 1, 1) },
+            };
             try
             {
                 using (var connection = Open())
                 {
-                    string from = NewTable(connection);
+                    string from = NewTable(connection, typed);
                     Insert(connection, from, 1, "a, \"quoted\"", DBNull.Value, 2, "", "y");
-                    string to = NewTable(connection);
+                    for (int row = 0; row < values.Length; row++)
+                        using (var command = new PsqlCommand("UPDATE " + from + " SET R = ?, D = ?, N = ?, Amount = ?, Dt = ?, Tm = ?, Ts = ? WHERE Id = ?", connection))
+                        {
+                            foreach (object value in values[row].Concat(new object[] { row + 1 }))
+                                command.Parameters.AddWithValue("p" + command.Parameters.Count, value);
+                            command.ExecuteNonQuery();
+                        }
+                    string to = NewTable(connection, typed);
                     string bulkFile = Path.Combine(folder, "rows");
 
-                    using (var command = new PsqlCommand("SELECT Id, Name, Note FROM " + from, connection))
+                    using (var command = new PsqlCommand("SELECT * FROM " + from, connection))
                     using (var reader = command.ExecuteReader())
                         new CsvDataWriter { CharacterThreshold = characterThreshold }.WriteToFile(bulkFile, reader);
+
+                    // The bulk file and the loaded table both give back the values written (a TIME
+                    // column reads as today's date at that time).
+                    Action<IDataReader> assertValues = reader =>
+                    {
+                        foreach (object[] expected in values)
+                        {
+                            Assert.True(reader.Read());
+                            var actual = new object[reader.FieldCount];
+                            reader.GetValues(actual);
+                            Assert.Equal(expected.Select(v => v is TimeSpan ? DateTime.Today.Add((TimeSpan)v) : v), actual.Skip(3));
+                        }
+                    };
+                    using (var csv = new CsvDataReader(bulkFile))
+                        assertValues(csv);
 
                     var copied = new List<long>();
                     using (var bulkCopy = new DbBulkCopy(connection))
@@ -137,13 +169,50 @@ namespace BackEnd.Tests
                         bulkCopy.ColumnMappings.Add("Id", "Id");
                         bulkCopy.ColumnMappings.Add("Name", "Note");
                         bulkCopy.ColumnMappings.Add("Note", "Name");
+                        foreach (string column in new[] { "R", "D", "N", "Amount", "Dt", "Tm", "Ts" })
+                            bulkCopy.ColumnMappings.Add(column, column);
                         bulkCopy.RowsCopied += (s, e) => copied.Add(e.RowsCopied);
                         bulkCopy.WriteToServer(csv);
                     }
 
                     Assert.Equal(new long[] { 1, 2 }, copied);
                     Assert.Equal(new[] { "1||a, \"quoted\"", "2|y|" }, Rows(connection, to));
+                    using (var command = new PsqlCommand("SELECT * FROM " + to + " ORDER BY Id", connection))
+                    using (var reader = command.ExecuteReader())
+                        assertValues(reader);
+                    // The column description carries the declared precision and scale.
+                    var xml = new System.Xml.XmlDocument();
+                    xml.Load(bulkFile + ".xml");
+                    var amount = (System.Xml.XmlElement)xml.SelectSingleNode("table/row/column[.='Amount']");
+                    Assert.Equal("7", amount.GetAttribute("precision"));
+                    Assert.Equal("2", amount.GetAttribute("scale"));
                 }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>Number texts of a bulk file, in the forms other writers give them, read back as written.</summary>
+        [Fact]
+        public void CsvBulkFileNumbersReadAsWritten()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "bulkcsv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string bulkFile = Path.Combine(folder, "rows");
+                File.WriteAllText(bulkFile + ".csv", "0.0,0.00\r\n0.05,1200.00\r\n1.5E-05,-30.000\r\n-2.5E+20,.5\r\n", System.Text.Encoding.Unicode);
+                File.WriteAllText(bulkFile + ".xml", "<table codepage=\"UTF-16LE\"><row><column datatype=\"DOUBLE_PRECISION\">D</column>"
+                    + "<column datatype=\"DECIMAL\" precision=\"10\" scale=\"3\">N</column></row></table>");
+
+                var values = new List<object>();
+                using (var reader = new CsvDataReader(bulkFile))
+                    while (reader.Read())
+                        values.AddRange(new[] { reader.GetValue(0), reader.GetValue(1) });
+
+                Assert.Equal(new object[] { 0.0, 0m, 0.05, 1200m, 1.5E-05, -30m, -2.5E+20, 0.5m }, values);
             }
             finally
             {

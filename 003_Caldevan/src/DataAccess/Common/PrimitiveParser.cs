@@ -304,11 +304,13 @@ namespace DataAccess.Common
             }
             // With no separator every character up to the end counts as a digit. With one, each
             // significant digit after it lowers the exponent by one, which later becomes the
-            // decimal scale.
+            // decimal scale; when none follows it, the digits end just before it.
             if (pointIndex == -1) {
                 lastDigit = count - 1; /* NO DECIMAL */
             } else if (lastDigit > pointIndex) {
                 exponent -= lastDigit - pointIndex;
+            } else {
+                lastDigit = pointIndex - 1;
             }
             extraZeros = 0;
             // Values with more than 28 fractional digits, or with no non-zero digit, return
@@ -449,8 +451,11 @@ namespace DataAccess.Common
                     } // if
                 } //if
             }
+            // No non-zero digit: the value is zero, as in ParseDecimal.
+            if (firstDigit < 0)
+                return 0;
 
-            if (pointIndex < 0) {
+            if (pointIndex < 0 && exponentIndex < 0) {
                 if ((count - firstDigit) > maxInt64Digits) {
                     if ((lastDigit - firstDigit) > maxInt64Digits) {
                         lastDigit = firstDigit + maxInt64Digits - 1;
@@ -461,8 +466,10 @@ namespace DataAccess.Common
                     return (double)ParseInt64(value, index, count);
                 } //if
             } else {
-                // Each significant digit after the separator lowers the exponent by one. When the
-                // separator comes before the first digit, the exponent is raised by one again.
+                // Each significant digit after the separator lowers the exponent by one. With an
+                // exponent and no separator, the digits end at the 'e'.
+                if (pointIndex < 0)
+                    pointIndex = exponentIndex;
                 exponent = 0;
                 if (exponentDigitIndex >= 0)
                     exponent = (int)ParseInt32(value, index + exponentDigitIndex, count - exponentDigitIndex);
@@ -490,9 +497,6 @@ namespace DataAccess.Common
                 } //if
                 if (lastDigit > pointIndex) {
                     exponent -= lastDigit - pointIndex;
-                    if (pointIndex < firstDigit) {
-                        exponent += 1;
-                    }
                 } //if
                 // Exponents outside -325..308 throw ErrorFactory.c(). This range also keeps the
                 // indexes into the power tables in bounds.

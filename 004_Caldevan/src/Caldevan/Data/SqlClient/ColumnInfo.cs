@@ -79,6 +79,11 @@ namespace Caldevan.Data.SqlClient {
                 this.decimals = value;
             }
         }	// decimals
+        internal short Precision {
+            get {
+                return this.precision;
+            }
+        }	// dec precision
         internal int Length {
             get {
                 return this.length;

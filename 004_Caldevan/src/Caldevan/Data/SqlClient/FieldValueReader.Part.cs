@@ -25,6 +25,7 @@ namespace Caldevan.Data.SqlClient {
             this.columnSize = (System.Int16)Math.Min(column.Length, System.Int16.MaxValue);
             this.isNullable = column.AllowDBNull;
             this.scale = column.Decimals;
+            this.precision = column.Precision;
             this.fieldType = typeof(object);
 
             switch (column.DataType) {

@@ -1524,7 +1524,7 @@ namespace Caldevan.Data.SqlClient
                     }
                 }
 
-                object o = fields[i].ReadValue(i);
+                object o = ReadColumn(i);
                 // This logic is for auto cast data retrieval.
                 if(o.GetType() == typeof(string)) 
                 {
