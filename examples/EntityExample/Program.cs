@@ -1,6 +1,7 @@
-// Example of using the provider under the framework's own Entity Framework (System.Data.Entity): a query (23),
-// insert/update/delete through SaveChanges (24), the database script and the migrations SQL generator (25).
-// The provider is registered in App.config. Usage: EntityExample.exe [host] [port]  (default localhost 1583)
+// Example of using the provider under the framework's own Entity Framework (System.Data.Entity): queries, First,
+// Take and DatabaseExists (23), insert/update/delete through SaveChanges (24), the database script and the
+// migrations SQL generator (25). The provider is registered in App.config.
+// Usage: EntityExample.exe [host] [port]  (default localhost 1583)
 using System;
 using System.Collections.Generic;
 using System.Data.EntityClient;
@@ -93,6 +94,10 @@ static class Program
                 Console.WriteLine("Query: " + ((ObjectQuery)query).ToTraceString());
                 foreach (var b in query)
                     Console.WriteLine($"  {b.Student_ID} {b.Transaction_Number} {b.Amount_Owed,8} {b.Comments}");
+                var first = billing.OrderBy(b => b.Student_ID).First();
+                Console.WriteLine($"First: {first.Student_ID} {first.Transaction_Number} {first.Comments}");
+                Console.WriteLine("Take(2): " + string.Join(", ", billing.OrderBy(b => b.Student_ID).Take(2).ToList().Select(b => $"{b.Student_ID} {b.Transaction_Number}")));
+                Console.WriteLine($"DatabaseExists: {context.DatabaseExists()}");
 
                 // 24. insert, update, delete through SaveChanges (the provider's modification commands)
                 var row = new Billing { Student_ID = 999, Transaction_Number = 1, Amount_Owed = 10.25m, Comments = "from EF" };

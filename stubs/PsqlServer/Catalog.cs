@@ -1,7 +1,9 @@
 // Stand-in for the database server that the provider talks to (a test tool; not part of the product).
 // Catalog answers (catalog RPCs and the psp_* procedures), read from SQLite's own catalog:
 // sqlite_master and the pragma functions table_info, index_list, index_info, foreign_key_list; the catalog
-// (database) list from the data folder's files.
+// (database) list from the data folder's files; the FSQL catalog functions of the provider's entity SQL.
+using System.Text.RegularExpressions;
+
 namespace PsqlServer;
 
 static class Catalog
@@ -151,7 +153,7 @@ static class Catalog
             foreach (var r in db.Query("SELECT id, seq, \"table\", \"from\", \"to\", on_update, on_delete FROM pragma_foreign_key_list(?) ORDER BY id, seq", t))
             {
                 string pt = (string)r[2];
-                if (!string.IsNullOrEmpty(pkTable) && !string.Equals(pt, pkTable, StringComparison.OrdinalIgnoreCase)) continue;
+                if (Like(pkTable) != "%" && !string.Equals(pt, pkTable, StringComparison.OrdinalIgnoreCase)) continue;
                 string pc = r[4] as string ?? PrimaryKey(db, pt).ElementAtOrDefault((int)(long)r[1]).column;
                 rows.Add(new object[] { db.Name, null, pt, pc, db.Name, null, t, r[3], (long)r[1] + 1,
                     Rule((string)r[5]), Rule((string)r[6]), $"FK_{t}_{r[0]}", "PK_" + pt, 7 });
@@ -169,6 +171,34 @@ static class Catalog
     public static Result ProcedureColumns() =>
         Make("PROCEDURE_QUALIFIER:s,PROCEDURE_OWNER:s,PROCEDURE_NAME:s,COLUMN_NAME:s,COLUMN_TYPE:h,DATA_TYPE:h,TYPE_NAME:s,PRECISION:i," +
              "LENGTH:i,SCALE:h,RADIX:h,NULLABLE:h,REMARKS:s,COLUMN_DEF:s,SQL_DATA_TYPE:h,SQL_DATETIME_SUB:h,CHAR_OCTET_LENGTH:i,ORDINAL_POSITION:i,IS_NULLABLE:s", []);
+
+    static readonly Regex FsqlCall = new(@"\bDBO\.FSQL(TABLES|COLUMNS|FOREIGNKEYS)\s*\(([^)]*)\)", RegexOptions.IgnoreCase);
+
+    /// <summary>
+    /// DBO.FSQLTABLES/FSQLCOLUMNS/FSQLFOREIGNKEYS(qualifier, ...) in the text become TEMP tables holding the
+    /// answer of the matching catalog call (Tables with a type list, Columns, ForeignKeys), filled by parameters.
+    /// </summary>
+    public static string Functions(Db db, string sql)
+    {
+        int n = 0;
+        return FsqlCall.Replace(sql, m =>
+        {
+            var a = Db.SplitArgs(m.Groups[2].Value);
+            string Arg(int i) => i < a.Count ? a[i] : null;
+            var res = Within(db, Arg(0), m.Groups[1].Value.ToUpperInvariant() switch
+            {
+                "TABLES" => Tables(db, Arg(1), TypeList(Arg(2))),
+                "COLUMNS" => Columns(db, Arg(1), Arg(2)),
+                _ => ForeignKeys(db, Arg(1), Arg(2))
+            });
+            string t = "temp.fsql_" + ++n;
+            db.Query("DROP TABLE IF EXISTS " + t);
+            db.Query($"CREATE TABLE {t} ({string.Join(", ", res.Cols.Select(c => $"\"{c.Name}\" {TypeNames[c.Type]}"))})");
+            string insert = $"INSERT INTO {t} VALUES ({string.Join(", ", res.Cols.Select(_ => "?"))})";
+            foreach (var row in res.Rows) db.Query(insert, row);
+            return t;
+        });
+    }
 
     /// <summary>The psp_* procedures the provider calls as SQL (`call psp_tables(,,)`, `call psp_indexes(?,?)`, ...).</summary>
     public static Result Proc(Db db, string name, List<string> a)

@@ -1,7 +1,9 @@
 // Stand-in for the database server that the provider talks to (a test tool; not part of the product).
 // SQL side: one SQLite file per database name, statements run for real, SQLite types mapped to the
-// wire's SQL type codes, values converted to what the client's row reader expects.
+// wire's SQL type codes, values converted to what the client's row reader expects. The server's own SQL that
+// SQLite lacks is rewritten first: SELECT TOP n, the FSQL catalog functions (Catalog.cs).
 using System.Globalization;
+using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -195,6 +197,7 @@ sealed class Db : IDisposable
     static readonly Regex ValidName = new(@"^[A-Za-z0-9_$][A-Za-z0-9_$ .-]*$");
     static readonly Regex UseStmt = new(@"^\s*use\s+(""[^""]+""|\[[^\]]+\]|[^\s;]+)\s*(;|$)", RegexOptions.IgnoreCase);
     static readonly Regex CallStmt = new(@"^\s*\{?\s*call\s+(\w+)\s*(?:\((.*?)\))?\s*\}?\s*(;|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+    static readonly Regex SelectTop = new(@"\GSELECT(\s+DISTINCT)?\s+TOP\s+(\d+)\b", RegexOptions.IgnoreCase);
 
     SqliteConnection conn;
     public string Name = "";
@@ -266,9 +269,51 @@ sealed class Db : IDisposable
         if (Manual) Exec("BEGIN");
     }
 
+    /// <summary>The text as SQLite runs it: the FSQL catalog functions as TEMP tables, SELECT TOP n as LIMIT n.</summary>
+    string ForSqlite(string sql) => TopToLimit(Catalog.Functions(this, sql));
+
+    /// <summary>
+    /// SELECT [DISTINCT] TOP n ... becomes SELECT [DISTINCT] ... LIMIT n, the LIMIT at the end of that SELECT:
+    /// before the parenthesis that closes it, a ';' at its depth or the end of the text. Quoted text is skipped.
+    /// </summary>
+    static string TopToLimit(string sql)
+    {
+        var sb = new StringBuilder();
+        var open = new Stack<(int depth, string n)>();
+        int depth = 0;
+        void Close(int d) { while (open.Count > 0 && open.Peek().depth >= d) sb.Append(" LIMIT ").Append(open.Pop().n); }
+        for (int i = 0; i < sql.Length; i++)
+        {
+            char ch = sql[i];
+            Match m;
+            if (ch is '\'' or '"' or '[' or '`')
+            {
+                int end = sql.IndexOf(ch == '[' ? ']' : ch, i + 1);
+                if (end < 0) end = sql.Length - 1;
+                sb.Append(sql, i, end - i + 1);
+                i = end;
+                continue;
+            }
+            if (ch == '(') depth++;
+            else if (ch == ')') Close(depth--);
+            else if (ch == ';') Close(depth);
+            else if ((i == 0 || !char.IsLetterOrDigit(sql[i - 1]) && sql[i - 1] != '_') && (m = SelectTop.Match(sql, i)).Success)
+            {
+                sb.Append("SELECT").Append(m.Groups[1].Value);
+                open.Push((depth, m.Groups[2].Value));
+                i += m.Length - 1;
+                continue;
+            }
+            sb.Append(ch);
+        }
+        Close(0);
+        return sb.ToString();
+    }
+
     /// <summary>Columns and parameter count of the first statement, without running it (Prepare, 25).</summary>
     public (List<Col> cols, int nparams) Describe(string sql)
     {
+        sql = ForSqlite(sql);
         if (UseStmt.IsMatch(sql)) return (new List<Col>(), 0);
         var call = CallStmt.Match(sql);
         if (call.Success) return (Catalog.Proc(this, call.Groups[1].Value, new List<string>()).Cols, call.Groups[2].Value.Count(ch => ch == '?'));
@@ -303,7 +348,7 @@ sealed class Db : IDisposable
     {
         var results = new List<Result>();
         int affected = 0, argPos = 0;
-        string rest = sql;
+        string rest = ForSqlite(sql);
         while (!string.IsNullOrWhiteSpace(rest))
         {
             var use = UseStmt.Match(rest);
@@ -361,7 +406,7 @@ sealed class Db : IDisposable
         return results;
     }
 
-    static List<string> SplitArgs(string s) =>
+    public static List<string> SplitArgs(string s) =>
         string.IsNullOrEmpty(s) ? new List<string>() :
         s.Split(',').Select(a => a.Trim()).Select(a => a.Length == 0 || a.Equals("null", StringComparison.OrdinalIgnoreCase) ? null : a.Trim('\'', '"')).ToList();
 

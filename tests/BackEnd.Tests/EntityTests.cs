@@ -112,6 +112,7 @@ namespace BackEnd.Tests
                 var query = context.CreateObjectSet<Billing>().Where(b => b.Amount_Owed > 1000m).OrderBy(b => b.Student_ID);
                 Assert.Contains("FROM \"Billing\" AS \"Extent1\"", ((ObjectQuery)query).ToTraceString());
                 Assert.Equal(new[] { 100062607, 100101100, 100119924 }, query.Select(b => b.Student_ID).ToArray());
+                Assert.Equal(100062607, query.First().Student_ID);   // SELECT TOP 1 in a subquery
             }
         }
 
@@ -137,7 +138,10 @@ namespace BackEnd.Tests
         public void DatabaseScriptAndMigrationsSqlAreGenerated()   // job 25
         {
             using (var context = Context())
+            {
                 Assert.Contains("\"Registrar_ID\" bigint,", context.CreateDatabaseScript());
+                Assert.True(context.DatabaseExists());   // counts the model's tables and columns in DBO.FSQLTABLES/FSQLCOLUMNS
+            }
 
             var create = new CreateTableOperation("dbo.EntityMigrated");
             create.Columns.Add(new ColumnModel(ColumnKind.Int32) { Name = "Id", IsNullable = false });
