@@ -241,6 +241,13 @@ sealed class Db : IDisposable
         conn = null;
     }
 
+    /// <summary>Stops the statement that runs now (its step fails with SQLITE_INTERRUPT); called from another thread.</summary>
+    public void Interrupt()
+    {
+        var c = conn;
+        if (c != null) raw.sqlite3_interrupt(c.Handle);
+    }
+
     void Exec(string sql)
     {
         if (raw.sqlite3_exec(H, sql) != raw.SQLITE_OK) throw Error();

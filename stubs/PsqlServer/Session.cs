@@ -52,6 +52,8 @@ sealed class Session(Stream stream, string peer, bool verbose)
             var mine = new byte[255];
             Encoding.ASCII.GetBytes("Server string for PARC version 1").CopyTo(mine, 0);
             stream.Write(mine);
+            // A client that goes away while a statement runs (its read timed out) stops that statement.
+            using var watch = new Timer(_ => StopIfGone(((System.Net.Sockets.NetworkStream)stream).Socket), null, 1000, 1000);
             Packet p;
             while ((p = Packet.Read(stream)) != null)
             {
@@ -74,6 +76,13 @@ sealed class Session(Stream stream, string peer, bool verbose)
             db.Dispose();
             stream.Dispose();
         }
+    }
+
+    /// <summary>No request is sent while one runs, so a readable socket with nothing to read is one the client closed.</summary>
+    void StopIfGone(System.Net.Sockets.Socket socket)
+    {
+        try { if (socket.Poll(0, System.Net.Sockets.SelectMode.SelectRead) && socket.Available == 0) db.Interrupt(); }
+        catch (ObjectDisposedException) { }
     }
 
     void Fail(Reply r, SqlError e)

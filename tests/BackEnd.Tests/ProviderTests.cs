@@ -178,6 +178,22 @@ namespace BackEnd.Tests
             }
         }
 
+        [Fact]
+        public void CommandTimeoutEndsALongStatement()
+        {
+            // Counting to 10^10 runs for minutes on the stand-in; the read waits the timeout plus 10 seconds.
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            using (var connection = Open())
+            using (var command = new PsqlCommand("WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 10000000000) SELECT COUNT(*) FROM c", connection))
+            {
+                command.CommandTimeout = 1;
+                Assert.Throws<PsqlException>(() => command.ExecuteScalar());
+            }
+            Assert.InRange(watch.Elapsed.TotalSeconds, 10, 20);
+            using (var connection = Open())
+                Assert.Equal(1, Convert.ToInt32(Scalar(connection, "SELECT 1")));
+        }
+
         [Theory]
         [InlineData("@sid", "@com", true, 1)]   // by name, parameters added out of marker order
         [InlineData("@sid", "@com", false, 0)]  // by position, the same parameters miss

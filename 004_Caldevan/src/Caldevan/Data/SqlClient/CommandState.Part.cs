@@ -62,6 +62,10 @@ namespace Caldevan.Data.SqlClient
                 cmd.nativeStatement = null;
             }
 
+            // Reads wait as long as the command's timeout, or the connection's Initial Command
+            // Timeout when the command set none.
+            connection.SetReceiveTimeout(cmd.mCommandTimeoutSet ? cmd.CommandTimeout : connection.ConnectionOptions.InitialCommandTimeout);
+
             // A catalog command (IsLNASP) names its catalog call, such as RPC_ColumnsSP1, and
             // passes the call's arguments as its parameters.
             ResultSetCursor result = cmd.IsLNASP

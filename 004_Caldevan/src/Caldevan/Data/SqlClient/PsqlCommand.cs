@@ -24,7 +24,7 @@ namespace Caldevan.Data.SqlClient
 		string              mCommandText;
 		internal string     boundText;
 		int                 mCommandTimeout;
-		bool                mCommandTimeoutSet;
+		internal bool       mCommandTimeoutSet;
 		CommandType         mCommandType;
 		bool                mDesignTimeInvisible;
 		internal readonly int instanceId;
