@@ -112,6 +112,21 @@ namespace BackEnd.Tests
                 answer["data"]), answer.ToString());
         }
 
+        [Fact]
+        public void QueryOfSameNamedColumnsAnswersTheRowsAndLogsNoPassword()
+        {
+            JObject answer = JObject.Parse(Send(new JObject
+            {
+                ["cmd"] = "QUERY",
+                ["conn_str"] = $"Host=localhost;Port={_server.Port};Database=DEMODATA;Password=Secret7;",
+                ["sql"] = "SELECT b.Student_ID, c.Student_ID FROM Billing b JOIN Billing c ON c.Student_ID = b.Student_ID WHERE b.Student_ID = 100119924",
+            }.ToString()));
+
+            Assert.Equal("SUCCESS", (string)answer["status"]);
+            Assert.True(JToken.DeepEquals(JArray.Parse("[{'Student_ID':'100119924'}]"), answer["data"]), answer.ToString());
+            Assert.DoesNotContain("Secret7", LogSinceStart());
+        }
+
         [Theory]
         [InlineData("WHERE Student_ID = 100062607", 2, "SUCCESS")]
         [InlineData("WHERE Student_ID = 1", 0, "ERROR")]
@@ -127,9 +142,9 @@ namespace BackEnd.Tests
         [Theory]
         [InlineData("{\"cmd\":\"DROP\",\"conn_str\":\"Host=localhost;\",\"sql\":\"x\"}", "{'status':'ERROR','error':'INVALID COMMAND'}", "[WARN] Invalid command DROP")]
         [InlineData("not json", "{'status':'ERROR','error':'INVALID COMMAND'}", "[ERROR] Newtonsoft.Json.JsonReaderException")]
-        [InlineData("QUERY|1|SELECT 1", "{'cmd':'QUERY_ACK','status':'SUCCESS','error':'','data':null}", "[ERROR] ")]
+        [InlineData("QUERY|1|SELECT 1", "{'cmd':'QUERY_ACK','status':'ERROR','error':'QUERY FAILED','data':null}", "[ERROR] ")]
         [InlineData("EXECUTE|1|UPDATE Billing SET Comments = Comments", "{'cmd':'EXECUTE_ACK','status':'ERROR','affected_rows':-1,'error':''}", "[ERROR] ")]
-        [InlineData("QUERY|0|SELECT * FROM NoSuchTable", "{'cmd':'QUERY_ACK','status':'SUCCESS','error':'','data':null}", "[ERROR] no such table: NoSuchTable")]
+        [InlineData("QUERY|0|SELECT * FROM NoSuchTable", "{'cmd':'QUERY_ACK','status':'ERROR','error':'QUERY FAILED','data':null}", "[ERROR] no such table: NoSuchTable")]
         [InlineData("EXECUTE|0|UPDATE NoSuchTable SET a = 1", "{'cmd':'EXECUTE_ACK','status':'ERROR','affected_rows':0,'error':''}", "[ERROR] no such table: NoSuchTable")]
         public void FaultsGiveTheirErrorAnswerAndAreLogged(string request, string expected, string logged)
         {

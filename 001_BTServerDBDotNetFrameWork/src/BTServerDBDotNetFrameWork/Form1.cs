@@ -61,7 +61,7 @@ namespace BTServerDBDotNetFrameWork
 
         private string Socket_OnReceive(string content)
         {
-            logger.Debug("Received : " + content);
+            logger.Debug("Received : " + content.Length + " chars");
 
             string response = "{\"status\":\"ERROR\", \"error\":\"INVALID COMMAND\"}";
 
@@ -74,7 +74,7 @@ namespace BTServerDBDotNetFrameWork
                 {
                     case "QUERY":
                         var query_result = ExecuteQuery(connection_string, command.sql);
-                        var query_ack = new JsonResponseQuery { cmd = "QUERY_ACK", status = "SUCCESS", error = "", data = query_result };
+                        var query_ack = new JsonResponseQuery { cmd = "QUERY_ACK", status = (query_result != null ? "SUCCESS" : "ERROR"), error = (query_result != null ? "" : "QUERY FAILED"), data = query_result };
                         response = JsonConvert.SerializeObject(query_ack, Formatting.Indented);
                         break;
                     case "EXECUTE":
@@ -285,7 +285,7 @@ namespace BTServerDBDotNetFrameWork
                     {
                         if (reader.IsDBNull(i))
                         {
-                            row.Add(reader.GetName(i), "<null>");
+                            row[reader.GetName(i)] = "<null>";
                         }
                         else
                         {
@@ -296,7 +296,7 @@ namespace BTServerDBDotNetFrameWork
                             else
                                 str = value.ToString();
 
-                            row.Add(reader.GetName(i), str);
+                            row[reader.GetName(i)] = str;
                         }
                     }
 
