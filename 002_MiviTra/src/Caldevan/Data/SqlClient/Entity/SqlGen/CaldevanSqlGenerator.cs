@@ -675,9 +675,8 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.DateTime:
                     result.c("CONVERT(");
-                    // The format has no fraction part, so milliseconds are dropped from the
-                    // literal.
-                    result.c(QuoteString(((System.DateTime)v.Value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), false));
+                    // The format includes milliseconds, so they are kept in the literal.
+                    result.c(QuoteString(((System.DateTime)v.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), false));
                     result.c(", SQL_TIMESTAMP)");
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Time: {
@@ -699,7 +698,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     result.c("CONVERT(");
                     // The offset is not part of this format, so only the local date and time reach
                     // the literal.
-                    result.c(QuoteString(((System.DateTimeOffset)v.Value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), false));
+                    result.c(QuoteString(((System.DateTimeOffset)v.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), false));
                     result.c(", SQL_TIMESTAMP)");
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Decimal: {
