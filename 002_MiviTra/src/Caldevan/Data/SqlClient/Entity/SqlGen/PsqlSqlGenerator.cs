@@ -207,7 +207,8 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen
 
                     AppendText(constraintScripts, constraintExists);
                     AppendUnicodeLiteral(constraintScripts, tableName);
-                    AppendText(constraintScripts, ")");
+                    AppendText(constraintScripts, ") WHERE FK_NAME = ");
+                    AppendUnicodeLiteral(constraintScripts, constraintName);
                     AppendNewLine(constraintScripts);
                     AppendText(constraintScripts, ") = 1) ");
                     AppendNewLine(constraintScripts);
