@@ -29,7 +29,7 @@ namespace MiviTra.Common.Entity
 		public CommonEntityConnectionFactory(String baseConnectionString)
 		{
 			// Only null is rejected here, so an empty base connection string is accepted.
-			ArgumentCheck.NotNull<string>(baseConnectionString, "baseConnectionString");
+			ArgumentCheck.RequireNotNull(baseConnectionString, "baseConnectionString");
 			_connString = baseConnectionString;
 		}
 
@@ -41,7 +41,7 @@ namespace MiviTra.Common.Entity
 		public virtual DbConnection CreateConnection(string nameOrConnectionString)
 		{
 			// Rejects empty input before a connection is created.
-			ArgumentCheck.NotEmpty(nameOrConnectionString, "nameOrConnectionString");
+			ArgumentCheck.RequireNotWhiteSpace(nameOrConnectionString, "nameOrConnectionString");
 
 			var conn = Factory.CreateConnection();
 			conn.ConnectionString = GetConnectionString(nameOrConnectionString);
