@@ -253,7 +253,10 @@ namespace MiviTra.Common.Entity
 				//
 				// create tables
 				//
-				this.BuildContainerScript(container, excludeForeignKeys);
+				var script = sb.ToString();
+				script += this.BuildContainerScript(container, excludeForeignKeys);
+				sb = Writer.ClearScriptBuffer();
+				sb.Append(script);
 
 				//
 				//xref http://en.wikipedia.org/wiki/Foreign_key
