@@ -445,9 +445,9 @@ namespace MiviTra.Common.Entity
 			int tzm = ((dt[n + 4] & 0xF) * 10) +
 					 (dt[n + 5] & 0xF);
 
-			// Only the hours are negated. For -05:30, tzh is -5 and tzm is 30, which gives a
-			// TimeSpan of -4:30 rather than -5:30.
-			if (isNeg) tzh = -tzh;
+			// Both hours and minutes are negated. For -05:30, tzh is -5 and tzm is -30, which gives a
+			// TimeSpan of -5:30.
+			if (isNeg) { tzh = -tzh; tzm = -tzm; }
 
 			// The DateTimeOffset constructor throws if a field is out of range or the offset is
 			// not a whole number of minutes within ±14 hours.
