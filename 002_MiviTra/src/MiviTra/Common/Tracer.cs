@@ -385,7 +385,15 @@ namespace MiviTra.Common
                 {
                     return;
                 }
-                TraceOpen(); 
+                try
+                {
+                    TraceOpen(); 
+                }
+                catch
+                {
+                    Level = 0;
+                    throw;
+                }
             }
         }
 
@@ -638,7 +646,7 @@ namespace MiviTra.Common
         {
             // If trace is not enabled, just return.
             //
-            if (Level == 0)
+            if (Level <= 0)
             {
                 return 0;
             }
@@ -706,7 +714,7 @@ namespace MiviTra.Common
         {
             // If trace is not enabled, just return.
             //
-            if (Level == 0)
+            if (Level <= 0)
             {
                 return 0;
             }
