@@ -8,10 +8,10 @@ namespace Caldevan.Data.SqlClient {
     /// </summary>
     internal sealed class EncryptConverter : EnumTypeConverter {
         /// <summary>
-        /// The constructor is private, so only code inside this class can create an instance. The
+        /// The constructor is public, so the framework can create an instance. The
         /// conversion itself comes from EnumTypeConverter.
         /// </summary>
-        private EncryptConverter() : base(typeof(PsqlRetryMode)) { }
+        public EncryptConverter() : base(typeof(PsqlRetryMode)) { }
     }
     /// <summary>
     /// Type converter for the log level values.
