@@ -61,8 +61,8 @@ namespace Caldevan.Data.SqlClient.Protocol
 				if (this.balanced)
 				{
 					// The start is picked by hash, so a hash can throw if states is empty (modulo
-					// by zero). A negative hash also gives a negative index.
-					start = hash % this.states.Count;
+					// by zero). A negative hash is wrapped into the valid index range.
+					start = ((hash % this.states.Count) + this.states.Count) % this.states.Count;
 				}
 				int index = start;
 				// Every state is visited at most once, wrapping around from the start. When not
