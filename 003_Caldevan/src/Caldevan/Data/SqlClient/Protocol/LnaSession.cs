@@ -261,16 +261,19 @@ namespace Caldevan.Data.SqlClient.Protocol {
 						int COLSET_MAXSIZE_HALFSIZE = ChunkSize/2;
 						char[] charData = new Char[COLSET_MAXSIZE_HALFSIZE];
 
-						byte[] data = new byte[ChunkSize];
+						byte[] data = new byte[Encoding.GetMaxByteCount(ChunkSize)];
 						int dataOffSet=0;
 						int numRead=0;
 						int numReuced = 0;
 						do
 						{
-							numReuced = strReader.Read(cBuffer,index,cBuffer.Length);
+							numReuced = 0;
+							int read;
+							while (numReuced < ChunkSize && (read = strReader.Read(cBuffer,index + numReuced,ChunkSize - numReuced)) > 0)
+								numReuced += read;
 							dataOffSet = Encoding.GetBytes(cBuffer,0,numReuced,data,0);
 
-							add(type, data, numReuced);
+							add(type, data, dataOffSet);
 							numRead++;
 						} while (ChunkSize == numReuced);
 					}
@@ -283,7 +286,10 @@ namespace Caldevan.Data.SqlClient.Protocol {
 						int numRead=0;
 						do
 						{
-							tempRemain = binReader.Read(data,0,ChunkSize);
+							tempRemain = 0;
+							int read;
+							while (tempRemain < ChunkSize && (read = binReader.Read(data,tempRemain,ChunkSize - tempRemain)) > 0)
+								tempRemain += read;
 							add(type, data, tempRemain);
 							numRead++;
 						} while (ChunkSize == tempRemain);
