@@ -183,6 +183,7 @@ internal class PacketHeaderReader
 	{
 		byte[] signature = new byte[4];
 		source = new byte[4];
+		sourceOffset = 0;
 		stream.Read(signature, 0, 4);
 		stream.Read(source, 0, 4);
 		int length = ReadInt32();
