@@ -614,13 +614,13 @@ internal class PacketReader : BufferSettings
 	
 	public decimal ReadDecimal()
 	{
-		return decimal.Parse(ReadStringWithLength(Constants.AsciiEncoding));
+		return decimal.Parse(ReadStringWithLength(Constants.AsciiEncoding), System.Globalization.CultureInfo.InvariantCulture);
 	}
 	
 		public void SkipBytes(int count)
 	{
 		while (count-- > 0)
-			ReadCount();
+			ReadByte();
 	}
 	
 	public bool IsInterrupted()
@@ -635,6 +635,7 @@ internal class PacketReader : BufferSettings
 	
 	public void InterruptThread()
 	{
+		interrupted = true;
 		if (ownerThread == null)
 			return ;
 		ownerThread.Interrupt();
