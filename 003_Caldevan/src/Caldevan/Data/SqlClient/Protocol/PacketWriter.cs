@@ -141,7 +141,7 @@ internal class PacketWriter : BufferSettings
 		WriteInt16(minute);
 		short second = System.Convert.ToInt16(value.Substring(17, (19) - (17)));
 		WriteInt16(second);
-		int fraction = System.Convert.ToInt32(System.Convert.ToInt32(value.Substring(20, value.Length - 20)));
+		int fraction = value.Length > 20 ? System.Convert.ToInt32(System.Convert.ToInt32(value.Substring(20, value.Length - 20))) : 0;
 		WriteInt32(fraction);
 	}
 	
@@ -170,7 +170,7 @@ internal class PacketWriter : BufferSettings
 			byte[] bytes = textEncoding.GetBytes(value);
 			WriteInt32(bytes.Length + 1);
 			WriteRange(bytes, 0, bytes.Length);
-			WriteInt16((short) 0);
+			WriteByte((byte) 0);
 		}
 	}
 	
@@ -193,7 +193,7 @@ internal class PacketWriter : BufferSettings
 		{
 			WriteInt32(0);
 		}
-		else if (count > 0)
+		else if (count >= 0)
 		{
 			WriteInt32(count);
 			WriteRange(value, 0, count);
@@ -202,7 +202,7 @@ internal class PacketWriter : BufferSettings
 	
 	public void  WriteDecimal(decimal value)
 	{
-		WriteAsciiString(value.ToString());
+		WriteAsciiString(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 	}
 	
 	public void  WriteToStream(System.IO.Stream stream)
@@ -212,7 +212,7 @@ internal class PacketWriter : BufferSettings
 		{
 			tracker.BeginSocketWrite();
 			stream.Write(buffer, 0, length);
-			tracker.EndSocketWrite(((int) stream.Length));
+			tracker.EndSocketWrite(length);
 		}
 		else
 		{
@@ -246,7 +246,7 @@ internal class PacketWriter : BufferSettings
 		output[6] = lengthBytes[1];
 		output[7] = lengthBytes[0];
 		
-		plain = buffer;
+		Array.Copy(buffer, 0, plain, 0, length);
 		for (int i = 0; i < padding; i++)
 		{
 			plain[dataLength + i] = (byte) padding;
