@@ -16,7 +16,7 @@ namespace Caldevan.Data.SqlClient.Protocol {
             int i = t.IndexOf('=');
             name = t.Substring(0, i).Trim();
             t = t.Substring(i + 1).Trim();
-            if (t[0] != '(') {
+            if (t.Length == 0 || t[0] != '(') {
                 list.Add(t);
                 return;
             }
@@ -698,7 +698,7 @@ namespace Caldevan.Data.SqlClient.Protocol {
             
     public        const int  MaxDataSize            = 1024;
 
-    public DataPacket(byte[] _stream) { }
+    public DataPacket(byte[] _stream) : base(_stream) { }
     #region publicAccessMethods
     public DataPacket() {
     }
