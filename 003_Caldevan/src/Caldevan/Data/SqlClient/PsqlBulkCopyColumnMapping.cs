@@ -89,6 +89,7 @@ namespace Caldevan.Data.SqlClient
 			    // or null.
 			    destinationOrdinal = -1;
 			    destinationColumnName = value;
+			    mappingType = ConnectionPhase.None;
 		    }
 	    }
 
@@ -105,6 +106,7 @@ namespace Caldevan.Data.SqlClient
 
 			    destinationColumnName = null;
 			    destinationOrdinal = value;
+			    mappingType = ConnectionPhase.None;
 		    }
 	    }
 
@@ -116,6 +118,7 @@ namespace Caldevan.Data.SqlClient
 		    {
 			    sourceOrdinal = -1;
 			    sourceColumnName = value;
+			    mappingType = ConnectionPhase.None;
 		    }
 	    }
 
@@ -131,6 +134,7 @@ namespace Caldevan.Data.SqlClient
 			    }
 			    sourceColumnName = null;
 			    sourceOrdinal = value;
+			    mappingType = ConnectionPhase.None;
 		    }
 	    }
 
@@ -139,7 +143,7 @@ namespace Caldevan.Data.SqlClient
 	    {
 		    get
 		    {
-			    // A mapping made with the default constructor gets its kind from whichever side
+			    // A mapping made with the default constructor, or changed through a setter, gets its kind from whichever side
 			    // values were set. It stays None while either side is unset, and the first kind
 			    // found is then kept.
 			    if (mappingType == ConnectionPhase.None)
