@@ -417,7 +417,7 @@ namespace Caldevan.Data.SqlClient
     /// </summary>
     public void BatchSetParms(PsqlParameterCollection BatchParams, int bstart, int bnparms)
     {
-      if (this.batchParameters != null)
+      if (this.batchParameters != null && this.batchParameters != BatchParams)
         this.batchParameters.Clear();
       this.batchParameters = BatchParams;
       this.isBatch = true;
@@ -853,10 +853,22 @@ namespace Caldevan.Data.SqlClient
         try
         {
           string[] statementTexts = this.SplitStatements();
+          PsqlCommand previousCommand = (PsqlCommand) null;
           for (int index = 0; index < statementTexts.Length; ++index)
           {
+            if (psqlDataReader != null)
+            {
+              psqlDataReader.Close();
+              psqlDataReader = (PsqlDataReader) null;
+            }
+            if (previousCommand != null)
+            {
+              previousCommand.Dispose();
+              previousCommand = (PsqlCommand) null;
+            }
             PsqlCommand psqlCommand = new PsqlCommand(this);
             psqlCommand.CommandText = statementTexts[index];
+            previousCommand = psqlCommand;
             psqlDataReader = psqlCommand.ExecuteReader();
           }
         }
