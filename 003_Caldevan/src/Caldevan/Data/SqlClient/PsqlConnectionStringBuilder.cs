@@ -1255,7 +1255,7 @@ namespace Caldevan.Data.SqlClient
                     break;
                 
                 case ConnectionKeyword.ServerDsn:                
-                    serverDSN = string.Empty;
+                    serverDSN = "DEMODATA";
                     break;
                 
                 case ConnectionKeyword.Timestamp2:                
