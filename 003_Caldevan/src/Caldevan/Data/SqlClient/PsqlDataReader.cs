@@ -634,7 +634,7 @@ namespace Caldevan.Data.SqlClient
 			// that its state matches before the checks below. A reader that is not open is
 			// reported first, then a connection that is missing or not open.
 			if (m_conn != null && m_closeCount != m_conn.CloseCount) {
-				m_conn.Close();
+				m_isOpen = false;
 			}
 
 			if (!m_isOpen) {
