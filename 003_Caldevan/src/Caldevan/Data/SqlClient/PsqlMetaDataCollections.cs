@@ -310,9 +310,9 @@ namespace Caldevan.Data.SqlClient
         protected override bool canAddRow(Object[] row, CommandHolder criteria)
         {
             // Restriction slot 2, defaulting to empty, is compared case-insensitively with the
-            // trimmed name. With no restriction, only rows whose name trims to empty pass.
+            // trimmed name. With no restriction, every row passes.
             String restriction = getSystemViewRestriction(2, String.Empty);
-            if (!(System.StringComparer.InvariantCultureIgnoreCase.Equals(row[rs.GetOrdinal(ColumnNames.indexPidxTabName)].ToString().Trim(), restriction)))
+            if (!String.IsNullOrEmpty(restriction) && !(System.StringComparer.InvariantCultureIgnoreCase.Equals(row[rs.GetOrdinal(ColumnNames.indexPidxTabName)].ToString().Trim(), restriction)))
             {
                 return false;
             }
@@ -441,7 +441,7 @@ namespace Caldevan.Data.SqlClient
         protected override bool canAddRow(Object[] row, CommandHolder criteria)
         {
             String restriction = getSystemViewRestriction(2, String.Empty);
-            // Unlike the index collection, an empty restriction here lets every row through. The
+            // As in the index collection, an empty restriction lets every row through. The
             // name filter applies only when a value is given.
             if (!String.IsNullOrEmpty(restriction))
             {   
