@@ -604,6 +604,7 @@ namespace Caldevan.Data.SqlClient
 
 			newParam.parameterName = this.parameterName;
 			newParam.sourceColumn = this.sourceColumn;
+			newParam.sourceColumnNullMapping = this.sourceColumnNullMapping;
 			// A value that implements ICloneable, such as an array, is cloned so that element
 			// writes through SetValueAt on one parameter cannot change the other. Any other
 			// reference type is shared.
@@ -840,11 +841,11 @@ namespace Caldevan.Data.SqlClient
 					else if (t == typeof(ushort))
 						natype = PsqlDbType.USmallInt;
 					else if (t == typeof(int))
-						natype = PsqlDbType.UInteger;
+						natype = PsqlDbType.Integer;
 					else if (t == typeof(uint))
 						natype = PsqlDbType.UInteger;
 					else if (t == typeof(long))
-						natype = PsqlDbType.UBigInt;
+						natype = PsqlDbType.BigInt;
 					else if (t == typeof(ulong))
 						natype = PsqlDbType.UBigInt;
 					else if (t == typeof(decimal) || t == typeof(Boolean))
@@ -1186,18 +1187,21 @@ namespace Caldevan.Data.SqlClient
 					if (otherParam.Value is System.IO.Stream || otherParam.Value is System.IO.TextReader)
 						return false;
 					// Arrays longer than 50 elements are never treated as equivalent, which limits
-					// the cost of the nested comparison below.
+					// the cost of the element comparison below.
 					if (otherParam.Value is System.Array)
 						if (((System.Array) otherParam.Value).Length > 50)
 							return false;
-					// Every element of one array is compared with every element of the other, so
-					// the check passes only when all elements on both sides share one string form;
-					// for example [1,1] and [1] match, and [1,2] does not match itself.
+					// Elements are compared pairwise in order, so the check passes only when both
+					// arrays have the same length and matching string forms at each position.
 					if (otherParam.Value is System.Array)
+					{
+						if (((System.Array) otherParam.Value).Length != ((System.Array)Value).Length)
+							return false;
+						System.Collections.IEnumerator thisEnum = ((System.Array)Value).GetEnumerator();
 						foreach (var otherElem in ((System.Array) otherParam.Value))
-							foreach (var thisElem in ((System.Array)Value))
-								if (Convert.ToString(otherElem) != Convert.ToString(thisElem))
-									return false;
+							if (!thisEnum.MoveNext() || Convert.ToString(otherElem) != Convert.ToString(thisEnum.Current))
+								return false;
+					}
 				
 				}
 				// Now we check the rest of the params - Name, type, etc.
