@@ -139,7 +139,7 @@ namespace Caldevan.Data.SqlClient
                     if (dbType != PsqlDbType.LongVarBinary && dbType != PsqlDbType.LongVarChar)
                     {
                         byte[] b = null;
-                        b = (byte[])GetRawValue((int)dataIndex);
+                        b = (byte[])GetRawValue(ordinal);
                         // With a null buffer, this returns the total length so the caller can size
                         // a buffer.
                         if (buffer == null)
