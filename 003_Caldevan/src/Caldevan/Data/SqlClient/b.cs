@@ -13,7 +13,7 @@ namespace Caldevan.Data.SqlClient
         internal const string RevisionTag = "$Revision$";
         
         private CommandContext m_BatchCommand;
-        private int m_updateBatchSize;
+        private int m_updateBatchSize = 1;
         #region Constructors.
         public PsqlDataAdapter() : base() 
         {
