@@ -36,7 +36,7 @@ namespace DataAccess.Common
         {
             // Each call replaces the stored reference, so only the array from the most recent call
             // is zeroed later.
-            bytes = CommonUtilities.SecureStringToBytes(secureString, null);
+            bytes = CommonUtilities.SecureStringToBytes(secureString, encoding);
             return bytes;
         }
 
