@@ -251,8 +251,8 @@ namespace MiviTra.Parser
 			if (owner.firstChild == first)
 			{
 				owner.firstChild = replacement;
-				// When first was the head child, replacement takes this node's parent, not owner.
-				replacement.parent = parent;
+				// When first was the head child, replacement takes owner as its parent.
+				replacement.parent = owner;
 			}
 			else
 			{
