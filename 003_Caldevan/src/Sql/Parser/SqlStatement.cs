@@ -217,7 +217,7 @@ namespace Sql.Parser
 
 		/// <summary>
 		/// Reparses the next queued substitution, replacing both the text and the options. The
-		/// result is always false, so callers can tell nothing from it.
+		/// result is true when a queued substitution was loaded.
 		/// </summary>
 		internal bool TryAdvance()
 		{
@@ -231,6 +231,7 @@ namespace Sql.Parser
 				this.Initialize();
 
 				this.substitutionIndex++;
+				is_another_query = true;
 			}
 
 			return is_another_query;
