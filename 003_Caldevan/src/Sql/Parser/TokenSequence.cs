@@ -36,6 +36,7 @@ namespace Sql.Parser
 		internal bool IsSimpleName()
 		{
 			int i = 0;
+			bool first = true;
 			while (i < tokens.Count)
 			{
 				string buf = (string)this.tokens[i];
@@ -47,8 +48,9 @@ namespace Sql.Parser
                     continue;
                 }
 				
-				if (i == 0)
+				if (first)
 				{
+					first = false;
 					// Only the first significant token is tested with the syntax-dependent check.
 					if (!CharClassifier.a(syntax, (int)buf[0]))
 						return false;
