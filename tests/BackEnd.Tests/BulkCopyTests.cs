@@ -237,7 +237,9 @@ namespace BackEnd.Tests
                 var bulkCopy = new PsqlBulkCopy(connection) { DestinationTableName = table };
                 bulkCopy.ColumnMappings.Add(mapping);
 
-                Assert.Throws<InvalidOperationException>(() => bulkCopy.WriteToServer(Source()));
+                // The error carries its cause, from a table and from a reader alike.
+                Assert.NotNull(Assert.Throws<InvalidOperationException>(() => bulkCopy.WriteToServer(Source())).InnerException);
+                Assert.NotNull(Assert.Throws<InvalidOperationException>(() => bulkCopy.WriteToServer(Source().CreateDataReader())).InnerException);
                 Assert.Empty(Rows(connection, table));
             }
         }

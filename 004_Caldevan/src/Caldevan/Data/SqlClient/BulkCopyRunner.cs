@@ -118,12 +118,13 @@ namespace Caldevan.Data.SqlClient
                 // failures.
                 throw oce; // Dont wrap this exception
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 // Every other failure, including the conversion errors raised while copying rows,
-                // is replaced by one InvalidOperationException without the original as inner
+                // is replaced by one InvalidOperationException with the original as inner
                 // exception.
-                throw CommonHelper.NewInvalidOperationException();
+                Exception generic = CommonHelper.NewInvalidOperationException();
+                throw new InvalidOperationException(generic.Message, e);
             }
             finally
             {
