@@ -13,8 +13,8 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal override void Flush()
 		{
-			// IsFlushed reports whether the connection is connected, so this branch runs only
-			// while it is disconnected.
+			// IsFlushed reports whether the connection is disconnected, so this branch runs only
+			// while it is connected.
 			if (!IsFlushed()) {
 				base.Flush();
 				try {
@@ -29,7 +29,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal override bool IsFlushed()
 		{
-			return connection.IsConnected();
+			return !connection.IsConnected();
 		}
 
 		/// <summary>
