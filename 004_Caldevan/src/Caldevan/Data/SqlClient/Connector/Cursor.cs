@@ -104,13 +104,13 @@ namespace Caldevan.Data.SqlClient.Connector
 					StreamReader textReader = (StreamReader)value;
 					char[] chars = new char[ChunkSize];
 					int offset = 0;
-					byte[] bytes = new byte[ChunkSize];
+					byte[] bytes = new byte[base.encoding.GetMaxByteCount(ChunkSize)];
 					int count = 0;
 					do
 					{
-						count = textReader.Read(chars, offset, chars.Length);
-						base.encoding.GetBytes(chars, (int)(0), (int)(count), bytes, (int)(0));
-						this.WriteChunk(type, bytes, count);
+						count = textReader.ReadBlock(chars, offset, chars.Length);
+						int byteCount = base.encoding.GetBytes(chars, (int)(0), (int)(count), bytes, (int)(0));
+						this.WriteChunk(type, bytes, byteCount);
 					}
 					while (count == ChunkSize);
 				}
@@ -121,7 +121,12 @@ namespace Caldevan.Data.SqlClient.Connector
 					int count;
 					do
 					{
-						count = stream.Read(buffer, (int)(0), (int)(ChunkSize));
+						count = 0;
+						int read;
+						while (count < ChunkSize && (read = stream.Read(buffer, count, ChunkSize - count)) > 0)
+						{
+							count += read;
+						}
 						this.WriteChunk(type, buffer, count);
 					}
 					while (count == ChunkSize);
