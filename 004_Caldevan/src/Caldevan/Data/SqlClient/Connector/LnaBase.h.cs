@@ -246,9 +246,12 @@ namespace Caldevan.Data.SqlClient.Connector
                         // returned.
                         if (currentMode != ModeNone)
                         {
-                            // SessionKey may be null here if Decrypt failed, yet the method still
-                            // reports true.
+                            // A failed decryption leaves SessionKey null and raises an error.
                             SessionKey = Decrypt(packetHdr.GetData());
+                            if (SessionKey == null)
+                            {
+                                throw PsqlException.CreateReasonException(PsqlExceptionReason.CALDEVAN_ENCRYPTION_ERROR);
+                            }
                             returnResult = true;
                         }
 
