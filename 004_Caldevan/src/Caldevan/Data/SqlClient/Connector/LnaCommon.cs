@@ -310,11 +310,11 @@ namespace Caldevan.Data.SqlClient.Connector
             {
                 _serverType = LnaMode.Safe;
             }
-            else if (string.Compare("DEDICATED", servicetype, true) != 0)
+            else if (string.Compare("DEDICATED", servicetype, true) == 0)
             {
                 _serverType = LnaMode.Fast;
             }
-            else if (string.Compare("SHARED", servicetype, true) != 0)
+            else if (string.Compare("SHARED", servicetype, true) == 0)
             {
                 _serverType = LnaMode.Standard;
             }
