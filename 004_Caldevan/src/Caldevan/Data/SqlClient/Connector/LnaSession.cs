@@ -89,7 +89,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			bool result;
 			lock (this)
 			{
-				result = !IsOpen;
+				result = IsOpen;
 			}
 			return result;
 		}
