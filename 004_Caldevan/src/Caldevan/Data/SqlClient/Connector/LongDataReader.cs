@@ -42,7 +42,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public string ReadString(int size)
 		{
-			if (this.buffer == null)
+			if (this.buffer == null || this.buffer.Length < size)
 			{
 				this.buffer = new byte[size];
 			}
@@ -69,7 +69,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public byte[] ReadBytes()
 		{
-			if (this.buffer == null)
+			if (this.buffer == null || this.buffer.Length < 4096)
 			{
 				this.buffer = new byte[4096];
 			}
