@@ -398,6 +398,10 @@ namespace Caldevan.Data.SqlClient.Connector
 				readOffset = position;
 				position += 4;
 			}
+			else
+			{
+				throw PsqlException.CreateReasonException(PsqlExceptionReason.ERR_LNA_BAD_RESPONSE);
+			}
 			Int32Bytes value;
 			value.Value = 0;
 			int offset = readOffset;
@@ -671,14 +675,14 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public decimal ReadDecimal()
 		{
-			return decimal.Parse(ReadLengthPrefixedString(ProtocolConstants.AsciiEncoding));
+			return decimal.Parse(ReadLengthPrefixedString(ProtocolConstants.AsciiEncoding), System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public void SkipBytes(int count)
 		{
 			while (count-- > 0)
 			{
-				ReadLength();
+				ReadByte();
 			}
 		}
 
@@ -694,6 +698,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public void Interrupt()
 		{
+			interrupted = true;
 			if (readerThread != null)
 			{
 				readerThread.Interrupt();
