@@ -510,7 +510,7 @@ sealed class Session(Stream stream, string peer, bool verbose)
         });
     }
 
-    /// <summary>String option: i16 1, i32 character count, then an ntstr (Lna: 1-byte terminator, Connector: 2 bytes).</summary>
+    /// <summary>String option: i16 1, i32 character count, then an ntstr (a 1-byte terminator).</summary>
     string OptionString(Packet p)
     {
         p.I16();

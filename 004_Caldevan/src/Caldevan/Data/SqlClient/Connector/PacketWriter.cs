@@ -166,7 +166,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			WriteInt16(minute);
 			short second = Convert.ToInt16(value.Substring(17, 2));
 			WriteInt16(second);
-			int fraction = Convert.ToInt32(Convert.ToInt32(value.Substring(20, value.Length - 20)));
+			int fraction = value.Length > 20 ? Convert.ToInt32(Convert.ToInt32(value.Substring(20, value.Length - 20))) : 0;
 			WriteInt32(fraction);
 		}
 
@@ -192,7 +192,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			byte[] bytes = textEncoding.GetBytes(value);
 			WriteInt32(bytes.Length + 1);
 			WriteRange(bytes, 0, bytes.Length);
-			WriteInt16((short)0);
+			WriteByte((byte)0);
 		}
 
 		internal virtual void WriteBytes(byte[] value)
@@ -212,7 +212,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			{
 				WriteInt32(0);
 			}
-			else if (count > 0)
+			else if (count >= 0)
 			{
 				WriteInt32(count);
 				WriteRange(value, 0, count);
@@ -221,7 +221,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public void WriteDecimal(decimal value)
 		{
-			WriteDecimalText(value.ToString());
+			WriteDecimalText(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		public void FlushToStream(Stream stream)
@@ -231,7 +231,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			{
 				Trailer.StartWriteTimer();
 				stream.Write(buffer, 0, length);
-				Trailer.EndSocketWrite((int)stream.Length);
+				Trailer.EndSocketWrite(length);
 			}
 			else
 			{
@@ -258,7 +258,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			packet[5] = lengthBytes[2];
 			packet[6] = lengthBytes[1];
 			packet[7] = lengthBytes[0];
-			plain = buffer;
+			Array.Copy(buffer, 0, plain, 0, dataLength);
 			for (int i = 0; i < padding; i++)
 			{
 				plain[dataLength + i] = (byte)padding;
