@@ -187,9 +187,10 @@ namespace Caldevan.Data.SqlClient.Connector
 		internal virtual Stream ReadEncryptedBody(Stream stream, Blowfish cipher)
 		{
 			byte[] buffer = new byte[4];
-			readBuffer = new byte[4];
+			position = 0;
+			limit = 4;
 			stream.Read(buffer, 0, 4);
-			stream.Read(readBuffer, 0, 4);
+			stream.Read(headerBuffer, 0, 4);
 			int length = ReadInt32();
 			if (length <= 0)
 			{
