@@ -16,7 +16,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			int separator = text.IndexOf('=');
 			name = text.Substring(0, separator).Trim();
 			text = text.Substring(separator + 1).Trim();
-			if (text[0] != '(')
+			if (text.Length == 0 || text[0] != '(')
 			{
 				values.Add(text);
 				return;
