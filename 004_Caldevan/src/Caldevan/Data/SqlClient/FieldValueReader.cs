@@ -133,8 +133,8 @@ namespace Caldevan.Data.SqlClient {
         }
 
         /// <summary>
-        /// Only non-long types are served here, and fieldOffset is passed as the column index to
-        /// ReadValue. For LongVarBinary and LongVarChar the method returns 0.
+        /// Only non-long types are served here, and the column ordinal is passed as the column index
+        /// to ReadValue. For LongVarBinary and LongVarChar the method returns 0.
         /// </summary>
         internal System.Int64 GetBytes(System.Int64 fieldOffset, System.Byte[] buffer, System.Int32 bufferOffset, System.Int32 length){
             System.Int64 result = 0;
@@ -148,7 +148,7 @@ namespace Caldevan.Data.SqlClient {
                 if (dbType != PsqlDbType.LongVarBinary
                     && dbType != PsqlDbType.LongVarChar) {
                     System.Byte[] byteValue = null;
-                    byteValue = (System.Byte[])this.ReadValue((System.Int32)fieldOffset);
+                    byteValue = (System.Byte[])this.ReadValue(this.ordinal);
 
                     // With a null buffer, the full value length is returned, so callers can size a
                     // buffer first.
