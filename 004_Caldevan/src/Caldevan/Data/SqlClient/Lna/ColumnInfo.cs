@@ -297,7 +297,7 @@ namespace Caldevan.Data.SqlClient.Lna
 					return (System.Byte) res.ReadSByte();
 				
 				case LnaConstants.Btr7_SQL_C_TINYINTSIGN: 
-					return (System.Int16) res.ReadByte();
+					return (System.Int16) res.ReadSByte();
 				}
 			
 			// Reached only when the bound C type has no case above.
@@ -517,7 +517,7 @@ namespace Caldevan.Data.SqlClient.Lna
 				
 				case LnaConstants.SQL_C_BIT: 
 				{
-					req.Write((System.Int32) 1);
+					req.Write((System.Int32) 2);
 					// Only a Boolean is accepted here. Any other type throws on the cast.
 					req.Write((System.Int16) (((System.Boolean) value_Renamed == true)?1:0));
 					return ;
