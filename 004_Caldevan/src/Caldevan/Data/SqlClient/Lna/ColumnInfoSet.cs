@@ -103,6 +103,7 @@ namespace Caldevan.Data.SqlClient.Lna
 			{
 				req.Write(0);
 				req.Write(-1);
+				return;
 			}
 			ColumnInfo colInfo = null;
 			// packLen
