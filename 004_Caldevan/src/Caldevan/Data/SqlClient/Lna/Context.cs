@@ -134,6 +134,8 @@ namespace Caldevan.Data.SqlClient.Lna
 					if (m_whenEncrypt != ENCRYPTION_NO)
 					{
 						skeySpec = unwrapKey(buffer.getByteArray());
+						if (skeySpec == null)
+							throw PsqlException.create(PsqlExceptionReason.CALDEVAN_ENCRYPTION_ERROR);
 						bReturnValue = true;
 					}
 
