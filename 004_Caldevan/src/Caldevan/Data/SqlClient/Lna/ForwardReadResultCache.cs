@@ -190,7 +190,13 @@ namespace Caldevan.Data.SqlClient.Lna
 		
 		~ForwardReadResultCache()
 		{
-			Close();
+			try
+			{
+				Close();
+			}
+			catch
+			{
+			}
 		}
 		
 		public virtual void  Open()
