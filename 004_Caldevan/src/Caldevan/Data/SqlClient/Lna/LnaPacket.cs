@@ -124,6 +124,10 @@ namespace Caldevan.Data.SqlClient.Lna
 			while (total < length) 
 			{
 				chunk = inStream.Read(inbuf, total, length - total);
+				if (chunk <= 0)
+				{
+					throw new IOException(LocalStrings.ERR_LNA_BAD_RESPONSE);
+				}
 				total += chunk;
 			}
 
