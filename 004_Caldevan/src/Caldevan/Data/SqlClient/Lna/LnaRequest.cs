@@ -262,7 +262,7 @@ namespace Caldevan.Data.SqlClient.Lna
 			{
 				this.Statistics.PreSocketWrite();
 				m_buffer.WriteTo(outStream);
-				this.Statistics.PostSocketWrite((int) outStream.Length);
+				this.Statistics.PostSocketWrite((int) m_buffer.Length);
 			}
 			else
 			{
