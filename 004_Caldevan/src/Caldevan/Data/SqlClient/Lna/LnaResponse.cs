@@ -323,6 +323,8 @@ namespace Caldevan.Data.SqlClient.Lna
 					//Do not take snapshots
 					nBuf = inStream.Read(buffer, chunk, dataSize - chunk);
 				}
+				if (nBuf <= 0)
+					throw new System.IO.EndOfStreamException();
 				chunk += nBuf;
 			}
 
