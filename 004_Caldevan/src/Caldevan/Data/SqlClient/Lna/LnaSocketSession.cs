@@ -82,9 +82,7 @@ namespace Caldevan.Data.SqlClient.Lna
 
                     int SendTimeout = m_url.Timeout;
 
-                    // The streams are only assigned when logging is off; with logging on, m_in and
-                    // m_out stay null and Close would fail on them.
-                    if (m_log == false)
+                    // The streams are assigned whether or not logging is on.
                     {
                         m_in = m_socket.GetStream();
                         m_out = m_socket.GetStream();
@@ -149,7 +147,12 @@ namespace Caldevan.Data.SqlClient.Lna
                 // Stream.Read may return fewer bytes than asked, so the loop runs until the full
                 // 255-byte server reply has filled the buffer that was just sent.
                 while (read < buf.Length)
-                    read += this.m_in.Read(buf, read, buf.Length - read);
+                {
+                    int n = this.m_in.Read(buf, read, buf.Length - read);
+                    if (n <= 0)
+                        throw PEM.CommunicationLinkFailure(new EndOfStreamException());
+                    read += n;
+                }
 
                 // The server reply is scanned for the encryption marker; when it is absent,
                 // requests and responses go over the plain stream.
