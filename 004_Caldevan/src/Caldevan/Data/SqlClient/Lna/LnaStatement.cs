@@ -1449,9 +1449,9 @@ namespace Caldevan.Data.SqlClient.Lna
                 m_req.ReInit();
                 m_req.Function = 71;
                 m_req.Write(m_handle);
-                // The column index is converted from zero-based to one-based on the wire. Because
-                // of how the cast binds, the result is an int.
-                m_req.Write((short)columnIndex+1);
+                // The column index is converted from zero-based to one-based on the wire and
+                // written as a short.
+                m_req.Write((short)(columnIndex+1));
                 // offset is the position within the column's data, not an index into val.
                 m_req.Write(offset);  // offset
                 // -2 is the data type code sent for chunked reads.
@@ -1557,7 +1557,7 @@ namespace Caldevan.Data.SqlClient.Lna
             }
             catch
             {
-                return false;
+                throw;
             }
         }
 
@@ -1602,7 +1602,7 @@ namespace Caldevan.Data.SqlClient.Lna
                     char[] charbuff = new char[CHUNK_SIZE];
                     int cOffset = 0;
                     int size = 4096;
-                    byte[] bytebuff = new byte[CHUNK_SIZE];
+                    byte[] bytebuff = new byte[m_encoding.GetMaxByteCount(CHUNK_SIZE)];
                     int num_chunks = 0;
                     int bytes_read = 0;
 
@@ -1612,14 +1612,14 @@ namespace Caldevan.Data.SqlClient.Lna
                     // zero-length chunk.
                     do
                     {
-                        // The buffer holds CHUNK_SIZE chars, and each is encoded into a CHUNK_SIZE
-                        // byte buffer. The count passed on to PutLongDataChunk is the number of
-                        // chars read.
-                        bytes_read = streamreader_value.Read(charbuff, cOffset, charbuff.Length);
+                        // The buffer holds CHUNK_SIZE chars, which are encoded into a byte buffer
+                        // sized for the encoding's maximum. The count passed on to
+                        // PutLongDataChunk is the number of bytes encoded.
+                        bytes_read = streamreader_value.ReadBlock(charbuff, cOffset, charbuff.Length);
 
                         //encode char buffer into byte buffer
-                        m_encoding.GetBytes(charbuff, 0, bytes_read, bytebuff, 0);
-                        PutLongDataChunk(cDataType, bytebuff, bytes_read);
+                        int bytes_encoded = m_encoding.GetBytes(charbuff, 0, bytes_read, bytebuff, 0);
+                        PutLongDataChunk(cDataType, bytebuff, bytes_encoded);
                         num_chunks++;
 
                     } while (bytes_read == CHUNK_SIZE);
@@ -1650,8 +1650,14 @@ namespace Caldevan.Data.SqlClient.Lna
                     do
                     {
                         // Stream.Read may return fewer bytes than requested before the end of the
-                        // stream. A short read ends the loop, and the remaining data is not sent.
-                        bytes_read = stream_value.Read(bytebuff, 0, CHUNK_SIZE);
+                        // stream, so reads repeat until the buffer is full or the stream ends.
+                        bytes_read = 0;
+                        int n;
+                        while (bytes_read < CHUNK_SIZE &&
+                               (n = stream_value.Read(bytebuff, bytes_read, CHUNK_SIZE - bytes_read)) > 0)
+                        {
+                            bytes_read += n;
+                        }
                         PutLongDataChunk(cDataType, bytebuff, bytes_read);
                         num_chunks++;
                     } while (bytes_read == CHUNK_SIZE);
