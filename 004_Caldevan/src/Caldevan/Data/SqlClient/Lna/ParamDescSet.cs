@@ -610,7 +610,7 @@ namespace Caldevan.Data.SqlClient.Lna
     internal class PSCKeyExchangeMessage : PSCHandshakeMessage {
         public const int MAX_KEY_BUFFER_SIZE= 1024; // max size for key buffer
 
-        public PSCKeyExchangeMessage (byte [] buffer) {}
+        public PSCKeyExchangeMessage (byte [] buffer) { m_buffer = buffer; }
 	
         public PSCKeyExchangeMessage () {}
 	
