@@ -36,9 +36,8 @@ namespace Caldevan.Data.SqlClient.Lna
                         string text = res.ReadString();
                         if (text.EndsWith("\0"))
                         {
-                            // Trims a trailing terminator by cutting to the declared length, e.g.
-                            // "abc\0" with length 3 gives "abc".
-                            return text.Substring(0, length);
+                            // Trims trailing terminators, e.g. "abc\0" with length 3 gives "abc".
+                            return text.TrimEnd('\0');
                         }
                         return text;
                     }
@@ -117,7 +116,7 @@ namespace Caldevan.Data.SqlClient.Lna
                 // starts at the right place.
                 res.skipBytes(bufferSize - size);
                 // A trailing zero byte in character data is dropped from the returned count.
-                if (cDataType == 1 && value_Renamed[size - 1] == 0)
+                if (cDataType == 1 && size > 0 && value_Renamed[size - 1] == 0)
                 {
                     size--;
                 }
@@ -327,7 +326,7 @@ namespace Caldevan.Data.SqlClient.Lna
                         req.Write((short)((bool)value_Renamed ? 1 : 0));
                         return;
                     }
-                    req.Write(Convert.ToInt16(value_Renamed));
+                    req.Write(cDataType == -17 ? unchecked((short)Convert.ToUInt16(value_Renamed)) : Convert.ToInt16(value_Renamed));
                     return;
                 case 7:
                     req.Write(4);
@@ -479,9 +478,8 @@ namespace Caldevan.Data.SqlClient.Lna
         internal static void WriteStringTo(LnaRequest req, string value_Renamed)
         {
             req.Write((short)1);
-            // The length is the character count, not the encoded byte count, so multibyte text can
-            // declare fewer bytes than are sent.
-            int length = value_Renamed != null ? value_Renamed.Length : LnaConstants.SQL_NULL_DATA;
+            // The length is the encoded byte count, matching the bytes that are sent.
+            int length = value_Renamed != null ? req.Encoding.GetBytes(value_Renamed).Length : LnaConstants.SQL_NULL_DATA;
             req.Write(length);
             if (length > 0)
             {
