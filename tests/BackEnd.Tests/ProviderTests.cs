@@ -407,6 +407,21 @@ namespace BackEnd.Tests
             }
         }
 
+        [Fact]
+        public void ReaderFromBeforeACloseLeavesTheReopenedConnectionOpen()
+        {
+            using (var connection = Open())
+            using (var reader = Command(connection, "SELECT 1", null, new object[0]).ExecuteReader())
+            {
+                connection.Close();
+                connection.Open();
+
+                Assert.Throws<InvalidOperationException>(() => reader.Read());
+                Assert.Equal(ConnectionState.Open, connection.State);
+                Assert.Equal(1L, Convert.ToInt64(Scalar(connection, "SELECT 1")));
+            }
+        }
+
         // ---- job 17: transactions ----------------------------------------------------------------
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Caldevan.Data.SqlClient
         /// </summary>
         internal sealed class EncryptConverter : EnumValueConverter
         {
-            private EncryptConverter() : base(typeof(PsqlEncrypt)) 
+            public EncryptConverter() : base(typeof(PsqlEncrypt)) 
             { 
             }
         }
@@ -357,7 +357,6 @@ namespace Caldevan.Data.SqlClient
         private bool OpenDatabase(string database, string options)
         {
             DeletionSet deletions = new DeletionSet();
-            database = "DEMODATA";
             connection.Protocol.OpenDatabase(deletions, null, database, this.LastErrorText);
             return true;
         }
@@ -375,14 +374,11 @@ namespace Caldevan.Data.SqlClient
     {
         internal const string RevisionMarker="$Revision$";
         private BulkCopyContext Batch;
-        private int batchSize;
+        private int batchSize = 1;
 
         /// <override></override>
         public PsqlDataAdapter()
         {
-            // Only this constructor sets the batch size to 1. The others leave the field at its
-            // default of 0.
-            batchSize = 1;
         }
 
         /// <include file='CSharpDocumentation.xml' path='file[@path="Galvelio.NET/doc[@for="PsqlDataAdapter.PsqlDataAdapter1"]/*'></include>
@@ -1573,12 +1569,12 @@ namespace Caldevan.Data.SqlClient
         void CheckState()
         {
             // A close count that differs from the snapshot means the connection was closed after
-            // this reader was created. In that case Close is called on it again before the open
+            // this reader was created. In that case the reader marks itself closed before the open
             // checks run. The isOpen check comes first, so a reader that was never opened reports
             // an invalid operation rather than a bad connection.
             if (connection!=null && connectionCloseCount != connection.CloseCount)
             {
-                connection.Close();
+                isOpen = false;
             }
 
             if (!isOpen)
