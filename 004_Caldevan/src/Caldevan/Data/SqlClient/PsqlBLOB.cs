@@ -142,11 +142,14 @@ namespace Caldevan.Data.SqlClient
 				{
 					if (chunk.Length < MAX_LOB_CHUNK)
 						doneReading = true;
+					for (int i = 0; i < chunk.Length; i++)
+						buffer[bufferOffset + bytesRead + i] = (char)chunk[i];
+					bytesRead += chunk.Length;
 				}
 				else
 					doneReading = true;
 
-			} while (!doneReading);
+			} while (!doneReading && (bytesRead < length));
 
 			return bytesRead;
 		}
