@@ -180,7 +180,10 @@ namespace Caldevan.Data.SqlClient
            
             for (int i = 0; i <  m_commandInfoList.Count; i++ )
             {
-                m_commandInfoList[i].m_parameters.Clear();
+                if (m_commandInfoList[i].m_parameters != null)
+                {
+                    m_commandInfoList[i].m_parameters.Clear();
+                }
                 if (m_commandInfoList[i].Command != null)
                 {
                     m_commandInfoList[i].Command.Dispose();
