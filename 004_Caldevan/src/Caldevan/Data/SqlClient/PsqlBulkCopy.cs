@@ -173,8 +173,8 @@ namespace Caldevan.Data.SqlClient
             catch(NotSupportedException e) {
                 throw e;
             }
-            catch(System.Exception) {
-                throw CommonHelper.NewInvalidOperationException();
+            catch(System.Exception e) {
+                throw new InvalidOperationException(CommonHelper.NewInvalidOperationException().Message, e);
             }
             finally {
                 _columnMappings.WritingToServer = false;
