@@ -645,8 +645,7 @@ namespace Caldevan.Data.SqlClient
 		}
 
 		/// <summary>
-		/// Returns the copied length for long text, or the full length when the buffer is null. For
-		/// other values it always returns the full string length, even after a partial copy.
+		/// Returns the copied length, or the full length when the buffer is null.
 		/// </summary>
 		internal long getChars( int i, long fieldOffset, char[] buffer, int bufferOffset, int length )
 		{
@@ -668,7 +667,7 @@ namespace Caldevan.Data.SqlClient
 					// after fieldOffset.
 					if (myData.Length < length)
 						length = myData.Length;
-					else if ((myData.Length - fieldOffset) < length)
+					if ((myData.Length - fieldOffset) < length)
 						length = (myData.Length - ((int)fieldOffset));
 					if (buffer != null)
 						Array.Copy( myData, fieldOffset, buffer, bufferOffset, length );
@@ -681,7 +680,12 @@ namespace Caldevan.Data.SqlClient
 			{
 				char[] myData = retVal.ToString().ToCharArray();
 				if (buffer != null)
+				{
+					if ((myData.Length - fieldOffset) < length)
+						length = (myData.Length - ((int)fieldOffset));
 					Array.Copy( myData, fieldOffset, buffer, bufferOffset, length );
+					return length;
+				}
 				return myData.Length;
 			}
 
@@ -815,6 +819,10 @@ namespace Caldevan.Data.SqlClient
 			{
 				retValue32 = (UInt32)getData(i);
 				return (Int32)retValue32;
+			}
+			else if (o is System.Decimal)
+			{
+				return Decimal.ToInt32((Decimal)o);
 			}
 
 			return retValue;
