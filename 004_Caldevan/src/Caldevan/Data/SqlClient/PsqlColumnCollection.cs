@@ -134,8 +134,8 @@ namespace Caldevan.Data.SqlClient
 		{
 			foreach( PsqlColumn column in this.Array )
 			{
-				// This counts BigInt and LongVarBinary as long, and not LongVarChar.
-				if (column.ProviderType == PsqlDbType.BigInt || column.ProviderType == PsqlDbType.LongVarBinary) 
+				// This counts LongVarChar and LongVarBinary as long.
+				if (column.ProviderType == PsqlDbType.LongVarChar || column.ProviderType == PsqlDbType.LongVarBinary) 
 					return true;
 			}
 			return false;
