@@ -76,9 +76,9 @@ namespace Caldevan.Data.SqlClient
       }
 
       // A default counts only when the procedure returns a value other than null or the text
-      // "NULL". A DBNull value reads as an empty string, not "NULL", and so counts as having a
-      // default. The strings "TRUE" and "FALSE" rely on the column's bool type to convert them.
-      if (readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)] != null && readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)].ToString() != "NULL")
+      // "NULL". A DBNull value counts as having no default. The strings "TRUE" and "FALSE" rely
+      // on the column's bool type to convert them.
+      if (readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)] != null && !Convert.IsDBNull(readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)]) && readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.ColumnDef)].ToString() != "NULL")
       {
         mappedValues[m_schemaTable.Columns.IndexOf(CommonMetaDataColumnNames.ColumnHasDefault)] = "TRUE";
       }
