@@ -446,7 +446,7 @@ namespace Caldevan.Data.SqlClient
 		/// </summary>
 		public void BatchSetParms(PsqlParameterCollection BatchParams, int bstart, int bnparms)
 		{
-			if (mBatchParameters != null)
+			if (mBatchParameters != null && mBatchParameters != BatchParams)
 				mBatchParameters.Clear();
 			mBatchParameters = BatchParams;
 			mBatchPrepared = true;
@@ -827,7 +827,9 @@ namespace Caldevan.Data.SqlClient
 					for (int i=0;i<sa.Length;i++)
 					{
 						// Each piece runs on its own copy of this command, and only the last
-						// piece's reader is returned; earlier readers are not closed here.
+						// piece's reader is returned; earlier readers are closed here.
+						if (_returnReader != null)
+							_returnReader.Close();
 						PsqlCommand _command = new PsqlCommand(this);
 						_command.CommandText = sa[i];
 						_returnReader = _command.ExecuteReader();
@@ -1083,10 +1085,10 @@ namespace Caldevan.Data.SqlClient
 			// Zero-based index of the last select column; the rowid is added to that column.
 			int selectPhraseCount = r.CountSelectColumns() - 1;
 			ArrayList selectPhraseSegments = r.GetSelectColumn(selectPhraseCount);
-			// "SELECT *" becomes the quoted table name followed by ", ROWID", and a list already
+			// "SELECT *" becomes the quoted table name followed by ".*, ROWID", and a list already
 			// naming ROWID is left as it is.
 			if ( selectPhraseCount==0 && r.ContainsKeyword(selectPhraseSegments,"*"))
-				r.SetSelectColumn(selectPhraseCount, QuoteIdentifier(sql)+", ROWID");
+				r.SetSelectColumn(selectPhraseCount, QuoteIdentifier(sql)+".*, ROWID");
 			else 
 			{
 				if ( r.ContainsKeyword(selectPhraseSegments,"ROWID"))
