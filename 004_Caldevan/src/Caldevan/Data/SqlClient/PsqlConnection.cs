@@ -184,7 +184,7 @@ namespace Caldevan.Data.SqlClient
         {
             if (credential != null)
             {
-                Credential = credential;
+                this.credential = credential;
             }
             ConnectionString = connectionString;
         }
