@@ -832,6 +832,15 @@ namespace Caldevan.Data.SqlClient
                     m_altServerIndex = info.altServerIndex;
                     connectDescriptor = info.m_connectDescriptor;
                     m_con_encoding = m_options.Get(CON_ENCODING);
+                    m_encrypt = m_options.Get(CON_ENCRYPT);
+                    m_encryption = m_options.Get(CON_ENCRYPTION);
+                    String infoTimestampType = m_options.Get(TIMESTAMP_TYPE);
+                    if (infoTimestampType != null && infoTimestampType.ToUpper().Equals("string".ToUpper()))
+                    {
+                        m_tsastring = true;
+                        ts_as_string = 1;
+                    }
+                    m_connectionTimeout = Int32.Parse(m_options.Get(CON_CONNECTION_TIMEOUT));
                     return;
                 }
 
@@ -882,9 +891,10 @@ namespace Caldevan.Data.SqlClient
                     server = server_name2;
 
                 // A Server given without Server Name or Data Source gets DEMODATA as the default
-                // DSN. Only the local copy of the string changes.
+                // DSN when no ServerDSN is given.
                 if ((server != null) && (server_name == null) && (data_source == null) && (data_source == null))
-                    connectionString = connectionString + "ServerDSN = DEMODATA";
+                    if (serverdsn == null)
+                        serverdsn = "DEMODATA";
 
                 if (server != null)
                     server_name = server;										// ... reload it with the old deprecated values functionally.
