@@ -1542,7 +1542,7 @@ namespace Caldevan.Data.SqlClient
                     this._pvTranslate = "Auto";
                     break;
                 case ConnectionKeyword.ServerDsn:
-                    this._serverDSN = string.Empty;
+                    this._serverDSN = "DEMODATA";
                     break;
                 case ConnectionKeyword.Timestamp2:
                     this._timestamp = "DateTime";
