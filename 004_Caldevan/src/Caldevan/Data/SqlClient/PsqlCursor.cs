@@ -95,7 +95,7 @@ namespace Caldevan.Data.SqlClient
 		/// </summary>
 		internal void SaveParameterCollection(PsqlParameterCollection userParametersin)
 		{
-			if (userParameters != null)
+			if (userParameters != null && userParameters != userParametersin)
 			{
 				userParameters.Clear();
 			}
@@ -272,10 +272,10 @@ namespace Caldevan.Data.SqlClient
 
 			if (m_columns == null)
 			{
-				m_columns = new PsqlColumnCollection(m_rowsetSize);
+				m_columns = new PsqlColumnCollection(cis.Count);
 				PsqlColumn column;
 
-				for (int i = 0; i < m_rowsetSize; i++)
+				for (int i = 0; i < cis.Count; i++)
 				{
 					name = cis.GetItem(i).ColumnName;
 					sqlType = cis.GetItem(i).m_sqlDataType;
@@ -318,7 +318,7 @@ namespace Caldevan.Data.SqlClient
 						if (needkeyinfo)
 						{
 							cis2 = new ColumnInfoSet();
-							if (m_rowsetSize > 0)
+							if (m_rowsetSize > 0 && cis.Count > 0)
 							{
 								// The table name is replaced by the first column's table name
 								// before the catalog lookups run.
