@@ -176,6 +176,8 @@ namespace Caldevan.Data.SqlClient
         {
 			bool hasRows = false;
             m_columns = null;
+            if (current_row > 0)
+                current_row = 0;
             // Finishes the current result before moving on. Every result after the first gets a
             // new forward-only cache and fresh column info.
             if (m_cursor != null)
@@ -195,10 +197,10 @@ namespace Caldevan.Data.SqlClient
 					ConnectionImpl.m_cache.Open();
 					m_cursor.CloseCursorHandle();               // we need a new cursor, this one's done
 					m_cursor.RowsetSize = cis.Count;
+					m_cursor.m_selectTableName = cis.GetItem(0).TableName;  //  every one has the same tablename (assertion)
 					// The third argument, true, marks this as a follow-on result. The key-only
 					// flag is always off here.
 					m_columns = m_cursor.GatherColumnInfo(cis, fKeyOnly, true);
-					m_cursor.m_selectTableName = cis.GetItem(0).TableName;  //  every one has the same tablename (assertion)
 					m_cursor.RowsetSize = m_rowsAffected;
 				}
             }
