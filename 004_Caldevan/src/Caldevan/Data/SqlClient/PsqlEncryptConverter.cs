@@ -6,12 +6,12 @@ namespace Caldevan.Data.SqlClient
     using MiviTra.Common;
 
 	/// <summary>
-	/// Exposes the PsqlEncrypt enum to the base converter; the private constructor keeps it from
-	/// being created directly.
+	/// Exposes the PsqlEncrypt enum to the base converter; the public constructor lets it
+	/// be created through reflection.
 	/// </summary>
 	sealed internal class PsqlEncryptConverter : CommonEnumConverter
 	{
-		private PsqlEncryptConverter ()
+		public PsqlEncryptConverter ()
 			: base(typeof(PsqlEncrypt))
 		{  }
     } // class
