@@ -606,7 +606,7 @@ namespace Caldevan.Data.SqlClient {
 				case PsqlDbType.TinyInt:
 				case PsqlDbType.Bit:
 				case PsqlDbType.UTinyInt: {
-						byte value = this.NativeDataOut[0];
+						byte value = this.NativeDataOut[this.NativeDataOutOffset];
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -617,7 +617,7 @@ namespace Caldevan.Data.SqlClient {
 				case PsqlDbType.BFloat8:
 				case PsqlDbType.Float:
 				case PsqlDbType.Double: {
-						double value = this.NativeDataOut[0];
+						double value = BitConverter.ToDouble(this.NativeDataOut, this.NativeDataOutOffset);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -626,7 +626,7 @@ namespace Caldevan.Data.SqlClient {
 					}  // double
 
 				case PsqlDbType.BFloat4: {
-						float value = this.NativeDataOut[0];
+						float value = BitConverter.ToSingle(this.NativeDataOut, this.NativeDataOutOffset);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -636,7 +636,7 @@ namespace Caldevan.Data.SqlClient {
 
 				case PsqlDbType.SmallIdentity:
 				case PsqlDbType.SmallInt: {
-						short value = this.NativeDataOut[0];
+						short value = BitConverter.ToInt16(this.NativeDataOut, this.NativeDataOutOffset);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -646,7 +646,7 @@ namespace Caldevan.Data.SqlClient {
 
 				case PsqlDbType.Identity:
 				case PsqlDbType.Integer: {
-						int value = this.NativeDataOut[0];
+						int value = BitConverter.ToInt32(this.NativeDataOut, this.NativeDataOutOffset);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -655,7 +655,7 @@ namespace Caldevan.Data.SqlClient {
 					}  // int
 
 				case PsqlDbType.BigInt: {
-						long value = this.NativeDataOut[0];
+						long value = Int64.Parse(session.Encoding.GetString(this.NativeDataOut, this.NativeDataOutOffset, this.NativeDataOutLength), s_usCultureInfo);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -669,7 +669,7 @@ namespace Caldevan.Data.SqlClient {
 				case PsqlDbType.Numeric:
 				case PsqlDbType.NumericSA:
 				case PsqlDbType.NumericSTS: {
-						decimal value = (decimal)this.NativeDataOut[0];
+						decimal value = Decimal.Parse(session.Encoding.GetString(this.NativeDataOut, this.NativeDataOutOffset, this.NativeDataOutLength), s_usCultureInfo);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -679,7 +679,7 @@ namespace Caldevan.Data.SqlClient {
 
 
 				case PsqlDbType.USmallInt: {
-						byte value = this.NativeDataOut[0];
+						ushort value = (ushort)BitConverter.ToInt32(this.NativeDataOut, this.NativeDataOutOffset);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -688,7 +688,7 @@ namespace Caldevan.Data.SqlClient {
 					}  // USmallInt
 
 				case PsqlDbType.UInteger: {
-						uint value = this.NativeDataOut[0];
+						uint value = UInt32.Parse(session.Encoding.GetString(this.NativeDataOut, this.NativeDataOutOffset, this.NativeDataOutLength), s_usCultureInfo);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -697,7 +697,7 @@ namespace Caldevan.Data.SqlClient {
 					}  // uint
 
 				case PsqlDbType.UBigInt: {
-						ulong value = this.NativeDataOut[0];
+						ulong value = UInt64.Parse(session.Encoding.GetString(this.NativeDataOut, this.NativeDataOutOffset, this.NativeDataOutLength), s_usCultureInfo);
 
 						// store value in specified row
 						parameter.StoreValue(value, row);
@@ -745,10 +745,12 @@ namespace Caldevan.Data.SqlClient {
 			// check for null input indicator
 			bool isNull = parameter.IsNull(row);
 			if (isNull) {
-				// A null value is sent as the Int32.MaxValue length indicator, and the user
-				// parameter's Value is set to null as well.
+				// A null value is sent as the Int32.MaxValue length indicator, and for a single
+				// value the user parameter's Value is set to null as well.
 				this.NativeDataInLength = System.Int32.MaxValue;
-				parameter.Value = null;
+				if (row < 0) {
+					parameter.Value = null;
+				}
 				return;
 			}
 
@@ -855,7 +857,7 @@ namespace Caldevan.Data.SqlClient {
 				case PsqlDbType.Float: {
 
 						double d = (double)parameter.coerceValue(typeof(double));
-						this.NativeDataInLength = System.Int32.MaxValue;
+						this.NativeDataInLength = 8;
 						break;
 					}  // double
 
@@ -1064,7 +1066,7 @@ namespace Caldevan.Data.SqlClient {
 						this.m_bindPrecision = 7;
 						this.m_bindScale = 3;
 						parameter.parm.m_scale = 3;
-						parameter.parm.m_scale = 7;
+						parameter.parm.m_precision = 7;
 						parameter.parm.m_maxSize = parameter.parm.m_precision + 3;
 						parameter.parm.m_cDataType = (short)PsqlType.SQL_C_CHAR;
 						parameter.parm.sqlDataType = (short)3;
@@ -1156,10 +1158,10 @@ namespace Caldevan.Data.SqlClient {
 						parameter.parm.m_cDataType = (short)PsqlType.SQL_BINARY;
 
 						// a null blob value
-						if (parameter.Value.Equals(System.DBNull.Value)) {
+						if (parameter.Value == null || parameter.Value.Equals(System.DBNull.Value)) {
 							this.m_bindType = (short)PsqlType.SQL_BINARY;
 							parameter.parm.sqlDataType = (short)PsqlType.SQL_BINARY;
-							// A DBNull value gets a zero-length bind.
+							// A null or DBNull value gets a zero-length bind.
 							this.m_bindMaxLength = 0;
 							parameter.parm.m_cDataType = this.m_bindType;
 						}
@@ -1168,15 +1170,15 @@ namespace Caldevan.Data.SqlClient {
 						else if (!(parameter.Value is TextReader) &&
 								 !(parameter.Value is Stream) &&
 								 !(parameter.Value is Stream)) {
-							byte[] value = (byte[])parameter.Value;
+							int valueLength = (arrayBindCount > 0) ? maxArrayElementLength((Array)parameter.Value) : ((byte[])parameter.Value).Length;
 
 							// a byte array small enough to fit into the packet
-							if (value.Length <= c_maxLOBLength) {
+							if (valueLength <= c_maxLOBLength) {
 								this.m_bindType = (short)PsqlType.SQL_BINARY;
 								parameter.parm.sqlDataType = (short)PsqlType.SQL_BINARY;
 
 								//set the length of the binary
-								this.m_bindMaxLength = value.Length;
+								this.m_bindMaxLength = valueLength;
 								parameter.parm.m_cDataType = this.m_bindType;
 							}
 						}
@@ -1200,10 +1202,12 @@ namespace Caldevan.Data.SqlClient {
 
 						// a string value
 						else {
-							String value = (string)parameter.Value;
+							String value = parameter.IsNull(-1) ? null : (string)parameter.Value;
 
 							this.m_bindType = (short)PsqlType.SQL_LONGVARCHAR;
-							this.m_bindMaxLength = value.Length;
+							if (value != null) {
+								this.m_bindMaxLength = value.Length;
+							}
 							parameter.parm.sqlDataType = (short)PsqlType.SQL_LONGVARCHAR;
 							parameter.parm.m_cDataType = (short)PsqlType.SQL_CHAR;
 						}
@@ -1225,6 +1229,20 @@ namespace Caldevan.Data.SqlClient {
 			}
 
 		}  // setBindInfo
+
+		/// <summary>
+		/// Length of the longest byte array element in an array bind value
+		/// </summary>
+		private static int maxArrayElementLength(Array array) {
+			int max = 0;
+			foreach (Object o in array) {
+				byte[] b = o as byte[];
+				if (b != null && b.Length > max) {
+					max = b.Length;
+				}
+			}
+			return max;
+		}
 
 
 		/// <summary>
