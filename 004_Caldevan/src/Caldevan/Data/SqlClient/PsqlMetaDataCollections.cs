@@ -227,10 +227,9 @@ namespace Caldevan.Data.SqlClient
     {
       string restrictionClause = "";
       string actualRestriction = GetDefaultRestriction(restrictionNumber, restrictionName);
-      // GetDefaultRestriction never returns the supplied name, so any present restriction produces
-      // a clause and an absent one gives "AND name = " with no value. The value is pasted into the
-      // text unquoted.
-      if (actualRestriction != restrictionName)
+      // GetDefaultRestriction gives null for an absent restriction, so only a present restriction
+      // that differs from the name produces a clause. The value is pasted into the text unquoted.
+      if (actualRestriction != null && actualRestriction != restrictionName)
       {
         restrictionClause = string.Format("AND {0} = {1}", restrictionName, actualRestriction);
       }
