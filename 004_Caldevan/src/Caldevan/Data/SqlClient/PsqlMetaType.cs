@@ -367,11 +367,11 @@ namespace Caldevan.Data.SqlClient
                     m_dbType = DbType.UInt64;
                     break;
 
-                // LongVarChar takes byte[] and DbType.Binary here, the same as LongVarBinary.
+                // LongVarChar takes string and DbType.AnsiString here, the same as VarChar.
                 case PsqlDbType.LongVarChar:
-                    m_convertToType = typeof(byte[]);
+                    m_convertToType = typeof(string);
                     m_noConvertType = m_convertToType;
-                    m_dbType = DbType.Binary;
+                    m_dbType = DbType.AnsiString;
                     break;
 
                 case PsqlDbType.BFloat4:
