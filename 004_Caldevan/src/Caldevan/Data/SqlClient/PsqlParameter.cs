@@ -570,6 +570,7 @@ namespace Caldevan.Data.SqlClient
         p._sourceVersion = this._sourceVersion;
         p._parameterName = this._parameterName;
         p._sourceColumn = this._sourceColumn;
+        p._sourceColumnNullMapping = this._sourceColumnNullMapping;
         if (_value is ICloneable)
         {
           p._value = ((ICloneable)_value).Clone();
@@ -1295,14 +1296,18 @@ namespace Caldevan.Data.SqlClient
           }
                 if (par.Value is System.Array)
           {
+            System.Array _thisArr = Value as System.Array;
+            if (_thisArr == null || _thisArr.Length != ((System.Array)par.Value).Length)
+            {
+              return false;
+            }
+            System.Collections.IEnumerator _thisEnum = _thisArr.GetEnumerator();
             foreach (object _parVals in (System.Array)par.Value)
             {
-              foreach (object _thisVals in (System.Array)Value)
+              _thisEnum.MoveNext();
+              if (Convert.ToString(_parVals) != Convert.ToString(_thisEnum.Current))
               {
-                if (Convert.ToString(_parVals) != Convert.ToString(_thisVals))
-                {
-                  return false;
-                }
+                return false;
               }
             }
           }
