@@ -704,9 +704,9 @@ namespace Caldevan.Data.SqlClient
                 length++;
             }
             results.Close();
-            // Set before any argument is read, so every resolved call is treated as having a
-            // return value unless createInternalParameterCollection later clears it.
-            m_returnValue = "1";
+            // Cleared before any argument is read; a return value is recorded only when the
+            // catalog reports one.
+            m_returnValue = null;
 
             bool first = true;
 
@@ -767,9 +767,8 @@ namespace Caldevan.Data.SqlClient
             {
                 m_procedureName = (String)outputParams[2].Value;
             }
-            // The object id stored is the count of rows from the procedure-columns lookup, not the
-            // objectnum output.
-            m_objectID = length;
+            // The object id stored is the objectnum output.
+            m_objectID = (int) outputParams[5].Value;
         }
     }
 }
