@@ -326,6 +326,9 @@ namespace Caldevan.Data.SqlClient
       // whether to try again, and it rethrows the last exception once getNextServer returns false.
       Exception lastEx;
 
+      // Picks the first server that the connection string and socket URL below use, and resets the
+      // count of servers tried in this round.
+      getFirstServer();
       while (true)
       {
         PsqlErrorCollection errors = null;
@@ -412,9 +415,6 @@ namespace Caldevan.Data.SqlClient
             connectionString += ";PvTranslate=auto;PVClientEncoding=UTF-8";
           }
 
-          // Picks the server that the socket URL below uses, and resets the count of servers tried
-          // in this round.
-          getFirstServer();
           LnaUrl url = new LnaUrl(Host, Port, m_connectionEncoding);
           
           // The socket session must be opened and handshaken before the environment is built on it
@@ -617,6 +617,8 @@ namespace Caldevan.Data.SqlClient
             {
               tmpdefault = reader.GetString(0);
             }
+            reader.Close();
+            cmd.Dispose();
             return tmpdefault;
           }
           catch
@@ -763,7 +765,7 @@ namespace Caldevan.Data.SqlClient
       // they are dropped first. A failed or skipped reconnect marks the session doomed. Connect
       // errors are swallowed, and the caller sees only the returned flag.
       m_cursor = null;
-      m_columnCache = null;
+      m_columnCache = new PsqlColumnInfoCache();
       m_defaultSchema = null;
 
       bool reconnected = false;
