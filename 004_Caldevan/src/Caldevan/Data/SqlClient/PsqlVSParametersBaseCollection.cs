@@ -48,10 +48,10 @@ namespace Caldevan.Data.SqlClient
 			int size = readerValues.Length;
 			int pDataTypeIdx = m_dataReader.GetOrdinal("DATA_TYPE");
 
-			bool dataTypeIsNull = false;
+			bool dataTypeIsNull = Convert.IsDBNull(readerValues[pDataTypeIdx]);
 			for (int m = 0; m < size; ++m)
 			{
-				if (m != pDataTypeIdx)
+				if (m != pDataTypeIdx || dataTypeIsNull)
 				{
 					mappedValues[m] = readerValues[m];
 				}
