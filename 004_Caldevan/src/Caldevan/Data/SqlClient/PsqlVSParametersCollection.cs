@@ -59,17 +59,15 @@ namespace Caldevan.Data.SqlClient
 				readerValues[m_dataReader.GetOrdinal(MiviTra.Common.CommonMetaDataColumnNames.ColumnName)];
 			if (Session.Options.IsSchemaOptionOn(MiviTra.Common.CommonSchemaOptions.FixParameterDirections))
 			{
-				mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.Ordinal)] =
+				mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.Direction)] =
 					readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.ColumnType)];
 			}
 			mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.Precision)] =
 				readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.Precision)];
 			mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.Length)] =
 				readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.Length)];
-			mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.Precision)] =
-				readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.Scale)];
 			mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.Scale)] =
-				readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.Radix)];
+				readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.Scale)];
 			string dataTypeString = readerValues[m_dataReader.GetOrdinal(PsqlMetaDataColumnNames.TypeName)].ToString();
             mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.NativeDataType)] = dataTypeString;
             mappedValues[m_schemaTable.Columns.IndexOf(MiviTra.Common.CommonVSMetaDataColumnNames.UserDataType)] = dataTypeString;
