@@ -52,8 +52,7 @@ namespace Caldevan.Data.SqlClient
 					m != pInputParamsIdx &&
 					m != pOuputParamsIdx &&
 					m != pResultSetsIdx &&
-					m != pRemarksIdx &&
-					m != pTypeIdx)
+					m != pRemarksIdx)
 				{
 					if (readerValues[m] != null &&
 						readerValues[m].ToString() == "STORED PROCEDURE")
