@@ -333,10 +333,9 @@ namespace Caldevan.Data.SqlClient
 		{
 			string clause = "";
 			string value = LookupBaseName(paramNum, columnName);
-			// LookupBaseName never returns columnName by default, so any non-null parameter value
-			// that differs from the column name adds the clause. A null value also differs, which
-			// produces "AND col = ".
-			if (value != columnName)
+			// LookupBaseName gives null for a missing parameter, so only a supplied value that
+			// differs from the column name adds the clause.
+			if (value != null && value != columnName)
 			{
 				// The value is inserted as it stands, so it must already be a valid SQL literal,
 				// including any quotes.
