@@ -170,7 +170,13 @@ namespace Caldevan.Data.SqlClient
                     ServerConnection.WtsInfoClass.SessionInfoQuery, out lpBuffer2, out bytes );
 
                 // A non-positive id is ignored, leaving any earlier value in place.
-                sessid = (int)Marshal.ReadIntPtr(lpBuffer2);
+                if (lpBuffer2 == IntPtr.Zero) {
+                    sessid = 0;
+                } else if (bytes == 8) {
+                    sessid = (int) Marshal.ReadInt64(lpBuffer2);
+                } else {
+                    sessid = Marshal.ReadInt32(lpBuffer2);
+                }
                 if(sessid > 0){
                     terminalSessionId = sessid;
                 }
