@@ -72,6 +72,7 @@ namespace BackEnd.Tests
         [InlineData("ForeignKeys", new[] { null, "Dept" }, "FKTABLE_NAME", "Staff")]
         [InlineData("ForeignKeys", new[] { null, null, null, "Staff" }, "PKTABLE_NAME", "Dept")]
         [InlineData("VS.UniqueKeys", new[] { null, "Staff" }, "Name", "PK_Staff")]
+        [InlineData("VS.IndexColumns", new[] { null, "Staff" }, "Name", "Last_Name,Staff_ID")]
         public void RestrictionsFilterTheRows(string collection, string[] restrictions, string column, string expected)
         {
             using (var connection = Open())

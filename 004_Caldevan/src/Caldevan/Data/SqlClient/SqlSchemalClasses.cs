@@ -168,12 +168,12 @@ namespace Caldevan.Data.SqlClient
 
 		protected override bool HasName(Object[] oRowDet, Restrictions myRestrictions)
 		{
-			// The restriction at position 2 is the index name; with the empty default, only rows
-			// whose trimmed index name compares equal to "" pass.
+			// The restriction at position 2 is the index name; when it is null or empty,
+			// every row passes.
 			string str = LookupBaseName(2, string.Empty);
 			// The comparison is case-insensitive under the invariant culture, so "IX_a" matches
 			// "ix_A".
-			if (!System.StringComparer.InvariantCultureIgnoreCase.Equals(oRowDet[spDatReader.GetOrdinal(SchemaColumnNames.IndexName)].ToString().Trim(), str))
+			if (!string.IsNullOrEmpty(str) && !System.StringComparer.InvariantCultureIgnoreCase.Equals(oRowDet[spDatReader.GetOrdinal(SchemaColumnNames.IndexName)].ToString().Trim(), str))
 			{
 				return false;
 			}
@@ -352,14 +352,13 @@ namespace Caldevan.Data.SqlClient
 			int subordinal = 0;
 			for (int loop = 0; loop < oRowDet.Length; loop++)
 			{
-				// Six reader columns are excluded here; whatever remains must match Catalog, Name
+				// Five reader columns are excluded here; whatever remains must match Catalog, Name
 				// and Type in both count and order.
 				if (loop != _owner &&
 					loop != _inputParams &&
 					loop != _outputParams &&
 					loop != _resultSets &&
-					loop != _remarks &&
-					loop != _procedureType)
+					loop != _remarks)
 				{
 					// Only the exact text "STORED PROCEDURE" is rewritten to "USER"; other values
 					// are copied unchanged.
