@@ -873,6 +873,7 @@ namespace Caldevan.Data.SqlClient.Wire
 			    // In this mode an extra 0xFE byte may come before a chunk length after the first
 			    // chunk, and it is skipped.
 			    bool japan = m_connection.JapaneseCharsetAsUTF8;
+			    b = readByte();
 
 			    do
 			    {
@@ -917,6 +918,7 @@ namespace Caldevan.Data.SqlClient.Wire
 		    if( b == 0xfe )
 		    {
 			    s = new byte [length];
+			    b = readByte();
 
 			    bool first = true;
 			    bool japan = m_connection.JapaneseCharsetAsUTF8;
