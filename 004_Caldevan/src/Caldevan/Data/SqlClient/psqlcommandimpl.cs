@@ -392,7 +392,7 @@ namespace Caldevan.Data.SqlClient
 
         for (int k=0 ; k < multstate.Length; k++)
         {
-          string temp=multstate[numstat].ToString();
+          string temp=multstate[k].ToString();
           // The marker count is the number of '?' pieces minus one. Example: "a=? and b=?" splits
           // into 3 pieces, giving 2.
           String [] temp2 = temp.Split('?');
@@ -414,7 +414,7 @@ namespace Caldevan.Data.SqlClient
 
         // eatnum is passed to the statement before Execute, together with the parameter info set.
         eatnum=0;
-        for(int k=1; k<=numstat;k++)
+        for(int k=0; k<numstat;k++)
           this.eatnum=this.eatnum+ this.eatparms[k];
 		  }
       // set-up primary lists
@@ -620,6 +620,7 @@ namespace Caldevan.Data.SqlClient
         // we want to release our cursor if we have an exception and no reader
         if (dataReader == null && cursor != null)
           ConnectionImpl.ReleaseCursor(cursor);
+        m_command.CommandText=commandText;
       }
 
       // update server output parameters
