@@ -481,7 +481,8 @@ internal static class CommonHelpers {
             int value = 0;
             using (RegistryKey mklm = Microsoft.Win32.Registry.LocalMachine.OpenSubKey ("System\\CurrentControlSet\\Control\\Lsa", false)) {
                 if (mklm != null) {
-                    object val = mklm.OpenSubKey("FipsAlgorithmPolicy").GetValue("Enabled");
+                    RegistryKey fips = mklm.OpenSubKey("FipsAlgorithmPolicy");
+                    object val = (fips != null) ? fips.GetValue("Enabled") : null;
                     if (val != null) {
                         value = (int) val;
                     }
