@@ -263,6 +263,7 @@ namespace Core.Common
                 catch (InvalidOperationException e)
                 {
                     TraceLog.LogWarning(e);
+                    this.counter = null;
                 }
             }
 
