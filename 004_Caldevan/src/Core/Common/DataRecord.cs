@@ -192,9 +192,9 @@ namespace Core.Common {
 		/// <returns> The scale. </returns>
 		internal override short GetScale(int index)
 		{
-			// Reads the NumericPrecision entry, falling back to MinPrecision when the schema has
+			// Reads the NumericScale entry, falling back to MinPrecision when the schema has
 			// none.
-			return GetSchemaTableColumnValue(index, SchemaTableColumn.NumericPrecision, MinPrecision);
+			return GetSchemaTableColumnValue(index, SchemaTableColumn.NumericScale, MinPrecision);
 		}
 
 		/// <summary> To get the provider type of the i'th column. </summary>
