@@ -230,17 +230,20 @@ namespace Core.Common
 				_gssServicesType = _assembly.GetType("MiviTra.Security.GssServices");
 				_gssClientType = _assembly.GetType("MiviTra.Security.GssClient");
 			}
-			// Two threads can both miss here for the same principal; the second Add then throws
-			// because the key already exists.
-			object gs = _gssClients[principalName];
-			if (gs == null) {
-				gs = _assembly.CreateInstance("MiviTra.Security.GssClient",
-											false, BindingFlags.Instance|BindingFlags.Public,
-											null, new object [] { principalName }, null, null);
-				// The client is initialized before it is cached, so a failed Initialize leaves
-				// nothing in the table.
-				InvokeMember(_gssClientType,"Initialize",BindingFlags.Instance|BindingFlags.Public|BindingFlags.InvokeMethod,null, gs, null);
-			 	_gssClients.Add(principalName, gs);
+			// The lookup and the Add run under the table's lock, so only one client is created
+			// per principal.
+			object gs;
+			lock (_gssClients.SyncRoot) {
+				gs = _gssClients[principalName];
+				if (gs == null) {
+					gs = _assembly.CreateInstance("MiviTra.Security.GssClient",
+												false, BindingFlags.Instance|BindingFlags.Public,
+												null, new object [] { principalName }, null, null);
+					// The client is initialized before it is cached, so a failed Initialize leaves
+					// nothing in the table.
+					InvokeMember(_gssClientType,"Initialize",BindingFlags.Instance|BindingFlags.Public|BindingFlags.InvokeMethod,null, gs, null);
+					_gssClients.Add(principalName, gs);
+				}
 			}
 
 			object ws = _assembly.CreateInstance("MiviTra.Security.GssServices",
@@ -381,8 +384,8 @@ namespace Core.Common
 			bool triedAtLeastOne = false;
 
 			PooledConnection inner;
-			// The loop ends when no idle connection is left. A failed Activate is ignored and that
-			// connection is not returned to the pool.
+			// The loop ends when no idle connection is left. A connection whose Activate fails is
+			// closed and no longer counted, not returned to the pool.
 			do {
 				inner = null;
 				lock (this) {
@@ -394,6 +397,9 @@ namespace Core.Common
 						inner.Activate();
 						ReturnConnection(inner);
 					} catch (Exception) {
+						lock (this) {
+							DestroyConnection(inner);
+						}
 					}
 					triedAtLeastOne = true;
 				}
