@@ -804,7 +804,15 @@ namespace Core.Common
 					return;
 				}
 
-				OpenTraceFile();
+				try
+				{
+					OpenTraceFile();
+				}
+				catch (Exception)
+				{
+					TraceLevel = 0;
+					throw;
+				}
 			}
 		}
 
@@ -1402,16 +1410,31 @@ namespace Core.Common
 						connections.RemoveAt(index);
 					}
 
-					// When the last connection leaves, the entry is removed and the transaction
-					// passed in is disposed while both the list lock and the map lock are held.
+					// When the last connection leaves, the entry is removed and the clone stored
+					// as its key is disposed while both the list lock and the map lock are held.
 					// The list lock is taken first and the map lock second; any other path that
 					// takes both must keep that order or the two can deadlock.
 					if (connections.Count <= 0)
 					{
 						lock (this)
 						{
+							Transaction storedKey = null;
+
+							foreach (object key in Keys)
+							{
+								if (transaction.Equals(key))
+								{
+									storedKey = (Transaction)key;
+									break;
+								}
+							}
+
 							Remove(transaction);
-							transaction.Dispose();
+
+							if (storedKey != null)
+							{
+								storedKey.Dispose();
+							}
 						}
 					}
 				}
