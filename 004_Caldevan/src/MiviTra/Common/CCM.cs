@@ -175,8 +175,9 @@ namespace MiviTra.Common
             if (exceptionOccured) return;
 
             // If setup returned early without creating counters, these entries are null and
-            // Increment would throw.
+            // the call is skipped.
             PerformanceCounter counter = m_counters[counterId];
+            if (counter == null) return;
             counter.Increment();
 
             counter = m_globalCounters[counterId];
@@ -199,6 +200,7 @@ namespace MiviTra.Common
             if (exceptionOccured) return;
 
             PerformanceCounter counter = m_counters[counterId];
+            if (counter == null) return;
             counter.Decrement();
 
             counter = m_globalCounters[counterId];
