@@ -272,6 +272,7 @@ namespace MiviTra.Common
 		internal void Clear()
 			{
 			int sessionCount;
+			CommonSession[] sessionsToClose;
 			lock (this)
 				{
 				foreach (CommonSession session in m_inUseList)
@@ -283,15 +284,17 @@ namespace MiviTra.Common
 
 				sessionCount = GetAvailableListValues(m_enumeratedSessionValues);
 				ClearAvailableList();
+				sessionsToClose = new CommonSession[sessionCount];
+				Array.Copy(m_enumeratedSessionValues, sessionsToClose, sessionCount);
+				m_sessionsCreated -= sessionCount;
 				}
 
 			// Available sessions are closed outside the lock, using the snapshot taken before the
 			// list was cleared.
 			for (int i = 0; i < sessionCount; i++)
 				{
-				m_sessionsCreated--;
 				m_counters.CurrentNumberOfPooledConnections.Decrement();
-				m_enumeratedSessionValues[i].Close();
+				sessionsToClose[i].Close();
 				}
 
 			ReclaimSessionsWithDeadOwners();
@@ -321,6 +324,18 @@ namespace MiviTra.Common
 					catch (Exception)
 						{
 						// Ignore as we don't care if we can't reclaim the session.
+						// The session cannot be reused, so it is closed and no longer counted.
+						lock (this)
+							{
+							m_sessionsCreated--;
+							}
+						try
+							{
+							session.Close();
+							}
+						catch (Exception)
+							{
+							}
 						}
 					result = true;
 					}
