@@ -511,7 +511,7 @@ namespace MiviTra.Parser
 			if (oldElementParent.m_leftMostChild == firstElement)
 			{
 				oldElementParent.m_leftMostChild = rootReplacement;
-				rootReplacement.m_parent = this.m_parent;
+				rootReplacement.m_parent = oldElementParent;
 			}
 			// Else need to find the sibling pointing to the first element of the replacement and replace
 			// this sibling pointer with the replacement
@@ -685,7 +685,8 @@ namespace MiviTra.Parser
                     while (root != null && notDone != false)
                     {
 						notDone = traverse(root);
-						notDone = visit(root, level);
+						if (notDone)
+							notDone = visit(root, level);
 						root = root.getRightSibling();
 					}
 				}
