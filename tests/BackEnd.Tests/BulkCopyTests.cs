@@ -141,9 +141,19 @@ namespace BackEnd.Tests
                     string to = NewTable(connection, typed);
                     string bulkFile = Path.Combine(folder, "rows");
 
-                    using (var command = new PsqlCommand("SELECT * FROM " + from, connection))
-                    using (var reader = command.ExecuteReader())
-                        new CsvDataWriter { CharacterThreshold = characterThreshold }.WriteToFile(bulkFile, reader);
+                    // Written under a culture whose decimal separator is a comma: the file still has points.
+                    var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                    try
+                    {
+                        using (var command = new PsqlCommand("SELECT * FROM " + from, connection))
+                        using (var reader = command.ExecuteReader())
+                            new CsvDataWriter { CharacterThreshold = characterThreshold }.WriteToFile(bulkFile, reader);
+                    }
+                    finally
+                    {
+                        System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                    }
 
                     // The bulk file and the loaded table both give back the values written (a TIME
                     // column reads as today's date at that time).

@@ -5,6 +5,7 @@ using System.Configuration;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Xml;
 
 using MiviTra.Utility;
@@ -272,12 +273,12 @@ namespace Caldevan.Data.Common
                     scale = PRECISION_MAX;
                 }
                 typeFormatString = "F" + scale.ToString();
-                csvOutputStream.Write(dataReader.GetDecimal(ordinal).ToString(typeFormatString));
+                csvOutputStream.Write(dataReader.GetDecimal(ordinal).ToString(typeFormatString, CultureInfo.InvariantCulture));
                 break;
 
             case CommonCsvDbType.DoublePrecision:
                 // for roundtripping floating values
-                csvOutputStream.Write(dataReader.GetDouble(ordinal).ToString("R"));
+                csvOutputStream.Write(dataReader.GetDouble(ordinal).ToString("R", CultureInfo.InvariantCulture));
                 break;
 
             case CommonCsvDbType.Guid:
@@ -414,7 +415,7 @@ namespace Caldevan.Data.Common
                 }
             case CommonCsvDbType.SinglePrecision:
                 // for roundtripping floating values
-                csvOutputStream.Write(dataReader.GetFloat(ordinal).ToString("R"));
+                csvOutputStream.Write(dataReader.GetFloat(ordinal).ToString("R", CultureInfo.InvariantCulture));
                 break;
 
             case CommonCsvDbType.UnsignedSmallInt:
@@ -698,14 +699,14 @@ namespace Caldevan.Data.Common
 
         private string NativeEncoding(string charSet)  
         {
-            // .NET web names are mapped to the labels the control file uses. "utf-16" and
-            // "unicodefffe" become UTF-16LE, "unicodefeff" becomes UTF-16BE, and any other name
+            // .NET web names are mapped to the labels the control file uses. "utf-16" becomes
+            // UTF-16LE, "unicodefffe" and "unicodefeff" become UTF-16BE, and any other name
             // passes through unchanged.
             switch (charSet.ToLower())
             {
             case "utf-16":
-            case "unicodefffe" :
                 return "UTF-16LE";
+            case "unicodefffe" :
             case "unicodefeff" :
                 return "UTF-16BE";
             default:
