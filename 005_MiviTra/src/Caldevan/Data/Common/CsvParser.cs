@@ -218,6 +218,7 @@ namespace Caldevan.Data.Common
                     // The brace counts toward m_filenameOffset, which counts every tag character
                     // up to and including the opening quote so that the filename can be located
                     // from the value start.
+                    parser.ResetFilenamePointers();
                     parser.IncrementFilenameOffset();
                     parser.MarkValueBeginning();
                     parser.CurrentState = LobFileTag1State.SingletonInstance;
@@ -517,6 +518,7 @@ namespace Caldevan.Data.Common
                 {
                     // A tag that stops matching falls back to an ordinary unquoted value; the text
                     // read so far, from the brace on, stays in the value.
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -540,6 +542,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -564,6 +567,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -591,6 +595,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -615,6 +620,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -638,6 +644,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -662,6 +669,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -686,6 +694,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -709,6 +718,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -732,6 +742,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -756,6 +767,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -784,6 +796,7 @@ namespace Caldevan.Data.Common
                 }
                 else
                 {
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
@@ -855,6 +868,7 @@ namespace Caldevan.Data.Common
                     // not a tag, so the filename is dropped and the whole text is kept as a plain
                     // value.
                     parser.ResetFilenamePointers();
+                    parser.PushbackCharacter();
                     parser.CurrentState = BuildValueState.SingletonInstance;
                 }
             }
