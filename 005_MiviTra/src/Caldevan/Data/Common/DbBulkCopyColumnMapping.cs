@@ -173,7 +173,7 @@ namespace Caldevan.Data.Common {
         /// returns the existing value and builds nothing new.
         /// </summary>
         public object CreateInternal(object seed) {
-            m_type = null;
+            m_type = (m_bulkCopyColumnMapping != null) ? m_bulkCopyColumnMapping.GetType() : null;
             if (seed == null || m_bulkCopyColumnMapping != null) {
                 return m_bulkCopyColumnMapping;
             }
@@ -244,6 +244,11 @@ namespace Caldevan.Data.Common {
             }
             set {
                 m_bulkCopyColumnMapping = value;
+                m_type = (value != null) ? value.GetType() : null;
+                m_m_getDestinationColumn = m_m_setDestinationColumn = null;
+                m_m_getDestinationOrdinal = m_m_setDestinationOrdinal = null;
+                m_m_getSourceColumn = m_m_setSourceColumn = null;
+                m_m_getSourceOrdinal = m_m_setSourceOrdinal = null;
             }
         }
 
