@@ -293,13 +293,17 @@ namespace MiviTra
 
                             int lFallBackFlag = int.Parse(sReadLine.Substring(srcIdx + 1));
 
-                            m_aByteCharMap[uniValue] = lFallBackFlag; // used by GetBytes
+                            if (lFallBackFlag != 3) // flag 3 entries are used for decoding only
+                            {
+                                m_aByteCharMap[uniValue] = lFallBackFlag; // used by GetBytes
 
-                            m_pFromUnicodeTable[uniValue] = (int)byteLen;
+                                m_pFromUnicodeTable[uniValue] = (int)byteLen;
+                            }
 
-                            // Only round-trip entries (flag 0) fill the decode tables; fallback
-                            // entries still set the encode table above, so the mapping is one way.
-                            if (lFallBackFlag == 0)  /* do NOT fall back */
+                            // Round-trip entries (flag 0) and decode-only entries (flag 3) fill the
+                            // decode tables; other fallback entries set only the encode table above,
+                            // so the mapping is one way.
+                            if (lFallBackFlag == 0 || lFallBackFlag == 3)  /* do NOT fall back */
                             {
                                 if (byteLen < 256 && byteLen >= 0)
                                 {
@@ -331,7 +335,7 @@ namespace MiviTra
                                     // populate the DBCS table
                                     m_pDBCSUnicodeTable[hVal][lVal] = (int)uniValue;
                                 }
-                                if (byteLen > 65535)
+                                if (byteLen > 65535 || byteLen < 0)
                                 {
                                     // codepage values of three or four bytes
 
@@ -340,14 +344,14 @@ namespace MiviTra
                                     firstNibble = byteLen;
                                     // Shifting right until the value fits in a byte leaves the
                                     // first byte, for example 0x81308130 gives 0x81.
-                                    while (firstNibble > 255)
+                                    while ((uint)firstNibble > 255)
                                     {
-                                        firstNibble = firstNibble >> 8;
+                                        firstNibble = (int)((uint)firstNibble >> 8);
                                     }
                                     // The first byte is marked for a three- or four-byte sequence,
                                     // and the whole sequence is looked up in the hashtable on
                                     // decode.
-                                    if (byteLen < 0x1000000) // 3 byte code
+                                    if (byteLen >= 0 && byteLen < 0x1000000) // 3 byte code
                                     {
                                         m_pToUnicodeTable[firstNibble] = INVALID_CHARACTER;
 
@@ -509,6 +513,7 @@ namespace MiviTra
                         if (m_aByteCharMap[codePoint] != 0) /* only 0 flag acceptable value */
                         {
                             FallbackEncoderBuffer.Fallback((char)codePoint, i);
+                            FallbackEncoderBuffer.Reset();
                         }
                     }
                     // Casting to uint lets four-byte values with the top bit set fall through to
@@ -550,13 +555,19 @@ namespace MiviTra
                     }
                 }
 
+                // a double-byte run at the end is closed with a shift-in byte
+                if (bShifted && m_eMapType == CharmapType.Stateful)
+                {
+                    bytes[byteIndex + idxOut++] = (byte)15; // ControlConstants.SHIFT_IN;
+                }
+
                 return idxOut;
             }
 
             public override int GetCharCount(byte[] bytes, int index,
                                            int count)
             {
-                return count; // return the number of byte codes in file
+                return GetChars(bytes, index, count, new char[count], 0); // decode into scratch space to count the characters
             }
 
             public override int GetChars(byte[] bytes, int byteIndex, int byteCount,
