@@ -50,7 +50,7 @@ namespace MiviTra.Utility
             {
                 // Any failure to open the file is swallowed, and istream_ stays null so that the
                 // embedded-resource search runs.
-                this.istream_ = new FileStream(fileName, FileMode.Open);
+                this.istream_ = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             }
             catch   // NOTE DevPartner: EH01  any file/not-found exception from FileStream constructor.
             {       // NOTE DevPartner: EH02  catch is just fall-through; just attempt to find by embedded.
@@ -216,6 +216,7 @@ namespace MiviTra.Utility
                     // The fallback buffer's result is not used. The byte written below still comes
                     // from unicodeToCharsetMapping_, which holds subChar_ for unmapped chars.
                     this.m_encoderFallbackBuffer.Fallback(((char)uchar), i);
+                    this.m_encoderFallbackBuffer.Reset();
                 }
 
                 UInt32 encoded = (uint)unicodeToCharsetMapping_[uchar];
@@ -258,19 +259,23 @@ namespace MiviTra.Utility
                     bytes[byteIndex + nBytes++] = (byte)(encoded & 0xff);
                 }
             }
-            // Output can end while still shifted. No trailing 0x0F is added, even though GetChars
-            // rejects input that ends shifted.
+            // Output that ends while shifted gets a trailing 0x0F, because GetChars rejects input
+            // that ends shifted.
+            if (shifted && (this.mapType_ == ICUMapType.STATEFUL))
+            {
+                bytes[byteIndex + nBytes++] = 0xf;
+            }
             return nBytes;
         }
 
 
         /// <summary>
-        /// One char per byte is claimed for every map type. For multibyte input this overstates the
-        /// count, which keeps it a safe buffer size.
+        /// The count is found by decoding into a scratch buffer of one char per byte, which is
+        /// never too small for any map type.
         /// </summary>
         public override int GetCharCount(byte[] bytes, int index, int count)
         {
-            return count;
+            return this.GetChars(bytes, index, count, new char[count], 0);
         }
 
 
@@ -658,12 +663,14 @@ namespace MiviTra.Utility
                         }
 
                         int fallbackValue = Int32.Parse(line.Substring(fallback_start_idx + 1));
-                        // Every entry sets the encode direction. Only entries with |0 also feed
-                        // the decode tables below, so fallback mappings cannot affect decoding.
-                        this.fallback_[j] = fallbackValue;
-
-                        this.unicodeToCharsetMapping_[j] = charsetCode;
-                        if (fallbackValue == 0)
+                        // Every entry except |3 sets the encode direction. Only entries with |0 or |3 feed
+                        // the decode tables below, so other fallback mappings cannot affect decoding.
+                        if (fallbackValue != 3)
+                        {
+                            this.fallback_[j] = fallbackValue;
+                            this.unicodeToCharsetMapping_[j] = charsetCode;
+                        }
+                        if (fallbackValue == 0 || fallbackValue == 3)
                         {
                             if ((charsetCode < 0x100) && (charsetCode >= 0))
                             {
@@ -690,17 +697,17 @@ namespace MiviTra.Utility
                                 }
                                 this.secondaryCharsetToUnicodeMapping_[val1][val2] = j;
                             }
-                            if (charsetCode > 0xffff)
+                            if ((uint)charsetCode > 0xffff)
                             {
                                 // Reduces the code to its lead byte. For example, 0x8FA1B2 becomes
                                 // 0x8F.
-                                int firstByte = charsetCode;
+                                uint firstByte = (uint)charsetCode;
                                 while (firstByte > 0xff)
                                 {
                                     firstByte = firstByte >> 8;
                                 }
 
-                                if (charsetCode <= 0xffffff)
+                                if ((uint)charsetCode <= 0xffffff)
                                 {
                                     // marks first byte as three-byte lead:
                                     this.primaryCharsetToUnicodeMapping_[firstByte] = -3;
