@@ -38,7 +38,7 @@ namespace MiviTra.Utility
 
                 try
                 {
-                    this.istream_ = new FileStream(fileName, FileMode.Open);
+                    this.istream_ = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 }
                 catch   // NOTE DevPartner: EH01  any file/not-found exception from FileStream constructor.
                 {
@@ -51,7 +51,14 @@ namespace MiviTra.Utility
 
                 // Reads exactly 513 bytes: 256 big-endian char pairs and then the substitution
                 // byte.
-                this.loadTable();
+                try
+                {
+                    this.loadTable();
+                }
+                finally
+                {
+                    this.istream_.Close();
+                }
             }
             else
             {
@@ -195,7 +202,10 @@ namespace MiviTra.Utility
             }
 
             if (m_encoderFallbackBuffer != null)
+            {
                 m_encoderFallbackBuffer.Fallback(unicode, charIndex);
+                m_encoderFallbackBuffer.Reset();
+            }
 
             return this.encodedUndefinedCharacter_;
         }
