@@ -79,11 +79,11 @@ namespace Caldevan.Data.SqlClient
             {
                 throw oce;
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
                 // Cancellation is passed on. Every other exception is replaced by a provider
-                // error.
-                throw DataAccess.Common.ErrorFactory.am();
+                // error with the original as inner exception.
+                throw new InvalidOperationException(DataAccess.Common.ErrorFactory.am().Message, e);
             }
             finally
             {
