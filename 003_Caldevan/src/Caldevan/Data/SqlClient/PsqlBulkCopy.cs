@@ -159,9 +159,9 @@ namespace Caldevan.Data.SqlClient
             {
                 throw e;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                throw ErrorFactory.StreamWriteFailure();
+                throw new InvalidOperationException(ErrorFactory.StreamWriteFailure().Message, e);
             }
             finally
             {
