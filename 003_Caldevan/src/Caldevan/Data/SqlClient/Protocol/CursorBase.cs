@@ -25,11 +25,17 @@ namespace Caldevan.Data.SqlClient.Protocol
 
         /// <summary>
         /// The finalizer calls Close, which locks this instance and calls EngineRef.a. That call
-        /// throws if EngineRef is null.
+        /// throws if EngineRef is null; the finalizer ignores such a failure.
         /// </summary>
         ~CursorBase()
         {
-            Close();
+            try
+            {
+                Close();
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>
