@@ -138,8 +138,14 @@ namespace Caldevan.Data.SqlClient.Connector
         ~ResultSetCursor()
         {
             // The finalizer calls Close, which sends a request over DriverLink. It runs on the
-            // finalizer thread and only if the cursor is still open.
-            Close();
+            // finalizer thread and only if the cursor is still open; a failure there is ignored.
+            try
+            {
+                Close();
+            }
+            catch
+            {
+            }
         }
         #endregion
 
