@@ -91,6 +91,7 @@ namespace Caldevan.Data.SqlClient.Protocol
             if (ServerKey != UnknownRole)
             {
               Output = Decrypt(w011.GetData());
+              if (Output == null) throw PsqlException.a(PsqlFieldType.Bit0);
               result = true;
             }
             step = 3;
