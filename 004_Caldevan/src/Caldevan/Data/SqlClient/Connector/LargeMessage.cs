@@ -6,7 +6,7 @@ namespace Caldevan.Data.SqlClient.Connector
 	{
 		public const int MaxBlockSize = 1024;
 
-		public LargeMessage(byte[] data)
+		public LargeMessage(byte[] data) : base(data)
 		{
 		}
 
