@@ -22,7 +22,7 @@ namespace Caldevan.Data.SqlClient.Connector
 					string text = reader.ReadLengthPrefixedString(reader.TextEncoding);
 					if (text.EndsWith("\0"))
 					{
-						return text.Substring(0, length);
+						return text.TrimEnd('\0');
 					}
 					return text;
 				}
@@ -149,7 +149,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			case -15:
 			case 5:
 				writer.WriteInt32(2);
-				writer.WriteInt16((value is bool) ? (short)((bool)value ? 1 : 0) : Convert.ToInt16(value));
+				writer.WriteInt16((value is bool) ? (short)((bool)value ? 1 : 0) : (type == -17 ? unchecked((short)Convert.ToUInt16(value)) : Convert.ToInt16(value)));
 				return;
 			case 7:
 				writer.WriteInt32(4);
