@@ -15,7 +15,7 @@ namespace Caldevan.Data.SqlClient.Lna
 		m_keyword = section.Substring (0, eqpos).Trim ();
 		section = section.Substring (eqpos + 1).Trim ();
 
-		if (section [0] != '(') {
+		if (section.Length == 0 || section [0] != '(') {
 			/*
             * only one value specified for this keyword
 			*/
