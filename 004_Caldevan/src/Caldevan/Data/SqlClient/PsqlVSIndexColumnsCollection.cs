@@ -73,7 +73,7 @@ namespace Caldevan.Data.SqlClient
             // spaces in the data do not cause a mismatch.
             string forcedIndex = GetDefaultRestriction(2, string.Empty);
             // String returned needs padding removal
-            if (!StringComparer.InvariantCultureIgnoreCase.Equals(dataValues[m_dataReader.GetOrdinal(CommonMetaDataColumnNames.IndexName)].ToString().Trim(), forcedIndex))
+            if (!string.IsNullOrEmpty(forcedIndex) && !StringComparer.InvariantCultureIgnoreCase.Equals(dataValues[m_dataReader.GetOrdinal(CommonMetaDataColumnNames.IndexName)].ToString().Trim(), forcedIndex))
             {
                 return false;
             }
