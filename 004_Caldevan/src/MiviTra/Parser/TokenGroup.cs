@@ -39,20 +39,22 @@ namespace MiviTra.Parser
 		}
 
 		/// <summary>
-		/// Every token must start with a non-empty character. The first token must pass CharClassifier.a, and
+		/// Every token must start with a non-empty character. The first token not skipped must pass CharClassifier.a, and
 		/// any '(' or '*' token makes the result false. Tokens for which CharClassifier.c holds are skipped.
 		/// </summary>
 		internal bool IsIdentifier() 
 		{
+			bool first = true;
 			for( int index = 0; index < tokens.Count; index++ ) 
 			{
 				string token = (string) tokens[ index ];
  				if( !CharClassifier.c( token[ 0 ] ) ) 
 				{
-					if( (index == 0) && !CharClassifier.a( dialect, token[ 0 ] ) ) 
+					if( first && !CharClassifier.a( dialect, token[ 0 ] ) ) 
 					{
 						return false;
 					}
+					first = false;
 					
 					if( token[ 0 ] == '(' ) 
 					{
