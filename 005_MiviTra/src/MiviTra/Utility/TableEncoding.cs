@@ -133,10 +133,12 @@ namespace MiviTra.Utility {
             if (pos >= 0)
                 return m_aHighBytes[pos];
 
-            // The fallback buffer is notified, but the substitution byte is written whatever it
-            // does.
-            if (FallbackEncoderBuffer != null)
+            // The fallback buffer is notified and then reset, but the substitution byte is written
+            // whatever it does.
+            if (FallbackEncoderBuffer != null) {
                 FallbackEncoderBuffer.Fallback(ch, index);
+                FallbackEncoderBuffer.Reset();
+            }
             return m_bSubChar;
         }
 
