@@ -123,8 +123,7 @@ namespace Caldevan.Data.SqlClient
                 // Every other failure, including the conversion errors raised while copying rows,
                 // is replaced by one InvalidOperationException with the original as inner
                 // exception.
-                Exception generic = CommonHelper.NewInvalidOperationException();
-                throw new InvalidOperationException(generic.Message, e);
+                throw new InvalidOperationException(CommonHelper.NewInvalidOperationException().Message, e);
             }
             finally
             {
