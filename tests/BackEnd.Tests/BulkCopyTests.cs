@@ -10,8 +10,8 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// Job 20: PsqlBulkCopy from a DataTable and from a reader, mappings, rows-copied event.
-    /// Job 22: CsvDataWriter writes a reader's rows to a bulk CSV file; DbBulkCopy loads it through the provider.
+    /// PsqlBulkCopy from a DataTable and from a reader, mappings, rows-copied event.
+    /// CsvDataWriter writes a reader's rows to a bulk CSV file; DbBulkCopy loads it through the provider.
     /// </summary>
     [Collection("server")]
     public class BulkCopyTests

@@ -28,7 +28,7 @@ namespace BackEnd.Tests
     }
 
     /// <summary>
-    /// Entity jobs 23-25 through the framework's own Entity Framework (System.Data.Entity) on the provider,
+    /// The provider's Entity Framework services through the framework's own Entity Framework (System.Data.Entity) on the provider,
     /// against the stand-in server. The provider is registered in the test project's App.config.
     /// </summary>
     [Collection("server")]
@@ -105,7 +105,7 @@ namespace BackEnd.Tests
             new CaldevanEntityMigrationSqlGenerator().Generate(operations, "Psql12").Select(s => s.Sql);
 
         [Fact]
-        public void QueryBecomesProviderSqlAndReturnsRows()   // job 23
+        public void QueryBecomesProviderSqlAndReturnsRows()
         {
             using (var context = Context())
             {
@@ -117,7 +117,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void SaveChangesInsertsUpdatesAndDeletes()   // job 24
+        public void SaveChangesInsertsUpdatesAndDeletes()
         {
             using (var context = Context())
             {
@@ -135,7 +135,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void DatabaseScriptAndMigrationsSqlAreGenerated()   // job 25
+        public void DatabaseScriptAndMigrationsSqlAreGenerated()
         {
             using (var context = Context())
             {

@@ -10,7 +10,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// Provider jobs 14-18 and 21 through the public classes, against the stand-in server:
+    /// The provider through its public classes, against the stand-in server:
     /// connect, commands, reading, transactions, data adapter, factory and statistics.
     /// </summary>
     [Collection("server")]
@@ -56,7 +56,7 @@ namespace BackEnd.Tests
             return command;
         }
 
-        // ---- job 14: connect ---------------------------------------------------------------------
+        // ---- connect -----------------------------------------------------------------------------
 
         [Fact]
         public void Connect_OpensWithBuilderChangesDatabaseAndCloses()
@@ -140,7 +140,7 @@ namespace BackEnd.Tests
             Assert.Contains(named, e.Message, StringComparison.OrdinalIgnoreCase);
         }
 
-        // ---- job 15: commands --------------------------------------------------------------------
+        // ---- commands ----------------------------------------------------------------------------
 
         [Fact]
         public void Commands_ExecuteNonQueryScalarReaderAndPreparedParameters()
@@ -274,7 +274,7 @@ namespace BackEnd.Tests
             }
         }
 
-        // ---- job 16: reading ---------------------------------------------------------------------
+        // ---- reading -----------------------------------------------------------------------------
 
         [Theory]
         [InlineData("INTEGER", "-7", "INTEGER", typeof(int), "-7")]
@@ -422,7 +422,7 @@ namespace BackEnd.Tests
             }
         }
 
-        // ---- job 17: transactions ----------------------------------------------------------------
+        // ---- transactions ------------------------------------------------------------------------
 
         [Fact]
         public void Transactions_CommitKeepsAndRollbackUndoes()
@@ -462,7 +462,7 @@ namespace BackEnd.Tests
             }
         }
 
-        // ---- job 18: data adapter ----------------------------------------------------------------
+        // ---- data adapter ------------------------------------------------------------------------
 
         [Fact]
         public void DataAdapter_FillsAndUpdatesThroughTheCommandBuilder()
@@ -507,7 +507,7 @@ namespace BackEnd.Tests
             }
         }
 
-        // ---- job 21: factory, statistics ---------------------------------------------------------
+        // ---- factory, statistics -----------------------------------------------------------------
 
         [Fact]
         public void Factory_CreatesWorkingObjects()
@@ -557,7 +557,7 @@ namespace BackEnd.Tests
         }
     }
 
-    /// <summary>Job 21: PsqlTrace turns the process-wide trace on; runs alone since the trace is global.</summary>
+    /// <summary>PsqlTrace turns the process-wide trace on; runs alone since the trace is global.</summary>
     [Collection("trace")]
     public class ProviderTraceTests
     {

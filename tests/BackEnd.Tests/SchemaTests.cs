@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>Job 19: PsqlConnection.GetSchema and its collections, read from the stand-in's catalog.</summary>
+    /// <summary>PsqlConnection.GetSchema and its collections, read from the stand-in's catalog.</summary>
     [Collection("server")]
     public class SchemaTests
     {
