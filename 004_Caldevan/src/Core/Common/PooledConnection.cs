@@ -44,7 +44,7 @@ namespace Core.Common
 		internal static readonly StateChangeEventArgs ClosedStateChange =
 		new StateChangeEventArgs(ConnectionState.Closed, ConnectionState.Open);
 
-		private ah   _handle;
+		private ConnectionHandle   _handle;
 
 		protected abstract void Deactivate();
 
@@ -227,7 +227,7 @@ namespace Core.Common
 			}
 		}
 
-		internal ah Handle
+		internal ConnectionHandle Handle
 		{
 		  get { return _handle; }
 		  set { _handle = value; }

@@ -52,7 +52,7 @@ namespace Core.Common
 		/// </summary>
 		protected override PooledConnection TakeConnection(object sspiSN) {
 			PooledConnection connection;
-			ah handle = sspiSN as ah;
+			ConnectionHandle handle = sspiSN as ConnectionHandle;
 			if (handle != null) {
 				while ((connection = TakeByHandle(handle)) != null) {
 					int index = _sortedConnections.IndexOfValue(connection);

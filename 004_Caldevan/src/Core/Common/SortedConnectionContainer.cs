@@ -35,7 +35,7 @@ namespace Core.Common
 			return index;
 		}
 
-        private PooledConnection TakeByHandle(ah handle) {
+        private PooledConnection TakeByHandle(ConnectionHandle handle) {
            PooledConnection foundConnection = null;
            List<PooledConnection> connections=(List<PooledConnection>)_connectionsByHandle[handle];
            // Per-handle lists are served first in, first out; a missing or empty list gives null.

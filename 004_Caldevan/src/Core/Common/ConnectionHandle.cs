@@ -5,7 +5,7 @@ namespace Core.Common
 	/// connection, so a request that passes the same handle gets that connection back first.
 	/// </summary>
 	/// <internalonly/>
-	internal sealed class ah
+	internal sealed class ConnectionHandle
 	{
 	}
 }
