@@ -67,7 +67,7 @@ namespace MiviTra.Common.Entity
             if (storeType == null)
             {
                 PrimitiveTypeKind kind;
-                SqlTypeHelper.a(type, out kind);
+                SqlTypeHelper.TryGetPrimitiveTypeKind(type, out kind);
                 throw EntityExceptionFactory.CreateStoreTypeNotFoundException(type, kind);
             }
             DbParameter parameter = providerManifest.CreateTypedParameter(name, storeType.CreateForUsage(type), ParameterMode.In, value ?? DBNull.Value);

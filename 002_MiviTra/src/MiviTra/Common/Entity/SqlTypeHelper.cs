@@ -24,15 +24,10 @@ namespace MiviTra.Common.Entity
             return name.Substring(0, maxLength);
         }
 
-        internal static string a(string name, int maxLength)
-        {
-            return MaxBrackets(name, maxLength);
-        }
-
         /// <summary>
         /// The primitive kind of a type usage; false when it is not primitive.
         /// </summary>
-        internal static bool a(TypeUsage type, out PrimitiveTypeKind kind)
+        internal static bool TryGetPrimitiveTypeKind(TypeUsage type, out PrimitiveTypeKind kind)
         {
             var primitive = type == null ? null : type.EdmType as PrimitiveType;
             if (primitive == null)
@@ -47,7 +42,7 @@ namespace MiviTra.Common.Entity
         internal static PrimitiveTypeKind GetPrimitiveTypeKind(TypeUsage type)
         {
             PrimitiveTypeKind kind;
-            if (!a(type, out kind))
+            if (!TryGetPrimitiveTypeKind(type, out kind))
                 throw EntityExceptionFactory.CreateUnsupportedEdmTypeException(type);
             return kind;
         }
@@ -71,7 +66,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// True when the facet's value is fixed by the type (for example a type without a length).
         /// </summary>
-        internal static bool b(TypeUsage type, string facetName)
+        internal static bool IsFacetConstant(TypeUsage type, string facetName)
         {
             var primitive = type.EdmType as PrimitiveType;
             if (primitive == null)
@@ -84,28 +79,10 @@ namespace MiviTra.Common.Entity
             return true;
         }
 
-        /// <summary>The MaxLength facet, 0 when absent or unbounded.</summary>
-        internal static bool b(TypeUsage type, out int maxLength)
-        {
-            return TryGetMaxLength(type, out maxLength);
-        }
-
-        /// <summary>The Precision facet.</summary>
-        internal static bool b(TypeUsage type, out byte precision)
-        {
-            return TryGetPrecision(type, out precision);
-        }
-
-        /// <summary>The Scale facet.</summary>
-        internal static bool a(TypeUsage type, out byte scale)
-        {
-            return TryGetScale(type, out scale);
-        }
-
         /// <summary>
         /// Whether a string type is unicode; types without the facet count as unicode.
         /// </summary>
-        internal static bool d(TypeUsage type, out bool isUnicode)
+        internal static bool IsUnicode(TypeUsage type, out bool isUnicode)
         {
             if (!TryGetIsUnicode(type, out isUnicode))
                 isUnicode = true;

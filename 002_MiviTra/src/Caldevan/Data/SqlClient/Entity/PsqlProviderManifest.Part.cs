@@ -13,7 +13,7 @@ namespace Caldevan.Data.SqlClient.Entity {
             MiviTra.Common.Entity.EntityColumn storeType = GetPrimitiveStoreType(edmType);
             if (storeType == null) {
                 PrimitiveTypeKind kind;
-                MiviTra.Common.Entity.SqlTypeHelper.a(edmType, out kind);
+                MiviTra.Common.Entity.SqlTypeHelper.TryGetPrimitiveTypeKind(edmType, out kind);
                 throw MiviTra.Common.Entity.EntityExceptionFactory.CreateStoreTypeNotFoundException(edmType, kind);
             }
             return storeType.CreateForUsage(edmType).StoreTypeUsage;

@@ -123,15 +123,15 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             // the store type's own name.
             switch (((System.Data.Metadata.Edm.PrimitiveType)y.EdmType).PrimitiveTypeKind) {
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Binary:
-                    if (!SqlTypeHelper.b(y, "MaxLength")) { 
+                    if (!SqlTypeHelper.IsFacetConstant(y, "MaxLength")) { 
                         z = "binary";
                     } 
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.String: {
-                        // The length is appended only when SqlTypeHelper.b reports false for
+                        // The length is appended only when SqlTypeHelper.IsFacetConstant reports false for
                         // MaxLength. For example, a length of 50 gives name(50).
-                        if (!SqlTypeHelper.b(y, "MaxLength")) {
-                            SqlTypeHelper.b(y, out aa);
+                        if (!SqlTypeHelper.IsFacetConstant(y, "MaxLength")) {
+                            SqlTypeHelper.TryGetMaxLength(y, out aa);
                             z += "(" + aa.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")";
                         }
                         break;
@@ -146,11 +146,11 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     z = "timestamp";
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Decimal:
-                    // The precision and scale are appended only when SqlTypeHelper.b reports false
+                    // The precision and scale are appended only when SqlTypeHelper.IsFacetConstant reports false
                     // for Precision, giving name(p,s).
-                    if (!SqlTypeHelper.b(y, "Precision")) {
-                        SqlTypeHelper.b(y, out ab);
-                        SqlTypeHelper.a(y, out ac);
+                    if (!SqlTypeHelper.IsFacetConstant(y, "Precision")) {
+                        SqlTypeHelper.TryGetPrecision(y, out ab);
+                        SqlTypeHelper.TryGetScale(y, out ac);
                         z = z + "(" + ab + "," + ac + ")";
                     }
                     break;
@@ -645,7 +645,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             CompositeNode result = new CompositeNode();
             System.Data.Metadata.Edm.PrimitiveTypeKind dq;
 
-            if (!SqlTypeHelper.a(v.ResultType, out dq))
+            if (!SqlTypeHelper.TryGetPrimitiveTypeKind(v.ResultType, out dq))
                 throw Errors.ar();
                 
             switch (dq) {
@@ -739,7 +739,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.String: {
                     // This call overwrites w with the value from the string's type. That value is
                     // then passed as the quoting flag, which QuoteString does not act on.
-                    var unicode = SqlTypeHelper.d(v.ResultType, out w);
+                    var unicode = SqlTypeHelper.IsUnicode(v.ResultType, out w);
 
                     result.c(
                         // When string literals are used as arguments to functions (or any non-operator?)
@@ -839,15 +839,15 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
 
         protected override string GetEntitySetName(System.Data.Metadata.Edm.EntitySetBase v) {
             var result = base.GetEntitySetName(v);
-            // The set name passes through SqlTypeHelper.a with a limit of 20.
-            var baseyo = SqlTypeHelper.a(result, 20);
+            // The set name passes through SqlTypeHelper.MaxBrackets with a limit of 20.
+            var baseyo = SqlTypeHelper.MaxBrackets(result, 20);
            
             return baseyo;
         }
 
         internal override string GetColumnName(System.Data.Metadata.Edm.EdmMember v) {
             // Column names go through the same call with a limit of 20 before being handed to b.
-            return b(SqlTypeHelper.a(v.Name, 20));
+            return b(SqlTypeHelper.MaxBrackets(v.Name, 20));
         }
     }
 }
