@@ -313,7 +313,7 @@ namespace MiviTra.Common.Entity
 
         internal abstract EntityWithFlagBase CreateTypeUsageFromSize(int size, bool flag);
 
-        internal abstract ScriptGeneratorBase GetTypeConverter();
+        internal abstract ScriptGeneratorBase CreateScriptGenerator();
 
         internal abstract EntityColumn CreateStoreType(string name, PrimitiveTypeKind kind);
 
@@ -433,7 +433,7 @@ namespace MiviTra.Common.Entity
             return XmlReader.Create(memoryStream);
         }
 
-        internal virtual EntityColumn b(TypeUsage typeUsage)
+        internal virtual EntityColumn FitProperty(TypeUsage typeUsage)
         {
             EntityColumn storeType;
             // Types in the "Edm" namespace are conceptual primitives and are mapped by kind. Any

@@ -16,7 +16,7 @@ namespace MiviTra.Common.Entity
          ArgumentCheck.a(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
-         ScriptGeneratorBase ddlGenerator = manifest.af();
+         ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
          // When _Deleted is true, the whole creation script runs as one command; otherwise the
          // drop scripts run first with errors ignored, then the object scripts run with errors
          // rethrown.
@@ -85,7 +85,7 @@ namespace MiviTra.Common.Entity
          ArgumentCheck.a(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(providerManifestToken);
-         ScriptGeneratorBase ddlGenerator = manifest.af();
+         ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
 
          // Passes false where DbCreateDatabase passes true, so the returned text can differ from
          // what creation executes.
@@ -98,7 +98,7 @@ namespace MiviTra.Common.Entity
          ArgumentCheck.a(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
-         ScriptGeneratorBase ddlGenerator = manifest.af();
+         ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
          return ddlGenerator.ExecuteAndVerify(connection, commandTimeout, storeItemCollection);
       }
 
@@ -108,7 +108,7 @@ namespace MiviTra.Common.Entity
          ArgumentCheck.a(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
-         ScriptGeneratorBase ddlGenerator = manifest.af();
+         ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
          IEnumerable<string> dropDatabaseDdl = ddlGenerator.GetDropScripts(ddlGenerator.GetDatabaseName(connection), storeItemCollection);
          // The connection is prepared before the drop scripts run through RunDeleteInConnection,
          // which subclasses can override.

@@ -7,22 +7,6 @@ namespace MiviTra.Common.Entity
     internal abstract partial class ProviderManifest
     {
         /// <summary>
-        /// The script generator for CREATE/DROP scripts.
-        /// </summary>
-        internal ScriptGeneratorBase af()
-        {
-            return GetTypeConverter();
-        }
-
-        /// <summary>
-        /// The store type for a column's type usage.
-        /// </summary>
-        internal EntityColumn FitProperty(TypeUsage typeUsage)
-        {
-            return b(typeUsage);
-        }
-
-        /// <summary>
         /// A usage of the store type of that name (a "_as_" suffix names the same type).
         /// </summary>
         internal TypeUsage CreateStoreTypeUsage(string storeTypeName)

@@ -428,7 +428,7 @@ namespace MiviTra.Common.Entity
 			var tq = property.TypeUsage;
 			var dataTypeName = tq.EdmType.Name;
 
-			var storeType = Provider.b(tq);
+			var storeType = Provider.FitProperty(tq);
 			
 			if (storeType == null)
 			{

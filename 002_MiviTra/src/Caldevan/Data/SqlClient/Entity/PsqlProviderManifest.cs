@@ -103,7 +103,7 @@ namespace Caldevan.Data.SqlClient.Entity {
             return new PsqlStoreType(this, name, kind);
         }
         
-        internal override MiviTra.Common.Entity.ScriptGeneratorBase GetTypeConverter() {
+        internal override MiviTra.Common.Entity.ScriptGeneratorBase CreateScriptGenerator() {
             return new PsqlDatabaseScriptGenerator(this);
         }
         
