@@ -8,10 +8,6 @@ namespace MiviTra.Common.Entity {
             return RequireNotNull(value, name);
         }
 
-        internal static void a(object value, String name) {
-            RequireNotNull(value, name);
-        }
-
         internal static String NotEmpty(String value, String name) {
             return RequireNotWhiteSpace(value, name);
         }

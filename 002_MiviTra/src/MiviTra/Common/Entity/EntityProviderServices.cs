@@ -12,8 +12,8 @@ namespace MiviTra.Common.Entity
       internal virtual bool _Deleted { get { return true; } }
       protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
       {
-         ArgumentCheck.a(connection, "connection");
-         ArgumentCheck.a(storeItemCollection, "storeItemCollection");
+         ArgumentCheck.RequireNotNull(connection, "connection");
+         ArgumentCheck.RequireNotNull(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
          ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
@@ -81,8 +81,8 @@ namespace MiviTra.Common.Entity
 
       protected override string DbCreateDatabaseScript(string providerManifestToken, StoreItemCollection storeItemCollection)
       {
-         ArgumentCheck.a(providerManifestToken, "providerManifestToken");
-         ArgumentCheck.a(storeItemCollection, "storeItemCollection");
+         ArgumentCheck.RequireNotNull(providerManifestToken, "providerManifestToken");
+         ArgumentCheck.RequireNotNull(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(providerManifestToken);
          ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
@@ -94,8 +94,8 @@ namespace MiviTra.Common.Entity
 
       protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
       {
-         ArgumentCheck.a(connection, "connection");
-         ArgumentCheck.a(storeItemCollection, "storeItemCollection");
+         ArgumentCheck.RequireNotNull(connection, "connection");
+         ArgumentCheck.RequireNotNull(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
          ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
@@ -104,8 +104,8 @@ namespace MiviTra.Common.Entity
 
       protected override void DbDeleteDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
       {
-         ArgumentCheck.a(connection, "connection");
-         ArgumentCheck.a(storeItemCollection, "storeItemCollection");
+         ArgumentCheck.RequireNotNull(connection, "connection");
+         ArgumentCheck.RequireNotNull(storeItemCollection, "storeItemCollection");
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
          ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
