@@ -28,7 +28,7 @@ namespace Caldevan.Data.SqlClient
         /// i for as many columns as both sides have; otherwise each mapping names its source and
         /// destination by ordinal or by name. One parameter is made a copied column.
         /// </summary>
-        private void a(ValueReader reader)
+        private void PairColumns(ValueReader reader)
         {
             List<int> sources = new List<int>();
             targets = new List<ColumnInfo>();
@@ -85,7 +85,7 @@ namespace Caldevan.Data.SqlClient
         /// INSERT INTO table ("column", ...) VALUES (?, ...) over the paired destination columns;
         /// the table name is used as given.
         /// </summary>
-        private void b()
+        private void BuildInsertText()
         {
             StringBuilder text = new StringBuilder("INSERT INTO ");
             text.Append(bulkCopy.DestinationTableName).Append(" (");
@@ -107,7 +107,7 @@ namespace Caldevan.Data.SqlClient
         /// <summary>
         /// Gives the insert command a copy of each column parameter.
         /// </summary>
-        private void a()
+        private void CopyParameters()
         {
             foreach (PsqlParameter parameter in Parameters)
             {
@@ -121,7 +121,7 @@ namespace Caldevan.Data.SqlClient
         /// where the rows-copied event is raised; a handler asking to abort stops the copy.
         /// Returns true while the source may hold more rows.
         /// </summary>
-        private bool a(ValueReader reader, int batchSize)
+        private bool CopyBatch(ValueReader reader, int batchSize)
         {
             int columnCount = sourceOrdinals.Length;
             int chunk = (batchSize > 0) ? batchSize : DefaultChunk;

@@ -62,12 +62,12 @@ namespace Caldevan.Data.SqlClient
         {
             try
             {
-                a(reader);
-                b();
+                PairColumns(reader);
+                BuildInsertText();
                 command = new PsqlCommand(insertText, Connection);
                 // Cache use is switched off for this command.
                 command.suppressCache = true;
-                a();
+                CopyParameters();
 
                 var batchSize = bulkCopy.BatchSize;
                 notifyAfter = bulkCopy.NotifyAfter;
@@ -92,7 +92,7 @@ namespace Caldevan.Data.SqlClient
                         command.Transaction = Connection.Transaction;
 
                         //loop until we are out of rows
-                        bJustMore = a(reader, batchSize);
+                        bJustMore = CopyBatch(reader, batchSize);
                         if (trans != null)
                         {
                             trans.Commit();
@@ -133,11 +133,11 @@ namespace Caldevan.Data.SqlClient
                 {
                     if (command.Session.sessionChannel != null)
                     {
-                        command.Session.sessionChannel.bc();
+                        command.Session.sessionChannel.Close();
                     }
                     if (command.lnaCursor != null)
                     {
-                        command.lnaCursor.bc();
+                        command.lnaCursor.Close();
                     }
                 }
             }
