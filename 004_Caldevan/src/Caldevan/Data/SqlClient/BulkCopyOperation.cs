@@ -47,7 +47,7 @@ namespace Caldevan.Data.SqlClient
             // Owner may be null; completion then does nothing.
             if (owner != null)
             {
-                owner.j();
+                owner.ResetFetchOffset();
             }
         }
     }

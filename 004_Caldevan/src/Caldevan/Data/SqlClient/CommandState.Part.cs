@@ -25,16 +25,6 @@ namespace Caldevan.Data.SqlClient
             ResetFetchOffset();
         }
 
-        /// <summary>
-        /// Hands the state back after use (a bulk copy that completed, a command returned to its
-        /// connection): the fetch offset is cleared, as 003's BulkCopyBase.Flush does with
-        /// ResetCursorId at the same call site.
-        /// </summary>
-        internal void j()
-        {
-            ResetFetchOffset();
-        }
-
         internal int RowsRead
         {
             get { return rowsRead; }

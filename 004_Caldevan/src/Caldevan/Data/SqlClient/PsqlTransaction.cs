@@ -118,7 +118,7 @@ namespace Caldevan.Data.SqlClient
                 // reuse it.
                 if (session.sessionChannel != null)
                 {
-                    session.sessionChannel.bc();
+                    session.sessionChannel.Close();
                     session.sessionChannel = null;
                 }
             }

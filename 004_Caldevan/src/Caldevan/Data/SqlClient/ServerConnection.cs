@@ -294,16 +294,16 @@ namespace Caldevan.Data.SqlClient
         }
 
         internal void ReleaseCommand(CommandState pvi_Statement) {
-            pvi_Statement.j();
+            pvi_Statement.ResetFetchOffset();
         }
 
         internal void ResetTransactionMode() {
-            this.Protocol.b( 0 );
+            this.Protocol.Transact( 0 );
             this.ClearPendingState();
         }
 
         internal void EndTransactionMode() {
-            this.Protocol.b( 1 );
+            this.Protocol.Transact( 1 );
             this.ClearPendingState();
             // Clears the target but keeps the WeakReference so the setter can reuse it.
             if (transactionRef != null) {
@@ -312,7 +312,7 @@ namespace Caldevan.Data.SqlClient
         }
 
         private void SendCleanup(short pvi_b) {
-            this.Protocol.a(pvi_b, "1");
+            this.Protocol.SetAttribute(pvi_b, "1");
         }
 
         private void Reset() {
@@ -330,7 +330,7 @@ namespace Caldevan.Data.SqlClient
         }
 
         internal void ClearPendingState() {
-            this.Protocol.a ( 102, 1 );
+            this.Protocol.SetAttribute ( 102, 1 );
             IsAwaitingResponse = false;
         }
 
@@ -424,7 +424,7 @@ namespace Caldevan.Data.SqlClient
         }
 
         internal void SetRequestPending(bool pvi_b) {
-            this.Protocol.a ( 102, 0 );
+            this.Protocol.SetAttribute ( 102, 0 );
             IsAwaitingResponse = true;
         }
 

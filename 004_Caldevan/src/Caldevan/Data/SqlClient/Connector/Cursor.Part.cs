@@ -26,14 +26,6 @@ namespace Caldevan.Data.SqlClient.Connector
 			Flush();
 		}
 
-		/// <summary>
-		/// Frees the statement on the server.
-		/// </summary>
-		internal void bc()
-		{
-			Flush();
-		}
-
 		private void StartRequest(int function)
 		{
 			isDone = false;

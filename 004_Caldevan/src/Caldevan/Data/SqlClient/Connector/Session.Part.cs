@@ -48,20 +48,10 @@ namespace Caldevan.Data.SqlClient.Connector
             CheckError(connection.Execute(request));
         }
 
-        internal void a(short option, int value)
-        {
-            SetAttribute(option, value);
-        }
-
-        internal void a(short option, string value)
-        {
-            SetAttribute(option, value);
-        }
-
         /// <summary>
         /// Transact: 0 commits, 1 rolls back.
         /// </summary>
-        internal void b(short type)
+        internal void Transact(short type)
         {
             isDone = false;
             PacketWriter request = new PacketWriter(this);
