@@ -369,7 +369,7 @@ namespace Caldevan.Data.SqlClient
         /// Runs an internal statement (such as "use") on a statement handle of its own, freed
         /// afterwards; returns the rows affected.
         /// </summary>
-        internal int a(string commandText)
+        internal int ExecuteInternal(string commandText)
         {
             Connector.Cursor statement = Protocol.AllocateCursor();
             try
@@ -387,7 +387,7 @@ namespace Caldevan.Data.SqlClient
         /// Replaces a broken server session with a new one on the same options; false when that
         /// fails.
         /// </summary>
-        internal bool aj()
+        internal bool ReplaceSession()
         {
             try
             {
@@ -414,7 +414,7 @@ namespace Caldevan.Data.SqlClient
             cachedCommand = null;
             currentSchema = null;
             bool reconnected = false;
-            if (EnlistedTransaction == null && aj())
+            if (EnlistedTransaction == null && ReplaceSession())
             {
                 try
                 {

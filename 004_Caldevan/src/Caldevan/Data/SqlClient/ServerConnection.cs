@@ -370,12 +370,12 @@ namespace Caldevan.Data.SqlClient
             }
             for(;;) {
                 try {
-                    this.a( "use " + pvi_strUse );
+                    this.ExecuteInternal( "use " + pvi_strUse );
                 }
                 catch( PsqlException exc ) {
-                    // Error 3113 is retried in a loop as long as aj() returns true; any other
+                    // Error 3113 is retried in a loop as long as ReplaceSession() returns true; any other
                     // error, or a false result, rethrows.
-                    if( exc.Number == 3113 && this.aj() ) {
+                    if( exc.Number == 3113 && this.ReplaceSession() ) {
                         continue;
                     }
                     throw;
