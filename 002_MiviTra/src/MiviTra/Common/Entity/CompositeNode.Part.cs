@@ -5,20 +5,15 @@ namespace MiviTra.Common.Entity
       /// <summary>
       /// Adds a fragment: a string or a nested node. Null adds nothing.
       /// </summary>
-      internal void c(object frag)
-      {
-         if (null != frag) Fragments.Add(frag);
-      }
-
       internal void Append(object frag)
       {
-         c(frag);
+         if (null != frag) Fragments.Add(frag);
       }
 
       /// <summary>
       /// Adds a line break.
       /// </summary>
-      internal void e()
+      internal void AppendLine()
       {
          Fragments.Add("\r\n");
       }

@@ -77,9 +77,9 @@ namespace MiviTra.Common.Entity
         {
             var result = new CompositeNode();
             if (e.Value is string)
-                result.c(QuoteString((string)e.Value, false));
+                result.Append(QuoteString((string)e.Value, false));
             else
-                result.c(Convert.ToString(e.Value, CultureInfo.InvariantCulture));
+                result.Append(Convert.ToString(e.Value, CultureInfo.InvariantCulture));
             return result;
         }
 
@@ -92,12 +92,12 @@ namespace MiviTra.Common.Entity
             var result = new CompositeNode();
             bool isCastOptional = left.ResultType.EdmType == right.ResultType.EdmType;
             if (left.ExpressionKind == DbExpressionKind.Constant)
-                result.c(VisitConstant((DbConstantExpression)left, isCastOptional));
+                result.Append(VisitConstant((DbConstantExpression)left, isCastOptional));
             else
                 a(left, result);
-            result.c(operatorValue);
+            result.Append(operatorValue);
             if (right.ExpressionKind == DbExpressionKind.Constant)
-                result.c(VisitConstant((DbConstantExpression)right, isCastOptional));
+                result.Append(VisitConstant((DbConstantExpression)right, isCastOptional));
             else
                 a(right, result);
             return result;
@@ -109,11 +109,11 @@ namespace MiviTra.Common.Entity
         protected virtual CompositeNode TranslateIsEmpty(DbIsEmptyExpression e, bool negate)
         {
             var result = new CompositeNode();
-            if (!negate) result.c(" NOT");
-            result.c(" EXISTS (");
-            result.c(this.e(e.Argument));
-            result.e();
-            result.c(")");
+            if (!negate) result.Append(" NOT");
+            result.Append(" EXISTS (");
+            result.Append(this.e(e.Argument));
+            result.AppendLine();
+            result.Append(")");
             return result;
         }
 
@@ -171,8 +171,8 @@ namespace MiviTra.Common.Entity
             else
             {
                 var builder = new CompositeNode();
-                builder.c("SELECT ");
-                builder.c(tree.Query.Accept(this));
+                builder.Append("SELECT ");
+                builder.Append(tree.Query.Accept(this));
                 result = builder;
             }
 
@@ -203,15 +203,15 @@ namespace MiviTra.Common.Entity
         {
             if (!cast)
             {
-                result.c(value);
+                result.Append(value);
             }
             else
             {
-                result.c("CAST(");
-                result.c(value);
-                result.c(" AS ");
-                result.c(typeName);
-                result.c(")");
+                result.Append("CAST(");
+                result.Append(value);
+                result.Append(" AS ");
+                result.Append(typeName);
+                result.Append(")");
             }
         }
 
@@ -222,13 +222,13 @@ namespace MiviTra.Common.Entity
         {
             if (IsComplexExpression(e))
             {
-                result.c("(");
-                result.c(e.Accept(this));
-                result.c(")");
+                result.Append("(");
+                result.Append(e.Accept(this));
+                result.Append(")");
             }
             else
             {
-                result.c(e.Accept(this));
+                result.Append(e.Accept(this));
             }
         }
 
@@ -240,11 +240,11 @@ namespace MiviTra.Common.Entity
             EntityBase leftStatement = e(left);
             EntityBase rightStatement = e(right);
             var result = new CompositeNode();
-            result.c(leftStatement);
-            result.e();
-            result.c(separator);
-            result.e();
-            result.c(rightStatement);
+            result.Append(leftStatement);
+            result.AppendLine();
+            result.Append(separator);
+            result.AppendLine();
+            result.Append(rightStatement);
             return result;
         }
 
@@ -254,7 +254,7 @@ namespace MiviTra.Common.Entity
         internal EntityOptions a(DbFunctionExpression e, string functionName)
         {
             var result = new CompositeNode();
-            result.c(functionName);
+            result.Append(functionName);
             WriteArguments(e, result);
             return result;
         }
@@ -346,9 +346,9 @@ namespace MiviTra.Common.Entity
                     return TranslateBinary(" + ", e.Arguments[0], e.Arguments[1]);
                 case DbExpressionKind.UnaryMinus:
                     var result = new CompositeNode();
-                    result.c(" -(");
-                    result.c(e.Arguments[0].Accept(this));
-                    result.c(")");
+                    result.Append(" -(");
+                    result.Append(e.Arguments[0].Accept(this));
+                    result.Append(")");
                     return result;
                 default:
                     throw EntityExceptionFactory.CreateOperatorNotSupportedException(e.ExpressionKind.ToString());
@@ -358,31 +358,31 @@ namespace MiviTra.Common.Entity
         public override EntityOptions Visit(DbCaseExpression e)
         {
             var result = new CompositeNode();
-            result.c("CASE");
+            result.Append("CASE");
             for (int i = 0; i < e.When.Count; ++i)
             {
-                result.c(" WHEN (");
-                result.c(e.When[i].Accept(this));
-                result.c(") THEN ");
-                result.c(e.Then[i].Accept(this));
+                result.Append(" WHEN (");
+                result.Append(e.When[i].Accept(this));
+                result.Append(") THEN ");
+                result.Append(e.Then[i].Accept(this));
             }
             if (e.Else != null && !(e.Else is DbNullExpression))
             {
-                result.c(" ELSE ");
-                result.c(e.Else.Accept(this));
+                result.Append(" ELSE ");
+                result.Append(e.Else.Accept(this));
             }
-            result.c(" END");
+            result.Append(" END");
             return result;
         }
 
         public override EntityOptions Visit(DbCastExpression e)
         {
             var result = new CompositeNode();
-            result.c(" CAST( ");
-            result.c(e.Argument.Accept(this));
-            result.c(" AS ");
-            result.c(GetStoreTypeName(manifest, e.ResultType, true));
-            result.c(")");
+            result.Append(" CAST( ");
+            result.Append(e.Argument.Accept(this));
+            result.Append(" AS ");
+            result.Append(GetStoreTypeName(manifest, e.ResultType, true));
+            result.Append(")");
             return result;
         }
 
@@ -451,9 +451,9 @@ namespace MiviTra.Common.Entity
         public override EntityOptions Visit(DbElementExpression e)
         {
             var result = new CompositeNode();
-            result.c("(");
-            result.c(this.e(e.Argument));
-            result.c(")");
+            result.Append("(");
+            result.Append(this.e(e.Argument));
+            result.Append(")");
             return result;
         }
 
@@ -510,24 +510,24 @@ namespace MiviTra.Common.Entity
                 {
                     string alias = b(members.Current.Name);
                     EntityOptions keySql = key.Accept(this);
-                    result.GroupByPart.c(separator);
-                    result.GroupByPart.c(keySql);
-                    result.SelectPart.c(separator);
-                    result.SelectPart.e();
-                    result.SelectPart.c(keySql);
-                    result.SelectPart.c(" AS ");
-                    result.SelectPart.c(alias);
+                    result.GroupByPart.Append(separator);
+                    result.GroupByPart.Append(keySql);
+                    result.SelectPart.Append(separator);
+                    result.SelectPart.AppendLine();
+                    result.SelectPart.Append(keySql);
+                    result.SelectPart.Append(" AS ");
+                    result.SelectPart.Append(alias);
                     separator = ", ";
                     members.MoveNext();
                 }
                 foreach (DbAggregate aggregate in e.Aggregates)
                 {
                     string alias = b(members.Current.Name);
-                    result.SelectPart.c(separator);
-                    result.SelectPart.e();
-                    result.SelectPart.c(VisitAggregate(aggregate, aggregate.Arguments[0].Accept(this)));
-                    result.SelectPart.c(" AS ");
-                    result.SelectPart.c(alias);
+                    result.SelectPart.Append(separator);
+                    result.SelectPart.AppendLine();
+                    result.SelectPart.Append(VisitAggregate(aggregate, aggregate.Arguments[0].Accept(this)));
+                    result.SelectPart.Append(" AS ");
+                    result.SelectPart.Append(alias);
                     separator = ", ";
                     members.MoveNext();
                 }
@@ -551,13 +551,13 @@ namespace MiviTra.Common.Entity
         public override EntityOptions Visit(DbLikeExpression e)
         {
             var result = new CompositeNode();
-            result.c(e.Argument.Accept(this));
-            result.c(" LIKE ");
-            result.c(e.Pattern.Accept(this));
+            result.Append(e.Argument.Accept(this));
+            result.Append(" LIKE ");
+            result.Append(e.Pattern.Accept(this));
             if (e.Escape.ExpressionKind != DbExpressionKind.Null)
             {
-                result.c(" ESCAPE ");
-                result.c(e.Escape.Accept(this));
+                result.Append(" ESCAPE ");
+                result.Append(e.Escape.Accept(this));
             }
             return result;
         }
@@ -592,11 +592,11 @@ namespace MiviTra.Common.Entity
                 DbExpression argument = e.Arguments[i];
                 if (argument.ResultType.EdmType is RowType)
                     throw NotSupported(argument);
-                result.c(separator);
-                result.e();
-                result.c(argument.Accept(this));
-                result.c(" AS ");
-                result.c(b(rowType.Properties[i].Name));
+                result.Append(separator);
+                result.AppendLine();
+                result.Append(argument.Accept(this));
+                result.Append(" AS ");
+                result.Append(b(rowType.Properties[i].Name));
                 separator = ", ";
             }
             return result;
@@ -621,23 +621,23 @@ namespace MiviTra.Common.Entity
                 return TranslateBinary(" <> ", comparison.Left, comparison.Right);
 
             var result = new CompositeNode();
-            result.c(" NOT (");
-            result.c(e.Argument.Accept(this));
-            result.c(")");
+            result.Append(" NOT (");
+            result.Append(e.Argument.Accept(this));
+            result.Append(")");
             return result;
         }
 
         public override EntityOptions Visit(DbNullExpression e)
         {
             var result = new CompositeNode();
-            result.c("NULL");
+            result.Append("NULL");
             return result;
         }
 
         public override EntityOptions Visit(DbParameterReferenceExpression e)
         {
             var result = new CompositeNode();
-            result.c(":" + e.ParameterName);
+            result.Append(":" + e.ParameterName);
             return result;
         }
 
@@ -651,7 +651,7 @@ namespace MiviTra.Common.Entity
             selectStatementStack.Push(result);
             symbolTable.Push();
             AddFromSymbol(result, e.Input.VariableName, fromSymbol);
-            result.SelectPart.c(e.Projection.Accept(this));
+            result.SelectPart.Append(e.Projection.Accept(this));
             symbolTable.Pop();
             selectStatementStack.Pop();
             return result;
@@ -684,17 +684,17 @@ namespace MiviTra.Common.Entity
                 if (symbolPair.Second.Children.ContainsKey(e.Property.Name))
                 {
                     result = new CompositeNode();
-                    result.c(symbolPair.First);
-                    result.c(".");
-                    result.c(symbolPair.Second.Children[e.Property.Name]);
+                    result.Append(symbolPair.First);
+                    result.Append(".");
+                    result.Append(symbolPair.Second.Children[e.Property.Name]);
                     return result;
                 }
             }
 
             result = new CompositeNode();
-            result.c(instanceSql);
-            result.c(".");
-            result.c(GetColumnName(e.Property));
+            result.Append(instanceSql);
+            result.Append(".");
+            result.Append(GetColumnName(e.Property));
             return result;
         }
 
@@ -702,12 +702,12 @@ namespace MiviTra.Common.Entity
         {
             var result = new CompositeNode();
             bool negatePredicate = e.ExpressionKind == DbExpressionKind.All;
-            result.c(e.ExpressionKind == DbExpressionKind.Any ? "EXISTS (" : "NOT EXISTS (");
+            result.Append(e.ExpressionKind == DbExpressionKind.Any ? "EXISTS (" : "NOT EXISTS (");
             EntityBase filter = VisitFilterExpression(e.Input, e.Predicate, negatePredicate);
             if (filter.SelectPart.IsEmpty)
                 AddDefaultColumns(filter);
-            result.c(filter);
-            result.c(")");
+            result.Append(filter);
+            result.Append(")");
             return result;
         }
 
@@ -716,11 +716,11 @@ namespace MiviTra.Common.Entity
             if (IsParentAJoin)
             {
                 var result = new CompositeNode();
-                result.c(GetTargetSql(e.Target));
+                result.Append(GetTargetSql(e.Target));
                 return result;
             }
             EntityBase statement = CreateWriter();
-            statement.FromPart.c(GetTargetSql(e.Target));
+            statement.FromPart.Append(GetTargetSql(e.Target));
             return statement;
         }
 
@@ -737,9 +737,9 @@ namespace MiviTra.Common.Entity
             string separator = "";
             foreach (DbSortClause sortClause in e.SortOrder)
             {
-                result.OrderByPart.c(separator);
-                result.OrderByPart.c(sortClause.Expression.Accept(this));
-                result.OrderByPart.c(sortClause.Ascending ? " ASC" : " DESC");
+                result.OrderByPart.Append(separator);
+                result.OrderByPart.Append(sortClause.Expression.Accept(this));
+                result.OrderByPart.Append(sortClause.Ascending ? " ASC" : " DESC");
                 separator = ", ";
             }
             symbolTable.Pop();
@@ -766,7 +766,7 @@ namespace MiviTra.Common.Entity
             bool isFirst = true;
             foreach (DbExpression argument in ExpressionFlattener.Flatten(kind, left, right))
             {
-                if (!isFirst) result.c(op);
+                if (!isFirst) result.Append(op);
                 isFirst = false;
                 a(argument, result);
             }
@@ -776,8 +776,8 @@ namespace MiviTra.Common.Entity
         private EntityOptions VisitIsNullExpression(DbIsNullExpression e, bool negate)
         {
             var result = new CompositeNode();
-            result.c(e.Argument.Accept(this));
-            result.c(negate ? " IS NOT NULL" : " IS NULL");
+            result.Append(e.Argument.Accept(this));
+            result.Append(negate ? " IS NOT NULL" : " IS NULL");
             return result;
         }
 
@@ -790,14 +790,14 @@ namespace MiviTra.Common.Entity
             var result = new CompositeNode();
             string name;
             if (functionAggregate.Function.NamespaceName == "Edm" && aggregateNames.TryGetValue(functionAggregate.Function.Name, out name))
-                result.c(name);
+                result.Append(name);
             else
                 WriteFunctionName(result, functionAggregate.Function);
-            result.c("(");
+            result.Append("(");
             if (functionAggregate.Distinct)
-                result.c("DISTINCT ");
-            result.c(argument);
-            result.c(")");
+                result.Append("DISTINCT ");
+            result.Append(argument);
+            result.Append(")");
             return result;
         }
 
@@ -811,9 +811,9 @@ namespace MiviTra.Common.Entity
             selectStatementStack.Push(result);
             symbolTable.Push();
             AddFromSymbol(result, input.VariableName, fromSymbol);
-            if (negatePredicate) result.WherePart.c("NOT (");
-            result.WherePart.c(predicate.Accept(this));
-            if (negatePredicate) result.WherePart.c(")");
+            if (negatePredicate) result.WherePart.Append("NOT (");
+            result.WherePart.Append(predicate.Accept(this));
+            if (negatePredicate) result.WherePart.Append(")");
             symbolTable.Pop();
             selectStatementStack.Pop();
             return result;
@@ -839,8 +839,8 @@ namespace MiviTra.Common.Entity
             foreach (DbExpressionBinding input in inputs)
             {
                 if (separator.Length != 0)
-                    result.FromPart.e();
-                result.FromPart.c(separator + " ");
+                    result.FromPart.AppendLine();
+                result.FromPart.Append(separator + " ");
                 bool needsJoinContext = input.Expression.ExpressionKind == DbExpressionKind.Scan
                     || (isLeftMostInput && IsJoinExpression(input.Expression));
                 isParentAJoinStack.Push(needsJoinContext);
@@ -854,9 +854,9 @@ namespace MiviTra.Common.Entity
 
             if (joinCondition != null)
             {
-                result.FromPart.c(" ON ");
+                result.FromPart.Append(" ON ");
                 isParentAJoinStack.Push(false);
-                result.FromPart.c(joinCondition.Accept(this));
+                result.FromPart.Append(joinCondition.Accept(this));
                 isParentAJoinStack.Pop();
             }
 
@@ -897,13 +897,13 @@ namespace MiviTra.Common.Entity
                             }
                         }
                     }
-                    result.FromPart.c(" (");
-                    result.FromPart.c(statement);
-                    result.FromPart.c(" )");
+                    result.FromPart.Append(" (");
+                    result.FromPart.Append(statement);
+                    result.FromPart.Append(" )");
                 }
                 else if (input.Expression is DbScanExpression)
                 {
-                    result.FromPart.c(fromExtentFragment);
+                    result.FromPart.Append(fromExtentFragment);
                 }
                 else
                 {
@@ -962,13 +962,13 @@ namespace MiviTra.Common.Entity
         {
             if (expressionKind == DbExpressionKind.Function)
             {
-                result.FromPart.c(fragment);
+                result.FromPart.Append(fragment);
             }
             else
             {
-                result.FromPart.c(" (");
-                result.FromPart.c(fragment);
-                result.FromPart.c(")");
+                result.FromPart.Append(" (");
+                result.FromPart.Append(fragment);
+                result.FromPart.Append(")");
             }
         }
 
@@ -992,10 +992,10 @@ namespace MiviTra.Common.Entity
                 fromSymbol = new SchemaNode(inputVarName, inputVarType);
 
             EntityBase statement = CreateWriter();
-            statement.FromPart.c("( ");
-            statement.FromPart.c(oldStatement);
-            statement.FromPart.e();
-            statement.FromPart.c(") ");
+            statement.FromPart.Append("( ");
+            statement.FromPart.Append(oldStatement);
+            statement.FromPart.AppendLine();
+            statement.FromPart.Append(") ");
             return statement;
         }
 
@@ -1009,8 +1009,8 @@ namespace MiviTra.Common.Entity
             if (statement.FromNodes.Count == 0 || fromSymbol != statement.FromNodes[0])
             {
                 statement.FromNodes.Add(fromSymbol);
-                statement.FromPart.c(" AS ");
-                statement.FromPart.c(fromSymbol);
+                statement.FromPart.Append(" AS ");
+                statement.FromPart.Append(fromSymbol);
                 allExtentNames[fromSymbol.Name] = 0;
             }
             if (addToSymbolTable)
@@ -1049,10 +1049,10 @@ namespace MiviTra.Common.Entity
                 {
                     foreach (SchemaNode joinColumn in joinSymbol.ColumnList)
                     {
-                        statement.SelectPart.c(separator);
-                        statement.SelectPart.c(symbol);
-                        statement.SelectPart.c(".");
-                        statement.SelectPart.c(joinColumn);
+                        statement.SelectPart.Append(separator);
+                        statement.SelectPart.Append(symbol);
+                        statement.SelectPart.Append(".");
+                        statement.SelectPart.Append(joinColumn);
                         AddColumnName(joinColumn.Name, joinColumn, columnDictionary);
                         columnList.Add(joinColumn);
                         separator = ", ";
@@ -1071,12 +1071,12 @@ namespace MiviTra.Common.Entity
                     columnSymbol = new SchemaNode(name, null);
                     symbol.Children.Add(name, columnSymbol);
                 }
-                statement.SelectPart.c(separator);
-                statement.SelectPart.c(symbol);
-                statement.SelectPart.c(".");
-                statement.SelectPart.c(GetColumnName(property));
-                statement.SelectPart.c(" AS ");
-                statement.SelectPart.c(columnSymbol);
+                statement.SelectPart.Append(separator);
+                statement.SelectPart.Append(symbol);
+                statement.SelectPart.Append(".");
+                statement.SelectPart.Append(GetColumnName(property));
+                statement.SelectPart.Append(" AS ");
+                statement.SelectPart.Append(columnSymbol);
                 AddColumnName(name, columnSymbol, columnDictionary);
                 columnList.Add(columnSymbol);
                 separator = ", ";
@@ -1190,29 +1190,29 @@ namespace MiviTra.Common.Entity
         {
             if (function.NamespaceName == "Edm")
             {
-                result.c(function.Name.ToUpperInvariant());
+                result.Append(function.Name.ToUpperInvariant());
                 return;
             }
             string storeName = GetMetadataValue(function, "StoreFunctionNameAttribute");
             string name = String.IsNullOrEmpty(storeName) ? function.Name : storeName;
             MetadataProperty builtIn;
             if (function.MetadataProperties.TryGetValue("BuiltInAttribute", false, out builtIn) && true.Equals(builtIn.Value))
-                result.c(name);
+                result.Append(name);
             else
-                result.c(b(name));
+                result.Append(b(name));
         }
 
         private void WriteArguments(DbFunctionExpression e, CompositeNode result)
         {
-            result.c("(");
+            result.Append("(");
             string separator = "";
             foreach (DbExpression argument in e.Arguments)
             {
-                result.c(separator);
-                result.c(argument.Accept(this));
+                result.Append(separator);
+                result.Append(argument.Accept(this));
                 separator = ", ";
             }
-            result.c(")");
+            result.Append(")");
         }
 
         private static NotSupportedException NotSupported(DbExpression e)

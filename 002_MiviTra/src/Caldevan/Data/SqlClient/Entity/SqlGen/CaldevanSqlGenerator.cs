@@ -192,41 +192,41 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
         private static EntityOptions WriteCreateDateTimeOffsetFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-            returnSql.c("DATETIMEOFFSETFROMPARTS(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c(",");
-            returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-            returnSql.c(",");
-            returnSql.c(function.Arguments[2].Accept(sqlVisitor));
-            returnSql.c(",");
-            returnSql.c(function.Arguments[3].Accept(sqlVisitor));
-            returnSql.c(",");
-            returnSql.c(function.Arguments[4].Accept(sqlVisitor));
-            returnSql.c(",");
-                returnSql.c("CAST(");
-            returnSql.c(function.Arguments[5].Accept(sqlVisitor));
-            returnSql.c(" AS INTEGER)");
-            returnSql.c(",");
-                returnSql.c("0");
+            returnSql.Append("DATETIMEOFFSETFROMPARTS(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(",");
+            returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+            returnSql.Append(",");
+            returnSql.Append(function.Arguments[2].Accept(sqlVisitor));
+            returnSql.Append(",");
+            returnSql.Append(function.Arguments[3].Accept(sqlVisitor));
+            returnSql.Append(",");
+            returnSql.Append(function.Arguments[4].Accept(sqlVisitor));
+            returnSql.Append(",");
+                returnSql.Append("CAST(");
+            returnSql.Append(function.Arguments[5].Accept(sqlVisitor));
+            returnSql.Append(" AS INTEGER)");
+            returnSql.Append(",");
+                returnSql.Append("0");
                 // Arguments 0 to 4 are the date and time parts, and the seconds are cast to
                 // INTEGER, so any fractional seconds are dropped. A literal 0 fills the fraction
                 // slot.
-                returnSql.c(",");
+                returnSql.Append(",");
                 // The offset in argument 6 is in minutes and is split into hours and minutes. For
                 // example, 330 becomes TRUNCATE(330/60,0) = 5 hours and MOD(330,60) = 30 minutes.
                 // The trailing 3 is passed as the last argument.
-                returnSql.c("TRUNCATE(");
-                returnSql.c("((");
-            returnSql.c(function.Arguments[6].Accept(sqlVisitor));//offset
-            returnSql.c(")/ 60)");
-                returnSql.c(",0)");
-                returnSql.c(",");
-                returnSql.c("MOD(");
-            returnSql.c(function.Arguments[6].Accept(sqlVisitor));//offset
-            returnSql.c(", 60)");
-                returnSql.c(",");
-                returnSql.c("3");
-            returnSql.c(")");
+                returnSql.Append("TRUNCATE(");
+                returnSql.Append("((");
+            returnSql.Append(function.Arguments[6].Accept(sqlVisitor));//offset
+            returnSql.Append(")/ 60)");
+                returnSql.Append(",0)");
+                returnSql.Append(",");
+                returnSql.Append("MOD(");
+            returnSql.Append(function.Arguments[6].Accept(sqlVisitor));//offset
+            returnSql.Append(", 60)");
+                returnSql.Append(",");
+                returnSql.Append("3");
+            returnSql.Append(")");
 
            
             return returnSql;
@@ -234,50 +234,50 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
         private static EntityOptions WriteCreateDateTimeFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-                returnSql.c("CONVERT(");
-                returnSql.c("DATETIMEFROMPARTS(");
-                    returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c(function.Arguments[2].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c(function.Arguments[3].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c(function.Arguments[4].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c("CAST(");
-                    returnSql.c(function.Arguments[5].Accept(sqlVisitor));
-                    returnSql.c(" AS INTEGER)");
-                     returnSql.c(",");
-                    returnSql.c("0");
-                    returnSql.c(")");
-                    returnSql.c(",");
-                    returnSql.c("SQL_TIMESTAMP");
-                returnSql.c(")");
+                returnSql.Append("CONVERT(");
+                returnSql.Append("DATETIMEFROMPARTS(");
+                    returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append(function.Arguments[2].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append(function.Arguments[3].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append(function.Arguments[4].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append("CAST(");
+                    returnSql.Append(function.Arguments[5].Accept(sqlVisitor));
+                    returnSql.Append(" AS INTEGER)");
+                     returnSql.Append(",");
+                    returnSql.Append("0");
+                    returnSql.Append(")");
+                    returnSql.Append(",");
+                    returnSql.Append("SQL_TIMESTAMP");
+                returnSql.Append(")");
             
             return returnSql;
         }
         private static EntityOptions WriteCreateTimeFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-                returnSql.c("CONVERT(");
-                returnSql.c("TIMEFROMPARTS(");
-                    returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c(",");
-                    returnSql.c("CAST(");
-                    returnSql.c(function.Arguments[2].Accept(sqlVisitor));
-                    returnSql.c(" AS INTEGER)");
-                    returnSql.c(",");
-                    returnSql.c("0");
-                    returnSql.c(",");
-                    returnSql.c("0");
-                    returnSql.c(")");
-                    returnSql.c(",");
-                    returnSql.c("SQL_TIME");
-                returnSql.c(")");
+                returnSql.Append("CONVERT(");
+                returnSql.Append("TIMEFROMPARTS(");
+                    returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(",");
+                    returnSql.Append("CAST(");
+                    returnSql.Append(function.Arguments[2].Accept(sqlVisitor));
+                    returnSql.Append(" AS INTEGER)");
+                    returnSql.Append(",");
+                    returnSql.Append("0");
+                    returnSql.Append(",");
+                    returnSql.Append("0");
+                    returnSql.Append(")");
+                    returnSql.Append(",");
+                    returnSql.Append("SQL_TIME");
+                returnSql.Append(")");
             
            
             return returnSql;
@@ -285,71 +285,71 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
         private static EntityOptions WriteTruncateFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-        returnSql.c("CONVERT(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c(",");
-            returnSql.c("SQL_DATE");
-            returnSql.c(")");
+        returnSql.Append("CONVERT(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(",");
+            returnSql.Append("SQL_DATE");
+            returnSql.Append(")");
 
             return returnSql;
         }
         private static EntityOptions WriteReplaceFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-            returnSql.c("CAST(");
-            returnSql.c("REPLACE(");
-            returnSql.c("CAST(");
+            returnSql.Append("CAST(");
+            returnSql.Append("REPLACE(");
+            returnSql.Append("CAST(");
                 //the first source argument must be converted into a string
                 //source string args may be stored in a datetime as well
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
             // The source is cast to a string first because the value being replaced may be stored
             // in a non-string type. The outer cast makes the result a VARCHAR(8000) as well.
-            returnSql.c(" AS VARCHAR(8000))");
-                returnSql.c(",");
-                returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                returnSql.c(",");
-                returnSql.c(function.Arguments[2].Accept(sqlVisitor));
-                returnSql.c(")");
-            returnSql.c(" AS VARCHAR(8000))");
+            returnSql.Append(" AS VARCHAR(8000))");
+                returnSql.Append(",");
+                returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                returnSql.Append(",");
+                returnSql.Append(function.Arguments[2].Accept(sqlVisitor));
+                returnSql.Append(")");
+            returnSql.Append(" AS VARCHAR(8000))");
             
             return returnSql;
         }
         private static EntityOptions WriteDateTimeAddFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-            returnSql.c("DATEADD(");
+            returnSql.Append("DATEADD(");
             // The name is upper-cased here, so these cases match regardless of the key's case. An
             // unlisted name writes no unit.
             switch (function.Function.Name.ToUpperInvariant())
             {
                 case "ADDYEARS":
-                returnSql.c("year");
+                returnSql.Append("year");
                     break;
                 case "ADDMONTHS":
-                returnSql.c("month");
+                returnSql.Append("month");
                     break;
                 case "ADDDAYS":
-                returnSql.c("day");
+                returnSql.Append("day");
                     break;
                 case "ADDHOURS":
-                returnSql.c("hour");
+                returnSql.Append("hour");
                     break;
                 case "ADDMINUTES":
-                returnSql.c("minute");
+                returnSql.Append("minute");
                     break;
                 case "ADDSECONDS":
-                returnSql.c("second");
+                returnSql.Append("second");
                     break;
                 case "ADDMILLISECONDS":
                 // Microseconds and nanoseconds share the millisecond unit, and the amount is
                 // rescaled below.
                 case "ADDMICROSECONDS":
                 case "ADDNANOSECONDS":
-                returnSql.c("millisecond");
+                returnSql.Append("millisecond");
                     break;
                  
             }
-            returnSql.c(",");
+            returnSql.Append(",");
 
 
             switch (function.Function.Name.ToUpperInvariant())
@@ -358,70 +358,70 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                 // example, 2000000 nanoseconds becomes 2000000/1000000 = 2 and 3000 microseconds
                 // becomes 3000/1000 = 3.
                 case "ADDNANOSECONDS":
-                    returnSql.c("(");
-                    returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c("/1000000)");
+                    returnSql.Append("(");
+                    returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append("/1000000)");
                     break;                        
                 case "ADDMICROSECONDS":
-                    returnSql.c("(");
-                    returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c(" /1000)");
+                    returnSql.Append("(");
+                    returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(" /1000)");
                     break;                        
                 default:
-                    returnSql.c(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
                     break;
             }
 
-            returnSql.c(",");
+            returnSql.Append(",");
             // The source value is cast to TIMESTAMP so that date and time columns of any store
             // type can go into DATEADD. Argument 1 is the amount and argument 0 is the date.
-            returnSql.c("CAST(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c(" AS TIMESTAMP)");
-            returnSql.c(")");
+            returnSql.Append("CAST(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(" AS TIMESTAMP)");
+            returnSql.Append(")");
            
             return returnSql;
         }
         private static EntityOptions WriteDateTimeDiffFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-            returnSql.c("DATEDIFF(");
+            returnSql.Append("DATEDIFF(");
             switch (function.Function.Name.ToUpperInvariant())
             {
                 case "DIFFYEARS":
-                returnSql.c("year");
+                returnSql.Append("year");
                     break;
                 case "DIFFMONTHS":
-                returnSql.c("month");
+                returnSql.Append("month");
                     break;
                 case "DIFFDAYS":
-                returnSql.c("day");
+                returnSql.Append("day");
                     break;
                 case "DIFFHOURS":
-                returnSql.c("hour");
+                returnSql.Append("hour");
                     break;
                 case "DIFFMINUTES":
-                returnSql.c("minute");
+                returnSql.Append("minute");
                     break;
                 case "DIFFSECONDS":
-                returnSql.c("second");
+                returnSql.Append("second");
                     break;
                 case "DIFFMILLISECONDS":
                 case "DIFFMICROSECONDS":
                 case "DIFFNANOSECONDS":
-                returnSql.c("millisecond");
+                returnSql.Append("millisecond");
                     break;
                  
             }
-            returnSql.c(",");
-            returnSql.c("CAST(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c(" AS TIMESTAMP)");
-            returnSql.c(",");
-            returnSql.c("CAST(");
-            returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-            returnSql.c(" AS TIMESTAMP)");
-            returnSql.c(")");
+            returnSql.Append(",");
+            returnSql.Append("CAST(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(" AS TIMESTAMP)");
+            returnSql.Append(",");
+            returnSql.Append("CAST(");
+            returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+            returnSql.Append(" AS TIMESTAMP)");
+            returnSql.Append(")");
 
             // Microsecond and nanosecond differences are counted in milliseconds and then scaled
             // up. For example, a 4 ms gap gives 4000 microseconds or 4000000 nanoseconds, so the
@@ -429,10 +429,10 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             switch (function.Function.Name.ToUpperInvariant())
             {
                 case "DIFFMICROSECONDS":
-                    returnSql.c("*1000");
+                    returnSql.Append("*1000");
                     break;
                 case "DIFFNANOSECONDS":
-                    returnSql.c("*1000000");
+                    returnSql.Append("*1000000");
                     break;
                   
             }
@@ -450,32 +450,32 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             switch(function.Function.Name.ToUpperInvariant())
             {
                 case "BITWISEAND":
-                    returnSql.c("(");
-                        returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                        returnSql.c("&");
-                        returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c(")");
+                    returnSql.Append("(");
+                        returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                        returnSql.Append("&");
+                        returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(")");
                 break;
                 case "BITWISEOR":
-                    returnSql.c("(");
-                        returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                        returnSql.c("|");
-                        returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c(")");
+                    returnSql.Append("(");
+                        returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                        returnSql.Append("|");
+                        returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(")");
                 break;
                 case "BITWISEXOR":
-                    returnSql.c("(");
-                        returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                        returnSql.c("^");
-                        returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-                    returnSql.c(")");
+                    returnSql.Append("(");
+                        returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                        returnSql.Append("^");
+                        returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+                    returnSql.Append(")");
                 break;
                 case "BITWISENOT":
                     // NOT takes only argument 0. The other operators take arguments 0 and 1, with
                     // parentheses so the operator keeps its grouping inside larger expressions.
-                    returnSql.c("(~");
-                        returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                    returnSql.c(")");
+                    returnSql.Append("(~");
+                        returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                    returnSql.Append(")");
                 break;
             }
        
@@ -486,22 +486,22 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             var extentSqlVisitor = (CaldevanSqlGenerator)sqlVisitor;
             var returnSql = new CompositeNode();
 
-            returnSql.c("DATEPART(");
-                returnSql.c(function.Function.Name.ToLowerInvariant());
-                returnSql.c(",");
-                returnSql.c("CAST(");
-                returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-                returnSql.c(" AS TIMESTAMP)");
-            returnSql.c(")");
+            returnSql.Append("DATEPART(");
+                returnSql.Append(function.Function.Name.ToLowerInvariant());
+                returnSql.Append(",");
+                returnSql.Append("CAST(");
+                returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+                returnSql.Append(" AS TIMESTAMP)");
+            returnSql.Append(")");
            
             return returnSql;
         }
         private static EntityOptions WriteGetTotalOffsetMinutesFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
             // The offset is read with the TZoffset date part of argument 0.
-            returnSql.c("(DATEPART(TZoffset, ");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c("))");
+            returnSql.Append("(DATEPART(TZoffset, ");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append("))");
            
             return returnSql;
         }
@@ -514,13 +514,13 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             switch (function.Function.Name.ToUpperInvariant())
             {
                 case "CURRENTDATETIME":
-                returnSql.c("NOW()");
+                returnSql.Append("NOW()");
                     break;
                 case "CURRENTUTCDATETIME":
-                returnSql.c("CURRENT_TIMESTAMP()");
+                returnSql.Append("CURRENT_TIMESTAMP()");
                     break;
                 case "CURRENTDATETIMEOFFSET":
-                returnSql.c("SYSDATETIMEOFFSET()");
+                returnSql.Append("SYSDATETIMEOFFSET()");
                     break;
             }
             
@@ -531,11 +531,11 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             var result = new CompositeNode();
 
             // Argument 0 is written before argument 1, in the order POSITION takes them.
-            result.c("POSITION(");
-            result.c(function.Arguments[0].Accept(sqlVisitor));
-            result.c(", ");
-            result.c(function.Arguments[1].Accept(sqlVisitor));
-            result.c(")");
+            result.Append("POSITION(");
+            result.Append(function.Arguments[0].Accept(sqlVisitor));
+            result.Append(", ");
+            result.Append(function.Arguments[1].Accept(sqlVisitor));
+            result.Append(")");
 
             return result;
         }
@@ -547,11 +547,11 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             var returnSql = new CompositeNode();
           
             // Only the first two arguments are joined.
-            returnSql.c("(CONCAT(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c(",");
-            returnSql.c(function.Arguments[1].Accept(sqlVisitor));
-            returnSql.c("))");
+            returnSql.Append("(CONCAT(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(",");
+            returnSql.Append(function.Arguments[1].Accept(sqlVisitor));
+            returnSql.Append("))");
             
             return returnSql;
         }
@@ -559,9 +559,9 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
         private static EntityOptions WriteLengthFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
 
-            returnSql.c("LENGTH(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c(")");
+            returnSql.Append("LENGTH(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append(")");
            
             return returnSql;
         }
@@ -586,9 +586,9 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             var returnSql = new CompositeNode();
            
             // Both ends are trimmed by nesting RTRIM inside LTRIM.
-            returnSql.c("LTRIM(RTRIM(");
-            returnSql.c(function.Arguments[0].Accept(sqlVisitor));
-            returnSql.c("))");
+            returnSql.Append("LTRIM(RTRIM(");
+            returnSql.Append(function.Arguments[0].Accept(sqlVisitor));
+            returnSql.Append("))");
             
             return returnSql;
         }
@@ -601,17 +601,17 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             if (function.Arguments.Count > 2 || function.Arguments.Count == 0)
                 return result;
 
-            result.c("ROUND(");
-            result.c(function.Arguments[0].Accept(sqlVisitor));
-            result.c(",");
+            result.Append("ROUND(");
+            result.Append(function.Arguments[0].Accept(sqlVisitor));
+            result.Append(",");
             
             // With one argument, the call becomes ROUND(x,0), which rounds to a whole number.
             if (function.Arguments.Count == 1)
-                result.c("0");
+                result.Append("0");
             else if (function.Arguments.Count == 2)
-                result.c(function.Arguments[1].Accept(sqlVisitor));
+                result.Append(function.Arguments[1].Accept(sqlVisitor));
 
-            result.c(")");
+            result.Append(")");
             
             return result;
         }
@@ -623,9 +623,9 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
 
             // The parameter name is written between "!!" markers rather than as a store parameter
             // placeholder, so whatever consumes the SQL text must recognise this form.
-            result.c("!!");
-            result.c(e.ParameterName);
-            result.c("!!");
+            result.Append("!!");
+            result.Append(e.ParameterName);
+            result.Append("!!");
             return result;
 
 
@@ -651,55 +651,55 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             switch (dq) {
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Int32:
                     // There is no typed literal syntax for Int32
-                    result.c(v.Value.ToString());
+                    result.Append(v.Value.ToString());
                     break;
                     
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Binary: {
-                    result.c(" CAST('");
-                    result.c(RenderContext.a((System.Byte[]) v.Value));
+                    result.Append(" CAST('");
+                    result.Append(RenderContext.a((System.Byte[]) v.Value));
                     // The declared binary length is the byte count of the array. For example, a
                     // 4-byte value is cast as BINARY(4).
-                    result.c("' AS BINARY(");
-                    result.c(((System.Byte[]) v.Value).Length.ToString());
-                    result.c("))");
+                    result.Append("' AS BINARY(");
+                    result.Append(((System.Byte[]) v.Value).Length.ToString());
+                    result.Append("))");
                     break;
                 }
                 
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Boolean:
                     // There is no typed literal syntax for Boolean
-                    result.c((bool)v.Value ? "1" : "0");
+                    result.Append((bool)v.Value ? "1" : "0");
                     break;
 
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Byte:
                     a(!w, v.Value.ToString(), "utinyint", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.DateTime:
-                    result.c("CONVERT(");
+                    result.Append("CONVERT(");
                     // The format includes milliseconds, so they are kept in the literal.
-                    result.c(QuoteString(((System.DateTime)v.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), false));
-                    result.c(", SQL_TIMESTAMP)");
+                    result.Append(QuoteString(((System.DateTime)v.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), false));
+                    result.Append(", SQL_TIMESTAMP)");
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Time: {
-                    result.c("CONVERT(");
+                    result.Append("CONVERT(");
                     System.TimeSpan ts;
                     if (v.Value is System.TimeSpan) {
                         ts = (System.TimeSpan)v.Value;
                         // TimeSpan parts are written without zero padding, for example 9:5:3. Days
                         // and fractional seconds are not included.
-                        result.c(QuoteString(string.Format("{0}:{1}:{2}", ts.Hours, ts.Minutes, ts.Seconds), false));
+                        result.Append(QuoteString(string.Format("{0}:{1}:{2}", ts.Hours, ts.Minutes, ts.Seconds), false));
                     }
                     else {
-                        result.c(QuoteString(((System.DateTime)v.Value).ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), false));
+                        result.Append(QuoteString(((System.DateTime)v.Value).ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), false));
                     }
-                    result.c(", SQL_TIME)");
+                    result.Append(", SQL_TIME)");
                     break;
                 }
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.DateTimeOffset:
-                    result.c("CONVERT(");
+                    result.Append("CONVERT(");
                     // The offset is not part of this format, so only the local date and time reach
                     // the literal.
-                    result.c(QuoteString(((System.DateTimeOffset)v.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), false));
-                    result.c(", SQL_TIMESTAMP)");
+                    result.Append(QuoteString(((System.DateTimeOffset)v.Value).ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), false));
+                    result.Append(", SQL_TIMESTAMP)");
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Decimal: {
                     var stringValue = ((decimal)v.Value).ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -741,7 +741,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     // then passed as the quoting flag, which QuoteString does not act on.
                     var unicode = SqlTypeHelper.IsUnicode(v.ResultType, out w);
 
-                    result.c(
+                    result.Append(
                         // When string literals are used as arguments to functions (or any non-operator?)
                         // they don't appear to require the N prefix.
                         // An example where it's significant is 'CASE WHEN (MyStringField = 'Foo') THEN ... ELSE ...'
@@ -757,7 +757,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
 
         public override EntityOptions Visit(System.Data.Common.CommandTrees.DbNullExpression e) {
             var result = new CompositeNode();
-            result.c("NULL");
+            result.Append("NULL");
             return result; 
         }
 
@@ -777,42 +777,42 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             if (left.ResultType.EdmType.Name.ToLowerInvariant().Equals("datetime"))
                 sqlFunctionIsDateTime = true;
             if (leftIsConst) {
-                result.c(VisitConstant((System.Data.Common.CommandTrees.DbConstantExpression) left, addCastExpression));
+                result.Append(VisitConstant((System.Data.Common.CommandTrees.DbConstantExpression) left, addCastExpression));
             } 
             
             else {
                 if (sqlFunctionIsDateTime) {
-                     result.c("CAST(");
+                     result.Append("CAST(");
                 }
                 a(left, result);
                 if (sqlFunctionIsDateTime) {
-                     result.c(" AS TIMESTAMP)");
+                     result.Append(" AS TIMESTAMP)");
                 }
             }
             
-            result.c(operatorValue);
+            result.Append(operatorValue);
             
             if (rightIsConst) {
-                result.c(VisitConstant((System.Data.Common.CommandTrees.DbConstantExpression) right, addCastExpression));
+                result.Append(VisitConstant((System.Data.Common.CommandTrees.DbConstantExpression) right, addCastExpression));
             } 
             
             else if (right.ExpressionKind == System.Data.Common.CommandTrees.DbExpressionKind.Property) {
                 if (sqlFunctionIsDateTime) {
-                     result.c("CAST(");
+                     result.Append("CAST(");
                 }
                 a(right, result);
                 if (sqlFunctionIsDateTime) {
-                     result.c(" AS TIMESTAMP)");
+                     result.Append(" AS TIMESTAMP)");
                 }
             }
             
             else {
                 if (sqlFunctionIsDateTime) {
-                     result.c("CAST(");
+                     result.Append("CAST(");
                 }
                 a(right, result);
                 if (sqlFunctionIsDateTime) {
-                     result.c(" AS TIMESTAMP)");
+                     result.Append(" AS TIMESTAMP)");
                 }
             }
             return result;
@@ -823,12 +823,12 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
 
             // When w is false, this produces NOT EXISTS. Otherwise it produces a plain EXISTS over
             // the rendered argument.
-            if (!w) { result.c(" NOT"); }
+            if (!w) { result.Append(" NOT"); }
             {
-                result.c(" EXISTS (");
-                result.c(e(v.Argument));
-                result.e();
-                result.c(")");
+                result.Append(" EXISTS (");
+                result.Append(e(v.Argument));
+                result.AppendLine();
+                result.Append(")");
             } 
             return result;
         }
