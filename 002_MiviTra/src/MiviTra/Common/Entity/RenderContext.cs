@@ -94,12 +94,12 @@ namespace MiviTra.Common.Entity
             if (left.ExpressionKind == DbExpressionKind.Constant)
                 result.Append(VisitConstant((DbConstantExpression)left, isCastOptional));
             else
-                a(left, result);
+                AppendOperand(left, result);
             result.Append(operatorValue);
             if (right.ExpressionKind == DbExpressionKind.Constant)
                 result.Append(VisitConstant((DbConstantExpression)right, isCastOptional));
             else
-                a(right, result);
+                AppendOperand(right, result);
             return result;
         }
 
@@ -111,7 +111,7 @@ namespace MiviTra.Common.Entity
             var result = new CompositeNode();
             if (!negate) result.Append(" NOT");
             result.Append(" EXISTS (");
-            result.Append(this.e(e.Argument));
+            result.Append(this.VisitAsStatement(e.Argument));
             result.AppendLine();
             result.Append(")");
             return result;
@@ -128,7 +128,7 @@ namespace MiviTra.Common.Entity
 
         internal virtual string GetColumnName(EdmMember member)
         {
-            return b(member.Name);
+            return QuoteIdentifier(member.Name);
         }
 
         #endregion
@@ -164,7 +164,7 @@ namespace MiviTra.Common.Entity
             EntityOptions result;
             if (tree.Query.ResultType.EdmType is CollectionType)
             {
-                EntityBase statement = e(tree.Query);
+                EntityBase statement = VisitAsStatement(tree.Query);
                 statement.IsMarked = true;
                 result = statement;
             }
@@ -199,7 +199,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// Writes value, wrapped in CAST(value AS typeName) when cast is set.
         /// </summary>
-        internal void a(bool cast, string value, string typeName, CompositeNode result)
+        internal void AppendValue(bool cast, string value, string typeName, CompositeNode result)
         {
             if (!cast)
             {
@@ -218,7 +218,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// Writes the expression, in parentheses when it is an operator expression.
         /// </summary>
-        internal void a(DbExpression e, CompositeNode result)
+        internal void AppendOperand(DbExpression e, CompositeNode result)
         {
             if (IsComplexExpression(e))
             {
@@ -235,10 +235,10 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// A set operation (UNION ALL, EXCEPT, INTERSECT) of two statements.
         /// </summary>
-        internal EntityOptions a(DbExpression left, DbExpression right, string separator)
+        internal EntityOptions VisitSetOperation(DbExpression left, DbExpression right, string separator)
         {
-            EntityBase leftStatement = e(left);
-            EntityBase rightStatement = e(right);
+            EntityBase leftStatement = VisitAsStatement(left);
+            EntityBase rightStatement = VisitAsStatement(right);
             var result = new CompositeNode();
             result.Append(leftStatement);
             result.AppendLine();
@@ -251,7 +251,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// name(arg, arg, ...).
         /// </summary>
-        internal EntityOptions a(DbFunctionExpression e, string functionName)
+        internal EntityOptions RenderFunction(DbFunctionExpression e, string functionName)
         {
             var result = new CompositeNode();
             result.Append(functionName);
@@ -262,7 +262,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// Visits a relational expression so that the result is one SELECT statement.
         /// </summary>
-        internal EntityBase e(DbExpression e)
+        internal EntityBase VisitAsStatement(DbExpression e)
         {
             EntityBase result;
             switch (e.ExpressionKind)
@@ -290,7 +290,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// Quotes an identifier.
         /// </summary>
-        internal string b(string name)
+        internal string QuoteIdentifier(string name)
         {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
@@ -298,7 +298,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// Hex digits of a binary value.
         /// </summary>
-        internal static string a(byte[] bytes)
+        internal static string ToHex(byte[] bytes)
         {
             var sb = new StringBuilder(bytes.Length * 2);
             foreach (byte b in bytes)
@@ -436,7 +436,7 @@ namespace MiviTra.Common.Entity
 
         public override EntityOptions Visit(DbDistinctExpression e)
         {
-            EntityBase result = this.e(e.Argument);
+            EntityBase result = this.VisitAsStatement(e.Argument);
             if (!IsCompatible(result, e.ExpressionKind))
             {
                 SchemaNode fromSymbol;
@@ -452,24 +452,24 @@ namespace MiviTra.Common.Entity
         {
             var result = new CompositeNode();
             result.Append("(");
-            result.Append(this.e(e.Argument));
+            result.Append(this.VisitAsStatement(e.Argument));
             result.Append(")");
             return result;
         }
 
         public override EntityOptions Visit(DbExceptExpression e)
         {
-            return a(e.Left, e.Right, "EXCEPT");
+            return VisitSetOperation(e.Left, e.Right, "EXCEPT");
         }
 
         public override EntityOptions Visit(DbIntersectExpression e)
         {
-            return a(e.Left, e.Right, "INTERSECT");
+            return VisitSetOperation(e.Left, e.Right, "INTERSECT");
         }
 
         public override EntityOptions Visit(DbUnionAllExpression e)
         {
-            return a(e.Left, e.Right, "UNION ALL");
+            return VisitSetOperation(e.Left, e.Right, "UNION ALL");
         }
 
         public override EntityOptions Visit(DbFilterExpression e)
@@ -508,7 +508,7 @@ namespace MiviTra.Common.Entity
                 string separator = "";
                 foreach (DbExpression key in e.Keys)
                 {
-                    string alias = b(members.Current.Name);
+                    string alias = QuoteIdentifier(members.Current.Name);
                     EntityOptions keySql = key.Accept(this);
                     result.GroupByPart.Append(separator);
                     result.GroupByPart.Append(keySql);
@@ -522,7 +522,7 @@ namespace MiviTra.Common.Entity
                 }
                 foreach (DbAggregate aggregate in e.Aggregates)
                 {
-                    string alias = b(members.Current.Name);
+                    string alias = QuoteIdentifier(members.Current.Name);
                     result.SelectPart.Append(separator);
                     result.SelectPart.AppendLine();
                     result.SelectPart.Append(VisitAggregate(aggregate, aggregate.Arguments[0].Accept(this)));
@@ -564,7 +564,7 @@ namespace MiviTra.Common.Entity
 
         public override EntityOptions Visit(DbLimitExpression e)
         {
-            EntityBase result = this.e(e.Argument);
+            EntityBase result = this.VisitAsStatement(e.Argument);
             if (!IsCompatible(result, e.ExpressionKind))
             {
                 SchemaNode fromSymbol;
@@ -596,7 +596,7 @@ namespace MiviTra.Common.Entity
                 result.AppendLine();
                 result.Append(argument.Accept(this));
                 result.Append(" AS ");
-                result.Append(b(rowType.Properties[i].Name));
+                result.Append(QuoteIdentifier(rowType.Properties[i].Name));
                 separator = ", ";
             }
             return result;
@@ -768,7 +768,7 @@ namespace MiviTra.Common.Entity
             {
                 if (!isFirst) result.Append(op);
                 isFirst = false;
-                a(argument, result);
+                AppendOperand(argument, result);
             }
             return result;
         }
@@ -1175,7 +1175,7 @@ namespace MiviTra.Common.Entity
             string definingQuery = GetMetadataValue(entitySet, "DefiningQuery");
             if (!String.IsNullOrEmpty(definingQuery))
                 return "(" + definingQuery + ")";
-            return b(GetEntitySetName(entitySet));
+            return QuoteIdentifier(GetEntitySetName(entitySet));
         }
 
         private static string GetMetadataValue(MetadataItem item, string name)
@@ -1199,7 +1199,7 @@ namespace MiviTra.Common.Entity
             if (function.MetadataProperties.TryGetValue("BuiltInAttribute", false, out builtIn) && true.Equals(builtIn.Value))
                 result.Append(name);
             else
-                result.Append(b(name));
+                result.Append(QuoteIdentifier(name));
         }
 
         private void WriteArguments(DbFunctionExpression e, CompositeNode result)

@@ -32,7 +32,7 @@ namespace MiviTra.Common.Entity
                 Alias = newName;
                 context.AllColumnNames[newName] = 0;
             }
-            writer.Write(context.b(Alias));
+            writer.Write(context.QuoteIdentifier(Alias));
         }
     }
 }

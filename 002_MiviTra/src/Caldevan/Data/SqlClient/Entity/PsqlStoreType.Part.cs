@@ -43,7 +43,7 @@ namespace Caldevan.Data.SqlClient.Entity {
                 case PrimitiveTypeKind.Guid:
                     return "'" + value.ToString() + "'";
                 case PrimitiveTypeKind.Binary:
-                    return "0x" + MiviTra.Common.Entity.RenderContext.a((byte[])value);
+                    return "0x" + MiviTra.Common.Entity.RenderContext.ToHex((byte[])value);
                 default:
                     return Convert.ToString(value, CultureInfo.InvariantCulture);
             }

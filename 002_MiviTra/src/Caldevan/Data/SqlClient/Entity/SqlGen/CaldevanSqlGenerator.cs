@@ -540,7 +540,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             return result;
         }
         private static EntityOptions WriteSubstringFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
-            return sqlVisitor.a(function, "SUBSTRING");
+            return sqlVisitor.RenderFunction(function, "SUBSTRING");
         }
 
         private static EntityOptions WriteConcatFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
@@ -566,21 +566,21 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             return returnSql;
         }
         private static EntityOptions WriteNewGuidFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
-            return sqlVisitor.a(function, "NEWID");
+            return sqlVisitor.RenderFunction(function, "NEWID");
         }
 
 
 
 
         private static EntityOptions WriteToLowerFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
-            return sqlVisitor.a(function, "LOWER");
+            return sqlVisitor.RenderFunction(function, "LOWER");
         }
 
         private static EntityOptions WriteToUpperFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
-            return sqlVisitor.a(function, "UPPER");
+            return sqlVisitor.RenderFunction(function, "UPPER");
         }
         private static EntityOptions WriteCeilingFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
-            return sqlVisitor.a(function, "CEILING");
+            return sqlVisitor.RenderFunction(function, "CEILING");
         }
         private static EntityOptions WriteTrimFunction(RenderContext sqlVisitor, System.Data.Common.CommandTrees.DbFunctionExpression function) {
             var returnSql = new CompositeNode();
@@ -656,7 +656,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Binary: {
                     result.Append(" CAST('");
-                    result.Append(RenderContext.a((System.Byte[]) v.Value));
+                    result.Append(RenderContext.ToHex((System.Byte[]) v.Value));
                     // The declared binary length is the byte count of the array. For example, a
                     // 4-byte value is cast as BINARY(4).
                     result.Append("' AS BINARY(");
@@ -671,7 +671,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     break;
 
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Byte:
-                    a(!w, v.Value.ToString(), "utinyint", result);
+                    AppendValue(!w, v.Value.ToString(), "utinyint", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.DateTime:
                     result.Append("CONVERT(");
@@ -714,26 +714,26 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     // decimal(25,0). The scale is always 0 here.
                     var length = System.Math.Max((byte)stringValue.Length, (byte)18);
                     var strLiteral = "decimal(" + length.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",0)";
-                    a(isNegative, stringValue, strLiteral, result);
+                    AppendValue(isNegative, stringValue, strLiteral, result);
                     break;
                 }
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Double:
-                    a(
+                    AppendValue(
                         !w, ((double)v.Value).ToString("R", System.Globalization.CultureInfo.InvariantCulture), "double", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Guid:
                     // The Guid's text is quoted before being handed on with the uniqueidentifier
                     // type name.
-                    a(true, QuoteString(v.Value.ToString(), false), "uniqueidentifier", result);
+                    AppendValue(true, QuoteString(v.Value.ToString(), false), "uniqueidentifier", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Int16:
-                    a(!w, v.Value.ToString(), "smallint", result);
+                    AppendValue(!w, v.Value.ToString(), "smallint", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Int64:
-                    a(!w, v.Value.ToString(), "bigint", result);
+                    AppendValue(!w, v.Value.ToString(), "bigint", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Single:
-                    a(
+                    AppendValue(
                         !w, ((float)v.Value).ToString("R", System.Globalization.CultureInfo.InvariantCulture), "real", result);
                     break;
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.String: {
@@ -784,7 +784,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                 if (sqlFunctionIsDateTime) {
                      result.Append("CAST(");
                 }
-                a(left, result);
+                AppendOperand(left, result);
                 if (sqlFunctionIsDateTime) {
                      result.Append(" AS TIMESTAMP)");
                 }
@@ -800,7 +800,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                 if (sqlFunctionIsDateTime) {
                      result.Append("CAST(");
                 }
-                a(right, result);
+                AppendOperand(right, result);
                 if (sqlFunctionIsDateTime) {
                      result.Append(" AS TIMESTAMP)");
                 }
@@ -810,7 +810,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                 if (sqlFunctionIsDateTime) {
                      result.Append("CAST(");
                 }
-                a(right, result);
+                AppendOperand(right, result);
                 if (sqlFunctionIsDateTime) {
                      result.Append(" AS TIMESTAMP)");
                 }
@@ -826,7 +826,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             if (!w) { result.Append(" NOT"); }
             {
                 result.Append(" EXISTS (");
-                result.Append(e(v.Argument));
+                result.Append(VisitAsStatement(v.Argument));
                 result.AppendLine();
                 result.Append(")");
             } 
@@ -834,7 +834,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
         }
 
         public override EntityOptions Visit(System.Data.Common.CommandTrees.DbUnionAllExpression e) {
-            return a(e.Left, e.Right, "UNION ALL");
+            return VisitSetOperation(e.Left, e.Right, "UNION ALL");
         }
 
         protected override string GetEntitySetName(System.Data.Metadata.Edm.EntitySetBase v) {
@@ -847,7 +847,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
 
         internal override string GetColumnName(System.Data.Metadata.Edm.EdmMember v) {
             // Column names go through the same call with a limit of 20 before being handed to b.
-            return b(SqlTypeHelper.MaxBrackets(v.Name, 20));
+            return QuoteIdentifier(SqlTypeHelper.MaxBrackets(v.Name, 20));
         }
     }
 }
