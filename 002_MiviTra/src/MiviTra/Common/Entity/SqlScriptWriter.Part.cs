@@ -16,7 +16,7 @@ namespace MiviTra.Common.Entity
 		/// <summary>
 		/// Quotes an identifier with QuoteChar, doubling the quote character inside it.
 		/// </summary>
-		protected string d(string name)
+		protected string QuoteName(string name)
 		{
 			string quote = QuoteChar.ToString();
 			return quote + name.Replace(quote, quote + quote) + quote;
@@ -57,7 +57,7 @@ namespace MiviTra.Common.Entity
 		/// <summary>
 		/// The tables of the container that exist.
 		/// </summary>
-		protected int b(StringBuilder sb, EntityContainer container)
+		protected int AppendExistingTables(StringBuilder sb, EntityContainer container)
 		{
 			const string catalog = "DBO.FSQLTABLES(NULL, NULL, NULL)";
 			List<EntitySet> tables = Tables(container).ToList();
@@ -75,7 +75,7 @@ namespace MiviTra.Common.Entity
 		/// <summary>
 		/// The foreign keys of the container that exist.
 		/// </summary>
-		protected int a6(StringBuilder sb, EntityContainer container)
+		protected int AppendExistingForeignKeys(StringBuilder sb, EntityContainer container)
 		{
 			const string catalog = "DBO.FSQLFOREIGNKEYS(NULL, '%', NULL)";
 			List<AssociationSet> keys = container.BaseEntitySets.OfType<AssociationSet>()
@@ -94,7 +94,7 @@ namespace MiviTra.Common.Entity
 		/// <summary>
 		/// The columns of the container's tables that exist.
 		/// </summary>
-		protected int a(StringBuilder sb, EntityContainer container)
+		protected int AppendExistingColumns(StringBuilder sb, EntityContainer container)
 		{
 			int count = 0;
 			bool first = true;

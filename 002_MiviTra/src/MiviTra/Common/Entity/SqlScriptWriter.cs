@@ -302,15 +302,15 @@ namespace MiviTra.Common.Entity
 				// subqueries is always joined.
 				if (!first) { this.AppendText(covenant, " UNION ALL "); }
 				first = false;
-				tableCount +=this.b(covenant, container);
+				tableCount +=this.AppendExistingTables(covenant, container);
 				
 				this.AppendText(covenant, " UNION ALL ");
 				
-				tableCount +=a6(covenant, container);
+				tableCount +=AppendExistingForeignKeys(covenant, container);
 
 				this.AppendText(covenant, " UNION ALL ");
 				
-				tableCount +=this.a(covenant, container);
+				tableCount +=this.AppendExistingColumns(covenant, container);
 			}
 			return tableCount;
 
@@ -328,7 +328,7 @@ namespace MiviTra.Common.Entity
 		/// <returns></returns>
 		protected virtual String QualifyName(string s, string constraintName, string tableName)
 		{
-			return d(s + "." + constraintName + "." + tableName);
+			return QuoteName(s + "." + constraintName + "." + tableName);
 		}
 
 		/// <summary>
@@ -390,15 +390,15 @@ namespace MiviTra.Common.Entity
 			// A null or empty schema omits the qualifier, giving just the quoted table name.
 			if (!string.IsNullOrEmpty(schemaName))
 			{
-				sb.Append(d(schemaName));
+				sb.Append(QuoteName(schemaName));
 				this.AppendText(sb, ".");
 			}
-			sb.Append(d(tableName));
+			sb.Append(QuoteName(tableName));
 		}
 
 		protected virtual void AppendQuotedName(System.Text.StringBuilder sb, String columnName)
 		{
-			sb.Append(d(columnName));
+			sb.Append(QuoteName(columnName));
 		}
 
 		protected virtual void AppendColumnNames(System.Text.StringBuilder sb, IEnumerable<System.Data.Metadata.Edm.EdmProperty> columns)
