@@ -65,13 +65,13 @@ namespace MiviTra.Common
         }
 
         /// <summary>A fragment list holds something that is neither text nor a fragment.</summary>
-        internal static InvalidOperationException al()
+        internal static InvalidOperationException UnknownFragment()
         {
             return new InvalidOperationException("A SQL fragment of an unknown kind cannot be written.");
         }
 
         /// <summary>A constant of a primitive kind the SQL generator does not handle.</summary>
-        internal static NotSupportedException ar()
+        internal static NotSupportedException UnsupportedConstantKind()
         {
             return new NotSupportedException("The primitive type kind of the constant is not supported.");
         }

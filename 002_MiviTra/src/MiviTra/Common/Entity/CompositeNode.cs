@@ -18,7 +18,7 @@ namespace MiviTra.Common.Entity
             else {
                var ibs = frag as EntityOptions;
                if (null != ibs) ibs.Accept(writer, context);
-               else throw Errors.al();
+               else throw Errors.UnknownFragment();
             }
          }
       }

@@ -125,10 +125,6 @@ namespace MiviTra.Common.Entity {
             return FormatTypeName(length, precisionValue, scaleValue);
         }
 
-        internal string c(TypeUsage usage) {
-            return FitSchemaProperty(usage);
-        }
-
         /// <summary>
         /// The length, precision and scale of a usage of the column's type: the usage's own facet
         /// values, else the column's, for the facets the store type takes.

@@ -437,7 +437,7 @@ namespace MiviTra.Common.Entity
 			}
 			else
 			{
-				this.AppendText(sb, storeType.c(tq));
+				this.AppendText(sb, storeType.FitSchemaProperty(tq));
 			}
 
 			

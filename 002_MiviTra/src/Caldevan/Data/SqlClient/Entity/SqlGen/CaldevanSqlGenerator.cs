@@ -646,7 +646,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             System.Data.Metadata.Edm.PrimitiveTypeKind dq;
 
             if (!SqlTypeHelper.TryGetPrimitiveTypeKind(v.ResultType, out dq))
-                throw Errors.ar();
+                throw Errors.UnsupportedConstantKind();
                 
             switch (dq) {
                 case System.Data.Metadata.Edm.PrimitiveTypeKind.Int32:
@@ -749,7 +749,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
                     break;
                 }
                 default:
-                    throw Errors.ar();
+                    throw Errors.UnsupportedConstantKind();
             }
 
             return result;
