@@ -1,8 +1,9 @@
 namespace Core.Common {
 	/// <summary>
 	/// Cursor over the parts QueryBuilder joins into clause text: select items (expression and
-	/// alias; b() moves to the next, e() and f() read it) and conditions (text and code; a()
-	/// moves to the next, c() and d() read it). Both start before their first entry.
+	/// alias; MoveNextItem moves to the next, ItemExpression and ItemAlias read it) and conditions
+	/// (text and code; MoveNextCondition moves to the next, ConditionText and ConditionCode read it).
+	/// Both start before their first entry.
 	/// </summary>
 	internal class ItemCursor {
 		internal const string RevisionTag = "$Revision$";
@@ -26,7 +27,7 @@ namespace Core.Common {
 			this.codes = codes;
 		}
 
-		internal bool a() {
+		internal bool MoveNextCondition() {
 			if (conditions == null || condition + 1 >= conditions.Length) {
 				return false;
 			}
@@ -34,7 +35,7 @@ namespace Core.Common {
 			return true;
 		}
 
-		internal bool b() {
+		internal bool MoveNextItem() {
 			if (expressions == null || item + 1 >= expressions.Length) {
 				return false;
 			}
@@ -42,22 +43,22 @@ namespace Core.Common {
 			return true;
 		}
 
-		internal string c() {
+		internal string ConditionText() {
 			return conditions[condition];
 		}
 
-		internal int d() {
+		internal int ConditionCode() {
 			return codes[condition];
 		}
 
-		internal string e() {
+		internal string ItemExpression() {
 			return expressions[item];
 		}
 
 		/// <summary>
 		/// Alias of the current item, or null when it has none.
 		/// </summary>
-		internal string f() {
+		internal string ItemAlias() {
 			return (aliases == null || item >= aliases.Length) ? null : aliases[item];
 		}
 	}

@@ -43,11 +43,11 @@ namespace Core.Common {
 			bool bb = true;
 			System.Text.StringBuilder bc = new System.Text.StringBuilder("");
 			while (true) {
-				if ( ! ba.b()) {
+				if ( ! ba.MoveNextItem()) {
 					break;
 				}
-				string bd = ba.e();
-				string be = ba.f();
+				string bd = ba.ItemExpression();
+				string be = ba.ItemAlias();
 				if (bb) {
 					bb = false;
 				} else {
@@ -84,11 +84,11 @@ namespace Core.Common {
 				bd = false;
 			}
 			while (true) {
-				if ( ! ba.a()) {
+				if ( ! ba.MoveNextCondition()) {
 					break;
 				}
-				bf = new System.Text.StringBuilder(ba.c());
-				bc = ba.d();
+				bf = new System.Text.StringBuilder(ba.ConditionText());
+				bc = ba.ConditionCode();
 				// The subclass hook may add to each condition before it is appended.
 				this.AppendCondition(bf, bc);
 				if (bd) {
