@@ -80,7 +80,7 @@ namespace MiviTra.Parser
         {
             ParseNode tree = null;
             Lexer = new CharClassifier();
-            Lexer.a(val, '\'', flag, tokenType);
+            Lexer.Tokenize(val, '\'', flag, tokenType);
             ResetState();
             if (BuildTree())
             {
@@ -119,7 +119,7 @@ namespace MiviTra.Parser
             if (parseFlags == 0)
             {
                 ParseNode raw = new ParseNode(1006);
-                raw.AddChild(new ParseNode(1016, Lexer.a()));
+                raw.AddChild(new ParseNode(1016, Lexer.GetText()));
                 root.AddChild(raw);
                 currentNode = root;
                 flag = true;

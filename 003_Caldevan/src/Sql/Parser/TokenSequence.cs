@@ -41,8 +41,8 @@ namespace Sql.Parser
 			{
 				string buf = (string)this.tokens[i];
 
-                // Tokens that CharClassifier.c accepts are skipped before any other test.
-                if (CharClassifier.c(buf[0]))
+                // Tokens that CharClassifier.IsSpace accepts are skipped before any other test.
+                if (CharClassifier.IsSpace(buf[0]))
                 {
                     i++;
                     continue;
@@ -52,7 +52,7 @@ namespace Sql.Parser
 				{
 					first = false;
 					// Only the first significant token is tested with the syntax-dependent check.
-					if (!CharClassifier.a(syntax, (int)buf[0]))
+					if (!CharClassifier.IsNameStart(syntax, (int)buf[0]))
 						return false;
 				}
 
@@ -84,12 +84,12 @@ namespace Sql.Parser
 				{
 					return false;
 				}
-				if (!CharClassifier.c(buf[0]))
+				if (!CharClassifier.IsSpace(buf[0]))
 				{
 					return false ;
 				}
 			}
-			// True only when '*' occurs and every other token is one that CharClassifier.c
+			// True only when '*' occurs and every other token is one that CharClassifier.IsSpace
 			// accepts; a '(' rejects the entry.
 			return returnValue;
 		}
@@ -111,7 +111,7 @@ namespace Sql.Parser
 					// Any parenthesis rejects the entry, even when a star is present.
 					return false;
 				}
-				if (!CharClassifier.c(buf[0]))
+				if (!CharClassifier.IsSpace(buf[0]))
 				{
 					haveNonStar = true;
 					continue;

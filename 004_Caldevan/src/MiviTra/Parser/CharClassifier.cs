@@ -37,7 +37,7 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// Whitespace test used to skip the spacing tokens of a column.
 		/// </summary>
-		internal static bool c( char ch )
+		internal static bool IsSpace( char ch )
 		{
 			return Char.IsWhiteSpace( ch );
 		}
@@ -46,7 +46,7 @@ namespace MiviTra.Parser
 		/// True when ch can start a plain or quoted name. A marker character of the dialect is not a
 		/// name start.
 		/// </summary>
-		internal static bool a( TokenKind dialect, int ch )
+		internal static bool IsNameStart( TokenKind dialect, int ch )
 		{
 			char value = (char) ch;
 			if( value == '@' )
@@ -60,7 +60,7 @@ namespace MiviTra.Parser
 		/// Loads the text and splits it into tokens. literalQuote encloses string literals and
 		/// identifierQuote quoted names.
 		/// </summary>
-		internal void a( string sql, char literalQuote, char identifierQuote, TokenKind dialect )
+		internal void Tokenize( string sql, char literalQuote, char identifierQuote, TokenKind dialect )
 		{
 			text = sql == null ? "" : sql;
 			tokens = new ArrayList();
@@ -103,7 +103,7 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// The whole text that was loaded.
 		/// </summary>
-		internal string a()
+		internal string GetText()
 		{
 			return text;
 		}

@@ -39,8 +39,8 @@ namespace MiviTra.Parser
 		}
 
 		/// <summary>
-		/// Every token must start with a non-empty character. The first token not skipped must pass CharClassifier.a, and
-		/// any '(' or '*' token makes the result false. Tokens for which CharClassifier.c holds are skipped.
+		/// Every token must start with a non-empty character. The first token not skipped must pass CharClassifier.IsNameStart, and
+		/// any '(' or '*' token makes the result false. Tokens for which CharClassifier.IsSpace holds are skipped.
 		/// </summary>
 		internal bool IsIdentifier() 
 		{
@@ -48,9 +48,9 @@ namespace MiviTra.Parser
 			for( int index = 0; index < tokens.Count; index++ ) 
 			{
 				string token = (string) tokens[ index ];
- 				if( !CharClassifier.c( token[ 0 ] ) ) 
+ 				if( !CharClassifier.IsSpace( token[ 0 ] ) ) 
 				{
-					if( first && !CharClassifier.a( dialect, token[ 0 ] ) ) 
+					if( first && !CharClassifier.IsNameStart( dialect, token[ 0 ] ) ) 
 					{
 						return false;
 					}
@@ -72,7 +72,7 @@ namespace MiviTra.Parser
 		}
 
 		/// <summary>
-		/// True only when there is a '*' and every other token passes CharClassifier.c, with no parentheses.
+		/// True only when there is a '*' and every other token passes CharClassifier.IsSpace, with no parentheses.
 		/// </summary>
 		internal bool IsWildcardOnly() 
 		{
@@ -91,7 +91,7 @@ namespace MiviTra.Parser
 					{
 						return false;
 					}
-					else if ( !( CharClassifier.c( token[ 0 ] ) ) ) 
+					else if ( !( CharClassifier.IsSpace( token[ 0 ] ) ) ) 
 					{
 						return false;
 					}
@@ -102,7 +102,7 @@ namespace MiviTra.Parser
 		}
 		
 		/// <summary>
-		/// True when a '*' and at least one other token failing CharClassifier.c are both present, as in t.*.
+		/// True when a '*' and at least one other token failing CharClassifier.IsSpace are both present, as in t.*.
 		/// Any '(' gives false.
 		/// </summary>
 		internal bool HasWildcardAndName() 
@@ -121,7 +121,7 @@ namespace MiviTra.Parser
 				{
 					return false;
 				}
-				else if( !(CharClassifier.c( token[ 0 ] ) ) ) 
+				else if( !(CharClassifier.IsSpace( token[ 0 ] ) ) ) 
 				{
 					name = true;
 				}
