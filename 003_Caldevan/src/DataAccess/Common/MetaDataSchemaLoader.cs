@@ -188,12 +188,12 @@ namespace Core.Common
         }
 
         /// <summary>
-        /// A row is rejected when a() is negative for the minimum or positive for the maximum.
+        /// A row is rejected when CompareVersion is negative for the minimum or positive for the maximum.
         /// </summary>
         protected virtual bool IsVersionSupported(DataTable table, DataRow row, PooledConnection connection)
         {
-            if (a(row, "MinimumVersion", connection) < 0) { return false; }
-            if (a(row, "MaximumVersion", connection) > 0) { return false; }
+            if (CompareVersion(row, "MinimumVersion", connection) < 0) { return false; }
+            if (CompareVersion(row, "MaximumVersion", connection) > 0) { return false; }
             return true;
         }
 

@@ -95,7 +95,7 @@ namespace Core.Common
         /// Compares the server's version with the row's MinimumVersion/MaximumVersion value (0 when
         /// the column or value is absent). The server version is used as given.
         /// </summary>
-        private int a(DataRow row, string versionColumnName, PooledConnection connection)
+        private int CompareVersion(DataRow row, string versionColumnName, PooledConnection connection)
         {
             DataColumn versionColumn = row.Table.Columns[versionColumnName];
             if (versionColumn != null)
