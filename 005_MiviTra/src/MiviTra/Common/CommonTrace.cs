@@ -15,17 +15,6 @@ namespace MiviTra.Common
     }
 
     /// <summary>
-    /// The same trace under the name ExceptionHelper uses.
-    /// </summary>
-    internal class ExceptionReporter : Tracer
-    {
-        internal static void c(Exception e)
-        {
-            LogError(e);
-        }
-    }
-
-    /// <summary>
     /// The hex text Tracer writes for byte arrays, from CommonUtility.
     /// </summary>
     internal static class CommonUtilities

@@ -9,7 +9,7 @@ namespace MiviTra.Common {
 
     /// <summary>
     /// Shared factory for the provider's exceptions. Almost every Create method builds the
-    /// exception and passes it to ExceptionReporter.c before returning it, so callers write "throw
+    /// exception and passes it to CommonTrace.TraceException before returning it, so callers write "throw
     /// ExceptionHelper.CreateX(...)" and never throw a bare new exception.
     /// </summary>
     internal class ExceptionHelper {
@@ -83,7 +83,7 @@ namespace MiviTra.Common {
             }
             // Reported here once, after the branch chain, so every path reports exactly one
             // exception.
-            MiviTra.Common.ExceptionReporter.c(e);
+            MiviTra.Common.CommonTrace.TraceException(e);
             return e;
         }
         #endregion
@@ -183,13 +183,13 @@ namespace MiviTra.Common {
         #region General Purpose Exceptions
         static internal NotSupportedException CreateNotSupportedException() {
             NotSupportedException exception = new NotSupportedException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected NotSupportedException CreateNotSupportedExceptionWithMessage(string message) {
             NotSupportedException exception = new NotSupportedException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -200,26 +200,26 @@ namespace MiviTra.Common {
         static protected NotSupportedException CreateNotSupportedExceptionFormatted(string message, params object[] args) {
             string s = string.Format(message, args);
             NotSupportedException exception = new NotSupportedException(s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal ArgumentException CreateArgumentException() {
             ArgumentException exception = new ArgumentException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected ArgumentException CreateArgumentExceptionWithMessage(string message) {
             ArgumentException exception = new ArgumentException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected ArgumentException CreateArgumentExceptionFormatted(string message, params object[] args) {
             string s = string.Format(message, args);
             ArgumentException exception = new ArgumentException(s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -230,25 +230,25 @@ namespace MiviTra.Common {
         static protected ArgumentException CreateArgumentExceptionWithInner(string msg, object value, Exception inner) {
             string s = string.Format(msg, value);
             ArgumentException exception = new ArgumentException(s, inner);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal NullReferenceException CreateNullReferenceException() {
             NullReferenceException exception = new NullReferenceException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal OverflowException CreateOverflowException() {
             OverflowException exception = new OverflowException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal ArgumentNullException CreateArgumentNullException() {
             ArgumentNullException exception = new ArgumentNullException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -257,13 +257,13 @@ namespace MiviTra.Common {
         /// </summary>
         static internal ArgumentNullException CreateArgumentNullExceptionWithParam(string parameter) {
             ArgumentNullException exception = new ArgumentNullException(parameter);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected ArgumentNullException CreateArgumentNullExceptionNamed(string parameter, string message) {
             ArgumentNullException exception = new ArgumentNullException(parameter, message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -273,46 +273,46 @@ namespace MiviTra.Common {
         static protected ArgumentNullException CreateArgumentNullExceptionFormatted(string parameter, string message, params object[] args) {
             string s = string.Format(message, args);
             ArgumentNullException exception = new ArgumentNullException(parameter, s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal InvalidCastException CreateInvalidCastException() {
             InvalidCastException exception = new InvalidCastException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected InvalidCastException CreateInvalidCastExceptionFormatted(string message, params object[] args) {
             string s = string.Format(message, args);
             InvalidCastException exception = new InvalidCastException(s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal InvalidOperationException CreateInvalidOperationException() {
             InvalidOperationException exception = new InvalidOperationException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected InvalidOperationException CreateInvalidOperationExceptionWithMessage(string message) {
             InvalidOperationException exception = new InvalidOperationException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected InvalidOperationException CreateInvalidOperationExceptionFormatted(string message, params object[] args) {
             string s = string.Format(message, args);
             InvalidOperationException exception = new InvalidOperationException(s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected InvalidOperationException CreateInvalidOperationExceptionWithInner(string message, object value, Exception inner) {
             string s = string.Format(message, value);
             InvalidOperationException exception = new InvalidOperationException(s, inner);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -322,26 +322,26 @@ namespace MiviTra.Common {
         static protected InvalidOperationException CreateInvalidOperationExceptionWithTwoArgs(string message, object value1, object value2, Exception inner) {
             string s = string.Format(message, value1, value2);
             InvalidOperationException exception = new InvalidOperationException(s, inner);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal IndexOutOfRangeException CreateIndexOutOfRangeException() {
             IndexOutOfRangeException exception = new IndexOutOfRangeException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected IndexOutOfRangeException CreateIndexOutOfRangeExceptionWithMessage(string message) {
             IndexOutOfRangeException exception = new IndexOutOfRangeException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected IndexOutOfRangeException CreateIndexOutOfRangeExceptionFormatted(string format, params object[] args) {
             string s = string.Format(format, args);
             IndexOutOfRangeException exception = new IndexOutOfRangeException(s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -351,7 +351,7 @@ namespace MiviTra.Common {
         [Obsolete("Use other overload with name of parameter", false)]
         static internal ArgumentOutOfRangeException CreateArgumentOutOfRangeException() {
             ArgumentOutOfRangeException exception = new ArgumentOutOfRangeException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -361,7 +361,7 @@ namespace MiviTra.Common {
         /// </summary>
         static internal ArgumentOutOfRangeException CreateArgumentOutOfRangeExceptionWithParam(string message) {
             ArgumentOutOfRangeException exception = new ArgumentOutOfRangeException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -371,20 +371,20 @@ namespace MiviTra.Common {
         static protected ArgumentOutOfRangeException CreateArgumentOutOfRangeExceptionFormatted(string parameter, string message, params object[] args) {
             string s = string.Format(message, args);
             ArgumentOutOfRangeException exception = new ArgumentOutOfRangeException(parameter, s);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         // NoNullAllowedException, OperationCanceledException
         static protected NoNullAllowedException CreateNoNullAllowedException(string message) {
             NoNullAllowedException exception = new NoNullAllowedException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static protected OperationCanceledException CreateOperationCanceledException(string message) {
             OperationCanceledException exception = new OperationCanceledException(message);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -393,7 +393,7 @@ namespace MiviTra.Common {
         /// </summary>
         static protected OperationCanceledException CreateOperationCanceledExceptionWithInner(string message, Exception inner) {
             OperationCanceledException exception = new OperationCanceledException(message, inner);
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
@@ -802,13 +802,13 @@ namespace MiviTra.Common {
 
         static internal FormatException CreateFormatException() {
             FormatException exception = new FormatException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
         static internal ArithmeticException CreateArithmeticException() {
             ArithmeticException exception = new ArithmeticException();
-            MiviTra.Common.ExceptionReporter.c((Exception)exception);
+            MiviTra.Common.CommonTrace.TraceException((Exception)exception);
             return exception;
         }
 
