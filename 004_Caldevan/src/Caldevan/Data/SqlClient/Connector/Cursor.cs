@@ -109,7 +109,7 @@ namespace Caldevan.Data.SqlClient.Connector
 					do
 					{
 						count = textReader.ReadBlock(chars, offset, chars.Length);
-						int byteCount = base.encoding.GetBytes(chars, (int)(0), (int)(count), bytes, (int)(0));
+						int byteCount = base.encoding.GetBytes(chars, 0, count, bytes, 0);
 						this.WriteChunk(type, bytes, byteCount);
 					}
 					while (count == ChunkSize);
@@ -144,7 +144,7 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal override ProtocolException GetError()
 		{
-			return base.CreateError((int)(0), cursorId);
+			return base.CreateError(0, cursorId);
 		}
 	}
 }

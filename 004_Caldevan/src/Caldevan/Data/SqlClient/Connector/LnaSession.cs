@@ -175,7 +175,7 @@ namespace Caldevan.Data.SqlClient.Connector
 		{
 			try
 			{
-				return ((ProtocolConstants.AsciiEncoding.GetString(response, (int)(0), (int)(response.Length)).IndexOf(LnaSession.EncryptionMarker) != -1) ? true : false);
+				return ProtocolConstants.AsciiEncoding.GetString(response, 0, response.Length).IndexOf(LnaSession.EncryptionMarker) != -1;
 			}
 			catch
 			{

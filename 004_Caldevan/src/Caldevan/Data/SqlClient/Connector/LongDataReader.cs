@@ -52,7 +52,7 @@ namespace Caldevan.Data.SqlClient.Connector
 			MemoryStream stream = new MemoryStream(size);
 			if (read != -1)
 			{
-				stream.Write(this.buffer, (int)(0), (int)(read));
+				stream.Write(this.buffer, 0, read);
 				empty = false;
 			}
 			else
@@ -80,7 +80,7 @@ namespace Caldevan.Data.SqlClient.Connector
 				read = Cursor.ReadChunk((short)(column + 1), length, 4096, this.buffer);
 				if (read != -1)
 				{
-					stream.Write(this.buffer, (int)(0), (int)(read));
+					stream.Write(this.buffer, 0, read);
 				}
 				else
 				{

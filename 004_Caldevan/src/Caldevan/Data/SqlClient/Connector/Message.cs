@@ -65,7 +65,7 @@ namespace Caldevan.Data.SqlClient.Connector
 				byte[] key = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 				byte[] plain = new byte[Data.Length];
 				Blowfish cipher = new Blowfish(key);
-				cipher.Decrypt((byte[])Data, (byte[])plain, (int)(0), (int)(0), (int)(Data.Length));
+				cipher.Decrypt(Data, plain, 0, 0, Data.Length);
 				return new Message(plain);
 			}
 			catch
@@ -78,7 +78,7 @@ namespace Caldevan.Data.SqlClient.Connector
 		{
 			NetworkBinaryWriter writer = new NetworkBinaryWriter(stream);
 			writer.Write(Data.Length);
-			writer.Write((byte[])Data, (int)(0), (int)(Data.Length));
+			writer.Write(Data, 0, Data.Length);
 		}
 
 		public void ReadFrom(System.IO.Stream stream)
