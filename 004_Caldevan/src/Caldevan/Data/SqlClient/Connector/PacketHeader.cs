@@ -24,42 +24,42 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public PacketHeader()
 		{
-			Data = new byte[28];
+			Data = new byte[PacketHeader.HeaderSize2];
 		}
 
 		public void SetCursorFlags(int flags, int mask)
 		{
-			Data[12] = System.Convert.ToByte(flags);
+			Data[PacketHeader.CursorFlagsIndex] = System.Convert.ToByte(flags);
 		}
 
 		public int GetCursorFlags()
 		{
-			return System.Convert.ToInt32(Data[12]);
+			return System.Convert.ToInt32(Data[PacketHeader.CursorFlagsIndex]);
 		}
 
 		public int GetStatus()
 		{
-			return System.Convert.ToInt32(Data[14]);
+			return System.Convert.ToInt32(Data[PacketHeader.StatusFlagsIndex]);
 		}
 
 		public void SetColumnCount(int value)
 		{
-			Data[16] = System.Convert.ToByte(value);
+			Data[PacketHeader.ColumnCountIndex] = System.Convert.ToByte(value);
 		}
 
 		public int GetColumnCount()
 		{
-			return System.Convert.ToInt32(Data[16]);
+			return System.Convert.ToInt32(Data[PacketHeader.ColumnCountIndex]);
 		}
 
 		public void SetRowsReturned(int value)
 		{
-			Data[20] = System.Convert.ToByte(value);
+			Data[PacketHeader.RowsReturnedIndex] = System.Convert.ToByte(value);
 		}
 
 		public int GetRowsReturned()
 		{
-			return System.Convert.ToInt32(Data[20]);
+			return System.Convert.ToInt32(Data[PacketHeader.RowsReturnedIndex]);
 		}
 
 		public void SetResultCount(int value)
