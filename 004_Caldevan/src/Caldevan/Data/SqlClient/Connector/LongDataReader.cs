@@ -69,15 +69,15 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		public byte[] ReadBytes()
 		{
-			if (this.buffer == null || this.buffer.Length < 4096)
+			if (this.buffer == null || this.buffer.Length < LongDataReader.BufferSize)
 			{
-				this.buffer = new byte[4096];
+				this.buffer = new byte[LongDataReader.BufferSize];
 			}
 			int read = 0;
-			MemoryStream stream = new MemoryStream(4096);
+			MemoryStream stream = new MemoryStream(LongDataReader.BufferSize);
 			do
 			{
-				read = Cursor.ReadChunk((short)(column + 1), length, 4096, this.buffer);
+				read = Cursor.ReadChunk((short)(column + 1), length, LongDataReader.BufferSize, this.buffer);
 				if (read != -1)
 				{
 					stream.Write(this.buffer, 0, read);
@@ -87,7 +87,7 @@ namespace Caldevan.Data.SqlClient.Connector
 					return null;
 				}
 			}
-			while (read == 4096);
+			while (read == LongDataReader.BufferSize);
 			return stream.ToArray();
 		}
 
