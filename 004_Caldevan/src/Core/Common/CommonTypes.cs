@@ -649,7 +649,6 @@ namespace Caldevan.Data.SqlClient.Connector
 		void Cancel();
 		void Release();
 		object GetColumnValue(int index);
-		object a7(int index);
 		object GetValueOrDefault(int index, bool flag);
 		void SetValue(int index, object value);
 	}

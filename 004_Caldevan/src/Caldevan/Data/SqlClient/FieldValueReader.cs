@@ -125,7 +125,7 @@ namespace Caldevan.Data.SqlClient {
         }
 
         internal System.Object ReadValue(System.Int32 columnIndex) {
-            return command.nativeStatement.a7(columnIndex);
+            return command.nativeStatement.GetColumnValue(columnIndex);
         }
 
         internal System.Boolean IsDBNull() {
@@ -246,7 +246,7 @@ namespace Caldevan.Data.SqlClient {
             return (System.Int16)this.ReadValue(columnIndex);
         }
         internal System.String GetString(System.Int32 columnIndex) {
-            System.Object obj = this.command.nativeStatement.a7(columnIndex);
+            System.Object obj = this.command.nativeStatement.GetColumnValue(columnIndex);
             return (System.String)obj;
         }
 

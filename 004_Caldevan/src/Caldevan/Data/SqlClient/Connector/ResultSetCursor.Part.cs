@@ -17,11 +17,6 @@ namespace Caldevan.Data.SqlClient.Connector
             RowIndex = Limit;
         }
 
-        public virtual object a7(int index)
-        {
-            return GetColumnValue(index);
-        }
-
         /// <summary>
         /// The forward-only cursor has one source of values; the flag changes nothing.
         /// </summary>
