@@ -112,7 +112,7 @@ namespace Caldevan.Data.SqlClient
                 // Dispose releases the connection and clears it, so any later Commit or Rollback
                 // fails in CheckConnection.
                 Dispose(true);
-                session.a5();
+                session.CompleteTransaction();
 
                 // The channel is released and cleared after the commit so a later command does not
                 // reuse it.

@@ -469,7 +469,7 @@ namespace Caldevan.Data.SqlClient
         /// Ends the connection's part in a finished transaction: no isolation level is in force any
         /// more, and messages the server sent meanwhile go to the owner's InfoMessage handlers.
         /// </summary>
-        internal void a5()
+        internal void CompleteTransaction()
         {
             isolationMode = IsolationLevel2.ReadUncommitted;
             TransactionIsolation = System.Transactions.IsolationLevel.Unspecified;
