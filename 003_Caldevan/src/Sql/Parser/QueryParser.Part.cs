@@ -6,14 +6,14 @@ namespace MiviTra.Parser
 
     /// <summary>
     /// Token-level matches of the parser. Each match that succeeds leaves its node in currentNode
-    /// and moves Lexer.ax past the token; a token's trailing whitespace becomes a 1020 child of its
+    /// and moves Lexer.Position past the token; a token's trailing whitespace becomes a 1020 child of its
     /// node, so writing the tree in pre-order gives the text back. A match with peek set only
     /// tests the next token.
     /// </summary>
     internal sealed partial class QueryParser
     {
         /// <summary>
-        /// Words that end a clause; a(false) does not take them as names. LEFT and RIGHT followed
+        /// Words that end a clause; MatchName(false) does not take them as names. LEFT and RIGHT followed
         /// by '(' are the functions of those names and are taken.
         /// </summary>
         private static readonly string[] ClauseWords = new string[]
@@ -26,9 +26,9 @@ namespace MiviTra.Parser
         /// <summary>
         /// Puts the lexer back to the first token.
         /// </summary>
-        private void a()
+        private void Rewind()
         {
-            Lexer.ax = 0;
+            Lexer.Position = 0;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace MiviTra.Parser
         private ParseNode TakeToken(int kind)
         {
             CharClassifier.Token token = Lexer.Current;
-            Lexer.ax++;
+            Lexer.Position++;
             ParseNode node = new ParseNode(kind, token.Text);
             if (token.Trailing.Length > 0)
             {
@@ -49,19 +49,19 @@ namespace MiviTra.Parser
         /// <summary>
         /// True at the end of the input.
         /// </summary>
-        private bool c()
+        private bool AtEnd()
         {
             currentNode = null;
-            return Lexer.ax >= Lexer.Count;
+            return Lexer.Position >= Lexer.Count;
         }
 
         /// <summary>
         /// Takes any one token as an unknown (1016) node.
         /// </summary>
-        private bool b()
+        private bool MatchAnyToken()
         {
             currentNode = null;
-            if (Lexer.ax >= Lexer.Count)
+            if (Lexer.Position >= Lexer.Count)
             {
                 return false;
             }
@@ -72,7 +72,7 @@ namespace MiviTra.Parser
         /// <summary>
         /// Matches a token of the given type and makes a node of the given kind.
         /// </summary>
-        private bool a(int type, int kind, bool peek)
+        private bool MatchToken(int type, int kind, bool peek)
         {
             currentNode = null;
             if (Lexer.CurrentType != type)
@@ -89,7 +89,7 @@ namespace MiviTra.Parser
         /// <summary>
         /// Matches the keyword, in any case.
         /// </summary>
-        private bool a(string keyword, bool peek)
+        private bool MatchKeyword(string keyword, bool peek)
         {
             currentNode = null;
             CharClassifier.Token token = Lexer.Current;
@@ -108,7 +108,7 @@ namespace MiviTra.Parser
         /// Matches a name: a word or a quoted identifier. Without allowKeywords a word that ends a
         /// clause is not taken.
         /// </summary>
-        private bool a(bool allowKeywords)
+        private bool MatchName(bool allowKeywords)
         {
             currentNode = null;
             CharClassifier.Token token = Lexer.Current;
@@ -118,7 +118,7 @@ namespace MiviTra.Parser
             }
             if (!allowKeywords && token.Type == 9 && IsClauseWord(token.Word))
             {
-                CharClassifier.Token following = Lexer.TokenAt(Lexer.ax + 1);
+                CharClassifier.Token following = Lexer.TokenAt(Lexer.Position + 1);
                 bool function = following != null && following.Type == 11 &&
                     (String.Compare(token.Word, "left", true) == 0 || String.Compare(token.Word, "right", true) == 0);
                 if (!function)
@@ -145,18 +145,18 @@ namespace MiviTra.Parser
         /// <summary>
         /// Takes a run of tokens whose types are not in stopTypes as one unknown (1016) node.
         /// </summary>
-        private bool a(int[] stopTypes)
+        private bool MatchTokenRun(int[] stopTypes)
         {
             currentNode = null;
             StringBuilder run = new StringBuilder();
-            int start = Lexer.ax;
-            while (Lexer.ax < Lexer.Count && Array.IndexOf(stopTypes, Lexer.CurrentType) < 0)
+            int start = Lexer.Position;
+            while (Lexer.Position < Lexer.Count && Array.IndexOf(stopTypes, Lexer.CurrentType) < 0)
             {
                 CharClassifier.Token token = Lexer.Current;
                 run.Append(token.Text).Append(token.Trailing);
-                Lexer.ax++;
+                Lexer.Position++;
             }
-            if (Lexer.ax == start)
+            if (Lexer.Position == start)
             {
                 return false;
             }
@@ -167,82 +167,82 @@ namespace MiviTra.Parser
         /// <summary>
         /// A string or number literal.
         /// </summary>
-        private bool aqo()
+        private bool MatchLiteral()
         {
-            return this.a(4, 1016, false) || this.a(6, 1016, false);
+            return this.MatchToken(4, 1016, false) || this.MatchToken(6, 1016, false);
         }
 
         /// <summary>
         /// Any other operator sign.
         /// </summary>
-        private bool l()
+        private bool MatchOperator()
         {
-            return this.a(14, 1016, false);
+            return this.MatchToken(14, 1016, false);
         }
 
         /// <summary>
         /// Opening brace of an escape.
         /// </summary>
-        private bool c(int support)
+        private bool MatchEscapeOpen(int support)
         {
-            return this.a(10, 1016, false);
+            return this.MatchToken(10, 1016, false);
         }
 
         /// <summary>
         /// Closing brace of an escape.
         /// </summary>
-        private bool b(int support)
+        private bool MatchEscapeClose(int support)
         {
-            return this.a(12, 1016, false);
+            return this.MatchToken(12, 1016, false);
         }
 
         /// <summary>
         /// Keyword of a timestamp escape.
         /// </summary>
-        private bool d(int support)
+        private bool MatchTimestampKeyword(int support)
         {
-            return this.a("ts", false);
+            return this.MatchKeyword("ts", false);
         }
 
         /// <summary>
         /// Keyword of a time escape.
         /// </summary>
-        private bool e(int support)
+        private bool MatchTimeKeyword(int support)
         {
-            return this.a("t", false);
+            return this.MatchKeyword("t", false);
         }
 
         /// <summary>
         /// Keyword of a date escape.
         /// </summary>
-        private bool f(int support)
+        private bool MatchDateKeyword(int support)
         {
-            return this.a("d", false);
+            return this.MatchKeyword("d", false);
         }
 
         /// <summary>
         /// Name after EXT in an extension escape.
         /// </summary>
-        private bool bs()
+        private bool MatchExtensionName()
         {
-            return this.a(true);
+            return this.MatchName(true);
         }
 
         /// <summary>
         /// Rest of an escape up to and with its closing brace, added to node.
         /// </summary>
-        private bool b(ParseNode node, int support)
+        private bool ParseEscapeRest(ParseNode node, int support)
         {
             SkipUntil(support);
             node.AddChild(currentNode);
-            CharClassifier.Token last = Lexer.TokenAt(Lexer.ax - 1);
+            CharClassifier.Token last = Lexer.TokenAt(Lexer.Position - 1);
             return last != null && last.Type == 12;
         }
 
         /// <summary>
         /// Procedure name, optional argument list and closing brace of a call escape, added to node.
         /// </summary>
-        private bool a(ParseNode node, int support)
+        private bool ParseCallRest(ParseNode node, int support)
         {
             if (ParseTableName())
             {
@@ -251,7 +251,7 @@ namespace MiviTra.Parser
                 {
                     node.AddChild(currentNode);
                 }
-                if (this.b(support))
+                if (this.MatchEscapeClose(support))
                 {
                     node.AddChild(currentNode);
                     return true;
@@ -263,7 +263,7 @@ namespace MiviTra.Parser
         /// <summary>
         /// Function escape {fn ...}.
         /// </summary>
-        private bool bn()
+        private bool ParseFunctionEscape()
         {
             return ParseKeywordEscape(8200, "fn");
         }
@@ -271,7 +271,7 @@ namespace MiviTra.Parser
         /// <summary>
         /// Outer join escape {oj ...}.
         /// </summary>
-        private bool bl()
+        private bool ParseOuterJoinEscape()
         {
             return ParseKeywordEscape(8208, "oj");
         }
@@ -280,16 +280,16 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int support = GetSupportLevel(kind);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 ParseNode node = new ParseNode(kind);
                 node.AddChild(currentNode);
-                if (this.a(keyword, false))
+                if (this.MatchKeyword(keyword, false))
                 {
                     node.AddChild(currentNode);
-                    if (this.b(node, support))
+                    if (this.ParseEscapeRest(node, support))
                     {
                         currentNode = node;
                         flag = true;
@@ -298,7 +298,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -308,10 +308,10 @@ namespace MiviTra.Parser
         /// Join operator of a joined table: [NATURAL] [INNER | LEFT/RIGHT/FULL [OUTER] | CROSS] JOIN.
         /// The words are chained under the first one.
         /// </summary>
-        private bool a(ParseNode tableNode)
+        private bool MatchJoinOperator(ParseNode tableNode)
         {
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             ParseNode first = null;
             if (MatchInner() || MatchCross())
             {
@@ -338,7 +338,7 @@ namespace MiviTra.Parser
                 currentNode = first;
                 return true;
             }
-            Lexer.ax = position;
+            Lexer.Position = position;
             currentNode = null;
             return false;
         }

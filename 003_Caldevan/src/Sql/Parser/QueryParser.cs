@@ -103,7 +103,7 @@ namespace MiviTra.Parser
         /// </summary>
         private void ResetState()
         {
-            this.a();
+            this.Rewind();
             currentNode = null;
         }
 
@@ -173,7 +173,7 @@ namespace MiviTra.Parser
 
         /// <summary>
         /// Links statements and their separators into one sibling chain. The loop ends only when
-        /// c() returns true.
+        /// AtEnd() returns true.
         /// </summary>
         private void ParseQueryList()
         {
@@ -196,7 +196,7 @@ namespace MiviTra.Parser
                     if (ParseSeparator())
                     {
                         list.AppendSibling(currentNode);
-                        if (this.c())
+                        if (this.AtEnd())
                         {
                             list.AppendSibling(currentNode);
                             flag = true;
@@ -204,7 +204,7 @@ namespace MiviTra.Parser
                         }
                     }
                 }
-                else if (this.c())
+                else if (this.AtEnd())
                 {
                     flag = true;
                     more = false;
@@ -239,7 +239,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (MatchCreateTable())
             {
                 ParseNode node = new ParseNode(1039);
@@ -255,14 +255,14 @@ namespace MiviTra.Parser
             if (!flag)
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
 
             return flag;
         }
 
         /// <summary>
-        /// Lexer.ax is the only state that backtracking restores. Each parser saves it on entry and
+        /// Lexer.Position is the only state that backtracking restores. Each parser saves it on entry and
         /// writes it back on failure, so the next alternative starts at the same token. currentNode
         /// acts as a shared out-value: every Match/Parse call overwrites it, so a caller must
         /// attach it before making the next call.
@@ -271,7 +271,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (ParseSelect())
             {
                 ParseNode node = new ParseNode(1003);
@@ -291,7 +291,7 @@ namespace MiviTra.Parser
             if (!flag)
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
 
             return flag;
@@ -381,7 +381,7 @@ namespace MiviTra.Parser
             {
                 bool flag = false;
                 currentNode = null;
-                int position = Lexer.ax;
+                int position = Lexer.Position;
                 if (MatchDelete())
                 {
                     ParseNode node = new ParseNode(1048);
@@ -406,7 +406,7 @@ namespace MiviTra.Parser
                 if (!flag)
                 {
                     currentNode = null;
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                 }
 
                 return flag;
@@ -423,7 +423,7 @@ namespace MiviTra.Parser
             {
                 bool flag = false;
                 currentNode = null;
-                int position = Lexer.ax;
+                int position = Lexer.Position;
                 if (MatchInsert())
                 {
                     ParseNode node = new ParseNode(1004);
@@ -492,7 +492,7 @@ namespace MiviTra.Parser
                 if (!flag)
                 {
                     currentNode = null;
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                 }
                 return flag;
             }
@@ -508,7 +508,7 @@ namespace MiviTra.Parser
             {
                 bool flag = false;
                 currentNode = null;
-                int position = Lexer.ax;
+                int position = Lexer.Position;
                 if (MatchUpdate())
                 {
                     ParseNode node = new ParseNode(1005);
@@ -545,7 +545,7 @@ namespace MiviTra.Parser
                 if (!flag)
                 {
                     currentNode = null;
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                 }
                 return flag;
             }
@@ -559,7 +559,7 @@ namespace MiviTra.Parser
         private bool ParseTableName()
         {
             bool flag = false;
-            if (this.a(false))
+            if (this.MatchName(false))
             {
                 ParseNode node = new ParseNode(1016);
                 node.AddChild(currentNode);
@@ -572,7 +572,7 @@ namespace MiviTra.Parser
                         {
                             node.AddChild(currentNode);
                         }
-                        if (this.a(false))
+                        if (this.MatchName(false))
                         {
                             node.AddChild(currentNode);
                         }
@@ -587,7 +587,7 @@ namespace MiviTra.Parser
                         if (MatchSeparator())
                         {
                             node.AddChild(currentNode);
-                            this.b();
+                            this.MatchAnyToken();
                             node.AddChild(currentNode);
                             currentNode = node;
                             flag = true;
@@ -619,7 +619,7 @@ namespace MiviTra.Parser
         }
 
         /// <summary>
-        /// Collects tokens until c() returns true. list keeps the head of the chain, and last keeps
+        /// Collects tokens until AtEnd() returns true. list keeps the head of the chain, and last keeps
         /// the newest tail so that tokens stay in order.
         /// </summary>
         private void CollectRemainingTokens()
@@ -628,11 +628,11 @@ namespace MiviTra.Parser
             bool flag = false;
             ParseNode list = null;
             ParseNode last = null;
-            // Token types passed to a(int[]) in each pass.
+            // Token types passed to MatchTokenRun(int[]) in each pass.
             int[] skipped = new int[] { 8, 18, 19, 10, 11, 1 };
             while (!flag)
             {
-                if (this.a(skipped))
+                if (this.MatchTokenRun(skipped))
                 {
                     if (list == null)
                     {
@@ -648,7 +648,7 @@ namespace MiviTra.Parser
                     }
                     currentNode = null;
                 }
-                if (this.c())
+                if (this.AtEnd())
                 {
                     if (list == null)
                     {
@@ -669,7 +669,7 @@ namespace MiviTra.Parser
                 {
                     if (!MatchParameterMarker() && !ParseEscapeSequence() && !ParseParenthesizedTokens())
                     {
-                        this.b();
+                        this.MatchAnyToken();
                     }
                     if (list == null)
                     {
@@ -731,7 +731,7 @@ namespace MiviTra.Parser
                 node.AddChild(currentNode);
                 if ((parseFlags & 16) != 0)
                 {
-                    if (bl() || ParseTableList())
+                    if (ParseOuterJoinEscape() || ParseTableList())
                     {
                         node.AddChild(currentNode);
                         currentNode = node;
@@ -807,7 +807,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             ParseNode node = new ParseNode(1041);
             if ((parseFlags & 8) != 0)
             {
@@ -826,7 +826,7 @@ namespace MiviTra.Parser
                 }
                 else
                 {
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                     if (MatchOpenParen())
                     {
                         node.AddChild(currentNode);
@@ -848,14 +848,14 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 if (ParseTokens(true, false, null))
                 {
                     flag = true;
                 }
                 else
                 {
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                 }
             }
             else
@@ -909,7 +909,7 @@ namespace MiviTra.Parser
         private bool ParseTruthTest()
         {
             bool flag = false;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             ParseNode node = new ParseNode(1016);
             if (MatchIs())
             {
@@ -941,7 +941,7 @@ namespace MiviTra.Parser
             else
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -954,7 +954,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             ParseNode node = new ParseNode(1042);
             if (ParseComparison())
             {
@@ -963,7 +963,7 @@ namespace MiviTra.Parser
             }
             else
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 if (ParseBetween())
                 {
                     node.AddChild(currentNode);
@@ -971,7 +971,7 @@ namespace MiviTra.Parser
                 }
                 else
                 {
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                     if (ParseInPredicate())
                     {
                         node.AddChild(currentNode);
@@ -979,7 +979,7 @@ namespace MiviTra.Parser
                     }
                     else
                     {
-                        Lexer.ax = position;
+                        Lexer.Position = position;
                         if (ParseLikePredicate())
                         {
                             node.AddChild(currentNode);
@@ -995,7 +995,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             else
             {
@@ -1010,7 +1010,7 @@ namespace MiviTra.Parser
         private bool ParseNullTest()
         {
             bool flag = false;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             object[] stopTokens = new object[] { "is" };
             ParseNode node = null;
             if (ParseOperandUntil(stopTokens))
@@ -1038,7 +1038,7 @@ namespace MiviTra.Parser
             else
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -1046,7 +1046,7 @@ namespace MiviTra.Parser
         private bool ParseComparison()
         {
             bool flag = false;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             object[] stopTokens = new object[] { 3, 7 };
             if (ParseOperandUntil(stopTokens))
             {
@@ -1066,7 +1066,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1079,7 +1079,7 @@ namespace MiviTra.Parser
         private bool ParseBetween()
         {
             bool flag = false;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             object[] stopTokens = new object[] { "not", "between" };
             if (ParseOperandUntil(stopTokens))
             {
@@ -1112,7 +1112,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1122,7 +1122,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             ParseNode node = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             object[] stopTokens = new object[] { "in", "not" };
             if (ParseOperandUntil(stopTokens))
             {
@@ -1184,7 +1184,7 @@ namespace MiviTra.Parser
             }
             else
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -1193,7 +1193,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             ParseNode node = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             object[] stopTokens = new object[] { "like", "not" };
             if (ParseOperandUntil(stopTokens))
             {
@@ -1207,7 +1207,7 @@ namespace MiviTra.Parser
                 {
                     node.AddChild(currentNode);
                     // The pattern stops at ESCAPE or type 13. The part after ESCAPE is optional
-                    // and is filled by b().
+                    // and is filled by MatchAnyToken().
                     object[] patternTokens = new object[] { "escape", 13 };
                     if (ParseOperandUntil(patternTokens))
                     {
@@ -1215,7 +1215,7 @@ namespace MiviTra.Parser
                         if (MatchEscape())
                         {
                             node.AddChild(currentNode);
-                            this.b();
+                            this.MatchAnyToken();
                             node.AddChild(currentNode);
                         }
                         flag = true;
@@ -1228,7 +1228,7 @@ namespace MiviTra.Parser
             }
             else
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -1242,7 +1242,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             ParseNode node = new ParseNode(1047);
             if (ParseTokens(true, false, stopTokens))
             {
@@ -1251,7 +1251,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             else
             {
@@ -1327,7 +1327,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (MatchFor())
             {
                 ParseNode node = new ParseNode(1040);
@@ -1372,7 +1372,7 @@ namespace MiviTra.Parser
             if (!flag)
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -1591,7 +1591,7 @@ namespace MiviTra.Parser
         /// <summary>
         /// Collects a run of tokens into a sibling chain and leaves its head in currentNode.
         /// stopTokens are checked before each token: an int entry is compared as a token type
-        /// through a(int, 1016, true), and a string entry as a keyword through a(string, true). The
+        /// through MatchToken(int, 1016, true), and a string entry as a keyword through MatchKeyword(string, true). The
         /// first stop match ends the run with success, even if no token was taken, so currentNode
         /// may be null on a true return. When nothing matches and required is false, the empty run
         /// still succeeds.
@@ -1612,11 +1612,11 @@ namespace MiviTra.Parser
                     {
                         if (stopTokens[index] is int)
                         {
-                            matched = this.a((int)stopTokens[index], 1016, true);
+                            matched = this.MatchToken((int)stopTokens[index], 1016, true);
                         }
                         else
                         {
-                            matched = this.a((string)stopTokens[index], true);
+                            matched = this.MatchKeyword((string)stopTokens[index], true);
                         }
                         if (matched)
                         {
@@ -1628,7 +1628,7 @@ namespace MiviTra.Parser
                 }
                 if (!stopped)
                 {
-                    if (this.a(option) || MatchPeriod() || aqo() || this.l() || ParseEscapeSequence() || MatchParameterMarker() || MatchComma() || MatchComparison() || MatchEquals() || ParseSubquery() || ParseParenthesizedTokens())
+                    if (this.MatchName(option) || MatchPeriod() || MatchLiteral() || this.MatchOperator() || ParseEscapeSequence() || MatchParameterMarker() || MatchComma() || MatchComparison() || MatchEquals() || ParseSubquery() || ParseParenthesizedTokens())
                     {
                         if (list == null)
                         {
@@ -1670,7 +1670,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (MatchOpenParen())
             {
                 ParseNode node = new ParseNode(1007);
@@ -1690,7 +1690,7 @@ namespace MiviTra.Parser
             if (!flag)
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -1702,7 +1702,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (MatchOpenParen())
             {
                 ParseNode node = new ParseNode(1007);
@@ -1721,14 +1721,14 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
         }
 
         /// <summary>
-        /// Needs bit 2 of parseFlags. c(0) is only a probe: the position is rewound whether or not
+        /// Needs bit 2 of parseFlags. MatchEscapeOpen(0) is only a probe: the position is rewound whether or not
         /// it matches. The escape forms are then tried in a fixed order.
         /// </summary>
         private bool ParseEscapeSequence()
@@ -1741,23 +1741,23 @@ namespace MiviTra.Parser
             }
             else
             {
-                int position = Lexer.ax;
-                if (this.c(0))
+                int position = Lexer.Position;
+                if (this.MatchEscapeOpen(0))
                 {
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                 }
                 else
                 {
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                     return false;
                 }
-                if (ParseCallEscape() || bn() || bl() || ParseEscape8193() || ParseEscape8194() || ParseEscape8196() || ParseLikeEscape() || ParseExtEscape())
+                if (ParseCallEscape() || ParseFunctionEscape() || ParseOuterJoinEscape() || ParseEscape8193() || ParseEscape8194() || ParseEscape8196() || ParseLikeEscape() || ParseExtEscape())
                 {
                     flag = true;
                 }
                 if (!flag)
                 {
-                    Lexer.ax = position;
+                    Lexer.Position = position;
                     currentNode = null;
                 }
                 return flag;
@@ -1772,22 +1772,22 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int support = GetSupportLevel(8214);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 ParseNode node = new ParseNode(8214);
                 node.AddChild(currentNode);
                 if (MatchExt())
                 {
                     node.AddChild(currentNode);
-                    if (bs())
+                    if (MatchExtensionName())
                     {
                         node.AddChild(currentNode);
-                        if (aqo())
+                        if (MatchLiteral())
                         {
                             node.AddChild(currentNode);
-                            if (this.b(support))
+                            if (this.MatchEscapeClose(support))
                             {
                                 node.AddChild(currentNode);
                                 currentNode = node;
@@ -1799,7 +1799,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1809,16 +1809,16 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int support = GetSupportLevel(8193);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 ParseNode node = new ParseNode(8193);
                 node.AddChild(currentNode);
-                if (this.e(support))
+                if (this.MatchTimeKeyword(support))
                 {
                     node.AddChild(currentNode);
-                    if (this.b(node, support))
+                    if (this.ParseEscapeRest(node, support))
                     {
                         currentNode = node;
                         flag = true;
@@ -1827,7 +1827,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1837,16 +1837,16 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int support = GetSupportLevel(8194);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 ParseNode node = new ParseNode(8194);
                 node.AddChild(currentNode);
-                if (this.f(support))
+                if (this.MatchDateKeyword(support))
                 {
                     node.AddChild(currentNode);
-                    if (this.b(node, support))
+                    if (this.ParseEscapeRest(node, support))
                     {
                         currentNode = node;
                         flag = true;
@@ -1855,7 +1855,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1865,16 +1865,16 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int support = GetSupportLevel(8196);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 ParseNode node = new ParseNode(8196);
                 node.AddChild(currentNode);
-                if (this.d(support))
+                if (this.MatchTimestampKeyword(support))
                 {
                     node.AddChild(currentNode);
-                    if (this.b(node, support))
+                    if (this.ParseEscapeRest(node, support))
                     {
                         currentNode = node;
                         flag = true;
@@ -1883,7 +1883,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1893,16 +1893,16 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int support = GetSupportLevel(8212);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 ParseNode node = new ParseNode(8212);
                 node.AddChild(currentNode);
                 if (MatchEscape())
                 {
                     node.AddChild(currentNode);
-                    if (this.b(node, support))
+                    if (this.ParseEscapeRest(node, support))
                     {
                         currentNode = node;
                         flag = true;
@@ -1911,7 +1911,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1927,9 +1927,9 @@ namespace MiviTra.Parser
             currentNode = null;
             ParseNode node;
             int support;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             support = GetSupportLevel(8210);
-            if (this.c(support))
+            if (this.MatchEscapeOpen(support))
             {
                 node = new ParseNode(8210);
                 node.AddChild(currentNode);
@@ -1942,7 +1942,7 @@ namespace MiviTra.Parser
                         if (MatchCall())
                         {
                             node.AddChild(currentNode);
-                            if (this.a(node, support))
+                            if (this.ParseCallRest(node, support))
                             {
                                 currentNode = node;
                                 flag = true;
@@ -1953,17 +1953,17 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
                 support = GetSupportLevel(8209);
-                if (this.c(support))
+                if (this.MatchEscapeOpen(support))
                 {
                     node = new ParseNode(8209);
                     node.AddChild(currentNode);
                     if (MatchCall())
                     {
                         node.AddChild(currentNode);
-                        if (this.a(node, support))
+                        if (this.ParseCallRest(node, support))
                         {
                             currentNode = node;
                             flag = true;
@@ -1973,7 +1973,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -1988,7 +1988,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             int row_count = 0;
             if (ScratchList != null)
             {
@@ -1998,7 +1998,7 @@ namespace MiviTra.Parser
             {
                 ParseNode node = new ParseNode(1016);
                 node.AddChild(currentNode);
-                if (this.a(node))
+                if (this.MatchJoinOperator(node))
                 {
                     node.AddChild(currentNode);
                     if (ParseTableReference())
@@ -2023,7 +2023,7 @@ namespace MiviTra.Parser
                 {
                     ScratchList.RemoveRange(row_count, ScratchList.Count - row_count);
                 }
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -2070,7 +2070,7 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (ParseTableName())
             {
                 ParseNode node = new ParseNode(1023);
@@ -2109,14 +2109,14 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
         }
 
         /// <summary>
-        /// Looks ahead without consuming anything: both currentNode and Lexer.ax are restored
+        /// Looks ahead without consuming anything: both currentNode and Lexer.Position are restored
         /// before returning. It returns true when the next type-9 token is CROSS, LEFT, RIGHT,
         /// FULL, INNER or ON. It always returns false while SkipJoinCheck is set.
         /// </summary>
@@ -2130,8 +2130,8 @@ namespace MiviTra.Parser
             {
                 bool flag = false;
                 ParseNode saved = currentNode;
-                int position = Lexer.ax;
-                if (this.a(9, 1016, false))
+                int position = Lexer.Position;
+                if (this.MatchToken(9, 1016, false))
                 {
                     if (currentNode.MatchesText("CROSS") || currentNode.MatchesText("LEFT") || currentNode.MatchesText("RIGHT") || currentNode.MatchesText("FULL") || currentNode.MatchesText("INNER") || currentNode.MatchesText("ON"))
                     {
@@ -2139,20 +2139,20 @@ namespace MiviTra.Parser
                     }
                 }
                 currentNode = saved;
-                Lexer.ax = position;
+                Lexer.Position = position;
                 return flag;
             }
         }
 
         /// <summary>
-        /// Always succeeds. currentNode holds the alias node, or whatever a(false) left when no
+        /// Always succeeds. currentNode holds the alias node, or whatever MatchName(false) left when no
         /// alias matched.
         /// </summary>
         private bool ParseAlias()
         {
             bool flag = false;
             currentNode = null;
-            if (this.a(false))
+            if (this.MatchName(false))
             {
                 flag = true;
             }
@@ -2172,7 +2172,7 @@ namespace MiviTra.Parser
             bool flag = false;
             currentNode = null;
             ParseNode node = new ParseNode(1038);
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (ParseTokens(true, false, null))
             {
                 node.AddChild(currentNode);
@@ -2181,7 +2181,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = node;
             }
             return flag;
@@ -2196,7 +2196,7 @@ namespace MiviTra.Parser
             bool flag = false;
             currentNode = null;
             ParseNode node = new ParseNode(1007);
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if (MatchOpenParen())
             {
                 node.AddChild(currentNode);
@@ -2225,7 +2225,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -2268,7 +2268,7 @@ namespace MiviTra.Parser
         private void ParseItemTokens()
         {
             currentNode = null;
-            if (this.a(true) || aqo() || this.l() || MatchPeriod() || MatchParameterMarker() || MatchSeparator() || MatchEquals() || ParseSubquery() || ParseEscapeSequence() || ParseParenthesizedTokens())
+            if (this.MatchName(true) || MatchLiteral() || this.MatchOperator() || MatchPeriod() || MatchParameterMarker() || MatchSeparator() || MatchEquals() || ParseSubquery() || ParseEscapeSequence() || ParseParenthesizedTokens())
             {
                 ParseNode list = currentNode;
                 ParseItemTokens();
@@ -2278,7 +2278,7 @@ namespace MiviTra.Parser
         }
 
         /// <summary>
-        /// Recursive once per token until c() or b(i) returns true, so stack depth grows with the
+        /// Recursive once per token until AtEnd() or MatchEscapeClose(i) returns true, so stack depth grows with the
         /// remaining text.
         /// </summary>
         private void SkipUntil(int i)
@@ -2286,7 +2286,7 @@ namespace MiviTra.Parser
             currentNode = null;
             ParseNode list = null;
             int[] skipped = new int[] { 8, 18, 19, 10, 12 };
-            if (this.a(skipped))
+            if (this.MatchTokenRun(skipped))
             {
                 if (list == null)
                 {
@@ -2299,7 +2299,7 @@ namespace MiviTra.Parser
                 currentNode = null;
             }
 
-            if (this.c() || this.b(i))
+            if (this.AtEnd() || this.MatchEscapeClose(i))
             {
                 if (list == null)
                 {
@@ -2315,7 +2315,7 @@ namespace MiviTra.Parser
             {
                 if (!ParseEscapeSequence() && !MatchParameterMarker())
                 {
-                    this.b();
+                    this.MatchAnyToken();
                 }
 
                 if (list == null)
@@ -2340,10 +2340,10 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
+            int position = Lexer.Position;
             if ((parseFlags & 1) != 0)
             {
-                if (this.a(8, 1018, false) || this.a(18, 1049, false) || this.a(19, 1050, false))
+                if (this.MatchToken(8, 1018, false) || this.MatchToken(18, 1049, false) || this.MatchToken(19, 1050, false))
                 {
                     flag = true;
                 }
@@ -2351,7 +2351,7 @@ namespace MiviTra.Parser
             if (!flag)
             {
                 currentNode = null;
-                Lexer.ax = position;
+                Lexer.Position = position;
             }
             return flag;
         }
@@ -2364,11 +2364,11 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
-            if (this.a("group", false))
+            int position = Lexer.Position;
+            if (this.MatchKeyword("group", false))
             {
                 ParseNode node = currentNode;
-                if (this.a("by", false))
+                if (this.MatchKeyword("by", false))
                 {
                     node.AddChild(currentNode);
                     currentNode = node;
@@ -2377,7 +2377,7 @@ namespace MiviTra.Parser
             }
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
             return flag;
@@ -2385,38 +2385,38 @@ namespace MiviTra.Parser
 
         private bool MatchHaving()
         {
-            return this.a("having", false);
+            return this.MatchKeyword("having", false);
         }
 
         private bool MatchFor()
         {
-            return this.a("for", false);
+            return this.MatchKeyword("for", false);
         }
 
         private bool MatchOf()
         {
-            return this.a("of", false);
+            return this.MatchKeyword("of", false);
         }
 
         private bool MatchRead()
         {
-            return this.a("read", false);
+            return this.MatchKeyword("read", false);
         }
 
         private bool MatchOnly()
         {
-            return this.a("only", false);
+            return this.MatchKeyword("only", false);
         }
 
         private bool MatchOrderBy()
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
-            if (this.a("order", false))
+            int position = Lexer.Position;
+            if (this.MatchKeyword("order", false))
             {
                 ParseNode node = currentNode;
-                if (this.a("by", false))
+                if (this.MatchKeyword("by", false))
                 {
                     node.AddChild(currentNode);
                     currentNode = node;
@@ -2426,7 +2426,7 @@ namespace MiviTra.Parser
 
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
 
@@ -2435,33 +2435,33 @@ namespace MiviTra.Parser
 
         private bool MatchUnion()
         {
-            return this.a("union", false);
+            return this.MatchKeyword("union", false);
         }
 
         private bool MatchIntersect()
         {
-            return this.a("intersect", false);
+            return this.MatchKeyword("intersect", false);
         }
 
         private bool MatchExcept()
         {
-            return this.a("except", false);
+            return this.MatchKeyword("except", false);
         }
 
         private bool MatchBy()
         {
-            return this.a("by", false);
+            return this.MatchKeyword("by", false);
         }
 
         private bool MatchCreateTable()
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
-            if (this.a("create", false))
+            int position = Lexer.Position;
+            if (this.MatchKeyword("create", false))
             {
                 ParseNode node = currentNode;
-                if (this.a("table", false))
+                if (this.MatchKeyword("table", false))
                 {
                     node.AddChild(currentNode);
                     currentNode = node;
@@ -2471,7 +2471,7 @@ namespace MiviTra.Parser
 
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
 
@@ -2480,167 +2480,167 @@ namespace MiviTra.Parser
 
         private bool MatchSelect()
         {
-            return this.a("select", false);
+            return this.MatchKeyword("select", false);
         }
 
         private bool MatchFrom()
         {
-            return this.a("from", false);
+            return this.MatchKeyword("from", false);
         }
 
         private bool MatchWhere()
         {
-            return this.a("where", false);
+            return this.MatchKeyword("where", false);
         }
 
         private bool MatchNot()
         {
-            return this.a("not", false);
+            return this.MatchKeyword("not", false);
         }
 
         private bool MatchNull()
         {
-            return this.a("null", false);
+            return this.MatchKeyword("null", false);
         }
 
         private bool MatchExists()
         {
-            return this.a("exists", false);
+            return this.MatchKeyword("exists", false);
         }
 
         private bool MatchBetween()
         {
-            return this.a("between", false);
+            return this.MatchKeyword("between", false);
         }
 
         private bool MatchLike()
         {
-            return this.a("like", false);
+            return this.MatchKeyword("like", false);
         }
 
         private bool MatchIn()
         {
-            return this.a("in", false);
+            return this.MatchKeyword("in", false);
         }
 
         private bool MatchAll()
         {
-            return this.a("all", false);
+            return this.MatchKeyword("all", false);
         }
 
         private bool MatchCorresponding()
         {
-            return this.a("corresponding", false);
+            return this.MatchKeyword("corresponding", false);
         }
 
         private bool MatchAnd()
         {
-            return this.a("and", false);
+            return this.MatchKeyword("and", false);
         }
 
         private bool MatchOr()
         {
-            return this.a("or", false);
+            return this.MatchKeyword("or", false);
         }
 
         private bool MatchIs()
         {
-            return this.a("is", false);
+            return this.MatchKeyword("is", false);
         }
 
         private bool MatchTrue()
         {
-            return this.a("true", false);
+            return this.MatchKeyword("true", false);
         }
 
         private bool MatchFalse()
         {
-            return this.a("false", false);
+            return this.MatchKeyword("false", false);
         }
 
         private bool MatchUnknown()
         {
-            return this.a("unknown", false);
+            return this.MatchKeyword("unknown", false);
         }
 
         private bool MatchInsert()
         {
-            return this.a("insert", false);
+            return this.MatchKeyword("insert", false);
         }
 
         private bool MatchDelete()
         {
-            return this.a("delete", false);
+            return this.MatchKeyword("delete", false);
         }
 
         private bool MatchSet()
         {
-            return this.a("set", false);
+            return this.MatchKeyword("set", false);
         }
 
         private bool MatchInto()
         {
-            return this.a("into", false);
+            return this.MatchKeyword("into", false);
         }
 
         private bool MatchUpdate()
         {
-            return this.a("update", false);
+            return this.MatchKeyword("update", false);
         }
 
         private bool MatchValues()
         {
-            return this.a("values", false);
+            return this.MatchKeyword("values", false);
         }
 
         private bool MatchDefault()
         {
-            return this.a("default", false);
+            return this.MatchKeyword("default", false);
         }
 
         private bool MatchOn()
         {
-            return this.a("ON", false);
+            return this.MatchKeyword("ON", false);
         }
 
         private bool MatchCross()
         {
-            return this.a("CROSS", false);
+            return this.MatchKeyword("CROSS", false);
         }
 
         private bool MatchInner()
         {
-            return this.a("INNER", false);
+            return this.MatchKeyword("INNER", false);
         }
 
         private bool MatchJoin()
         {
-            return this.a("JOIN", false);
+            return this.MatchKeyword("JOIN", false);
         }
 
         private bool MatchUsing()
         {
-            return this.a("USING", false);
+            return this.MatchKeyword("USING", false);
         }
 
         private bool MatchLeft()
         {
-            return this.a("left", false);
+            return this.MatchKeyword("left", false);
         }
 
         private bool MatchRight()
         {
-            return this.a("right", false);
+            return this.MatchKeyword("right", false);
         }
 
         private bool MatchFull()
         {
-            return this.a("full", false);
+            return this.MatchKeyword("full", false);
         }
 
         private bool MatchOuter()
         {
-            return this.a("OUTER", false);
+            return this.MatchKeyword("OUTER", false);
         }
 
         /// <summary>
@@ -2650,11 +2650,11 @@ namespace MiviTra.Parser
         {
             bool flag = false;
             currentNode = null;
-            int position = Lexer.ax;
-            if (this.a("outer", false))
+            int position = Lexer.Position;
+            if (this.MatchKeyword("outer", false))
             {
                 ParseNode node = currentNode;
-                if (this.a("join", false))
+                if (this.MatchKeyword("join", false))
                 {
                     node.AddChild(currentNode);
                     currentNode = node;
@@ -2664,7 +2664,7 @@ namespace MiviTra.Parser
 
             if (!flag)
             {
-                Lexer.ax = position;
+                Lexer.Position = position;
                 currentNode = null;
             }
 
@@ -2673,32 +2673,32 @@ namespace MiviTra.Parser
 
         private bool MatchCall()
         {
-            return this.a("CALL", false);
+            return this.MatchKeyword("CALL", false);
         }
 
         private bool MatchExt()
         {
-            return this.a("EXT", false);
+            return this.MatchKeyword("EXT", false);
         }
 
         private bool MatchEscape()
         {
-            return this.a("ESCAPE", false);
+            return this.MatchKeyword("ESCAPE", false);
         }
 
         private bool MatchSeparator()
         {
-            return this.a(15, 1016, false);
+            return this.MatchToken(15, 1016, false);
         }
 
         private bool MatchEquals()
         {
-            return this.a(7, 1016, false);
+            return this.MatchToken(7, 1016, false);
         }
 
         private bool MatchComma()
         {
-            return this.a(1, 1019, false);
+            return this.MatchToken(1, 1019, false);
         }
 
         /// <summary>
@@ -2706,7 +2706,7 @@ namespace MiviTra.Parser
         /// </summary>
         private bool MatchComparison()
         {
-            if (this.a(3, 1019, false))
+            if (this.MatchToken(3, 1019, false))
             {
                 return true;
             }
@@ -2716,17 +2716,17 @@ namespace MiviTra.Parser
 
         private bool MatchPeriod()
         {
-            return this.a(5, 1016, false);
+            return this.MatchToken(5, 1016, false);
         }
 
         private bool MatchOpenParen()
         {
-            return this.a(11, 1016, false);
+            return this.MatchToken(11, 1016, false);
         }
 
         private bool MatchCloseParen()
         {
-            return this.a(13, 1016, false);
+            return this.MatchToken(13, 1016, false);
         }
 
         /// <summary>

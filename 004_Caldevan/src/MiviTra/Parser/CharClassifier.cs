@@ -6,7 +6,7 @@ namespace MiviTra.Parser
 {
 	/// <summary>
 	/// Lexer of the statement parser. It splits the statement text into tokens once; the parser
-	/// walks them by position (ax) and rewinds by setting ax back. Whitespace and comments after a
+	/// walks them by Position and rewinds by setting Position back. Whitespace and comments after a
 	/// token travel with it as its trailing text, and whitespace before the first token is put in
 	/// front of that token's text, so the tokens together give back the whole text.
 	/// Token types: 1 comma, 3 comparison, 4 string literal, 5 period, 6 number, 7 equals,
@@ -18,7 +18,7 @@ namespace MiviTra.Parser
 		/// <summary>
 		/// Index of the next token to be read.
 		/// </summary>
-		internal int ax;
+		internal int Position;
 
 		private string text;
 
@@ -64,7 +64,7 @@ namespace MiviTra.Parser
 		{
 			text = sql == null ? "" : sql;
 			tokens = new ArrayList();
-			ax = 0;
+			Position = 0;
 			int position = 0;
 			int length = text.Length;
 			int start = SkipSpace( 0 );
@@ -118,7 +118,7 @@ namespace MiviTra.Parser
 		/// </summary>
 		internal Token Current
 		{
-			get { return ax < tokens.Count ? (Token) tokens[ ax ] : null; }
+			get { return Position < tokens.Count ? (Token) tokens[ Position ] : null; }
 		}
 
 		internal Token TokenAt( int index )
@@ -128,7 +128,7 @@ namespace MiviTra.Parser
 
 		internal int CurrentType
 		{
-			get { return ax < tokens.Count ? ((Token) tokens[ ax ]).Type : 0; }
+			get { return Position < tokens.Count ? ((Token) tokens[ Position ]).Type : 0; }
 		}
 
 		private int SkipSpace( int position )
