@@ -1751,7 +1751,7 @@ namespace MiviTra.Parser
                     Lexer.Position = position;
                     return false;
                 }
-                if (ParseCallEscape() || ParseFunctionEscape() || ParseOuterJoinEscape() || ParseEscape8193() || ParseEscape8194() || ParseEscape8196() || ParseLikeEscape() || ParseExtEscape())
+                if (ParseCallEscape() || ParseFunctionEscape() || ParseOuterJoinEscape() || ParseTimeEscape() || ParseDateEscape() || ParseTimestampEscape() || ParseLikeEscape() || ParseExtEscape())
                 {
                     flag = true;
                 }
@@ -1805,7 +1805,7 @@ namespace MiviTra.Parser
             return flag;
         }
 
-        private bool ParseEscape8193()
+        private bool ParseTimeEscape()
         {
             bool flag = false;
             currentNode = null;
@@ -1833,7 +1833,7 @@ namespace MiviTra.Parser
             return flag;
         }
 
-        private bool ParseEscape8194()
+        private bool ParseDateEscape()
         {
             bool flag = false;
             currentNode = null;
@@ -1861,7 +1861,7 @@ namespace MiviTra.Parser
             return flag;
         }
 
-        private bool ParseEscape8196()
+        private bool ParseTimestampEscape()
         {
             bool flag = false;
             currentNode = null;
