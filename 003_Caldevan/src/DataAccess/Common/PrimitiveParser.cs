@@ -64,11 +64,11 @@ namespace DataAccess.Common
         internal static System.DateTime ParseDateTime(char[] value, int index, int count) {
             int year, month, day, hour, minute, second, field;
             if (count == 7) {
-                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.d();
-                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.d();
-                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
+                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
 
                 // '0' through '9' are 0x30 through 0x39, so masking with 15 gives the digit's
                 // value; for '7', the result is 7.
@@ -80,12 +80,12 @@ namespace DataAccess.Common
                 System.DateTime now = System.DateTime.Now;
                 return new System.DateTime(now.Year, now.Month, now.Day, hour, minute, second);
             } else if (count == 8) {
-                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.d();
-                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                if (value[index + 4] < '0' || value[index + 4] > '9') throw ErrorFactory.d();
-                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
-                if (value[index + 7] < '0' || value[index + 7] > '9') throw ErrorFactory.d();
+                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 4] < '0' || value[index + 4] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 7] < '0' || value[index + 7] > '9') throw ErrorFactory.InvalidCast();
 
                 hour = (value[index] & 15) * 10 + (value[index + 1] & 15);
                 minute = (value[index + 3] & 15) * 10 + (value[index + 4] & 15);
@@ -97,40 +97,40 @@ namespace DataAccess.Common
                 // month/day/year, '.' means day.month.year, and anything else is read as
                 // year-month-day.
                 if (value[index + 2] == '/') {
-                    if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                    if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.d();
-                    if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                    if (value[index + 4] < '0' || value[index + 4] > '9') throw ErrorFactory.d();
-                    if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
-                    if (value[index + 7] < '0' || value[index + 7] > '9') throw ErrorFactory.d();
-                    if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.d();
-                    if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.d();
+                    if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 4] < '0' || value[index + 4] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 7] < '0' || value[index + 7] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.InvalidCast();
 
                     month = (value[index] & 15) * 10 + (value[index + 1] & 15);
                     day = (value[index + 3] & 15) * 10 + (value[index + 4] & 15);
                     year = (value[index + 6] & 15) * 1000 + (value[index + 7] & 15) * 100 + (value[index + 8] & 15) * 10 + (value[index + 9] & 15);
                 } else if (value[index + 2] == '.') {
-                    if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                    if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.d();
-                    if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                    if (value[index + 4] < '0' || value[index + 4] > '9') throw ErrorFactory.d();
-                    if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
-                    if (value[index + 7] < '0' || value[index + 7] > '9') throw ErrorFactory.d();
-                    if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.d();
-                    if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.d();
+                    if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 4] < '0' || value[index + 4] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 7] < '0' || value[index + 7] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.InvalidCast();
 
                     day = (value[index] & 15) * 10 + (value[index + 1] & 15);
                     month = (value[index + 3] & 15) * 10 + (value[index + 4] & 15);
                     year = (value[index + 6] & 15) * 1000 + (value[index + 7] & 15) * 100 + (value[index + 8] & 15) * 10 + (value[index + 9] & 15);
                 } else {
-                    if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                    if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.d();
-                    if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.d();
-                    if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                    if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.d();
-                    if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
-                    if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.d();
-                    if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.d();
+                    if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.InvalidCast();
+                    if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.InvalidCast();
 
                     year = (value[index] & 15) * 1000 + (value[index + 1] & 15) * 100 + (value[index + 2] & 15) * 10 + (value[index + 3] & 15);
                     month = (value[index + 5] & 15) * 10 + (value[index + 6] & 15);
@@ -138,19 +138,19 @@ namespace DataAccess.Common
                 }
                 return new System.DateTime(year, month, day);
             } else if (count == 18) {
-                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.d();
-                if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.d();
-                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.d();
-                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
-                if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.d();
-                if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.d();
-                if (value[index + 11] < '0' || value[index + 11] > '9') throw ErrorFactory.d();
-                if (value[index + 13] < '0' || value[index + 13] > '9') throw ErrorFactory.d();
-                if (value[index + 14] < '0' || value[index + 14] > '9') throw ErrorFactory.d();
-                if (value[index + 16] < '0' || value[index + 16] > '9') throw ErrorFactory.d();
-                if (value[index + 17] < '0' || value[index + 17] > '9') throw ErrorFactory.d();
+                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 11] < '0' || value[index + 11] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 13] < '0' || value[index + 13] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 14] < '0' || value[index + 14] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 16] < '0' || value[index + 16] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 17] < '0' || value[index + 17] > '9') throw ErrorFactory.InvalidCast();
 
                 year = (value[index] & 15) * 1000 + (value[index + 1] & 15) * 100 + (value[index + 2] & 15) * 10 + (value[index + 3] & 15);
                 month = (value[index + 5] & 15) * 10 + (value[index + 6] & 15);
@@ -163,20 +163,20 @@ namespace DataAccess.Common
 
                 return new System.DateTime(year, month, day, hour, minute, second);
             } else if (count == 19) {
-                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.d();
-                if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.d();
-                if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.d();
-                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.d();
-                if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.d();
-                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.d();
-                if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.d();
-                if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.d();
-                if (value[index + 11] < '0' || value[index + 11] > '9') throw ErrorFactory.d();
-                if (value[index + 11] < '0' || value[index + 12] > '9') throw ErrorFactory.d();
-                if (value[index + 14] < '0' || value[index + 14] > '9') throw ErrorFactory.d();
-                if (value[index + 15] < '0' || value[index + 15] > '9') throw ErrorFactory.d();
-                if (value[index + 17] < '0' || value[index + 17] > '9') throw ErrorFactory.d();
-                if (value[index + 18] < '0' || value[index + 18] > '9') throw ErrorFactory.d();
+                if (value[index] < '0' || value[index] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 1] < '0' || value[index + 1] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 2] < '0' || value[index + 2] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 3] < '0' || value[index + 3] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 5] < '0' || value[index + 5] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 6] < '0' || value[index + 6] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 8] < '0' || value[index + 8] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 9] < '0' || value[index + 9] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 11] < '0' || value[index + 11] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 11] < '0' || value[index + 12] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 14] < '0' || value[index + 14] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 15] < '0' || value[index + 15] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 17] < '0' || value[index + 17] > '9') throw ErrorFactory.InvalidCast();
+                if (value[index + 18] < '0' || value[index + 18] > '9') throw ErrorFactory.InvalidCast();
 
                 year = (value[index] & 15) * 1000 + (value[index + 1] & 15) * 100 + (value[index + 2] & 15) * 10 + (value[index + 3] & 15);
                 month = (value[index + 5] & 15) * 10 + (value[index + 6] & 15);
@@ -218,7 +218,7 @@ namespace DataAccess.Common
                         c != ':' &&
                         c != '-' &&
                         c != '/') {
-                        throw ErrorFactory.d();
+                        throw ErrorFactory.InvalidCast();
                     } else {
                         // Only digits that follow a '.' count as fraction digits. decimalScales
                         // has 19 entries, so more than 18 fraction digits would index past its
@@ -279,7 +279,7 @@ namespace DataAccess.Common
                 char c = value[index + i];
                 if (c < '0' || c > '9') {
                     if (c != 'e' && c != 'E' && c != ' ' && c != negativeSign && c != '+' && c != decimalSeparator)
-                        throw ErrorFactory.d();
+                        throw ErrorFactory.InvalidCast();
                 }
                 // Leading zeros, spaces, signs and the separator are skipped, so firstDigit points
                 // at the first non-zero digit. When no such digit exists, firstDigit stays -1 and
@@ -340,7 +340,7 @@ namespace DataAccess.Common
                     // other non-digit in that range throws.
                     if (c < '0' || c > '9') {
                         if (c != decimalSeparator)
-                            throw ErrorFactory.d();
+                            throw ErrorFactory.InvalidCast();
                         continue;
                     }
                     digit = (int)(c & 15);
@@ -435,7 +435,7 @@ namespace DataAccess.Common
                 char c = value[index + i];
                 if (c < '0' || c > '9') {
                     if (c != 'e' && c != 'E' && c != ' ' && c != negativeSign && c != '+' && c != decimalSeparator)
-                        throw ErrorFactory.d();
+                        throw ErrorFactory.InvalidCast();
                 } //if
                 if (firstDigit < 0 && c != ' ' && c != '0' && c != negativeSign && c != decimalSeparator)
                     firstDigit = i;
@@ -498,10 +498,10 @@ namespace DataAccess.Common
                 if (lastDigit > pointIndex) {
                     exponent -= lastDigit - pointIndex;
                 } //if
-                // Exponents outside -325..308 throw ErrorFactory.c(). This range also keeps the
+                // Exponents outside -325..308 throw ErrorFactory.Overflow(). This range also keeps the
                 // indexes into the power tables in bounds.
                 if (exponent > 308 || exponent < -325) {
-                    throw ErrorFactory.c();
+                    throw ErrorFactory.Overflow();
                 } //if
                 // The sign is applied after scaling; the mantissa is scaled as a magnitude.
                 if (exponent >= 0) {
@@ -532,7 +532,7 @@ namespace DataAccess.Common
             for (int i = 0; i < count; i++) {
                 c = value[index + i];
                 // if data is out of range, throw an error
-                if (c < '0' || c > '9') throw ErrorFactory.d();
+                if (c < '0' || c > '9') throw ErrorFactory.InvalidCast();
                 result = (byte)(result * 10 + (c & 15));
             }
             return result;
@@ -590,7 +590,7 @@ namespace DataAccess.Common
                 } else if (c >= '0' && c <= '9') {
                     buffer[position] += (byte)(c & 15);
                 } else {
-                    throw ErrorFactory.d();
+                    throw ErrorFactory.InvalidCast();
                 } // if
                 // After an even-indexed character the nibble moves up four bits to make room for
                 // the next one; after an odd-indexed character the next byte starts. For example,
@@ -622,7 +622,7 @@ namespace DataAccess.Common
                 } else if (c >= '0' && c <= '9') {
                     result = (result << 4) + (c & 15);
                 } else {
-                    throw ErrorFactory.d();
+                    throw ErrorFactory.InvalidCast();
                 } // if
             }
             return result;
@@ -644,7 +644,7 @@ namespace DataAccess.Common
                 } else if (c >= '0' && c <= '9') {
                     result = (short)((result << 4) + (c & 15));
                 } else {
-                    throw ErrorFactory.d();
+                    throw ErrorFactory.InvalidCast();
                 } // if
             }
             return result;
@@ -668,7 +668,7 @@ namespace DataAccess.Common
             for (int i = 0; i < count; i++) {
                 c = value[index + i];
                 // if data is out of range, throw an error
-                if (c < '0' || c > '9') throw ErrorFactory.d();
+                if (c < '0' || c > '9') throw ErrorFactory.InvalidCast();
                 result = (System.UInt16)(result * 10 + (c & 15));
             }
             return result;
@@ -688,7 +688,7 @@ namespace DataAccess.Common
             for (int i = 0; i < count; i++) {
                 c = value[index + i];
                 // if data is out of range, throw an error
-                if (c < '0' || c > '9') throw ErrorFactory.d();
+                if (c < '0' || c > '9') throw ErrorFactory.InvalidCast();
                 result = (System.UInt32)(result * 10 + (c & 15));
             }
             return result;
@@ -715,7 +715,7 @@ namespace DataAccess.Common
             for (int i = 0; i < count; i++) {
                 c = value[index + i];
                 // if data is out of range, throw an error
-                if (c < '0' || c > '9') throw ErrorFactory.d();
+                if (c < '0' || c > '9') throw ErrorFactory.InvalidCast();
                 result = result * 10 + (System.UInt64)(c & 15);
             }
             return result;

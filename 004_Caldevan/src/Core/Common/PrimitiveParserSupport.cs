@@ -2,18 +2,18 @@ namespace DataAccess.Common
 {
     /// <summary>
     /// The two errors the linked PrimitiveParser (003_Caldevan/src/DataAccess/Common) raises, as
-    /// this assembly's CommonHelper builds them: c() for a number out of range, d() for a
+    /// this assembly's CommonHelper builds them: Overflow() for a number out of range, InvalidCast() for a
     /// character that is not a digit. (The common-components assembly has its own copy over its
     /// exception helper; both are internal.)
     /// </summary>
     internal class ErrorFactory
     {
-        internal static System.OverflowException c()
+        internal static System.OverflowException Overflow()
         {
             return Core.Common.CommonHelper.NewOverflowException();
         }
 
-        internal static System.InvalidCastException d()
+        internal static System.InvalidCastException InvalidCast()
         {
             return Core.Common.CommonHelper.NewInvalidCastException();
         }

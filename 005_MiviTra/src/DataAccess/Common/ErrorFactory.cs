@@ -3,17 +3,17 @@ namespace DataAccess.Common
     using MiviTra.Common;
 
     /// <summary>
-    /// The two errors the compiled-in PrimitiveParser raises: c() for an exponent out of range,
-    /// d() for a character that is not a digit.
+    /// The two errors the compiled-in PrimitiveParser raises: Overflow() for an exponent out of range,
+    /// InvalidCast() for a character that is not a digit.
     /// </summary>
     internal class ErrorFactory
     {
-        internal static System.OverflowException c()
+        internal static System.OverflowException Overflow()
         {
             return CEM.Overflow();
         }
 
-        internal static System.InvalidCastException d()
+        internal static System.InvalidCastException InvalidCast()
         {
             return CEM.InvalidCast();
         }
