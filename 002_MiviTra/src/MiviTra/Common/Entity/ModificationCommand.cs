@@ -32,7 +32,7 @@ namespace MiviTra.Common.Entity
     /// Writes the parts of a modification tree (target, columns, values, predicate) into the
     /// command text; every constant becomes a parameter.
     /// </summary>
-    internal abstract class Qbe : ModificationCommand
+    internal abstract class ModificationCommandTranslator : ModificationCommand
     {
         private readonly RenderContext context;
         private readonly ProviderManifest providerManifest;
@@ -40,7 +40,7 @@ namespace MiviTra.Common.Entity
         /// <summary>
         /// insertIdentity is set for INSERT commands.
         /// </summary>
-        protected Qbe(RenderContext context, StringBuilder commandText, DbModificationCommandTree commandTree, bool insertIdentity, ProviderManifest providerManifest)
+        protected ModificationCommandTranslator(RenderContext context, StringBuilder commandText, DbModificationCommandTree commandTree, bool insertIdentity, ProviderManifest providerManifest)
             : base(commandText, commandTree)
         {
             this.context = context;
@@ -155,14 +155,14 @@ namespace MiviTra.Common.Entity
     /// <summary>
     /// Generates INSERT, UPDATE and DELETE commands from modification command trees.
     /// </summary>
-    internal abstract class ProviderQbe : SqlIdentifierWriter
+    internal abstract class ModificationCommandBuilder : SqlIdentifierWriter
     {
         protected virtual string ParameterMarker { get { return "@"; } }
 
         /// <summary>
         /// Adds what the command returns of the store-generated values; nothing by default.
         /// </summary>
-        protected virtual void AppendStoreGeneratedList(StringBuilder commandText, DbModificationCommandTree dmlCommandTree, Qbe command, DbExpression returning, ProviderManifest providerManifest)
+        protected virtual void AppendStoreGeneratedList(StringBuilder commandText, DbModificationCommandTree dmlCommandTree, ModificationCommandTranslator command, DbExpression returning, ProviderManifest providerManifest)
         {
         }
 
@@ -183,14 +183,14 @@ namespace MiviTra.Common.Entity
         {
             RenderContext context = providerManifest.CreateSqlGenerator();
             var commandText = new StringBuilder(DefaultCapacity);
-            Qbe translator;
+            ModificationCommandTranslator translator;
 
             var insertTree = tree as DbInsertCommandTree;
             var updateTree = tree as DbUpdateCommandTree;
             var deleteTree = tree as DbDeleteCommandTree;
             if (insertTree != null)
             {
-                translator = (Qbe)providerManifest.GenerateModificationCommand(context, commandText, tree, true);
+                translator = (ModificationCommandTranslator)providerManifest.GenerateModificationCommand(context, commandText, tree, true);
                 commandText.Append("INSERT INTO ");
                 tree.Target.Expression.Accept(translator);
                 if (insertTree.SetClauses.Count > 0)
@@ -222,7 +222,7 @@ namespace MiviTra.Common.Entity
             }
             else if (updateTree != null)
             {
-                translator = (Qbe)providerManifest.GenerateModificationCommand(context, commandText, tree, false);
+                translator = (ModificationCommandTranslator)providerManifest.GenerateModificationCommand(context, commandText, tree, false);
                 commandText.Append("UPDATE ");
                 tree.Target.Expression.Accept(translator);
                 commandText.AppendLine();
@@ -252,7 +252,7 @@ namespace MiviTra.Common.Entity
             }
             else if (deleteTree != null)
             {
-                translator = (Qbe)providerManifest.GenerateModificationCommand(context, commandText, tree, false);
+                translator = (ModificationCommandTranslator)providerManifest.GenerateModificationCommand(context, commandText, tree, false);
                 commandText.Append("DELETE FROM ");
                 tree.Target.Expression.Accept(translator);
                 commandText.AppendLine();

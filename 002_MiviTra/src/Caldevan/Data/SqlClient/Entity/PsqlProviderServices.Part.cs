@@ -37,7 +37,7 @@ namespace Caldevan.Data.SqlClient.Entity
          }
          else if (modificationTree != null)
          {
-            var builder = (ProviderQbe)manifest.CreateFunctionGenerator();
+            var builder = (ModificationCommandBuilder)manifest.CreateFunctionGenerator();
             command.CommandText = builder.GenerateSql(modificationTree, manifest, out parameters);
          }
          else if (functionTree != null)

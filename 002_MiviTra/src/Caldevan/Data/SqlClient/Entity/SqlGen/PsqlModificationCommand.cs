@@ -9,7 +9,7 @@ using MiviTra.Common.Entity;
 
 namespace Caldevan.Data.SqlClient.Entity.SqlGen
 {
-    class PsqlModificationCommand : Qbe
+    class PsqlModificationCommand : ModificationCommandTranslator
     {
         internal PsqlModificationCommand(RenderContext context, StringBuilder commandText, DbModificationCommandTree dmlCommandTree, bool insertIdentity, ProviderManifest providerManifest)
             : base(context, commandText, dmlCommandTree, insertIdentity, providerManifest)

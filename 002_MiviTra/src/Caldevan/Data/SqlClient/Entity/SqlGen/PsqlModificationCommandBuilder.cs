@@ -8,7 +8,7 @@ using MiviTra.Common.Entity;
 
 namespace Caldevan.Data.SqlClient.Entity.SqlGen
 {
-    class PsqlModificationCommandBuilder : ProviderQbe
+    class PsqlModificationCommandBuilder : ModificationCommandBuilder
     {
         internal PsqlModificationCommandBuilder()
         {
@@ -20,7 +20,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen
         /// </summary>
         protected override string ParameterMarker { get { return "!!"; } }
 
-        protected override void AppendStoreGeneratedList(StringBuilder commandText, DbModificationCommandTree dmlCommandTree, Qbe command, DbExpression returning, ProviderManifest providerManifest)
+        protected override void AppendStoreGeneratedList(StringBuilder commandText, DbModificationCommandTree dmlCommandTree, ModificationCommandTranslator command, DbExpression returning, ProviderManifest providerManifest)
         {
             // don't do anything if there is nothing to return 
             if (returning == null)
