@@ -868,7 +868,7 @@ namespace Sql.Parser
 
 			if (this.GetStatementKind() == 1)
 			{
-				NodeFinder2 s_com = new NodeFinder2();
+				NodeKindFinder s_com = new NodeKindFinder();
 				try 
 				{
 					if (s_com.FindNode(parseTree, command) != null)

@@ -10,7 +10,7 @@ namespace MiviTra.Parser
 		/// </summary>
 		internal bool IsProcedureCall()
 		{
-			NodeFinder2 finder = new NodeFinder2();
+			NodeKindFinder finder = new NodeKindFinder();
 			return finder.FindNode( parseTree, 8209 ) != null || finder.FindNode( parseTree, 8210 ) != null;
 		}
 

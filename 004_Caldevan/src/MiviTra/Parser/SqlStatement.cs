@@ -868,7 +868,7 @@ namespace MiviTra.Parser
 			
 			if( this.CharClassifier() == 1 ) 
 			{
-				NodeFinder2 finder = new NodeFinder2();
+				NodeKindFinder finder = new NodeKindFinder();
 				
 				try 
 				{

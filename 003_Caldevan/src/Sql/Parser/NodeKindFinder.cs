@@ -3,7 +3,7 @@ namespace MiviTra.Parser
 	/// <summary>
 	/// Records a node of SearchKind; FindNode returns null when none is recorded.
 	/// </summary>
-	internal partial class NodeFinder2 : NodeVisitor
+	internal partial class NodeKindFinder : NodeVisitor
 	{
 		internal const string NodeFinderRevision = "$Revision$";
 		internal ParseNode FoundNode;

@@ -1,6 +1,6 @@
 namespace MiviTra.Parser
 {
-	internal partial class NodeFinder2
+	internal partial class NodeKindFinder
 	{
 		/// <summary>
 		/// Keeps the first node of SearchKind in pre-order and stops the walk there.
