@@ -581,7 +581,7 @@ namespace MiviTra.Parser
 		}
 
 		/// <summary>
-		/// Classifies the statement by its lower-cased leading text. The c() check comes first, so
+		/// Classifies the statement by its lower-cased leading text. The IsProcedureCall() check comes first, so
 		/// it takes priority over a plain select. "create table" must be tested before the general
 		/// "create" prefix, or it would be classified as DDL.
 		/// </summary>
