@@ -1057,7 +1057,7 @@ namespace Sql.Parser
 				if (Context != null)
 				{
 					// Read only while a context is present; otherwise the value is -1.
-					numDeleted = Context._Deleted;
+					numDeleted = Context.BuilderState;
 				}
 				return numDeleted;
 			}

@@ -476,7 +476,7 @@ internal static class CommonHelpers {
         return true;
     }
 
-    internal static bool _Deleted {
+    internal static bool IsFipsPolicyEnabled {
         get {
             int value = 0;
             using (RegistryKey mklm = Microsoft.Win32.Registry.LocalMachine.OpenSubKey ("System\\CurrentControlSet\\Control\\Lsa", false)) {

@@ -119,7 +119,7 @@ namespace Core.Common {
 		/// <summary>
 		/// Returns the raw State, which Reset sets to -1.
 		/// </summary>
-		internal int _Deleted {
+		internal int BuilderState {
 			get {
 				return this.State;
 			}

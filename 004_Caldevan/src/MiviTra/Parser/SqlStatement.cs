@@ -894,7 +894,7 @@ namespace MiviTra.Parser
 				if (context != null) 
 				{
 					// Returns -1 when no builder is attached.
-					state = context._Deleted;
+					state = context.BuilderState;
 				}
 
 				return state;

@@ -9,7 +9,7 @@ namespace MiviTra.Common.Entity
 
    internal abstract class EntityProviderServices : DbProviderServices
    {
-      internal virtual bool _Deleted { get { return true; } }
+      internal virtual bool UsesSingleCreationScript { get { return true; } }
       protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
       {
          ArgumentCheck.RequireNotNull(connection, "connection");
@@ -17,10 +17,10 @@ namespace MiviTra.Common.Entity
 
          ProviderManifest manifest = (ProviderManifest)GetDbProviderManifest(GetDbProviderManifestToken(connection));
          ScriptGeneratorBase ddlGenerator = manifest.CreateScriptGenerator();
-         // When _Deleted is true, the whole creation script runs as one command; otherwise the
+         // When UsesSingleCreationScript is true, the whole creation script runs as one command; otherwise the
          // drop scripts run first with errors ignored, then the object scripts run with errors
          // rethrown.
-         if (_Deleted)
+         if (UsesSingleCreationScript)
          {
             RunInConnection(connection, (DbConnection conn) => { CreateCommand(conn, ddlGenerator.BuildFullScript(storeItemCollection, true), commandTimeout).ExecuteNonQuery(); return true; });
          }

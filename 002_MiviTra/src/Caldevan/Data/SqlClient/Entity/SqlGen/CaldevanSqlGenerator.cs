@@ -97,7 +97,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
             #endregion
         }
 
-        private bool _Deleted {
+        private bool InCaseExpression {
             get {
                 // The Count check comes first because Stack.Peek throws InvalidOperationException
                 // on an empty stack. It reads false outside any CASE expression.
@@ -633,7 +633,7 @@ namespace Caldevan.Data.SqlClient.Entity.SqlGen {
         //only required because of a bug that fails when using a case expression as a parameter
         public override EntityOptions Visit(System.Data.Common.CommandTrees.DbCaseExpression e) {
             // Marks that a CASE expression is being rendered, for the duration of base.Visit, so
-            // that _Deleted reads true inside it. The pop runs after the base visit returns, so an
+            // that InCaseExpression reads true inside it. The pop runs after the base visit returns, so an
             // outer CASE sees its own entry again once a nested one finishes.
             _useCaseExpression.Push(true);
             var result = base.Visit(e);
