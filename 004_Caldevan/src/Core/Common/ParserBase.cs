@@ -35,8 +35,8 @@ namespace Core.Common {
 			get { return this.Context.Kind; }
 		}
 
-		internal ParserBase(MiviTra.Parser.ParseNode ba) {
-			this.Context = ba;
+		internal ParserBase(MiviTra.Parser.ParseNode context) {
+			this.Context = context;
 			this.Tokenizer = new MiviTra.Parser.SqlTextGenerator();
 		}
 	}

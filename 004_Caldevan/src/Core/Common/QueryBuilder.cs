@@ -12,26 +12,26 @@ namespace Core.Common {
 			this.State = -1;
 		}
 
-		internal virtual string RenderValue(ParserStringReader ba) {
+		internal virtual string RenderValue(ParserStringReader reader) {
 			return null;
 		}
 
-		internal virtual string RenderJoin(JoinNode ba) {
+		internal virtual string RenderJoin(JoinNode join) {
 			return null;
 		}
 
-		internal virtual string RenderOrder(VersionStamp ba) {
+		internal virtual string RenderOrder(VersionStamp order) {
 			return null;
 		}
 
-		internal virtual string RenderSchemaTable(SchemaParser ba) {
+		internal virtual string RenderSchemaTable(SchemaParser schemaTable) {
 			return null;
 		}
 
 		/// <summary>
 		/// Returns 2 (ModeMultiple) whatever the argument is.
 		/// </summary>
-		internal virtual int GetDefaultMode(int ba) {
+		internal virtual int GetDefaultMode(int kind) {
 			return 2;
 		}
 
@@ -39,73 +39,73 @@ namespace Core.Common {
 		/// Joins each item as "expr alias", or just "expr" when the alias is null, separated by ",
 		/// ". For example, (a, x) and (b, null) give "a x, b". With no items the result is "".
 		/// </summary>
-		internal virtual string RenderItemList(ItemCursor ba) {
-			bool bb = true;
-			System.Text.StringBuilder bc = new System.Text.StringBuilder("");
+		internal virtual string RenderItemList(ItemCursor items) {
+			bool first = true;
+			System.Text.StringBuilder list = new System.Text.StringBuilder("");
 			while (true) {
-				if ( ! ba.MoveNextItem()) {
+				if ( ! items.MoveNextItem()) {
 					break;
 				}
-				string bd = ba.ItemExpression();
-				string be = ba.ItemAlias();
-				if (bb) {
-					bb = false;
+				string expression = items.ItemExpression();
+				string itemAlias = items.ItemAlias();
+				if (first) {
+					first = false;
 				} else {
-					bc.Append(", ");
+					list.Append(", ");
 				}
-				bc.Append(bd);
-				if (null != be) {
-					bc.Append(" ");
-					bc.Append(be);
+				list.Append(expression);
+				if (null != itemAlias) {
+					list.Append(" ");
+					list.Append(itemAlias);
 				}
 			}
-			return bc.ToString();
+			return list.ToString();
 		}
 
-		internal virtual void AppendCondition(System.Text.StringBuilder ba, int bb) {
+		internal virtual void AppendCondition(System.Text.StringBuilder condition, int code) {
 		}
 
 		/// <summary>
 		/// Joins the conditions with AND and wraps them in nested parentheses. For A, B, C it
-		/// builds "WHERE A ) AND B ) AND C" with be = 2, then inserts " (" twice to give "WHERE  (
+		/// builds "WHERE A ) AND B ) AND C" with openCount = 2, then inserts " (" twice to give "WHERE  (
 		/// (A ) AND B ) AND C".
 		/// </summary>
-		private string BuildWhereClause(ItemCursor ba, string bb) {
-			int bc = 0;
-			bool bd = true;
-			int be = 0;
-			System.Text.StringBuilder bf;
-			System.Text.StringBuilder bg;
-			if (null == bb) {
-				bg = new System.Text.StringBuilder("WHERE ");
-				bd = true;
+		private string BuildWhereClause(ItemCursor conditions, string prefix) {
+			int code = 0;
+			bool first = true;
+			int openCount = 0;
+			System.Text.StringBuilder condition;
+			System.Text.StringBuilder clause;
+			if (null == prefix) {
+				clause = new System.Text.StringBuilder("WHERE ");
+				first = true;
 			} else {
-				bg = new System.Text.StringBuilder(bb);
-				bd = false;
+				clause = new System.Text.StringBuilder(prefix);
+				first = false;
 			}
 			while (true) {
-				if ( ! ba.MoveNextCondition()) {
+				if ( ! conditions.MoveNextCondition()) {
 					break;
 				}
-				bf = new System.Text.StringBuilder(ba.ConditionText());
-				bc = ba.ConditionCode();
+				condition = new System.Text.StringBuilder(conditions.ConditionText());
+				code = conditions.ConditionCode();
 				// The subclass hook may add to each condition before it is appended.
-				this.AppendCondition(bf, bc);
-				if (bd) {
-					bd = false;
+				this.AppendCondition(condition, code);
+				if (first) {
+					first = false;
 				} else {
-					bg.Append(" ) AND ");
-					be++;
+					clause.Append(" ) AND ");
+					openCount++;
 				}
-				bg.Append(bf);
+				clause.Append(condition);
 			}
-			while (0 != be) {
+			while (0 != openCount) {
 				// Position 6 is just after the default "WHERE " prefix, so every opening
 				// parenthesis comes before the first condition.
-				bg.Insert(6, " (");
-				be--;
+				clause.Insert(6, " (");
+				openCount--;
 			}
-			return bg.ToString();
+			return clause.ToString();
 		}
 
 		internal string GetTableName() {
