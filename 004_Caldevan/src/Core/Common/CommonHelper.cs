@@ -29,36 +29,36 @@ namespace Core.Common {
 		private static readonly Type nullReferenceType = typeof(NullReferenceException);
 
 		[Obsolete("Use generic methods instead like InvalidOperation or Argument or ...")]
-		internal static Exception CreateExceptionForType(Type ba) {
-			Exception bb = null;
-			if (ba == typeof(IndexOutOfRangeException)) {
-				bb = new IndexOutOfRangeException();
+		internal static Exception CreateExceptionForType(Type type) {
+			Exception exception = null;
+			if (type == typeof(IndexOutOfRangeException)) {
+				exception = new IndexOutOfRangeException();
 			} else {
-				if (ba == typeof(ArgumentOutOfRangeException)) {
-					bb = new ArgumentOutOfRangeException();
+				if (type == typeof(ArgumentOutOfRangeException)) {
+					exception = new ArgumentOutOfRangeException();
 				} else {
-					if (ba == typeof(InvalidOperationException)) {
-						bb = new InvalidOperationException();
+					if (type == typeof(InvalidOperationException)) {
+						exception = new InvalidOperationException();
 					} else {
-						if (ba == typeof(InvalidCastException)) {
-							bb = new InvalidCastException();
+						if (type == typeof(InvalidCastException)) {
+							exception = new InvalidCastException();
 						} else {
-							if (ba == typeof(ArgumentNullException)) {
-								bb = new ArgumentNullException();
+							if (type == typeof(ArgumentNullException)) {
+								exception = new ArgumentNullException();
 							} else {
-								if (ba == typeof(ArgumentException)) {
-									bb = new ArgumentException();
+								if (type == typeof(ArgumentException)) {
+									exception = new ArgumentException();
 								} else {
-									if (ba == typeof(NotSupportedException)) {
-										bb = new NotSupportedException();
+									if (type == typeof(NotSupportedException)) {
+										exception = new NotSupportedException();
 									} else {
-										if (ba == typeof(NullReferenceException)) {
-											bb = new NullReferenceException();
+										if (type == typeof(NullReferenceException)) {
+											exception = new NullReferenceException();
 										} else {
-											if (ba == typeof(OverflowException)) {
-												bb = new OverflowException();
+											if (type == typeof(OverflowException)) {
+												exception = new OverflowException();
 											} else {
-												bb = new InvalidOperationException();
+												exception = new InvalidOperationException();
 											}
 										}
 									}
@@ -69,8 +69,8 @@ namespace Core.Common {
 				}
 			}
 			// Traced here, at creation, just like the New... helpers below.
-			TraceLog.LogError(bb);
-			return bb;
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 
@@ -81,24 +81,24 @@ namespace Core.Common {
 		/// <summary>
 		/// Same result as string.IsNullOrEmpty: true for null and for a zero-length string.
 		/// </summary>
-		internal static bool IsNullOrEmpty(string ba) {
-			return (ba == null) || (ba.Length == 0);
+		internal static bool IsNullOrEmpty(string value) {
+			return (value == null) || (value.Length == 0);
 		}
 
 		/// <summary>
 		/// Treats a C# null and DBNull.Value alike, so callers can test for "no value" in one check
 		/// whether the value came from a parameter or from a reader.
 		/// </summary>
-		internal static bool IsNullOrDBNull(object ba) {
-			return (null == ba) || (System.DBNull.Value == ba);
+		internal static bool IsNullOrDBNull(object value) {
+			return (null == value) || (System.DBNull.Value == value);
 		}
 
 		/// <summary>
 		/// The string != operator compares by value, not by reference. The result is only 0 (equal)
 		/// or 1 (different), so it never gives an order and cannot be used for sorting.
 		/// </summary>
-		internal static int CompareReferences(string ba, string bb) {
-			if (ba != bb) {
+		internal static int CompareReferences(string strA, string strB) {
+			if (strA != strB) {
 				return 1;
 			}
 			return 0;
@@ -108,41 +108,41 @@ namespace Core.Common {
 		/// Culture-independent comparison that ignores case, kana type and character width. For
 		/// example, a full-width "Ａ" and "a" compare as 0.
 		/// </summary>
-		internal static int CompareStringsInvariant(string ba, string bb) {
-			return System.Globalization.CultureInfo.InvariantCulture.CompareInfo.Compare(ba, bb, System.Globalization.CompareOptions.IgnoreKanaType | System.Globalization.CompareOptions.IgnoreWidth | System.Globalization.CompareOptions.IgnoreCase);
+		internal static int CompareStringsInvariant(string strA, string strB) {
+			return System.Globalization.CultureInfo.InvariantCulture.CompareInfo.Compare(strA, strB, System.Globalization.CompareOptions.IgnoreKanaType | System.Globalization.CompareOptions.IgnoreWidth | System.Globalization.CompareOptions.IgnoreCase);
 		}
 
 		/// <summary>
 		/// Guard clause. It throws, and traces, an ArgumentNullException that names the parameter
-		/// in bb.
+		/// in parameterName.
 		/// </summary>
-		internal static void ThrowIfNull(object ba, string bb) {
-			if (null == ba) {
-				throw NewArgumentNullException(bb);
+		internal static void ThrowIfNull(object value, string parameterName) {
+			if (null == value) {
+				throw NewArgumentNullException(parameterName);
 			}
 		}
 
 		/// <summary>
 		/// Exact type match only, so a subclass of one of these four types counts as recoverable.
-		/// Throws NullReferenceException if ba is null.
+		/// Throws NullReferenceException if exception is null.
 		/// </summary>
-		internal static bool IsRecoverable(Exception ba) {
-			Type bb = ba.GetType();
-			return (((((bb != stackOverflowType) && (bb != outOfMemoryType)) && (bb != threadAbortType)) && (bb != nullReferenceType)));
+		internal static bool IsRecoverable(Exception exception) {
+			Type type = exception.GetType();
+			return (((((type != stackOverflowType) && (type != outOfMemoryType)) && (type != threadAbortType)) && (type != nullReferenceType)));
 		}
 		/// <summary>
 		/// Reads the SQL state that the provider stores in the exception's Data dictionary. If the
 		/// entry is missing or is not a string, "00000" is returned, so the result is never null.
 		/// </summary>
-		internal static string GetSqlState(System.Data.Common.DbException ba) {
-			string bb = null;
-			if (null != ba.Data) {
-				bb = (ba.Data["JalroNia.SQLState"] as string);
+		internal static string GetSqlState(System.Data.Common.DbException exception) {
+			string sqlState = null;
+			if (null != exception.Data) {
+				sqlState = (exception.Data["JalroNia.SQLState"] as string);
 			}
-			if (null == bb) {
-				bb = "00000";
+			if (null == sqlState) {
+				sqlState = "00000";
 			}
-			return bb;
+			return sqlState;
 		}
 
 
@@ -156,205 +156,205 @@ namespace Core.Common {
 		}
 
 		internal static NotSupportedException NewNotSupportedException() {
-			NotSupportedException ba = new NotSupportedException();
-			TraceLog.LogError(ba);
-			return ba;
+			NotSupportedException exception = new NotSupportedException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static NotSupportedException NewNotSupportedException(string ba) {
-			NotSupportedException bb = new NotSupportedException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		protected static NotSupportedException NewNotSupportedException(string message) {
+			NotSupportedException exception = new NotSupportedException(message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static NotSupportedException NewNotSupportedException(string ba, params object[] bb) {
+		protected static NotSupportedException NewNotSupportedException(string format, params object[] args) {
 			// string.Format throws FormatException if the template references more arguments than
-			// bb holds. The same applies to every params overload below.
-			NotSupportedException bc = new NotSupportedException(string.Format(ba, bb));
-			TraceLog.LogError(bc);
-			return bc;
+			// args holds. The same applies to every params overload below.
+			NotSupportedException exception = new NotSupportedException(string.Format(format, args));
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static ArgumentException NewArgumentException() {
-			ArgumentException ba = new ArgumentException();
-			TraceLog.LogError(ba);
-			return ba;
+			ArgumentException exception = new ArgumentException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		internal static ArgumentException NewArgumentException(string ba) {
-			ArgumentException bb = new ArgumentException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		internal static ArgumentException NewArgumentException(string message) {
+			ArgumentException exception = new ArgumentException(message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static ArgumentException NewArgumentException(string ba, params object[] bb) {
-			ArgumentException bc = new ArgumentException(string.Format(ba, bb));
-			TraceLog.LogError(bc);
-			return bc;
+		protected static ArgumentException NewArgumentException(string format, params object[] args) {
+			ArgumentException exception = new ArgumentException(string.Format(format, args));
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static ArgumentException NewArgumentException(string ba, object bb, Exception bc) {
-			// bb fills the {0} placeholder, and bc becomes the InnerException so the original
+		protected static ArgumentException NewArgumentException(string format, object arg0, Exception innerException) {
+			// arg0 fills the {0} placeholder, and innerException becomes the InnerException so the original
 			// failure is kept.
-			ArgumentException bd = new ArgumentException(string.Format(ba, bb), bc);
-			TraceLog.LogError(bd);
-			return bd;
+			ArgumentException exception = new ArgumentException(string.Format(format, arg0), innerException);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static NullReferenceException NewNullReferenceException() {
-			NullReferenceException ba = new NullReferenceException();
-			TraceLog.LogError(ba);
-			return ba;
+			NullReferenceException exception = new NullReferenceException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static OverflowException NewOverflowException() {
-			OverflowException ba = new OverflowException();
-			TraceLog.LogError(ba);
-			return ba;
+			OverflowException exception = new OverflowException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static ArgumentNullException NewArgumentNullException() {
-			ArgumentNullException ba = new ArgumentNullException();
-			TraceLog.LogError(ba);
-			return ba;
+			ArgumentNullException exception = new ArgumentNullException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		internal static ArgumentNullException NewArgumentNullException(string ba) {
-			ArgumentNullException bb = new ArgumentNullException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		internal static ArgumentNullException NewArgumentNullException(string parameterName) {
+			ArgumentNullException exception = new ArgumentNullException(parameterName);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		/// <summary>
-		/// ba is the parameter name and bb the message, matching the argument order of the
+		/// parameterName is the parameter name and message the message, matching the argument order of the
 		/// ArgumentNullException constructor.
 		/// </summary>
-		protected static ArgumentNullException NewArgumentNullException(string ba, string bb) {
-			ArgumentNullException bc = new ArgumentNullException(ba, bb);
-			TraceLog.LogError(bc);
-			return bc;
+		protected static ArgumentNullException NewArgumentNullException(string parameterName, string message) {
+			ArgumentNullException exception = new ArgumentNullException(parameterName, message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static ArgumentNullException NewArgumentNullException(string ba, string bb, params object[] bc) {
-			string bd = string.Format(bb, bc);
-			ArgumentNullException be = new ArgumentNullException(ba, bd);
-			TraceLog.LogError(be);
-			return be;
+		protected static ArgumentNullException NewArgumentNullException(string parameterName, string format, params object[] args) {
+			string message = string.Format(format, args);
+			ArgumentNullException exception = new ArgumentNullException(parameterName, message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static InvalidCastException NewInvalidCastException() {
-			InvalidCastException ba = new InvalidCastException();
-			TraceLog.LogError(ba);
-			return ba;
+			InvalidCastException exception = new InvalidCastException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static InvalidCastException NewInvalidCastException(string ba, params object[] bb) {
-			InvalidCastException bc = new InvalidCastException(string.Format(ba, bb));
-			TraceLog.LogError(bc);
-			return bc;
+		protected static InvalidCastException NewInvalidCastException(string format, params object[] args) {
+			InvalidCastException exception = new InvalidCastException(string.Format(format, args));
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static InvalidOperationException NewInvalidOperationException() {
-			InvalidOperationException ba = new InvalidOperationException();
-			TraceLog.LogError(ba);
-			return ba;
+			InvalidOperationException exception = new InvalidOperationException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static InvalidOperationException NewInvalidOperationException(string ba) {
-			InvalidOperationException bb = new InvalidOperationException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		protected static InvalidOperationException NewInvalidOperationException(string message) {
+			InvalidOperationException exception = new InvalidOperationException(message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static InvalidOperationException NewInvalidOperationException(string ba, params object[] bb) {
-			InvalidOperationException bc = new InvalidOperationException(string.Format(ba, bb));
-			TraceLog.LogError(bc);
-			return bc;
+		protected static InvalidOperationException NewInvalidOperationException(string format, params object[] args) {
+			InvalidOperationException exception = new InvalidOperationException(string.Format(format, args));
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static InvalidOperationException NewInvalidOperationException(string ba, object bb, Exception bc) {
-			InvalidOperationException bd = new InvalidOperationException(string.Format(ba, bb), bc);
-			TraceLog.LogError(bd);
-			return bd;
+		protected static InvalidOperationException NewInvalidOperationException(string format, object arg0, Exception innerException) {
+			InvalidOperationException exception = new InvalidOperationException(string.Format(format, arg0), innerException);
+			TraceLog.LogError(exception);
+			return exception;
 		}
-		protected static InvalidOperationException NewInvalidOperationException(string ba, object bb, object bc, Exception bd) {
+		protected static InvalidOperationException NewInvalidOperationException(string format, object arg0, object arg1, Exception innerException) {
 			// Two format arguments plus an inner exception. QueryFailed and HelperNotFound rely on
 			// this overload.
-			InvalidOperationException be = new InvalidOperationException(string.Format(ba, bb, bc), bd);
-			TraceLog.LogError(be);
-			return be;
+			InvalidOperationException exception = new InvalidOperationException(string.Format(format, arg0, arg1), innerException);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static IndexOutOfRangeException NewIndexOutOfRangeException() {
-			IndexOutOfRangeException ba = new IndexOutOfRangeException();
-			TraceLog.LogError(ba);
-			return ba;
+			IndexOutOfRangeException exception = new IndexOutOfRangeException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static IndexOutOfRangeException NewIndexOutOfRangeException(string ba) {
-			IndexOutOfRangeException bb = new IndexOutOfRangeException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		protected static IndexOutOfRangeException NewIndexOutOfRangeException(string message) {
+			IndexOutOfRangeException exception = new IndexOutOfRangeException(message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static IndexOutOfRangeException NewIndexOutOfRangeException(string ba, params object[] bb) {
-			IndexOutOfRangeException bc = new IndexOutOfRangeException(string.Format(ba, bb));
-			TraceLog.LogError(bc);
-			return bc;
+		protected static IndexOutOfRangeException NewIndexOutOfRangeException(string format, params object[] args) {
+			IndexOutOfRangeException exception = new IndexOutOfRangeException(string.Format(format, args));
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		[Obsolete("Use other overload with name of parameter", false)]
 		internal static ArgumentOutOfRangeException NewArgumentOutOfRangeException() {
-			ArgumentOutOfRangeException ba = new ArgumentOutOfRangeException();
-			TraceLog.LogError(ba);
-			return ba;
+			ArgumentOutOfRangeException exception = new ArgumentOutOfRangeException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		internal static ArgumentOutOfRangeException NewArgumentOutOfRangeException(string ba) {
-			ArgumentOutOfRangeException bb = new ArgumentOutOfRangeException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		internal static ArgumentOutOfRangeException NewArgumentOutOfRangeException(string parameterName) {
+			ArgumentOutOfRangeException exception = new ArgumentOutOfRangeException(parameterName);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		/// <summary>
-		/// ba is the parameter name. The message is formatted from bb and bc.
+		/// parameterName is the parameter name. The message is formatted from format and args.
 		/// </summary>
-		protected static ArgumentOutOfRangeException NewArgumentOutOfRangeException(string ba, string bb, params object[] bc) {
-			string bd = string.Format(bb, bc);
-			ArgumentOutOfRangeException be = new ArgumentOutOfRangeException(ba, bd);
-			TraceLog.LogError(be);
-			return be;
+		protected static ArgumentOutOfRangeException NewArgumentOutOfRangeException(string parameterName, string format, params object[] args) {
+			string message = string.Format(format, args);
+			ArgumentOutOfRangeException exception = new ArgumentOutOfRangeException(parameterName, message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static NoNullAllowedException NewNoNullAllowedException(string ba) {
-			NoNullAllowedException bb = new NoNullAllowedException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		protected static NoNullAllowedException NewNoNullAllowedException(string message) {
+			NoNullAllowedException exception = new NoNullAllowedException(message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static OperationCanceledException NewOperationCanceledException(string ba) {
-			OperationCanceledException bb = new OperationCanceledException(ba);
-			TraceLog.LogError(bb);
-			return bb;
+		protected static OperationCanceledException NewOperationCanceledException(string message) {
+			OperationCanceledException exception = new OperationCanceledException(message);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		protected static OperationCanceledException NewOperationCanceledException(string ba, Exception bb) {
-			OperationCanceledException bc = new OperationCanceledException(ba, bb);
-			TraceLog.LogError(bc);
-			return bc;
+		protected static OperationCanceledException NewOperationCanceledException(string message, Exception innerException) {
+			OperationCanceledException exception = new OperationCanceledException(message, innerException);
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
-		internal static ArgumentException KeywordNotSupported(string ba) {
+		internal static ArgumentException KeywordNotSupported(string keyword) {
 			// Each helper from here on pairs a fixed CommonStrings template with its arguments, so
 			// the wording stays the same wherever the error is raised.
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.KEYWORD_NOT_SUPPORTED), new object[] {
-				ba
+				keyword
 			});
 		}
 
-		internal static ArgumentException InvalidSizeValue(int ba) {
+		internal static ArgumentException InvalidSizeValue(int size) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.INVALID_SIZE_VALUE), new object[] {
-				ba
+				size
 			});
 		}
 
@@ -390,9 +390,9 @@ namespace Core.Common {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.CONSTR_NOT_INITIALIZED));
 		}
 
-		internal static InvalidOperationException NoDtcInstallation(Exception ba) {
+		internal static InvalidOperationException NoDtcInstallation(Exception exception) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.NO_DTC_INSTALLATION), new object[] {
-				ba
+				exception
 			});
 		}
 
@@ -421,45 +421,45 @@ namespace Core.Common {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.INVALID_PARAMETER_DBTYPE));
 		}
 
-		internal static ArgumentNullException CollectionNullValue(string ba, IDataParameterCollection bb, Type bc) {
+		internal static ArgumentNullException CollectionNullValue(string parameterName, IDataParameterCollection collection, Type itemType) {
 			// Only the collection's runtime type goes into the message. Throws
-			// NullReferenceException if bb is null.
-			return CollectionNullValue(ba, bb.GetType(), bc);
+			// NullReferenceException if collection is null.
+			return CollectionNullValue(parameterName, collection.GetType(), itemType);
 		}
 
-		internal static ArgumentNullException CollectionNullValue(string ba, Type bb, Type bc) {
-			return NewArgumentNullException(ba, (Caldevan.Data.Common.CommonStrings.COLLECTION_NULL_VALUE), new object[] {
-				bb,
-				bc
+		internal static ArgumentNullException CollectionNullValue(string parameterName, Type collectionType, Type itemType) {
+			return NewArgumentNullException(parameterName, (Caldevan.Data.Common.CommonStrings.COLLECTION_NULL_VALUE), new object[] {
+				collectionType,
+				itemType
 			});
 		}
 
-		internal static ArgumentException ConnectionStringSyntax(int ba) {
+		internal static ArgumentException ConnectionStringSyntax(int index) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.CONNECTION_STRING_SYNTAX), new object[] {
-				ba
+				index
 			});
 		}
 
-		internal static ArgumentException InvalidConnectionOptionValue(string ba) {
+		internal static ArgumentException InvalidConnectionOptionValue(string optionName) {
 			// Delegates with no inner exception.
-			return InvalidConnectionOptionValue(ba, null);
+			return InvalidConnectionOptionValue(optionName, null);
 		}
 
 		internal static ArgumentException InvalidMinMaxPoolSizeValues() {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.INVALID_MIN_MAX_POOL_SIZE_VALUES));
 		}
 
-		internal static ArgumentException InvalidConnectionOptionValue(string ba, Exception bb) {
-			return NewArgumentException((Caldevan.Data.Common.CommonStrings.INVALID_CONNECTION_OPTION_VALUE), ba, bb);
+		internal static ArgumentException InvalidConnectionOptionValue(string optionName, Exception innerException) {
+			return NewArgumentException((Caldevan.Data.Common.CommonStrings.INVALID_CONNECTION_OPTION_VALUE), optionName, innerException);
 		}
 
-		internal static InvalidOperationException OpenConnectionPropertySet(string ba, ConnectionState bb) {
+		internal static InvalidOperationException OpenConnectionPropertySet(string propertyName, ConnectionState state) {
 			// The state is shown as one of two fixed words. Any state other than Open, for example
 			// Connecting, is reported as closed.
-			string bc = (bb == ConnectionState.Open)? (Caldevan.Data.Common.CommonStrings.CONNECTION_STATE_OPEN) : (Caldevan.Data.Common.CommonStrings.CONNECTION_STATE_CLOSED);
+			string stateText = (state == ConnectionState.Open)? (Caldevan.Data.Common.CommonStrings.CONNECTION_STATE_OPEN) : (Caldevan.Data.Common.CommonStrings.CONNECTION_STATE_CLOSED);
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.OPEN_CONNECTION_PROPERTY_SET), new object[] {
-				ba,
-				bc
+				propertyName,
+				stateText
 			});
 		}
 
@@ -467,135 +467,135 @@ namespace Core.Common {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.TRANSACTION_PRESENT));
 		}
 
-		internal static ArgumentOutOfRangeException InvalidEnumerationValue(Type ba, int bb) {
+		internal static ArgumentOutOfRangeException InvalidEnumerationValue(Type enumType, int value) {
 			// The enum's type name serves as the parameter name and also fills the first
 			// placeholder. The raw integer value fills the second.
-			return NewArgumentOutOfRangeException(ba.Name, (Caldevan.Data.Common.CommonStrings.INVALID_ENUMERATION_VALUE), new object[] {
-				ba.Name,
-				bb
+			return NewArgumentOutOfRangeException(enumType.Name, (Caldevan.Data.Common.CommonStrings.INVALID_ENUMERATION_VALUE), new object[] {
+				enumType.Name,
+				value
 			});
 		}
 
-		internal static ArgumentOutOfRangeException InvalidEnumerationValue(UpdateRowSource ba) {
-			return InvalidEnumerationValue(typeof(UpdateRowSource), (int)ba);
+		internal static ArgumentOutOfRangeException InvalidEnumerationValue(UpdateRowSource value) {
+			return InvalidEnumerationValue(typeof(UpdateRowSource), (int)value);
 		}
 
-		internal static ArgumentOutOfRangeException InvalidEnumerationValue(CommandType ba) {
-			return InvalidEnumerationValue(typeof(CommandType), (int)ba);
+		internal static ArgumentOutOfRangeException InvalidEnumerationValue(CommandType value) {
+			return InvalidEnumerationValue(typeof(CommandType), (int)value);
 		}
 
-		internal static ArgumentOutOfRangeException InvalidEnumerationValue(ParameterDirection ba) {
-			return InvalidEnumerationValue(typeof(ParameterDirection), (int)ba);
+		internal static ArgumentOutOfRangeException InvalidEnumerationValue(ParameterDirection value) {
+			return InvalidEnumerationValue(typeof(ParameterDirection), (int)value);
 		}
 
-		internal static ArgumentOutOfRangeException InvalidEnumerationValue(DataRowVersion ba) {
-			return InvalidEnumerationValue(typeof(DataRowVersion), (int)ba);
+		internal static ArgumentOutOfRangeException InvalidEnumerationValue(DataRowVersion value) {
+			return InvalidEnumerationValue(typeof(DataRowVersion), (int)value);
 		}
 
 		internal static InvalidOperationException DataReaderNoData() {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.DATA_READER_NO_DATA));
 		}
 
-		internal static InvalidOperationException DataReaderIsClosed(string ba) {
+		internal static InvalidOperationException DataReaderIsClosed(string methodName) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.DATA_READER_IS_CLOSED), new object[] {
-				ba
+				methodName
 			});
 		}
 
-		internal static ArgumentException InvalidOffsetValue(int ba) {
+		internal static ArgumentException InvalidOffsetValue(int offset) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.INVALID_OFFSET_VALUE), new object[] {
-				ba
+				offset
 			});
 		}
 
-		internal static IndexOutOfRangeException CollectionIndexString(string ba, IDataParameterCollection bb, Type bc) {
+		internal static IndexOutOfRangeException CollectionIndexString(string parameterName, IDataParameterCollection collection, Type itemType) {
 			// The argument order is rearranged to (item type, "ParameterName", requested name,
 			// collection type), which matches the template's placeholders.
-			return CollectionIndexString(bc, "ParameterName", ba, bb.GetType());
+			return CollectionIndexString(itemType, "ParameterName", parameterName, collection.GetType());
 		}
 
-		internal static IndexOutOfRangeException CollectionIndexString(Type ba, string bb, string bc, Type bd) {
+		internal static IndexOutOfRangeException CollectionIndexString(Type itemType, string propertyName, string propertyValue, Type collectionType) {
 			return NewIndexOutOfRangeException((Caldevan.Data.Common.CommonStrings.COLLECTION_INDEX_STRING), new object[] {
-				ba,
-				bb,
-				bc,
-				bd.Name
+				itemType,
+				propertyName,
+				propertyValue,
+				collectionType.Name
 			});
 		}
 
-		internal static ArgumentException CollectionRemoveInvalidObject(Type ba, System.Collections.ICollection bb) {
+		internal static ArgumentException CollectionRemoveInvalidObject(Type itemType, System.Collections.ICollection collection) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.COLLECTION_REMOVE_INVALID_OBJECT), new object[] {
-				ba.Name,
-				bb.GetType().Name
+				itemType.Name,
+				collection.GetType().Name
 			});
 		}
 
-		internal static IndexOutOfRangeException CollectionIndexInt32(int ba, IDataParameterCollection bb) {
+		internal static IndexOutOfRangeException CollectionIndexInt32(int index, IDataParameterCollection collection) {
 			// The collection's current Count goes into the message so the valid range can be read
 			// from the error.
-			return CollectionIndexInt32(ba, bb.GetType(), bb.Count);
+			return CollectionIndexInt32(index, collection.GetType(), collection.Count);
 		}
 
-		internal static IndexOutOfRangeException CollectionIndexInt32(int ba, Type bb, int bc) {
+		internal static IndexOutOfRangeException CollectionIndexInt32(int index, Type collectionType, int count) {
 			return NewIndexOutOfRangeException((Caldevan.Data.Common.CommonStrings.COLLECTION_INDEX_INT32), new object[] {
-				ba,
-				bb.Name,
-				bc
+				index,
+				collectionType.Name,
+				count
 			});
 		}
 
-		internal static ArgumentException CollectionIsParent(Type ba, IDataParameterCollection bb) {
+		internal static ArgumentException CollectionIsParent(Type itemType, IDataParameterCollection collection) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.COLLECTION_IS_PARENT), new object[] {
-				ba.Name,
-				bb.GetType().Name
+				itemType.Name,
+				collection.GetType().Name
 			});
 		}
 
-		internal static Exception CollectionIsNotParent(Type ba, IDataParameterCollection bb) {
+		internal static Exception CollectionIsNotParent(Type itemType, IDataParameterCollection collection) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.COLLECTION_IS_NOT_PARENT), new object[] {
-				ba.Name,
-				bb.GetType().Name
+				itemType.Name,
+				collection.GetType().Name
 			});
 		}
 
-		internal static Exception CollectionInvalidType(IDataParameterCollection ba, Type bb, object bc) {
-			return CollectionInvalidType(ba.GetType(), bb, bc);
+		internal static Exception CollectionInvalidType(IDataParameterCollection collection, Type itemType, object invalidValue) {
+			return CollectionInvalidType(collection.GetType(), itemType, invalidValue);
 		}
 
-		internal static InvalidCastException CollectionInvalidType(Type ba, Type bb, object bc) {
-			// bc must not be null, because its runtime type name is part of the message.
+		internal static InvalidCastException CollectionInvalidType(Type collectionType, Type itemType, object invalidValue) {
+			// invalidValue must not be null, because its runtime type name is part of the message.
 			return NewInvalidCastException((Caldevan.Data.Common.CommonStrings.COLLECTION_INVALID_TYPE), new object[] {
-				ba.Name,
-				bb.Name,
-				bc.GetType().Name
+				collectionType.Name,
+				itemType.Name,
+				invalidValue.GetType().Name
 			});
 		}
 
-		internal static ArgumentException TooManyRestrictions(string ba) {
+		internal static ArgumentException TooManyRestrictions(string collectionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.TOO_MANY_RESTRICTIONS), new object[] {
-				ba
+				collectionName
 			});
 		}
 
-		internal static InvalidOperationException QueryFailed(string ba, System.Data.Common.DbException bb) {
-			// The server message is copied into the text, and bb is also kept as the
+		internal static InvalidOperationException QueryFailed(string collectionName, System.Data.Common.DbException innerException) {
+			// The server message is copied into the text, and innerException is also kept as the
 			// InnerException.
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.QUERY_FAILED), ba, bb.Message, bb);
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.QUERY_FAILED), collectionName, innerException.Message, innerException);
 		}
 
-		internal static InvalidOperationException CollectionTimedOut(string ba, System.Data.Common.DbException bb) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.COLLECTION_TIMED_OUT), ba, bb);
+		internal static InvalidOperationException CollectionTimedOut(string collectionName, System.Data.Common.DbException innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.COLLECTION_TIMED_OUT), collectionName, innerException);
 		}
 
-		internal static ArgumentException UndefinedCollection(string ba) {
+		internal static ArgumentException UndefinedCollection(string collectionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.UNDEFINED_COLLECTION), new object[] {
-				ba
+				collectionName
 			});
 		}
 
-		internal static ArgumentException UnsupportedVersion(string ba) {
+		internal static ArgumentException UnsupportedVersion(string collectionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.UNSUPPORTED_VERSION), new object[] {
-				ba
+				collectionName
 			});
 		}
 
@@ -615,9 +615,9 @@ namespace Core.Common {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.EMPTY_DATABASE_NAME));
 		}
 
-		internal static ArgumentException RequiredRestrictionNotSpecified(string ba) {
+		internal static ArgumentException RequiredRestrictionNotSpecified(string restrictionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.REQUIRED_RESTRICTION_NOT_SPECIFIED), new object[] {
-				ba
+				restrictionName
 			});
 		}
 
@@ -632,9 +632,9 @@ namespace Core.Common {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.BAD_FIELD_OFFSET));
 		}
 
-		internal static InvalidOperationException NamedParameterMarkerMismatch(string ba) {
+		internal static InvalidOperationException NamedParameterMarkerMismatch(string parameterName) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.NAMED_PARAMETER_MARKER_MISMATCH), new object[] {
-				ba
+				parameterName
 			});
 		}
 
@@ -642,14 +642,14 @@ namespace Core.Common {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.UNSUPPORTED_PARAMETER_MODE));
 		}
 
-		internal static InvalidOperationException HelperNotFound(string ba, string bb, Exception bc) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.HELPER_NOT_FOUND), ba, bb, bc);
+		internal static InvalidOperationException HelperNotFound(string assemblyName, string version, Exception innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.HELPER_NOT_FOUND), assemblyName, version, innerException);
 		}
 
-		internal static InvalidOperationException HelperNotFound(string ba, string bb) {
+		internal static InvalidOperationException HelperNotFound(string assemblyName, string version) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.HELPER_NOT_FOUND), new object[] {
-				ba,
-				bb
+				assemblyName,
+				version
 			});
 		}
 
@@ -657,20 +657,20 @@ namespace Core.Common {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.CANNOT_CHANGE_CURRENTUSER));
 		}
 
-		internal static ArgumentException CannotSpecifyOptionAgain(string ba) {
+		internal static ArgumentException CannotSpecifyOptionAgain(string optionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.CANNOT_SPECIFY_OPTION_AGAIN), new object[] {
-				ba
+				optionName
 			});
 		}
 
-		internal static InvalidOperationException GssError(string ba, Exception bb) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.GSS_ERROR), ba, bb);
+		internal static InvalidOperationException GssError(string errorMessage, Exception innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.GSS_ERROR), errorMessage, innerException);
 		}
 
-		internal static ArgumentException SupersededOptionsCantCoexist(string ba, string bb) {
+		internal static ArgumentException SupersededOptionsCantCoexist(string supersededOptionName, string supersedingOptionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.SUPERSEDED_OPTIONS_CANT_COEXIST), new object[] {
-				ba,
-				bb
+				supersededOptionName,
+				supersedingOptionName
 			});
 		}
 
@@ -698,19 +698,19 @@ namespace Core.Common {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_COPY_CONFLICTING_TRANSACTION_OPTION));
 		}
 
-		internal static InvalidOperationException BulkSourceColumnNotFound(string ba) {
+		internal static InvalidOperationException BulkSourceColumnNotFound(string columnName) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_SOURCE_COLUMN_NOT_FOUND), new object[] {
-				ba
+				columnName
 			});
 		}
 
-		internal static InvalidOperationException BulkSourceColumnNotFound(string ba, Exception bb) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_SOURCE_COLUMN_NOT_FOUND), ba, bb);
+		internal static InvalidOperationException BulkSourceColumnNotFound(string columnName, Exception innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_SOURCE_COLUMN_NOT_FOUND), columnName, innerException);
 		}
 
-		internal static InvalidOperationException BulkCopyConversionFailed(Exception ba) {
+		internal static InvalidOperationException BulkCopyConversionFailed(Exception exception) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_COPY_CONVERSION_FAILED), new object[] {
-				ba
+				exception
 			});
 		}
 
@@ -718,24 +718,24 @@ namespace Core.Common {
 			return NewOperationCanceledException((Caldevan.Data.Common.CommonStrings.BULK_COPY_ABORTED));
 		}
 
-		internal static OperationCanceledException BulkCopyAborted(Exception ba) {
-			return NewOperationCanceledException((Caldevan.Data.Common.CommonStrings.BULK_COPY_ABORTED), ba);
+		internal static OperationCanceledException BulkCopyAborted(Exception innerException) {
+			return NewOperationCanceledException((Caldevan.Data.Common.CommonStrings.BULK_COPY_ABORTED), innerException);
 		}
 
-		internal static InvalidOperationException BulkCopyInvalidDestinationTable(string ba, Exception bb) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_COPY_INVALID_DESTINATION_TABLE), ba, bb);
+		internal static InvalidOperationException BulkCopyInvalidDestinationTable(string tableName, Exception innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_COPY_INVALID_DESTINATION_TABLE), tableName, innerException);
 		}
 
-		internal static InvalidOperationException BulkCopyInvalidDestinationTable(string ba) {
+		internal static InvalidOperationException BulkCopyInvalidDestinationTable(string tableName) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_COPY_INVALID_DESTINATION_TABLE), new object[] {
-				ba
+				tableName
 			});
 		}
 
-		internal static ArgumentException MutuallyExclusiveOptions(string ba, string bb) {
+		internal static ArgumentException MutuallyExclusiveOptions(string firstOptionName, string secondOptionName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.MUTUALLY_EXCLUSIVE_OPTIONS), new object[] {
-				ba,
-				bb
+				firstOptionName,
+				secondOptionName
 			});
 		}
 
@@ -744,15 +744,15 @@ namespace Core.Common {
 		}
 
 		internal static FormatException NewFormatException() {
-			FormatException ba = new FormatException();
-			TraceLog.LogError(ba);
-			return ba;
+			FormatException exception = new FormatException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static ArithmeticException NewArithmeticException() {
-			ArithmeticException ba = new ArithmeticException();
-			TraceLog.LogError(ba);
-			return ba;
+			ArithmeticException exception = new ArithmeticException();
+			TraceLog.LogError(exception);
+			return exception;
 		}
 
 		internal static InvalidOperationException BulkCopyRowLimitExceeded() {
@@ -761,18 +761,18 @@ namespace Core.Common {
 			return new InvalidOperationException((Caldevan.Data.Common.CommonStrings.BULK_COPY_ROW_LIMIT_EXCEEDED));
 		}
 
-		internal static InvalidOperationException UnableToLoadAssembly(string ba, Exception bb) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.UNABLE_TO_LOAD_ASSEMBLY), ba, bb);
+		internal static InvalidOperationException UnableToLoadAssembly(string assemblyName, Exception innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.UNABLE_TO_LOAD_ASSEMBLY), assemblyName, innerException);
 		}
 
-		internal static InvalidOperationException UnableToLoadType(string ba, Exception bb) {
-			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.UNABLE_TO_LOAD_TYPE), ba, bb);
+		internal static InvalidOperationException UnableToLoadType(string typeName, Exception innerException) {
+			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.UNABLE_TO_LOAD_TYPE), typeName, innerException);
 		}
 
-		internal static InvalidOperationException UnableToLoadMethod(string ba, string bb) {
+		internal static InvalidOperationException UnableToLoadMethod(string typeName, string methodName) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.UNABLE_TO_LOAD_METHOD), new object[] {
-				ba,
-				bb
+				typeName,
+				methodName
 			});
 		}
 
@@ -780,15 +780,15 @@ namespace Core.Common {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.INVALID_MIXED_USAGE_OF_SECURE_AND_CLEAR_CREDENTIAL));
 		}
 
-		internal static Exception InvalidMixedSecureCredentialAndAuthentication(string ba) {
+		internal static Exception InvalidMixedSecureCredentialAndAuthentication(string authenticationMethod) {
 			return NewInvalidOperationException((Caldevan.Data.Common.CommonStrings.INVALID_MIXED_USAGE_OF_SECURE_CREDENTIAL_AND_AUTHENTICATION_METHOD), new object[] {
-				ba
+				authenticationMethod
 			});
 		}
 
-		internal static ArgumentException MustBeReadOnly(string ba) {
+		internal static ArgumentException MustBeReadOnly(string propertyName) {
 			return NewArgumentException((Caldevan.Data.Common.CommonStrings.MUST_BE_READ_ONLY), new object[] {
-				ba
+				propertyName
 			});
 		}
 
