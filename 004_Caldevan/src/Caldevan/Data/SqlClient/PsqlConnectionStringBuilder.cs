@@ -17,50 +17,50 @@ namespace Caldevan.Data.SqlClient
         /// </summary>
         private enum ConnectionKeyword
         {
-            AlternateServers2,
-            ApplicationName2,
-            DatabaseName2,
-            DbFileDirectoryPath2,
-            Encoding2,
-            Encrypt2,
-            Encryption2,
+            AlternateServers,
+            ApplicationName,
+            DatabaseName,
+            DbFileDirectoryPath,
+            Encoding,
+            Encrypt,
+            Encryption,
             EnableIpv6,
-            Host2,
-            InitialCommandTimeout2,
-            InitializationString2,
-            LoadBalancing2,
-            Port2,
+            Host,
+            InitialCommandTimeout,
+            InitializationString,
+            LoadBalancing,
+            Port,
             PvTranslate,
             ServerDsn,
-            Timestamp2,
-            TimeType2,
-            WorkArounds2,
-            ConnectionPoolBehavior2,
-            ConnectionReset2,
-            ConnectionRetryCount2,
-            ConnectionRetryDelay2,
-            ConnectionTimeout2,
-            EnableTrace2,
-            Enlist2,
-            LoadBalanceTimeout2,
-            LongDataChunkSize2,
+            Timestamp,
+            TimeType,
+            WorkArounds,
+            ConnectionPoolBehavior,
+            ConnectionReset,
+            ConnectionRetryCount,
+            ConnectionRetryDelay,
+            ConnectionTimeout,
+            EnableTrace,
+            Enlist,
+            LoadBalanceTimeout,
+            LongDataChunkSize,
             MaxLobSize,
-            MaxPoolSize2,
-            MaxPoolSizeBehavior2,
-            MaxStatementCacheSize2,
-            MinPoolSize2,
-            ParameterMode2,
-            Password2,
-            PersistSecurityInfo2,
-            Pooling2,
-            SchemaCollectionTimeout2,
-            SchemaOptions2,
-            SocketReceiveBufferSize2,
-            SocketSendBufferSize2,
-            StatementCacheMode2,
+            MaxPoolSize,
+            MaxPoolSizeBehavior,
+            MaxStatementCacheSize,
+            MinPoolSize,
+            ParameterMode,
+            Password,
+            PersistSecurityInfo,
+            Pooling,
+            SchemaCollectionTimeout,
+            SchemaOptions,
+            SocketReceiveBufferSize,
+            SocketSendBufferSize,
+            StatementCacheMode,
             TcpNoDelay,
-            TraceFile2,
-            UseCurrentSchema2,
+            TraceFile,
+            UseCurrentSchema,
             UserId,
             Count,
         }
@@ -91,53 +91,53 @@ namespace Caldevan.Data.SqlClient
         {
             // Every enum member below Count needs an entry here. A slot left null would make the
             // loop further down pass a null key to Dictionary.Add, which throws.
-            _KeyNames[(int) ConnectionKeyword.AlternateServers2] = KeywordNames.AlternateServers3;
-            _KeyNames[(int) ConnectionKeyword.ApplicationName2] = KeywordNames.ApplicationName3;
-            _KeyNames[(int) ConnectionKeyword.DatabaseName2] = KeywordNames.DatabaseName3;
-            _KeyNames[(int) ConnectionKeyword.DbFileDirectoryPath2] = KeywordNames.DbFileDirectoryPath3;
-            _KeyNames[(int) ConnectionKeyword.Encoding2] = KeywordNames.Encoding3;
-            _KeyNames[(int) ConnectionKeyword.Encrypt2] = KeywordNames.Encrypt3;
-            _KeyNames[(int) ConnectionKeyword.Encryption2] = KeywordNames.Encryption3;
-            _KeyNames[(int) ConnectionKeyword.Enlist2] = KeywordNames.Enlist3;
+            _KeyNames[(int) ConnectionKeyword.AlternateServers] = KeywordNames.AlternateServers;
+            _KeyNames[(int) ConnectionKeyword.ApplicationName] = KeywordNames.ApplicationName;
+            _KeyNames[(int) ConnectionKeyword.DatabaseName] = KeywordNames.DatabaseName;
+            _KeyNames[(int) ConnectionKeyword.DbFileDirectoryPath] = KeywordNames.DbFileDirectoryPath;
+            _KeyNames[(int) ConnectionKeyword.Encoding] = KeywordNames.Encoding;
+            _KeyNames[(int) ConnectionKeyword.Encrypt] = KeywordNames.Encrypt;
+            _KeyNames[(int) ConnectionKeyword.Encryption] = KeywordNames.Encryption;
+            _KeyNames[(int) ConnectionKeyword.Enlist] = KeywordNames.Enlist;
             _KeyNames[(int) ConnectionKeyword.EnableIpv6] = KeywordNames.EnableIpv6;
-            _KeyNames[(int) ConnectionKeyword.Host2] = KeywordNames.Host3;
-            _KeyNames[(int) ConnectionKeyword.InitialCommandTimeout2] = KeywordNames.InitialCommandTimeout3;
-            _KeyNames[(int) ConnectionKeyword.InitializationString2] = KeywordNames.InitializationString3;
-            _KeyNames[(int) ConnectionKeyword.LoadBalancing2] = KeywordNames.LoadBalancing3;
-            _KeyNames[(int) ConnectionKeyword.LongDataChunkSize2] = KeywordNames.LongDataChunkSize3;
+            _KeyNames[(int) ConnectionKeyword.Host] = KeywordNames.Host;
+            _KeyNames[(int) ConnectionKeyword.InitialCommandTimeout] = KeywordNames.InitialCommandTimeout;
+            _KeyNames[(int) ConnectionKeyword.InitializationString] = KeywordNames.InitializationString;
+            _KeyNames[(int) ConnectionKeyword.LoadBalancing] = KeywordNames.LoadBalancing;
+            _KeyNames[(int) ConnectionKeyword.LongDataChunkSize] = KeywordNames.LongDataChunkSize;
             _KeyNames[(int) ConnectionKeyword.MaxLobSize] = KeywordNames.MaxLobSize;
-            _KeyNames[(int) ConnectionKeyword.Port2] = KeywordNames.Port3;
+            _KeyNames[(int) ConnectionKeyword.Port] = KeywordNames.Port;
             _KeyNames[(int) ConnectionKeyword.PvTranslate] = KeywordNames.PvTranslate;
             _KeyNames[(int) ConnectionKeyword.ServerDsn] = KeywordNames.ServerDsn;
-            _KeyNames[(int) ConnectionKeyword.Timestamp2] = KeywordNames.Timestamp3;
-            _KeyNames[(int) ConnectionKeyword.TimeType2] = KeywordNames.TimeType3;
-            _KeyNames[(int) ConnectionKeyword.WorkArounds2] = KeywordNames.WorkArounds3;
-            _KeyNames[(int) ConnectionKeyword.ConnectionPoolBehavior2] = KeywordNames.ConnectionPoolBehavior3
+            _KeyNames[(int) ConnectionKeyword.Timestamp] = KeywordNames.Timestamp;
+            _KeyNames[(int) ConnectionKeyword.TimeType] = KeywordNames.TimeType;
+            _KeyNames[(int) ConnectionKeyword.WorkArounds] = KeywordNames.WorkArounds;
+            _KeyNames[(int) ConnectionKeyword.ConnectionPoolBehavior] = KeywordNames.ConnectionPoolBehavior
                 ;
-            _KeyNames[(int) ConnectionKeyword.ConnectionReset2] = KeywordNames.ConnectionReset3;
-            _KeyNames[(int) ConnectionKeyword.ConnectionRetryCount2] = KeywordNames.ConnectionRetryCount3;
-            _KeyNames[(int) ConnectionKeyword.ConnectionRetryDelay2] = KeywordNames.ConnectionRetryDelay3;
-            _KeyNames[(int) ConnectionKeyword.ConnectionTimeout2] = KeywordNames.ConnectionTimeout3;
-            _KeyNames[(int) ConnectionKeyword.EnableTrace2] = KeywordNames.EnableTrace3;
-            _KeyNames[(int) ConnectionKeyword.LoadBalanceTimeout2] = KeywordNames.LoadBalanceTimeout3;
-            _KeyNames[(int) ConnectionKeyword.MaxPoolSize2] = KeywordNames.MaxPoolSize3;
-            _KeyNames[(int) ConnectionKeyword.MaxPoolSizeBehavior2] = KeywordNames.MaxPoolSizeBehavior3;
-            _KeyNames[(int) ConnectionKeyword.MaxStatementCacheSize2] = KeywordNames.MaxStatementCacheSize3;
-            _KeyNames[(int) ConnectionKeyword.MinPoolSize2] = KeywordNames.MinPoolSize3;
-            _KeyNames[(int) ConnectionKeyword.ParameterMode2] = KeywordNames.ParameterMode3;
-            _KeyNames[(int) ConnectionKeyword.Password2] = KeywordNames.Password3;
-            _KeyNames[(int) ConnectionKeyword.PersistSecurityInfo2] = KeywordNames.PersistSecurityInfo3;
-            _KeyNames[(int) ConnectionKeyword.Pooling2] = KeywordNames.Pooling3;
-            _KeyNames[(int) ConnectionKeyword.SchemaCollectionTimeout2] = KeywordNames.SchemaCollectionTimeout3
+            _KeyNames[(int) ConnectionKeyword.ConnectionReset] = KeywordNames.ConnectionReset;
+            _KeyNames[(int) ConnectionKeyword.ConnectionRetryCount] = KeywordNames.ConnectionRetryCount;
+            _KeyNames[(int) ConnectionKeyword.ConnectionRetryDelay] = KeywordNames.ConnectionRetryDelay;
+            _KeyNames[(int) ConnectionKeyword.ConnectionTimeout] = KeywordNames.ConnectionTimeout;
+            _KeyNames[(int) ConnectionKeyword.EnableTrace] = KeywordNames.EnableTrace;
+            _KeyNames[(int) ConnectionKeyword.LoadBalanceTimeout] = KeywordNames.LoadBalanceTimeout;
+            _KeyNames[(int) ConnectionKeyword.MaxPoolSize] = KeywordNames.MaxPoolSize;
+            _KeyNames[(int) ConnectionKeyword.MaxPoolSizeBehavior] = KeywordNames.MaxPoolSizeBehavior;
+            _KeyNames[(int) ConnectionKeyword.MaxStatementCacheSize] = KeywordNames.MaxStatementCacheSize;
+            _KeyNames[(int) ConnectionKeyword.MinPoolSize] = KeywordNames.MinPoolSize;
+            _KeyNames[(int) ConnectionKeyword.ParameterMode] = KeywordNames.ParameterMode;
+            _KeyNames[(int) ConnectionKeyword.Password] = KeywordNames.Password;
+            _KeyNames[(int) ConnectionKeyword.PersistSecurityInfo] = KeywordNames.PersistSecurityInfo;
+            _KeyNames[(int) ConnectionKeyword.Pooling] = KeywordNames.Pooling;
+            _KeyNames[(int) ConnectionKeyword.SchemaCollectionTimeout] = KeywordNames.SchemaCollectionTimeout
                 ;
-            _KeyNames[(int) ConnectionKeyword.SchemaOptions2] = KeywordNames.SchemaOptions3;
-            _KeyNames[(int) ConnectionKeyword.SocketReceiveBufferSize2] =
-                KeywordNames.SocketReceiveBufferSize3;
-            _KeyNames[(int) ConnectionKeyword.SocketSendBufferSize2] = KeywordNames.SocketSendBufferSize3;
-            _KeyNames[(int) ConnectionKeyword.StatementCacheMode2] = KeywordNames.StatementCacheMode3;
+            _KeyNames[(int) ConnectionKeyword.SchemaOptions] = KeywordNames.SchemaOptions;
+            _KeyNames[(int) ConnectionKeyword.SocketReceiveBufferSize] =
+                KeywordNames.SocketReceiveBufferSize;
+            _KeyNames[(int) ConnectionKeyword.SocketSendBufferSize] = KeywordNames.SocketSendBufferSize;
+            _KeyNames[(int) ConnectionKeyword.StatementCacheMode] = KeywordNames.StatementCacheMode;
             _KeyNames[(int) ConnectionKeyword.TcpNoDelay] = KeywordNames.TcpNoDelay;
-            _KeyNames[(int) ConnectionKeyword.TraceFile2] = KeywordNames.TraceFile3;
-            _KeyNames[(int) ConnectionKeyword.UseCurrentSchema2] = KeywordNames.UseCurrentSchema3;
+            _KeyNames[(int) ConnectionKeyword.TraceFile] = KeywordNames.TraceFile;
+            _KeyNames[(int) ConnectionKeyword.UseCurrentSchema] = KeywordNames.UseCurrentSchema;
             _KeyNames[(int) ConnectionKeyword.UserId] = KeywordNames.UserId;
 
             // The comparer makes keyword lookup ignore case, so "HOST", "host" and "Host" all find
@@ -160,84 +160,84 @@ namespace Caldevan.Data.SqlClient
             // Several aliases may share one keyword, such as "connection lifetime" and
             // "loadbalancetimeout" for LoadBalanceTimeout2.
             aliasDictionary.Add("connection lifetime",
-                ConnectionKeyword.LoadBalanceTimeout2);
-            aliasDictionary.Add("parametermode", ConnectionKeyword.ParameterMode2);
+                ConnectionKeyword.LoadBalanceTimeout);
+            aliasDictionary.Add("parametermode", ConnectionKeyword.ParameterMode);
             
-            aliasDictionary.Add("pwd", ConnectionKeyword.Password2);
+            aliasDictionary.Add("pwd", ConnectionKeyword.Password);
             aliasDictionary.Add("uid", ConnectionKeyword.UserId);
             
             aliasDictionary.Add("connectionpoolbehavior",
-                ConnectionKeyword.ConnectionPoolBehavior2);
-            aliasDictionary.Add("connectionreset", ConnectionKeyword.ConnectionReset2);
+                ConnectionKeyword.ConnectionPoolBehavior);
+            aliasDictionary.Add("connectionreset", ConnectionKeyword.ConnectionReset);
             aliasDictionary.Add("connectionretrycount",
-                ConnectionKeyword.ConnectionRetryCount2);
+                ConnectionKeyword.ConnectionRetryCount);
             aliasDictionary.Add("connectionretrydelay",
-                ConnectionKeyword.ConnectionRetryDelay2);
+                ConnectionKeyword.ConnectionRetryDelay);
             aliasDictionary.Add("connectiontimeout",
-                ConnectionKeyword.ConnectionTimeout2);
+                ConnectionKeyword.ConnectionTimeout);
             aliasDictionary.Add("loadbalancetimeout",
-                ConnectionKeyword.LoadBalanceTimeout2);
-            aliasDictionary.Add("maxpoolsize", ConnectionKeyword.MaxPoolSize2);
+                ConnectionKeyword.LoadBalanceTimeout);
+            aliasDictionary.Add("maxpoolsize", ConnectionKeyword.MaxPoolSize);
             aliasDictionary.Add("maxpoolsizebehavior",
-                ConnectionKeyword.MaxPoolSizeBehavior2);
+                ConnectionKeyword.MaxPoolSizeBehavior);
             aliasDictionary.Add("maxstatementcachesize",
-                ConnectionKeyword.MaxStatementCacheSize2);
+                ConnectionKeyword.MaxStatementCacheSize);
             aliasDictionary.Add("maximumstatementcachesize",
-                ConnectionKeyword.MaxStatementCacheSize2);
+                ConnectionKeyword.MaxStatementCacheSize);
             aliasDictionary.Add("maximum statement cache size",
-                ConnectionKeyword.MaxStatementCacheSize2);
-            aliasDictionary.Add("minpoolsize", ConnectionKeyword.MinPoolSize2);
+                ConnectionKeyword.MaxStatementCacheSize);
+            aliasDictionary.Add("minpoolsize", ConnectionKeyword.MinPoolSize);
             aliasDictionary.Add("persistsecurityinfo",
-                ConnectionKeyword.PersistSecurityInfo2);
+                ConnectionKeyword.PersistSecurityInfo);
             aliasDictionary.Add("schemacollectiontimeout",
-                ConnectionKeyword.SchemaCollectionTimeout2);
-            aliasDictionary.Add("schemaoptions", ConnectionKeyword.SchemaOptions2);
+                ConnectionKeyword.SchemaCollectionTimeout);
+            aliasDictionary.Add("schemaoptions", ConnectionKeyword.SchemaOptions);
             aliasDictionary.Add("statementcachemode",
-                ConnectionKeyword.StatementCacheMode2);
+                ConnectionKeyword.StatementCacheMode);
             aliasDictionary.Add("socketreceivebuffersize",
-                ConnectionKeyword.SocketReceiveBufferSize2);
+                ConnectionKeyword.SocketReceiveBufferSize);
             aliasDictionary.Add("socketsendbuffersize",
-                ConnectionKeyword.SocketSendBufferSize2);
-            aliasDictionary.Add("metadata options", ConnectionKeyword.SchemaOptions2);
-            aliasDictionary.Add("metadataoptions", ConnectionKeyword.SchemaOptions2);
+                ConnectionKeyword.SocketSendBufferSize);
+            aliasDictionary.Add("metadata options", ConnectionKeyword.SchemaOptions);
+            aliasDictionary.Add("metadataoptions", ConnectionKeyword.SchemaOptions);
             aliasDictionary.Add("usecurrentschema",
-                ConnectionKeyword.UseCurrentSchema2);
+                ConnectionKeyword.UseCurrentSchema);
             aliasDictionary.Add("userid", ConnectionKeyword.UserId);
 
             aliasDictionary.Add("enableipv6",
                 ConnectionKeyword.EnableIpv6);
             aliasDictionary.Add("alternateservers",
-                ConnectionKeyword.AlternateServers2);
+                ConnectionKeyword.AlternateServers);
             aliasDictionary.Add("applicationname",
-                ConnectionKeyword.ApplicationName2);
+                ConnectionKeyword.ApplicationName);
             // "server", "servername" and "server name" all resolve to Host2. All three read and
             // write the single "Host" entry.
-            aliasDictionary.Add("server", ConnectionKeyword.Host2);
+            aliasDictionary.Add("server", ConnectionKeyword.Host);
             aliasDictionary.Add("initialcommandtimeout",
-                ConnectionKeyword.InitialCommandTimeout2);
+                ConnectionKeyword.InitialCommandTimeout);
             aliasDictionary.Add("initializationstring",
-                ConnectionKeyword.InitializationString2);
+                ConnectionKeyword.InitializationString);
             aliasDictionary.Add("loadbalancing",
-                ConnectionKeyword.LoadBalancing2);
+                ConnectionKeyword.LoadBalancing);
             aliasDictionary.Add("longdatachunksize",
-                ConnectionKeyword.LongDataChunkSize2);
+                ConnectionKeyword.LongDataChunkSize);
             aliasDictionary.Add("maxlobsize",
                 ConnectionKeyword.MaxLobSize);
             aliasDictionary.Add("serverdsn", ConnectionKeyword.ServerDsn);
-            aliasDictionary.Add("servername", ConnectionKeyword.Host2);
-            aliasDictionary.Add("server name", ConnectionKeyword.Host2);
+            aliasDictionary.Add("servername", ConnectionKeyword.Host);
+            aliasDictionary.Add("server name", ConnectionKeyword.Host);
             // "databasename", "database" and "dbq" are three more spellings that resolve to
             // DatabaseName2.
             aliasDictionary.Add("databasename",
-                ConnectionKeyword.DatabaseName2);
+                ConnectionKeyword.DatabaseName);
             aliasDictionary.Add("database",
-                ConnectionKeyword.DatabaseName2);
+                ConnectionKeyword.DatabaseName);
             aliasDictionary.Add("dbq",
-                ConnectionKeyword.DatabaseName2);
+                ConnectionKeyword.DatabaseName);
             aliasDictionary.Add("dbfiledirectorypath",
-                ConnectionKeyword.DbFileDirectoryPath2);
+                ConnectionKeyword.DbFileDirectoryPath);
             aliasDictionary.Add("workarounds",
-                ConnectionKeyword.WorkArounds2);
+                ConnectionKeyword.WorkArounds);
 
             // The field is assigned only after every Add has succeeded, so readers never see a
             // partially filled map.
@@ -428,49 +428,49 @@ namespace Caldevan.Data.SqlClient
                     // stored.
                     switch (ConvertToCaldevanKeyName(keyword))
                     {
-                        case ConnectionKeyword.AlternateServers2:
+                        case ConnectionKeyword.AlternateServers:
                             AlternateServers = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.ApplicationName2:
+                        case ConnectionKeyword.ApplicationName:
                             ApplicationName = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.DatabaseName2:
+                        case ConnectionKeyword.DatabaseName:
                             DatabaseName = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.DbFileDirectoryPath2:
+                        case ConnectionKeyword.DbFileDirectoryPath:
                             DbFileDirectoryPath = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.Encoding2:
+                        case ConnectionKeyword.Encoding:
                             Encoding = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.Encrypt2:
+                        case ConnectionKeyword.Encrypt:
                             Encrypt = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.Encryption2:
+                        case ConnectionKeyword.Encryption:
                             Encryption = CommonHelpers.ConvertToString(value);
                             break;
                         case ConnectionKeyword.EnableIpv6:
                             EnableIPV6 = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.Host2:
+                        case ConnectionKeyword.Host:
                             Host = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.InitialCommandTimeout2:
+                        case ConnectionKeyword.InitialCommandTimeout:
                             InitialCommandTimeout = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.InitializationString2:
+                        case ConnectionKeyword.InitializationString:
                             InitializationString = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.LoadBalancing2:
+                        case ConnectionKeyword.LoadBalancing:
                             LoadBalancing = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.LongDataChunkSize2:
+                        case ConnectionKeyword.LongDataChunkSize:
                             LongDataChunkSize = CommonHelpers.ConvertToInt32(value);
                             break;
                         case ConnectionKeyword.MaxLobSize:
                             MaxLOBSize = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.Port2:
+                        case ConnectionKeyword.Port:
                             Port = CommonHelpers.ConvertToInt32(value);
                             break;
                         case ConnectionKeyword.PvTranslate:
@@ -479,85 +479,85 @@ namespace Caldevan.Data.SqlClient
                         case ConnectionKeyword.ServerDsn:
                             ServerDSN = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.Timestamp2:
+                        case ConnectionKeyword.Timestamp:
                             Timestamp = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.TimeType2:
+                        case ConnectionKeyword.TimeType:
                             TimeType = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.WorkArounds2:
+                        case ConnectionKeyword.WorkArounds:
                             WorkArounds = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.ConnectionPoolBehavior2:
+                        case ConnectionKeyword.ConnectionPoolBehavior:
                             ConnectionPoolBehavior = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.ConnectionReset2:
+                        case ConnectionKeyword.ConnectionReset:
                             ConnectionReset = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.ConnectionRetryCount2:
+                        case ConnectionKeyword.ConnectionRetryCount:
                             ConnectionRetryCount = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.ConnectionRetryDelay2:
+                        case ConnectionKeyword.ConnectionRetryDelay:
                             ConnectionRetryDelay = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.ConnectionTimeout2:
+                        case ConnectionKeyword.ConnectionTimeout:
                             ConnectionTimeout = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.EnableTrace2:
+                        case ConnectionKeyword.EnableTrace:
                             EnableTrace = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.Enlist2:
+                        case ConnectionKeyword.Enlist:
                             Enlist = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.LoadBalanceTimeout2:
+                        case ConnectionKeyword.LoadBalanceTimeout:
                             LoadBalanceTimeout = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.MaxPoolSize2:
+                        case ConnectionKeyword.MaxPoolSize:
                             MaxPoolSize = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.MaxPoolSizeBehavior2:
+                        case ConnectionKeyword.MaxPoolSizeBehavior:
                             MaxPoolSizeBehavior = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.MaxStatementCacheSize2:
+                        case ConnectionKeyword.MaxStatementCacheSize:
                             MaxStatementCacheSize = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.MinPoolSize2:
+                        case ConnectionKeyword.MinPoolSize:
                             MinPoolSize = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.ParameterMode2:
+                        case ConnectionKeyword.ParameterMode:
                             ParameterMode = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.Password2:
+                        case ConnectionKeyword.Password:
                             Password = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.PersistSecurityInfo2:
+                        case ConnectionKeyword.PersistSecurityInfo:
                             PersistSecurityInfo = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.Pooling2:
+                        case ConnectionKeyword.Pooling:
                             Pooling = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.SchemaCollectionTimeout2:
+                        case ConnectionKeyword.SchemaCollectionTimeout:
                             SchemaCollectionTimeout = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.SchemaOptions2:
+                        case ConnectionKeyword.SchemaOptions:
                             SchemaOptions = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.SocketReceiveBufferSize2:
+                        case ConnectionKeyword.SocketReceiveBufferSize:
                             SocketReceiveBufferSize = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.SocketSendBufferSize2:
+                        case ConnectionKeyword.SocketSendBufferSize:
                             SocketSendBufferSize = CommonHelpers.ConvertToInt32(value);
                             break;
-                        case ConnectionKeyword.StatementCacheMode2:
+                        case ConnectionKeyword.StatementCacheMode:
                             StatementCacheMode = CommonHelpers.ConvertToString(value);
                             break;
                         case ConnectionKeyword.TcpNoDelay:
                             TCPNoDelay = CommonHelpers.ConvertToBoolean(value);
                             break;
-                        case ConnectionKeyword.TraceFile2:
+                        case ConnectionKeyword.TraceFile:
                             TraceFile = CommonHelpers.ConvertToString(value);
                             break;
-                        case ConnectionKeyword.UseCurrentSchema2:
+                        case ConnectionKeyword.UseCurrentSchema:
                             UseCurrentSchema = CommonHelpers.ConvertToBoolean(value);
                             break;
                         case ConnectionKeyword.UserId:
@@ -621,50 +621,50 @@ namespace Caldevan.Data.SqlClient
         /// </summary>
         internal sealed class KeywordNames
         {
-            internal const string AlternateServers3 = "Alternate Servers";
-            internal const string ApplicationName3 = "Application Name";
-            internal const string DatabaseName3 = "Database Name";
-            internal const string DbFileDirectoryPath3 = "Db File Directory Path";
-            internal const string Encoding3 = "Encoding";
-            internal const string Encrypt3 = "Encrypt";
-            internal const string Encryption3 = "Encryption";
+            internal const string AlternateServers = "Alternate Servers";
+            internal const string ApplicationName = "Application Name";
+            internal const string DatabaseName = "Database Name";
+            internal const string DbFileDirectoryPath = "Db File Directory Path";
+            internal const string Encoding = "Encoding";
+            internal const string Encrypt = "Encrypt";
+            internal const string Encryption = "Encryption";
             internal const string EnableIpv6 = "Enable IPV6";
-            internal const string Host3 = "Host";
-            internal const string InitialCommandTimeout3 = "Initial Command Timeout";
-            internal const string InitializationString3 = "Initialization String";
-            internal const string LoadBalancing3 = "Load Balancing";
-            internal const string Port3 = "Port";
+            internal const string Host = "Host";
+            internal const string InitialCommandTimeout = "Initial Command Timeout";
+            internal const string InitializationString = "Initialization String";
+            internal const string LoadBalancing = "Load Balancing";
+            internal const string Port = "Port";
             internal const string PvTranslate = "PVTranslate";
             internal const string ServerDsn = "Server DSN";
-            internal const string Timestamp3 = "Timestamp";
-            internal const string TimeType3 = "TimeType";
-            internal const string WorkArounds3 = "Work Arounds";
-            internal const string ConnectionPoolBehavior3 = "Connection Pool Behavior";
-            internal const string ConnectionReset3 = "Connection Reset";
-            internal const string ConnectionRetryCount3 = "Connection Retry Count";
-            internal const string ConnectionRetryDelay3 = "Connection Retry Delay";
-            internal const string ConnectionTimeout3 = "Connection Timeout";
-            internal const string EnableTrace3 = "Enable Trace";
-            internal const string Enlist3 = "Enlist";
-            internal const string LoadBalanceTimeout3 = "Load Balance Timeout";
-            internal const string LongDataChunkSize3 = "Long Data Chunk Size";
+            internal const string Timestamp = "Timestamp";
+            internal const string TimeType = "TimeType";
+            internal const string WorkArounds = "Work Arounds";
+            internal const string ConnectionPoolBehavior = "Connection Pool Behavior";
+            internal const string ConnectionReset = "Connection Reset";
+            internal const string ConnectionRetryCount = "Connection Retry Count";
+            internal const string ConnectionRetryDelay = "Connection Retry Delay";
+            internal const string ConnectionTimeout = "Connection Timeout";
+            internal const string EnableTrace = "Enable Trace";
+            internal const string Enlist = "Enlist";
+            internal const string LoadBalanceTimeout = "Load Balance Timeout";
+            internal const string LongDataChunkSize = "Long Data Chunk Size";
             internal const string MaxLobSize = "Max LOB Size";
-            internal const string MaxPoolSize3 = "Max Pool Size";
-            internal const string MaxPoolSizeBehavior3 = "Max Pool Size Behavior";
-            internal const string MaxStatementCacheSize3 = "Max Statement Cache Size";
-            internal const string MinPoolSize3 = "Min Pool Size";
-            internal const string ParameterMode3 = "Parameter Mode";
-            internal const string Password3 = "Password";
-            internal const string PersistSecurityInfo3 = "Persist Security Info";
-            internal const string Pooling3 = "Pooling";
-            internal const string SchemaCollectionTimeout3 = "Schema Collection Timeout";
-            internal const string SchemaOptions3 = "Schema Options";
-            internal const string SocketReceiveBufferSize3 = "Socket Receive Buffer Size";
-            internal const string SocketSendBufferSize3 = "Socket Send Buffer Size";
-            internal const string StatementCacheMode3 = "Statement Cache Mode";
+            internal const string MaxPoolSize = "Max Pool Size";
+            internal const string MaxPoolSizeBehavior = "Max Pool Size Behavior";
+            internal const string MaxStatementCacheSize = "Max Statement Cache Size";
+            internal const string MinPoolSize = "Min Pool Size";
+            internal const string ParameterMode = "Parameter Mode";
+            internal const string Password = "Password";
+            internal const string PersistSecurityInfo = "Persist Security Info";
+            internal const string Pooling = "Pooling";
+            internal const string SchemaCollectionTimeout = "Schema Collection Timeout";
+            internal const string SchemaOptions = "Schema Options";
+            internal const string SocketReceiveBufferSize = "Socket Receive Buffer Size";
+            internal const string SocketSendBufferSize = "Socket Send Buffer Size";
+            internal const string StatementCacheMode = "Statement Cache Mode";
             internal const string TcpNoDelay = "TCP No Delay";
-            internal const string TraceFile3 = "Trace File";
-            internal const string UseCurrentSchema3 = "Use Current Schema";
+            internal const string TraceFile = "Trace File";
+            internal const string UseCurrentSchema = "Use Current Schema";
             internal const string UserId = "User ID";
         }
 
@@ -1493,49 +1493,49 @@ namespace Caldevan.Data.SqlClient
         {
             switch (index)
             {
-                case ConnectionKeyword.AlternateServers2:
+                case ConnectionKeyword.AlternateServers:
                     this._alternateServers = PsqlConnectionOptions.Defaults.DefaultDatabaseName;
                     break;
-                case ConnectionKeyword.ApplicationName2:
+                case ConnectionKeyword.ApplicationName:
                     this._applicationName = PsqlConnectionOptions.Defaults.DefaultServerName;
                     break;
-                case ConnectionKeyword.DatabaseName2:
+                case ConnectionKeyword.DatabaseName:
                     this._databaseName = PsqlConnectionOptions.Defaults.DefaultDsn;
                     break;
-                case ConnectionKeyword.DbFileDirectoryPath2:
+                case ConnectionKeyword.DbFileDirectoryPath:
                     this._dbFileDirectoryPath = PsqlConnectionOptions.Defaults.DefaultEncoding;
                     break;
-                case ConnectionKeyword.Encoding2:
+                case ConnectionKeyword.Encoding:
                     this._encoding = PsqlConnectionOptions.Defaults.DefaultAlternateServers;
                     break;
-                case ConnectionKeyword.Encrypt2:
+                case ConnectionKeyword.Encrypt:
                     this._encrypt = "IfNeeded";
                     break;
-                case ConnectionKeyword.Encryption2:
+                case ConnectionKeyword.Encryption:
                     this._encryption = "Medium";
                     break;
                 case ConnectionKeyword.EnableIpv6:
                     this._enableIPV6 = true;
                     break;
-                case ConnectionKeyword.Host2:
+                case ConnectionKeyword.Host:
                     this._host = PsqlConnectionOptions.Defaults.DefaultInitializationString;
                     break;
-                case ConnectionKeyword.LongDataChunkSize2:
+                case ConnectionKeyword.LongDataChunkSize:
                     this._longDataChunkSize = 1024;
                     break;
                 case ConnectionKeyword.MaxLobSize:
                     this._maxLOBSize = 65536;
                     break;
-                case ConnectionKeyword.InitialCommandTimeout2:
+                case ConnectionKeyword.InitialCommandTimeout:
                     this._initialCommandTimeout = 30;
                     break;
-                case ConnectionKeyword.InitializationString2:
+                case ConnectionKeyword.InitializationString:
                     this._initializationString = PsqlConnectionOptions.Defaults.DefaultLoadBalancing;
                     break;
-                case ConnectionKeyword.LoadBalancing2:
+                case ConnectionKeyword.LoadBalancing:
                     this._loadBalancing = false;
                     break;
-                case ConnectionKeyword.Port2:
+                case ConnectionKeyword.Port:
                     this._port = 1583;
                     break;
                 case ConnectionKeyword.PvTranslate:
@@ -1544,85 +1544,85 @@ namespace Caldevan.Data.SqlClient
                 case ConnectionKeyword.ServerDsn:
                     this._serverDSN = "DEMODATA";
                     break;
-                case ConnectionKeyword.Timestamp2:
+                case ConnectionKeyword.Timestamp:
                     this._timestamp = "DateTime";
                     break;
-                case ConnectionKeyword.TimeType2:
+                case ConnectionKeyword.TimeType:
                     this._timeType = "DateTime";
                     break;
-                case ConnectionKeyword.WorkArounds2:
+                case ConnectionKeyword.WorkArounds:
                     this._workArounds = 0;
                     break;
-                case ConnectionKeyword.ConnectionPoolBehavior2:
+                case ConnectionKeyword.ConnectionPoolBehavior:
                     this._connectionPoolBehavior = "LeastRecentlyUsed";
                     break;
-                case ConnectionKeyword.ConnectionReset2:
+                case ConnectionKeyword.ConnectionReset:
                     this._connectionReset = false;
                     break;
-                case ConnectionKeyword.ConnectionRetryCount2:
+                case ConnectionKeyword.ConnectionRetryCount:
                     this._connectionRetryCount = 0;
                     break;
-                case ConnectionKeyword.ConnectionRetryDelay2:
+                case ConnectionKeyword.ConnectionRetryDelay:
                     this._connectionRetryDelay = 3;
                     break;
-                case ConnectionKeyword.ConnectionTimeout2:
+                case ConnectionKeyword.ConnectionTimeout:
                     this._connectionTimeout = 15;
                     break;
-                case ConnectionKeyword.EnableTrace2:
+                case ConnectionKeyword.EnableTrace:
                     this._enableTrace = 0;
                     break;
-                case ConnectionKeyword.Enlist2:
+                case ConnectionKeyword.Enlist:
                     this._enlist = false;
                     break;
-                case ConnectionKeyword.LoadBalanceTimeout2:
+                case ConnectionKeyword.LoadBalanceTimeout:
                     this._loadBalanceTimeout = 0;
                     break;
-                case ConnectionKeyword.MaxPoolSize2:
+                case ConnectionKeyword.MaxPoolSize:
                     this._maxPoolSize = 100;
                     break;
-                case ConnectionKeyword.MaxPoolSizeBehavior2:
+                case ConnectionKeyword.MaxPoolSizeBehavior:
                     this._maxPoolSizeBehavior = "HardCap";
                     break;
-                case ConnectionKeyword.MaxStatementCacheSize2:
+                case ConnectionKeyword.MaxStatementCacheSize:
                     this._maxStatementCacheSize = 10;
                     break;
-                case ConnectionKeyword.MinPoolSize2:
+                case ConnectionKeyword.MinPoolSize:
                     this._minPoolSize = 0;
                     break;
-                case ConnectionKeyword.ParameterMode2:
+                case ConnectionKeyword.ParameterMode:
                     this._parameterMode = "ANSI";
                     break;
-                case ConnectionKeyword.Password2:
+                case ConnectionKeyword.Password:
                     this._password = "";
                     break;
-                case ConnectionKeyword.PersistSecurityInfo2:
+                case ConnectionKeyword.PersistSecurityInfo:
                     this._persistSecurityInfo = false;
                     break;
-                case ConnectionKeyword.Pooling2:
+                case ConnectionKeyword.Pooling:
                     this._pooling = true;
                     break;
-                case ConnectionKeyword.SchemaCollectionTimeout2:
+                case ConnectionKeyword.SchemaCollectionTimeout:
                     this._schemaCollectionTimeout = 120;
                     break;
-                case ConnectionKeyword.SchemaOptions2:
+                case ConnectionKeyword.SchemaOptions:
                     this._schemaOptions = "0x00";
                     break;
-                case ConnectionKeyword.SocketReceiveBufferSize2:
+                case ConnectionKeyword.SocketReceiveBufferSize:
                     this._socketReceiveBufferSize = 0;
                     break;
-                case ConnectionKeyword.SocketSendBufferSize2:
+                case ConnectionKeyword.SocketSendBufferSize:
                     this._socketSendBufferSize = 0;
                     break;
-                case ConnectionKeyword.StatementCacheMode2:
+                case ConnectionKeyword.StatementCacheMode:
                     this._statementCacheMode = "ExplicitOnly";
                     break;
                 case ConnectionKeyword.TcpNoDelay:
                     this._tcpNoDelay = true;
                     break;
-                case ConnectionKeyword.TraceFile2:
+                case ConnectionKeyword.TraceFile:
                     this._traceFile = "";
                     break;
-                case ConnectionKeyword.UseCurrentSchema2:
+                case ConnectionKeyword.UseCurrentSchema:
                     this._useCurrentSchema = false;
                     break;
                 case ConnectionKeyword.UserId:
@@ -1643,93 +1643,93 @@ namespace Caldevan.Data.SqlClient
         {
             switch (index)
             {
-                case ConnectionKeyword.AlternateServers2:
+                case ConnectionKeyword.AlternateServers:
                     return AlternateServers;
-                case ConnectionKeyword.ApplicationName2:
+                case ConnectionKeyword.ApplicationName:
                     return ApplicationName;
-                case ConnectionKeyword.DatabaseName2:
+                case ConnectionKeyword.DatabaseName:
                     return DatabaseName;
-                case ConnectionKeyword.DbFileDirectoryPath2:
+                case ConnectionKeyword.DbFileDirectoryPath:
                     return DbFileDirectoryPath;
-                case ConnectionKeyword.Encoding2:
+                case ConnectionKeyword.Encoding:
                     return Encoding;
-                case ConnectionKeyword.Encrypt2:
+                case ConnectionKeyword.Encrypt:
                     return Encrypt;
-                case ConnectionKeyword.Encryption2:
+                case ConnectionKeyword.Encryption:
                     return Encryption;
                 case ConnectionKeyword.EnableIpv6:
                     return EnableIPV6;
-                case ConnectionKeyword.Host2:
+                case ConnectionKeyword.Host:
                     return Host;
-                case ConnectionKeyword.LongDataChunkSize2:
+                case ConnectionKeyword.LongDataChunkSize:
                     return LongDataChunkSize;
                 case ConnectionKeyword.MaxLobSize:
                     return MaxLOBSize;
-                case ConnectionKeyword.InitialCommandTimeout2:
+                case ConnectionKeyword.InitialCommandTimeout:
                     return InitialCommandTimeout;
-                case ConnectionKeyword.InitializationString2:
+                case ConnectionKeyword.InitializationString:
                     return InitializationString;
-                case ConnectionKeyword.LoadBalancing2:
+                case ConnectionKeyword.LoadBalancing:
                     return LoadBalancing;
-                case ConnectionKeyword.Port2:
+                case ConnectionKeyword.Port:
                     return Port;
                 case ConnectionKeyword.PvTranslate:
                     return PVTranslate;
                 case ConnectionKeyword.ServerDsn:
                     return ServerDSN;
-                case ConnectionKeyword.Timestamp2:
+                case ConnectionKeyword.Timestamp:
                     return Timestamp;
-                case ConnectionKeyword.TimeType2:
+                case ConnectionKeyword.TimeType:
                     return TimeType;
-                case ConnectionKeyword.WorkArounds2:
+                case ConnectionKeyword.WorkArounds:
                     return WorkArounds;
-                case ConnectionKeyword.ConnectionPoolBehavior2:
+                case ConnectionKeyword.ConnectionPoolBehavior:
                     return ConnectionPoolBehavior;
-                case ConnectionKeyword.ConnectionReset2:
+                case ConnectionKeyword.ConnectionReset:
                     return ConnectionReset;
-                case ConnectionKeyword.ConnectionRetryCount2:
+                case ConnectionKeyword.ConnectionRetryCount:
                     return ConnectionRetryCount;
-                case ConnectionKeyword.ConnectionRetryDelay2:
+                case ConnectionKeyword.ConnectionRetryDelay:
                     return ConnectionRetryDelay;
-                case ConnectionKeyword.ConnectionTimeout2:
+                case ConnectionKeyword.ConnectionTimeout:
                     return ConnectionTimeout;
-                case ConnectionKeyword.EnableTrace2:
+                case ConnectionKeyword.EnableTrace:
                     return EnableTrace;
-                case ConnectionKeyword.Enlist2:
+                case ConnectionKeyword.Enlist:
                     return Enlist;
-                case ConnectionKeyword.LoadBalanceTimeout2:
+                case ConnectionKeyword.LoadBalanceTimeout:
                     return LoadBalanceTimeout;
-                case ConnectionKeyword.MaxPoolSize2:
+                case ConnectionKeyword.MaxPoolSize:
                     return MaxPoolSize;
-                case ConnectionKeyword.MaxPoolSizeBehavior2:
+                case ConnectionKeyword.MaxPoolSizeBehavior:
                     return MaxPoolSizeBehavior;
-                case ConnectionKeyword.MaxStatementCacheSize2:
+                case ConnectionKeyword.MaxStatementCacheSize:
                     return MaxStatementCacheSize;
-                case ConnectionKeyword.MinPoolSize2:
+                case ConnectionKeyword.MinPoolSize:
                     return MinPoolSize;
-                case ConnectionKeyword.ParameterMode2:
+                case ConnectionKeyword.ParameterMode:
                     return ParameterMode;
-                case ConnectionKeyword.Password2:
+                case ConnectionKeyword.Password:
                     return Password;
-                case ConnectionKeyword.PersistSecurityInfo2:
+                case ConnectionKeyword.PersistSecurityInfo:
                     return PersistSecurityInfo;
-                case ConnectionKeyword.Pooling2:
+                case ConnectionKeyword.Pooling:
                     return Pooling;
-                case ConnectionKeyword.SchemaCollectionTimeout2:
+                case ConnectionKeyword.SchemaCollectionTimeout:
                     return SchemaCollectionTimeout;
-                case ConnectionKeyword.SchemaOptions2:
+                case ConnectionKeyword.SchemaOptions:
                     return SchemaOptions;
-                case ConnectionKeyword.SocketReceiveBufferSize2:
+                case ConnectionKeyword.SocketReceiveBufferSize:
                     return SocketReceiveBufferSize;
-                case ConnectionKeyword.SocketSendBufferSize2:
+                case ConnectionKeyword.SocketSendBufferSize:
                     return SocketSendBufferSize;
-                case ConnectionKeyword.StatementCacheMode2:
+                case ConnectionKeyword.StatementCacheMode:
                     return StatementCacheMode;
                 case ConnectionKeyword.TcpNoDelay:
                     return TCPNoDelay;
-                case ConnectionKeyword.TraceFile2:
+                case ConnectionKeyword.TraceFile:
                     return TraceFile;
-                case ConnectionKeyword.UseCurrentSchema2:
+                case ConnectionKeyword.UseCurrentSchema:
                     return UseCurrentSchema;
                 case ConnectionKeyword.UserId:
                     return UserID;
