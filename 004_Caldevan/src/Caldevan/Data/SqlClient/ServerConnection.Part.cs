@@ -73,7 +73,7 @@ namespace Caldevan.Data.SqlClient
                     int timeout = options.ConnectionTimeout * 1000;
                     lnaSession = new Connector.LnaSession(settings, options.Encrypt, options.Encryption, options.TimestampType,
                                                           options, options.Encrypt != PsqlEncrypt.Never, timeout, timeout);
-                    lnaSession.Codec = this;
+                    lnaSession.Connection = this;
                     lnaSession.Connect();
                     lnaSession.QuoteIdentifier(null);
 
@@ -296,7 +296,7 @@ namespace Caldevan.Data.SqlClient
             if (owner != null && owner.StatisticsEnabled)
             {
                 Statistics = owner.Statistics;
-                lnaSession.Handshake2 = owner.Statistics;
+                lnaSession.Statistics = owner.Statistics;
             }
             if (isFresh || ConnectionOptions.ConnectionReset)
             {
@@ -343,7 +343,7 @@ namespace Caldevan.Data.SqlClient
             Statistics = null;
             if (lnaSession != null)
             {
-                lnaSession.Handshake2 = null;
+                lnaSession.Statistics = null;
             }
         }
 

@@ -66,9 +66,9 @@ namespace Caldevan.Data.SqlClient.Connector
 			{
 				lock (Client)
 				{
-					if (Handshake2 != null)
+					if (Statistics != null)
 					{
-						Handshake2.ServerRoundTrips++;
+						Statistics.ServerRoundTrips++;
 					}
 					// This request takes the current number; the short counter wraps.
 					writer.HeaderCode = Sequence++;
@@ -80,9 +80,9 @@ namespace Caldevan.Data.SqlClient.Connector
 					{
 						writer.FlushToStream(Writer);
 					}
-					if (Handshake2 != null)
+					if (Statistics != null)
 					{
-						Handshake2.PacketsSent++;
+						Statistics.PacketsSent++;
 					}
 					try
 					{
@@ -95,9 +95,9 @@ namespace Caldevan.Data.SqlClient.Connector
 						}
 						header.ReadHeader(input);
 						reader.ReadPayload(input, header);
-						if (Handshake2 != null)
+						if (Statistics != null)
 						{
-							Handshake2.PacketsReceived++;
+							Statistics.PacketsReceived++;
 						}
 					}
 					catch (IOException ex)

@@ -42,9 +42,9 @@ namespace Caldevan.Data.SqlClient.Connector
 
 		internal int SendTimeout;
 
-		internal Core.Common.ConnectionStatistics Handshake2;
+		internal Core.Common.ConnectionStatistics Statistics;
 
-		internal ServerConnection Codec;
+		internal ServerConnection Connection;
 
 		internal const int MaxPacketSize = 60000;
 
