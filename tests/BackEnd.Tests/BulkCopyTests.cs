@@ -182,6 +182,9 @@ namespace BackEnd.Tests
                         foreach (string column in new[] { "R", "D", "N", "Amount", "Dt", "Tm", "Ts" })
                             bulkCopy.ColumnMappings.Add(column, column);
                         bulkCopy.RowsCopied += (s, e) => copied.Add(e.RowsCopied);
+                        DbBulkCopy.DbRowsCopiedEventHandler removed = (s, e) => copied.Add(-e.RowsCopied);
+                        bulkCopy.RowsCopied += removed;
+                        bulkCopy.RowsCopied -= removed;
                         bulkCopy.WriteToServer(csv);
                     }
 
@@ -213,7 +216,7 @@ namespace BackEnd.Tests
             try
             {
                 string bulkFile = Path.Combine(folder, "rows");
-                File.WriteAllText(bulkFile + ".csv", "0.0,0.00\r\n0.05,1200.00\r\n1.5E-05,-30.000\r\n-2.5E+20,.5\r\n", System.Text.Encoding.Unicode);
+                File.WriteAllText(bulkFile + ".csv", "0.0,0.00\r\n0.05,1200.00\r\n1.5E-05,-30.000\r\n-2.5E+20,.5\r\n100000000000000000000,1\r\n", System.Text.Encoding.Unicode);
                 File.WriteAllText(bulkFile + ".xml", "<table codepage=\"UTF-16LE\"><row><column datatype=\"DOUBLE_PRECISION\">D</column>"
                     + "<column datatype=\"DECIMAL\" precision=\"10\" scale=\"3\">N</column></row></table>");
 
@@ -222,7 +225,38 @@ namespace BackEnd.Tests
                     while (reader.Read())
                         values.AddRange(new[] { reader.GetValue(0), reader.GetValue(1) });
 
-                Assert.Equal(new object[] { 0.0, 0m, 0.05, 1200m, 1.5E-05, -30m, -2.5E+20, 0.5m }, values);
+                Assert.Equal(new object[] { 0.0, 0m, 0.05, 1200m, 1.5E-05, -30m, -2.5E+20, 0.5m, 1E+20, 1m }, values);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// An interval value reads as its text; a large-object tag that straddles the reader's
+        /// 32768-char buffer reads as the file's contents, its length asked first.
+        /// </summary>
+        [Fact]
+        public void CsvBulkFileIntervalAndLobValuesReadAsWritten()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "bulkcsv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string bulkFile = Path.Combine(folder, "rows");
+                string padding = new string('a', 32760);
+                File.WriteAllText(bulkFile + ".csv", "\"" + padding + "\",{DD LOBFILE \"rows_000001.lob\"},\"5\"\r\n", System.Text.Encoding.Unicode);
+                File.WriteAllText(bulkFile + "_000001.lob", "lob text", System.Text.Encoding.Unicode);
+                File.WriteAllText(bulkFile + ".xml", "<table codepage=\"UTF-16LE\"><row><column datatype=\"VARCHAR\">P</column>"
+                    + "<column datatype=\"LONGVARCHAR\" externalfilecodepage=\"UTF-16LE\">L</column><column datatype=\"INTERVAL_DAY\">I</column></row></table>");
+
+                using (var reader = new CsvDataReader(bulkFile))
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(8L, reader.GetChars(1, 0, null, 0, 0));
+                    Assert.Equal(new object[] { padding, "lob text", "5" }, new[] { reader.GetValue(0), reader.GetValue(1), reader.GetValue(2) });
+                }
             }
             finally
             {

@@ -457,11 +457,11 @@ namespace DataAccess.Common
 
             if (pointIndex < 0 && exponentIndex < 0) {
                 if ((count - firstDigit) > maxInt64Digits) {
-                    if ((lastDigit - firstDigit) > maxInt64Digits) {
-                        lastDigit = firstDigit + maxInt64Digits - 1;
+                    if ((lastDigit - firstDigit) > maxInt64Digits - 2) {
+                        lastDigit = firstDigit + maxInt64Digits - 2;
                     } //if
-                    mantissa = (long)ParseInt64(value, index, lastDigit);
-                    return mantissa * System.Math.Pow(10, count - lastDigit);
+                    mantissa = (long)ParseInt64(value, index, lastDigit + 1);
+                    return mantissa * System.Math.Pow(10, count - lastDigit - 1);
                 } else {
                     return (double)ParseInt64(value, index, count);
                 } //if

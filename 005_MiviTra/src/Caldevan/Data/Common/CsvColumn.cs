@@ -96,6 +96,7 @@ namespace Caldevan.Data.Common
         {
             OpenLobFile();
             if (m_copyBuffer == null) { m_copyBuffer = new CsvCharacterBuilder(ExternalFileCodePage.GetMaxCharCount((int)m_lobFileStreamReader.BaseStream.Length)); }
+            m_copyBuffer.Clear();
             m_copyBuffer.Append(m_lobFileStreamReader);
             CloseLobFile();
 
@@ -277,6 +278,19 @@ namespace Caldevan.Data.Common
                 case CommonCsvDbType.UnicodeVarChar:
                 case CommonCsvDbType.UnicodeLongVarChar:
                 case CommonCsvDbType.XmlText:
+                case CommonCsvDbType.IntervalMonth:
+                case CommonCsvDbType.IntervalYear:
+                case CommonCsvDbType.IntervalYearToMonth:
+                case CommonCsvDbType.IntervalDay:
+                case CommonCsvDbType.IntervalHour:
+                case CommonCsvDbType.IntervalMinute:
+                case CommonCsvDbType.IntervalSecond:
+                case CommonCsvDbType.IntervalDayToHour:
+                case CommonCsvDbType.IntervalDayToMinute:
+                case CommonCsvDbType.IntervalDayToSecond:
+                case CommonCsvDbType.IntervalHourToMinute:
+                case CommonCsvDbType.IntervalHourToSecond:
+                case CommonCsvDbType.IntervalMinuteToSecond:
                     return GetString();
                 case CommonCsvDbType.Decimal:
                     return GetDecimal();
@@ -319,19 +333,6 @@ namespace Caldevan.Data.Common
                 case CommonCsvDbType.Time:
                 case CommonCsvDbType.DateTime:
                 case CommonCsvDbType.DateTimeWithTz:
-                case CommonCsvDbType.IntervalMonth:
-                case CommonCsvDbType.IntervalYear:
-                case CommonCsvDbType.IntervalYearToMonth:
-                case CommonCsvDbType.IntervalDay:
-                case CommonCsvDbType.IntervalHour:
-                case CommonCsvDbType.IntervalMinute:
-                case CommonCsvDbType.IntervalSecond:
-                case CommonCsvDbType.IntervalDayToHour:
-                case CommonCsvDbType.IntervalDayToMinute:
-                case CommonCsvDbType.IntervalDayToSecond:
-                case CommonCsvDbType.IntervalHourToMinute:
-                case CommonCsvDbType.IntervalHourToSecond:
-                case CommonCsvDbType.IntervalMinuteToSecond:
                     return GetDateTime();
                 case CommonCsvDbType.Guid:
                     return GetGuid();

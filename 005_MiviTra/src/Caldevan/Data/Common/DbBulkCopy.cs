@@ -54,6 +54,7 @@ namespace Caldevan.Data.Common {
         EventHandlerList m_events = null;
         object m_key = new object();
         Type m_typeOfRowsCopied = null;
+        Delegate m_rowsCopiedForwarder = null;
 
         /// <summary>
         /// The provider bulk-copy instance. Every forwarded instance call runs against it, so it
@@ -452,7 +453,8 @@ namespace Caldevan.Data.Common {
         }
 
         /// <summary>
-        /// Subscribes a generated forwarder to the provider's event and stores the caller's handler
+        /// Subscribes one generated forwarder to the provider's event on the first add, and
+        /// unsubscribes it when the last handler is removed; the caller's handlers are stored
         /// locally, keyed by m_key. Provider events then reach the caller through CallBack and
         /// OnRowsCopied.
         /// </summary>
@@ -478,7 +480,10 @@ namespace Caldevan.Data.Common {
                     }
                 }
 
-                InvokeHelper(m_addRowsCopied, new Object[] {dynamicDelegate});
+                if (m_rowsCopiedForwarder == null) {
+                    InvokeHelper(m_addRowsCopied, new Object[] {dynamicDelegate});
+                    m_rowsCopiedForwarder = dynamicDelegate;
+                }
 
                 // The local handler is added only after the provider accepted the forwarder. If
                 // that call throws, nothing is recorded here.
@@ -499,9 +504,11 @@ namespace Caldevan.Data.Common {
                                           new Type[] {m_typeOfRowsCopied});
                     }
                 }
-                InvokeHelper(m_removeRowsCopied, new Object[] { dynamicDelegate });
-
                 Events.RemoveHandler(m_key,value);
+                if (Events[m_key] == null) {
+                    InvokeHelper(m_removeRowsCopied, new Object[] { m_rowsCopiedForwarder });
+                    m_rowsCopiedForwarder = null;
+                }
             }
         }
 
