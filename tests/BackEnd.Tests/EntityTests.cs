@@ -173,5 +173,14 @@ namespace BackEnd.Tests
         {
             Assert.Throws<NotSupportedException>(() => Sql(new MoveTableOperation("dbo.A", "other")).ToList());
         }
+
+        [Fact]   // decimal mappings that differ only in precision are two mappings
+        public void StoreMappingsDifferingInPrecisionBothKept()
+        {
+            var mappings = new MiviTra.Common.StoreEdmMappingCollection();
+            mappings.Add(new MiviTra.Common.StoreEdmMappingElement { StoreTypeName = "decimal", PrimitiveTypeKind = PrimitiveTypeKind.Decimal, MinimumPrecision = 1, MaximumPrecision = 18 });
+            mappings.Add(new MiviTra.Common.StoreEdmMappingElement { StoreTypeName = "decimal", PrimitiveTypeKind = PrimitiveTypeKind.Decimal, MinimumPrecision = 19, MaximumPrecision = 38 });
+            Assert.Equal(2, mappings.Count);
+        }
     }
 }

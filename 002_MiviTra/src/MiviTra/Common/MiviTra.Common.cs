@@ -1423,10 +1423,11 @@ namespace MiviTra.Common
             key.Append("=");
             key.Append(this.StoreTypeName);
 
-            // Parentheses appear only if a length or scale bound is set. Precision bounds on their
-            // own never appear in the key, so elements that differ only in precision collide.
+            // Parentheses appear only if a length, precision or scale bound is set.
             if (this.MinimumLength != null ||
                 this.MaximumLength != null ||
+                this.MinimumPrecision != null ||
+                this.MaximumPrecision != null ||
                 this.MinimumScale != null ||
                 this.MaximumScale != null)
             {
