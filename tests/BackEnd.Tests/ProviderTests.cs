@@ -313,6 +313,7 @@ namespace BackEnd.Tests
                         : Convert.ToString(value, CultureInfo.InvariantCulture);
                     Assert.Equal(expected, text);
                     Assert.Equal(value, Typed(reader, clrType));
+                    if (value is decimal number && typeName == "DECIMAL") Assert.Equal((double)number, reader.GetDouble(0));
                     Assert.True(reader.Read());
                     Assert.True(reader.IsDBNull(0));
                     Assert.Equal(DBNull.Value, reader.GetValue(0));

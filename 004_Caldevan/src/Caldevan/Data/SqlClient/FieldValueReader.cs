@@ -191,14 +191,14 @@ namespace Caldevan.Data.SqlClient {
             if(this.sqlType != 3 && sqlType != 8) {
                 throw CommonHelper.NewInvalidCastException();
             }
-            return (System.Double)this.ReadValue(columnIndex);
+            return System.Convert.ToDouble(this.ReadValue(columnIndex));
         }
         internal System.Single GetFloat(System.Int32 columnIndex) {
             // 잘못된 Type으로 호출하였다. 해당 하는 Type에 대한 getter을 호출해라.
             if(this.sqlType != 3 && sqlType != 7) {
                 throw CommonHelper.NewInvalidCastException();
             }
-            return (System.Single)this.ReadValue(columnIndex);
+            return System.Convert.ToSingle(this.ReadValue(columnIndex));
         }
         /// <summary>
         /// A UInt64 value is reinterpreted bit for bit, so values above Int64.MaxValue come out
