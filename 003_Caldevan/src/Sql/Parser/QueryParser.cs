@@ -1138,6 +1138,7 @@ namespace MiviTra.Parser
                     if (ParseSubquery())
                     {
                         node.AddChild(currentNode);
+                        flag = true;
                     }
                     else if (MatchOpenParen())
                     {

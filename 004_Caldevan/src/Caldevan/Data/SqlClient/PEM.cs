@@ -33,7 +33,7 @@ namespace Caldevan.Data.SqlClient
 
 		private static PsqlException Native(string resString, int number, string sqlState, Exception innerException)
 		{
-			PsqlException e = new PsqlException(resString, number, 0, 0);
+			PsqlException e = new PsqlException(resString, number, sqlState, 0);
 			CommonTrace.TraceException(e);
 			return e;
 		}

@@ -637,11 +637,10 @@ namespace Caldevan.Data.SqlClient
 			return m_session.m_cache.GetObject( i );
 		}
 		
-		internal bool isNull() 
+		internal bool isNull( int i ) 
 		{
-			// Compares the field with DBNull.Value. Values are read from the session cache rather
-			// than from m_data.
-			return ( m_data == System.DBNull.Value );
+			// Compares the value in the session cache with DBNull.Value.
+			return ( getData( i ) == System.DBNull.Value );
 		}
 
 		/// <summary>
@@ -692,7 +691,7 @@ namespace Caldevan.Data.SqlClient
 			return 0;
 		}
 
-		internal long GetBytes( long fieldOffset, byte[] buffer, int bufferOffset, int length )
+		internal long GetBytes( int i, long fieldOffset, byte[] buffer, int bufferOffset, int length )
 		{
 
 			long bytes = 0;
@@ -709,9 +708,7 @@ namespace Caldevan.Data.SqlClient
 					{
 						byte[] tempbuffer = null;
 
-						// The field offset is also passed as the cache index, so it selects which
-						// value gets read.
-						tempbuffer = (byte[]) getData((int)fieldOffset);
+						tempbuffer = (byte[]) getData( i );
 						
 						if (buffer == null)
 							return tempbuffer.Length;

@@ -223,15 +223,17 @@ namespace Caldevan.Data.SqlClient
       return null;
     }
 
-    protected string GetNullableRestrctionClause(int restrictionNumber, string restrictionName)
+    protected string GetNullableRestrctionClause(int restrictionNumber, string restrictionName, PsqlCommand command)
     {
       string restrictionClause = "";
       string actualRestriction = GetDefaultRestriction(restrictionNumber, restrictionName);
       // GetDefaultRestriction gives null for an absent restriction, so only a present restriction
-      // that differs from the name produces a clause. The value is pasted into the text unquoted.
+      // that differs from the name produces a clause. The value is bound to the command as the
+      // parameter of the marker.
       if (actualRestriction != null && actualRestriction != restrictionName)
       {
-        restrictionClause = string.Format("AND {0} = {1}", restrictionName, actualRestriction);
+        restrictionClause = string.Format("AND {0} = ?", restrictionName);
+        command.Parameters.Add(restrictionName, PsqlDbType.VarChar).Value = actualRestriction;
       }
       return restrictionClause;
     }

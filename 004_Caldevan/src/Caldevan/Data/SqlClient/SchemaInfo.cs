@@ -329,7 +329,7 @@ namespace Caldevan.Data.SqlClient
 			return null;
 		}
 
-		protected string BuildAndClause(int paramNum, string columnName)
+		protected string BuildAndClause(int paramNum, string columnName, PsqlCommand command)
 		{
 			string clause = "";
 			string value = LookupBaseName(paramNum, columnName);
@@ -337,9 +337,9 @@ namespace Caldevan.Data.SqlClient
 			// differs from the column name adds the clause.
 			if (value != null && value != columnName)
 			{
-				// The value is inserted as it stands, so it must already be a valid SQL literal,
-				// including any quotes.
-				clause = string.Format("AND {0} = {1}", columnName, value);
+				// The value is bound to the command as the parameter of the marker.
+				clause = string.Format("AND {0} = ?", columnName);
+				command.Parameters.Add(columnName, PsqlDbType.VarChar).Value = value;
 			}
 
 			return clause;

@@ -345,6 +345,10 @@ internal class PacketReader : BufferSettings
 			sourceOffset = position;
 			position += 4;
 		}
+		else
+		{
+			throw new System.IO.IOException(ErrorMessages.BadResponseMessage);
+		}
 		Int32Union value;
 		value.Value = 0;
 		byte[] bytes = source;

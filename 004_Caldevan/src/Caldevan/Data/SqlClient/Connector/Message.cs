@@ -62,7 +62,7 @@ namespace Caldevan.Data.SqlClient.Connector
 		{
 			try
 			{
-				byte[] key = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+				byte[] key = handshake.SessionKey;
 				byte[] plain = new byte[Data.Length];
 				Blowfish cipher = new Blowfish(key);
 				cipher.Decrypt(Data, plain, 0, 0, Data.Length);

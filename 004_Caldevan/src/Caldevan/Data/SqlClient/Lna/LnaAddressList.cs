@@ -37,7 +37,20 @@ namespace Caldevan.Data.SqlClient.Lna
 
 				if (addrInfo.Equals ("ADDRESS"))
 				{
-					LnaAddress addr = new LnaAddress (null, null);
+					String host = null, port = null;
+					foreach (String item in addrInfo.Values)
+					{
+						LnaValueInfo itemInfo = new LnaValueInfo (item);
+						if (itemInfo.Equals ("HOST"))
+						{
+							host = itemInfo.Value;
+						}
+						else if (itemInfo.Equals ("PORT"))
+						{
+							port = itemInfo.Value;
+						}
+					}
+					LnaAddress addr = new LnaAddress (host, port);
 					m_addressList.Add (addr);
 				}
 				else if (addrInfo.Equals ("ADDRESS_LIST"))

@@ -404,7 +404,7 @@ namespace Caldevan.Data.SqlClient.Lna
             // unencrypt m_buffer and return instance of PSCBuffer.
             try {
                 //unencrypt the buffer.
-                byte [] key = new byte [] {0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00  };
+                byte [] key = ctx.skeySpec;
                 byte [] plainData = new byte [m_buffer.Length];
                 Blowfish_NET.Blowfish blowfish = new Blowfish_NET.Blowfish (key);
                 blowfish.Decrypt (m_buffer, plainData, 0, 0, m_buffer.Length);
