@@ -216,7 +216,8 @@ namespace BackEnd.Tests
             try
             {
                 string bulkFile = Path.Combine(folder, "rows");
-                File.WriteAllText(bulkFile + ".csv", "0.0,0.00\r\n0.05,1200.00\r\n1.5E-05,-30.000\r\n-2.5E+20,.5\r\n100000000000000000000,1\r\n", System.Text.Encoding.Unicode);
+                File.WriteAllText(bulkFile + ".csv", "0.0,0.00\r\n0.05,1200.00\r\n1.5E-05,-30.000\r\n-2.5E+20,.5\r\n100000000000000000000,1\r\n"
+                    + "1.23456789012345678,1E5\r\n200000000000000000000.5,1\r\n9978910512281.07,1\r\n0.000000E+00,1\r\n", System.Text.Encoding.Unicode);
                 File.WriteAllText(bulkFile + ".xml", "<table codepage=\"UTF-16LE\"><row><column datatype=\"DOUBLE_PRECISION\">D</column>"
                     + "<column datatype=\"DECIMAL\" precision=\"10\" scale=\"3\">N</column></row></table>");
 
@@ -225,7 +226,8 @@ namespace BackEnd.Tests
                     while (reader.Read())
                         values.AddRange(new[] { reader.GetValue(0), reader.GetValue(1) });
 
-                Assert.Equal(new object[] { 0.0, 0m, 0.05, 1200m, 1.5E-05, -30m, -2.5E+20, 0.5m, 1E+20, 1m }, values);
+                Assert.Equal(new object[] { 0.0, 0m, 0.05, 1200m, 1.5E-05, -30m, -2.5E+20, 0.5m, 1E+20, 1m,
+                    1.2345678901234567, 100000m, 2E+20, 1m, 9978910512281.07, 1m, 0.0, 1m }, values);
             }
             finally
             {
@@ -246,7 +248,7 @@ namespace BackEnd.Tests
             {
                 string bulkFile = Path.Combine(folder, "rows");
                 string padding = new string('a', 32760);
-                File.WriteAllText(bulkFile + ".csv", "\"" + padding + "\",{DD LOBFILE \"rows_000001.lob\"},\"5\"\r\n", System.Text.Encoding.Unicode);
+                File.WriteAllText(bulkFile + ".csv", "\"" + padding + "\",{DD LOBFILE \"rows_000001.lob\"},\"5\"\r\n\"b\",{DD LOBFILE \"rows_000001.lob\"},\"6\"\r\n", System.Text.Encoding.Unicode);
                 File.WriteAllText(bulkFile + "_000001.lob", "lob text", System.Text.Encoding.Unicode);
                 File.WriteAllText(bulkFile + ".xml", "<table codepage=\"UTF-16LE\"><row><column datatype=\"VARCHAR\">P</column>"
                     + "<column datatype=\"LONGVARCHAR\" externalfilecodepage=\"UTF-16LE\">L</column><column datatype=\"INTERVAL_DAY\">I</column></row></table>");
@@ -256,6 +258,12 @@ namespace BackEnd.Tests
                     Assert.True(reader.Read());
                     Assert.Equal(8L, reader.GetChars(1, 0, null, 0, 0));
                     Assert.Equal(new object[] { padding, "lob text", "5" }, new[] { reader.GetValue(0), reader.GetValue(1), reader.GetValue(2) });
+                    // Read twice, then in part, the value stays whole.
+                    Assert.True(reader.Read());
+                    Assert.Equal(new[] { "lob text", "lob text" }, new[] { reader.GetString(1), reader.GetString(1) });
+                    var chars = new char[3];
+                    Assert.Equal(3L, reader.GetChars(1, 0, chars, 0, 3));
+                    Assert.Equal("lob", new string(chars));
                 }
             }
             finally

@@ -302,11 +302,11 @@ namespace DataAccess.Common
             if (exponentDigitIndex >= 0) {
                 exponent = (int)ParseInt32(value, index + exponentDigitIndex, count - exponentDigitIndex); /* EXP VALUE */
             }
-            // With no separator every character up to the end counts as a digit. With one, each
-            // significant digit after it lowers the exponent by one, which later becomes the
-            // decimal scale; when none follows it, the digits end just before it.
+            // With no separator every character up to the end, or up to the 'e', counts as a digit.
+            // With one, each significant digit after it lowers the exponent by one, which later
+            // becomes the decimal scale; when none follows it, the digits end just before it.
             if (pointIndex == -1) {
-                lastDigit = count - 1; /* NO DECIMAL */
+                lastDigit = (exponentIndex < 0 ? count : exponentIndex) - 1; /* NO DECIMAL */
             } else if (lastDigit > pointIndex) {
                 exponent -= lastDigit - pointIndex;
             } else {
@@ -437,7 +437,7 @@ namespace DataAccess.Common
                     if (c != 'e' && c != 'E' && c != ' ' && c != negativeSign && c != '+' && c != decimalSeparator)
                         throw ErrorFactory.InvalidCast();
                 } //if
-                if (firstDigit < 0 && c != ' ' && c != '0' && c != negativeSign && c != decimalSeparator)
+                if (firstDigit < 0 && exponentIndex < 0 && c != 'e' && c != 'E' && c != ' ' && c != '0' && c != negativeSign && c != decimalSeparator)
                     firstDigit = i;
                 if (c == 'e' || c == 'E') {
                     exponentIndex = i;    /* 'e' */
@@ -480,17 +480,20 @@ namespace DataAccess.Common
                 // further digits are dropped before scaling.
                 maxDigits = 18;
                 if (digitCount >= maxDigits) {
-                    lastDigit = firstDigit + maxDigits;
-                    if (pointIndex > firstDigit && pointIndex < lastDigit)
+                    lastDigit = firstDigit + maxDigits - 1;
+                    if (pointIndex > firstDigit && pointIndex <= lastDigit)
                         lastDigit += 1;
                 } //if
                 // Joins the integer digits and the fraction digits into a single integer. For
-                // "12.5", mantissa = 12 x 10 + 5 = 125 and the exponent ends at -1.
+                // "12.5", mantissa = 12 x 10 + 5 = 125 and the exponent ends at -1. Integer digits
+                // after lastDigit are left out and raise the exponent instead.
                 if (pointIndex > firstDigit) {
-                    mantissa = ParseInt64(value, index + firstDigit, pointIndex - firstDigit);
+                    mantissa = ParseInt64(value, index + firstDigit, System.Math.Min(pointIndex, lastDigit + 1) - firstDigit);
                     if (pointIndex < lastDigit) {
                         mantissa *= (long)(decimalScales[lastDigit - pointIndex]);
                         mantissa += ParseInt64(value, index + pointIndex + 1, lastDigit - pointIndex);
+                    } else {
+                        exponent += pointIndex - lastDigit - 1;
                     } //if
                 } else {
                     mantissa = ParseInt64(value, index + firstDigit, lastDigit - firstDigit + 1);
@@ -1444,15 +1447,15 @@ namespace DataAccess.Common
             2097152, 4194304, 8388608, 16777216, 33554432, 67108864,
             134217728, 268435456, 536870912, 1073741824, 2147483648L,
             4294967296L, 8589934592L, 17179869184L, 34359738368L,
-            16777216, 137438953472L, 274877906944L, 549755813888L,
-            268435456, 2199023255552L, 4398046511104L,
-            8796093022208L, 4294967296L, 35184372088832L,
-            70368744177664L, 140737488355328L, 68719476736L,
+            68719476736L, 137438953472L, 274877906944L, 549755813888L,
+            1099511627776L, 2199023255552L, 4398046511104L,
+            8796093022208L, 17592186044416L, 35184372088832L,
+            70368744177664L, 140737488355328L, 281474976710656L,
             562949953421312L, 1125899906842624L, 2251799813685248L,
-            1099511627776L, 9007199254740992L, 18014398509481984L,
-            36028797018963968L, 17592186044416L, 144115188075855872L,
+            4503599627370496L, 9007199254740992L, 18014398509481984L,
+            36028797018963968L, 72057594037927936L, 144115188075855872L,
             288230376151711744L, 576460752303423488L,
-            281474976710656L, 2305843009213693952L,
+            1152921504606846976L, 2305843009213693952L,
             4611686018427387904L
         };
         /// <summary>
@@ -1949,7 +1952,7 @@ namespace DataAccess.Common
                     high >>= shift;
                     binaryExponent += shift - 64;
                 } //if
-            } else if ((high < 1099511627776L) || (high >= 9007199254740992L)) {
+            } else if ((high < 4503599627370496L) || (high >= 9007199254740992L)) {
                 int middle;
                 int lower = 0;
                 int upper = powersOfTwo.Length - 1;
@@ -2095,7 +2098,7 @@ namespace DataAccess.Common
                     high >>= shift;
                     binaryExponent += shift - 64;
                 } //if
-            } else if ((high < 1099511627776L) || (high >= 9007199254740992L)) {
+            } else if ((high < 4503599627370496L) || (high >= 9007199254740992L)) {
                 int middle;
                 int lower = 0;
                 int upper = powersOfTwo.Length - 1;

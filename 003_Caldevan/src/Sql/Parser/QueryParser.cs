@@ -1343,14 +1343,20 @@ namespace MiviTra.Parser
                         {
                             node.AddChild(currentNode);
                             currentNode = node;
-                            Builder.SetTrimmed(true);
+                            if (Builder != null)
+                            {
+                                Builder.SetTrimmed(true);
+                            }
                             flag = true;
                         }
                     }
                     else
                     {
                         currentNode = node;
-                        Builder.SetTrimmed(true);
+                        if (Builder != null)
+                        {
+                            Builder.SetTrimmed(true);
+                        }
                         flag = true;
                     }
                 }
@@ -1361,7 +1367,10 @@ namespace MiviTra.Parser
                     {
                         node.AddChild(currentNode);
                         currentNode = node;
-                        Builder.SetCached(true);
+                        if (Builder != null)
+                        {
+                            Builder.SetCached(true);
+                        }
                         flag = true;
                     }
                 }

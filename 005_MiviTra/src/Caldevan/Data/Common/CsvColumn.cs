@@ -525,9 +525,11 @@ namespace Caldevan.Data.Common
                 case ColumnStorage.Copied:
                     return new string(m_copyBuffer.Chars, 0, m_copyBuffer.Length);
                 default:
-                    // ReadToEnd reads from the current reader position. After a partial GetChars,
-                    // it returns only the remainder.
-                    return m_lobFileStreamReader.ReadToEnd();
+                    // The whole file is copied, as for a length request, so a repeated read gives
+                    // the same text and later GetChars calls index the copy.
+                    CloseLobFile();
+                    CopyLobFile();
+                    goto case ColumnStorage.Copied;
             }
         }
 
