@@ -254,18 +254,18 @@ namespace Caldevan.Data.SqlClient
       if ( ! isLibLoaded.StartsWith("0")) {
         IntPtr ptr          = GetProcAddress(hlib, "WFQuerySessionInformationA");
         IntPtr freeMemPtr   = GetProcAddress(hlib, "WFFreeMemory");
-        WTSQuerySessionInformation(IntPtr.Zero, WTS_CURRENT_SESSION, WTS_INFO_CLASS.WTSSessionId, out retInt, out bytesReturned);
+        WFQuerySessionInformation(IntPtr.Zero, WTS_CURRENT_SESSION, WTS_INFO_CLASS.WTSSessionId, out retInt, out bytesReturned);
         int sessionId = Marshal.ReadInt32(retInt);
 
         if (sessionId > 0)
         {
           this.tsid = (decimal)sessionId;
         }
-        // The buffer filled by WTSQuerySessionInformation must go back through WTSFreeMemory, and
+        // The buffer filled by WFQuerySessionInformation must go back through WFFreeMemory, and
         // only once.
         if (retInt != IntPtr.Zero)
         {
-          WTSFreeMemory(retInt);
+          WFFreeMemory(retInt);
           retInt = IntPtr.Zero;
         }
       }
@@ -1248,6 +1248,17 @@ namespace Caldevan.Data.SqlClient
 
     [DllImport("wtsapi32.dll", ExactSpelling = true, SetLastError = false)]
     public static extern void WTSFreeMemory(IntPtr memory);
+
+    [DllImport("wfapi.dll", EntryPoint = "WFQuerySessionInformationA", SetLastError = true)]
+    public static extern bool WFQuerySessionInformation(
+        IntPtr hServer,
+        Int32 sessionId,
+        WTS_INFO_CLASS wtsInfoClass,
+        out IntPtr ppBuffer,
+        out uint pBytesReturned);
+
+    [DllImport("wfapi.dll", EntryPoint = "WFFreeMemory", SetLastError = false)]
+    public static extern void WFFreeMemory(IntPtr memory);
 
     #endregion
 

@@ -259,6 +259,10 @@ internal class PacketReader : BufferSettings
 			sourceOffset = position;
 			position += count;
 		}
+		else
+		{
+			throw new System.IO.IOException(ErrorMessages.BadResponseMessage);
+		}
 		
 		if (count > chars.Length)
 		{
@@ -283,6 +287,10 @@ internal class PacketReader : BufferSettings
 			source = data;
 			sourceOffset = position;
 			position += count;
+		}
+		else
+		{
+			throw new System.IO.IOException(ErrorMessages.BadResponseMessage);
 		}
 
 		int index = 0;

@@ -317,6 +317,10 @@ namespace Caldevan.Data.SqlClient.Connector
 				readOffset = position;
 				position += count;
 			}
+			else
+			{
+				throw PsqlException.CreateReasonException(PsqlExceptionReason.ERR_LNA_BAD_RESPONSE);
+			}
 			if (count > charBuffer.Length)
 			{
 				charBuffer = new char[count];
@@ -339,6 +343,10 @@ namespace Caldevan.Data.SqlClient.Connector
 				readBuffer = data;
 				readOffset = position;
 				position += count;
+			}
+			else
+			{
+				throw PsqlException.CreateReasonException(PsqlExceptionReason.ERR_LNA_BAD_RESPONSE);
 			}
 			int index = 0;
 			for (int i = start; i < end; i++)

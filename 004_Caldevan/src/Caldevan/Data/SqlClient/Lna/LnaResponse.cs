@@ -316,7 +316,7 @@ namespace Caldevan.Data.SqlClient.Lna
 				{
 					this.Statistics.PreSocketRead();
 					nBuf = inStream.Read(buffer, chunk, dataSize - chunk);
-					this.Statistics.PreSocketRead();
+					this.Statistics.PostSocketRead(nBuf);
 				}
 				else
 				{

@@ -80,7 +80,7 @@ namespace Caldevan.Data.SqlClient.Lna
                     if (m_SocketSendBufferSize > 0)
                         m_socket.SendBufferSize = m_SocketSendBufferSize;
 
-                    int SendTimeout = m_url.Timeout;
+                    m_socket.SendTimeout = m_url.Timeout;
 
                     // The streams are assigned whether or not logging is on.
                     {

@@ -171,7 +171,7 @@ namespace Caldevan.Data.SqlClient.Wire
         /// <summary>
         /// Builds the 8-byte header: two length bytes filled in later by signalEndOfPacket, two
         /// zero bytes, the packet type at offset 4, and three zero bytes. Payload starts at offset
-        /// 8.
+        /// 8; a continuation packet also reserves the two flag bytes at offsets 8 and 9.
         /// </summary>
         void signalStartOfPacket(bool thisIsFirstPacket)
         {
@@ -187,6 +187,12 @@ namespace Caldevan.Data.SqlClient.Wire
             primaryPacketData[numBytesInPrimaryPacketBuffer++] = 0;
             primaryPacketData[numBytesInPrimaryPacketBuffer++] = 0;
             primaryPacketData[numBytesInPrimaryPacketBuffer++] = 0;
+
+            if (!thisIsFirstPacket)
+            {
+                primaryPacketData[numBytesInPrimaryPacketBuffer++] = 0;
+                primaryPacketData[numBytesInPrimaryPacketBuffer++] = 0;
+            }
         }
 
 	    /// <summary>
@@ -198,8 +204,9 @@ namespace Caldevan.Data.SqlClient.Wire
             primaryPacketData[0] = (byte)((numBytesInPrimaryPacketBuffer >> 8) & 0x00ff);
             primaryPacketData[1] = (byte)((numBytesInPrimaryPacketBuffer)      & 0x00ff);
 
-	        // A packet flushed because the buffer filled has bytes 8 and 9 overwritten with 0 and
-	        // 32, and this overwrites payload already placed there.
+	        // A packet flushed because the buffer filled has bytes 8 and 9 set to 0 and 32. A
+	        // continuation packet reserves them in its header; in the first packet they are the
+	        // request's first two bytes.
 	        if( ! signalIsDueToSend )
 	        {
                 primaryPacketData[8] = 0;
